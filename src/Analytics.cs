@@ -132,9 +132,9 @@ public class Analytics
         eventData1.Add("games", gamesCount);
         eventData1.Add("system", mediaCount);
 
-        if (zapperCheater) eventData1.Add("random_events", "zapper_cheater");
-        if (discoBall) eventData1.Add("random_events", "disco_ball");
-        if (blackout) eventData1.Add("random_events", "blackout");
+        if (zapperCheater) eventData1["random_events"] = "zapper_cheater";
+        if (discoBall) eventData1["random_events"] = "disco_ball";
+        if (blackout) eventData1["random_events"] = "blackout";
 
         Dictionary<string, object> eventData3 = new Dictionary<string, object>();
         eventData3.Add("spooky", spooky);

@@ -5,6 +5,7 @@ using UnityEngine;
 using Obi;
 
 public partial class Cable : MonoBehaviour {
+    private Vector3[] manualPath;
     private static GameObject cablePrefab;
     private static ObiSolver solver;
     private ObiRope rope;
@@ -301,7 +302,7 @@ public partial class Cable : MonoBehaviour {
                     pathfindLimit[i]++;
 
                     curr = closedList[i][j].Peek();
-                    for (int k = 0; k < movements.Length; k++) {
+                    for (int k = 0; k < movements[i][j].Length; k++) {
                         // Gives up the frame after about 9 ms of real time, so the search spreads
                         // over several frames.
                         if(Time.realtimeSinceStartup - deltaTime > 0.009f) {

@@ -4,7 +4,7 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using MelreRa.InputManager;
+using EmuVR.InputManager;
 
 /// <summary>
 /// One end of a cable. A socket always holds one plug. Grabbing a plugged plug pulls it out and
@@ -188,7 +188,7 @@ public class CablePlug : MonoBehaviour
 				{
 					if (ManualMatchingPlug != connectedPlug)
 					{
-						NetworkPlayer.ConnectPlug(this, ManualMatchingPlug, sync: true, syncCable: false);
+						NetworkPlayer.ConnectPlug(this, ManualMatchingPlug, connecting: true, ignoreLocal: false);
 						lastManualConnectFrame = Time.frameCount;
 					}
 					ManualSelectedPlug = null;
@@ -196,7 +196,7 @@ public class CablePlug : MonoBehaviour
 				}
 				else if (currentPointedPlug == this)
 				{
-					NetworkPlayer.ConnectPlug(ManualSelectedPlug, null, sync: false, syncCable: false);
+					NetworkPlayer.ConnectPlug(ManualSelectedPlug, null, connecting: false, ignoreLocal: false);
 					ManualSelectedPlug = null;
 				}
 				else
@@ -392,13 +392,13 @@ public class CablePlug : MonoBehaviour
 			originPlug = socket.CreateNewPlug();
 			if (connectedPlug == null)
 			{
-				cable = Cable.CreateCable(base.transform, originPlug.transform, reverseCaps: false);
+				cable = Cable.CreateCable(base.transform, originPlug.transform, manual: false);
 				originPlug.cable = cable;
 				originPlug.originPlug = this;
 			}
 			else
 			{
-				NetworkPlayer.ConnectPlug(this, null, sync: false, syncCable: true);
+				NetworkPlayer.ConnectPlug(this, null, connecting: false, ignoreLocal: true);
 			}
 			NetworkCable.Create(this);
 			// Pulling an AV plug unlinks the screen from whichever end is a system.
@@ -443,7 +443,7 @@ public class CablePlug : MonoBehaviour
 				originPlug = null;
 			}
 			UpdateConnection();
-			NetworkPlayer.ConnectPlug(connectedPlug, connectedPlug.connectedPlug, sync: true, syncCable: true);
+			NetworkPlayer.ConnectPlug(connectedPlug, connectedPlug.connectedPlug, connecting: true, ignoreLocal: true);
 		}
 		else
 		{
@@ -469,7 +469,7 @@ public class CablePlug : MonoBehaviour
 		connectedPlug = otherPlug;
 		connectedPlug.isPlugged = true;
 		connectedPlug.connectedPlug = this;
-		cable = Cable.CreateCable(base.transform, connectedPlug.transform, reverseCaps: true);
+		cable = Cable.CreateCable(base.transform, connectedPlug.transform, manual: true);
 		connectedPlug.cable = cable;
 		UpdateConnection();
 	}

@@ -73,7 +73,7 @@ public class CameraPointer : MonoBehaviour
 
                 hit.transform.gameObject.GetComponentsInChildren(childCablePlugs);
                 foreach (CablePlug childCablePlug in childCablePlugs) {
-                    if (childCablePlug.socketType == CablePlug.SocketType.Basic) {
+                    if (childCablePlug.socketType == CableSocket.SocketType.AV) {
                         CablePlug.currentPointedPlug = childCablePlug;
                         break;
                     }

@@ -13,6 +13,7 @@ public class Candle : LightEmitter, ISelectableMessage, ISwitchable
     AnimationCurve scaleCurve;
 
     new Renderer renderer;
+    Vector3 direction, velocity;
 
     [SyncVar(hook = "SetSwitched")]
     bool switched;
@@ -33,7 +34,8 @@ public class Candle : LightEmitter, ISelectableMessage, ISwitchable
         }
     }
 
-    void Awake()
+    // Start, not Awake, so that LightEmitter.Awake registers the candle for probe captures.
+    void Start()
     {
         renderer = GetComponent<Renderer>();
         direction = flame.position;

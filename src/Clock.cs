@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using MelreRa.InputManager;
+using EmuVR.InputManager;
 
 public class Clock : MonoBehaviour, ISelectableMessage
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 
 public partial class Cusack : NetworkBehaviour
 {
+    private Vector3 originalPosition;
     public GameObject target;
 
     [SyncVar(hook = "OnTriggered")]
@@ -33,7 +34,7 @@ public partial class Cusack : NetworkBehaviour
             return;
 
         if (other.attachedRigidbody.name.StartsWith("Radio"))
-            Networktriggered = true;
+            triggered = true;
     }
 
     void OnTriggered(bool oldTriggered, bool newTriggered)

@@ -89,7 +89,7 @@ public class CustomTextureLoader : MonoBehaviour
 		bool success = true;
 		// In array mode UpdateRenderer is tried first; the texture is loaded and added as a label
 		// only when that returns false.
-		if (!textureArrayMode || !LabelData.UpdateRenderer(path, renderer, resolution, applyMipMaps: false))
+		if (!textureArrayMode || !LabelData.UpdateRenderer(path, renderer, resolution, preload: false))
 		{
 			RemoteTextureManager.TextureLoader textureLoader = RemoteTextureManager.GetTextureLoader(path);
 

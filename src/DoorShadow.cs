@@ -93,8 +93,8 @@ public class DoorShadow : NetworkBehaviour
         }
 
         if (grabbed) {
-            // Bounds extents are half sizes, as OverlapBox expects.
-            var count = Physics.OverlapBoxNonAlloc(boxCollider.bounds.center, boxCollider.bounds.extents, colliders, transform.rotation);
+            // The box in its own frame: OverlapBox takes half sizes and the box's rotation.
+            var count = Physics.OverlapBoxNonAlloc(boxCollider.transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale) * 0.5f, colliders, boxCollider.transform.rotation);
 
             foundObjects.Clear();
 

@@ -4,6 +4,7 @@ using UnityEngine;
 
 public partial class Flashlight : LightEmitter, ISelectableMessage
 {
+    public Vector3 positionOn, positionOff;
     public GameObject button;
     public AudioSource audioSource;
 
@@ -24,12 +25,12 @@ public partial class Flashlight : LightEmitter, ISelectableMessage
     [Command(ignoreAuthority = true)]
     public void CmdSwitch(bool on)
     {
-        NetworkisOn = on;
+        isOn = on;
     }
 
     void SetIsOn(bool wasOn, bool isOn)
     {
-        NetworkisOn = isOn;
+        this.isOn = isOn;
 
         SetLightEnabled(isOn);
 

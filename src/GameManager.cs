@@ -60,7 +60,7 @@ public class GameManager : MonoBehaviour
 		{
 			if (collider.attachedRigidbody == null)
 			{
-				ObiCompoundCollider.AddCollider(collider, null);
+				ObiCompoundCollider.AddCollider(collider);
 			}
 		}
 

@@ -132,8 +132,8 @@ public class GameMedium : NetworkBehaviour, ILabelRenderer
 
         RefreshDesyncState();
 
-        // Assigning through Networkpath marks the SyncVar dirty so the path reaches clients.
-        Networkpath = game.path;
+        // Assigning the SyncVar sends the path to clients.
+        path = game.path;
         gameObject.name = game.media + "/" + game.name;
 
         if (LabelRenderer == null)

@@ -271,14 +271,14 @@ public class GameSystem : NetworkBehaviour
 
     void Awake()
     {
-        foreach (var socket in GetComponentsInChildren<Socket>().Where(socket => socket.socketType == Socket.Type.AV && socket.isFemale))
+        foreach (var socket in GetComponentsInChildren<Socket>().Where(socket => socket.socketType == Socket.SocketType.AV && socket.isFemale))
         {
             socket.gameSystem = this;
         }
 
         foreach (var socket in GetComponentsInChildren<CableSocket>())
         {
-            if (socket.isSystem && socket.socketType == CableSocket.Type.Video)
+            if (socket.isSystem && socket.socketType == CableSocket.SocketType.AV)
             {
                 avCableSocket = socket;
             }
@@ -350,7 +350,8 @@ public class GameSystem : NetworkBehaviour
             if (screenNetId > 0)
             {
                 // The synced netId can arrive before its object has spawned on this client.
-                while (!NetworkIdentity.spawned.TryGetValue(screenNetId, out NetworkIdentity identity))
+                NetworkIdentity identity;
+                while (!NetworkIdentity.spawned.TryGetValue(screenNetId, out identity))
                 {
                     yield return null; // wait for screen
                 }
@@ -362,7 +363,8 @@ public class GameSystem : NetworkBehaviour
 
             if (gameMediumObjectNetId > 0)
             {
-                while (!NetworkIdentity.spawned.TryGetValue(gameMediumObjectNetId, out NetworkIdentity identity))
+                NetworkIdentity identity;
+                while (!NetworkIdentity.spawned.TryGetValue(gameMediumObjectNetId, out identity))
                 {
                     yield return null; // wait for medium
                 }
@@ -581,7 +583,7 @@ public class GameSystem : NetworkBehaviour
 
             if (retroarch && retroarch.isRunning)
             {
-                screenController.OnTextureShareStart();
+                screenController.OnTextureShareStart(null);
 
                 if (!screenController.tvOn)
                 {
@@ -634,7 +636,7 @@ public class GameSystem : NetworkBehaviour
             // If the screen has several video sockets, the last one found is used.
             foreach (var socket in Screen.GetComponentsInChildren<CableSocket>())
             {
-                if (!socket.isSystem && socket.socketType == CableSocket.Type.Video)
+                if (!socket.isSystem && socket.socketType == CableSocket.SocketType.AV)
                 {
                     screenSocket = socket;
                 }

@@ -64,7 +64,7 @@ public class GenericSystem : MonoBehaviour, ILabelRenderer
         // Only the first female media socket still tagged "Generic" is retagged and renamed.
         foreach (Socket s in GetComponentsInChildren<Socket>())
         {
-            if (s.socketType == Socket.SocketType.MEDIA && s.isFemale)
+            if (s.socketType == Socket.SocketType.Media && s.isFemale)
             {
                 if (s.typeData == "Generic")
                 {

@@ -7,6 +7,7 @@ using UnityEngine;
 [RequireComponent(typeof(Rigidbody))]
 public partial class HandGrabber : MonoBehaviour
 {
+    protected Vector3 anchorOffsetPosition, lastPosition, oculusControllerPosition, grabbedObjectPosOff;
     /// <summary>
     /// The slots are indexed by (int)handType: 0 is left and 1 is right. A later Awake for the same
     /// hand type replaces the earlier one.
@@ -97,6 +98,7 @@ public partial class HandGrabber : MonoBehaviour
     protected DistanceGrabData distanceGrabData = new DistanceGrabData();
     public partial class DistanceGrabData
     {
+        public Vector3 centerOffset, scaleBegin, scaleEnd;
         public float progress;
         public DistanceGrabData()
         {

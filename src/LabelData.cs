@@ -239,6 +239,7 @@ public class LabelData
         {
             tempTexture = RenderTexture.GetTemporary(afterResize, afterResize, 0);
             Graphics.Blit(texture, tempTexture);
+            texture = tempTexture;
         }
 
         if (material != null)

@@ -84,8 +84,10 @@ public partial class LevelSerializer : NetworkBehaviour
         public List<JsonSystem> systems = new List<JsonSystem>();
         public List<JsonGame> games = new List<JsonGame>();
     }
+    [Serializable]
     private partial class JsonTransform
     {
+        public Vector3 position, scale;
         /// <summary>
         /// Records world position, rotation and lossyScale. Loading writes the scale back as
         /// localScale. The two match only because clones sit under a container kept at identity.
@@ -160,6 +162,7 @@ public partial class LevelSerializer : NetworkBehaviour
 
     public partial class PlayerPositionCache
     {
+        public Vector3 bodyPosition, cameraPosition;
         public Quaternion cameraRotation;
         public float height;
     }

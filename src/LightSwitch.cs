@@ -2,6 +2,7 @@ using UnityEngine;
 
 public partial class LightSwitch : MonoBehaviour, ISelectableMessage
 {
+    public Vector3 rotationOn, rotationOff;
     public FanController fanController;
     public AudioSource audioSource;
     public Transform button;

@@ -2,6 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 public partial class LightgunController : MonoBehaviour {
+	[SerializeField] private Vector3 triggerStart, triggerEnd;
+	private Vector3 spinPositionOffset;
 	private bool IsLeftHand => handType == HandType.Left;
 
 	[SerializeField] private HandController handController;

@@ -112,7 +112,7 @@ public class NetworkCable : NetworkBehaviour
 				// Reached only when an end position changed, so a still cable is not resampled
 				// every frame.
 				for (int i = 0; i < lineRenderer.positionCount; i++) {
-					lineRenderer.SetPosition(i, GetPathPoint((float)i / lineRenderer.positionCount));
+					lineRenderer.SetPosition(i, GetPathPoint((float)i / (lineRenderer.positionCount - 1)));
 				}
 			}
 		}

@@ -66,7 +66,7 @@ public class NetworkManager : global::Mirror.NetworkManager
 	{
 		LabelData.Reset();
 		NetworkPlayer.Players.Clear();
-		GameManager.ReloadLevel(reloadPlayerPosition: false);
+		GameManager.ReloadLevel(networkMode: false);
 	}
 
 	/// <summary>
@@ -101,7 +101,7 @@ public class NetworkManager : global::Mirror.NetworkManager
 			Listening = true;
 			Transport.activeTransport.ServerStart();
 			WebServer.ServerStart();
-			Retroarch.SetHostMode(enabled: true);
+			Retroarch.SetHostMode(host: true);
 			RemoteCoreManager.LoadCRCWhitelist();
 			NetworkPlayer.NetworkLog("You're hosting.", NetworkPlayer.LogMode.Local);
 		}
@@ -122,7 +122,7 @@ public class NetworkManager : global::Mirror.NetworkManager
 		Listening = false;
 		if (NetworkPlayer.Players.Count > 1)
 		{
-			DoorAudio.Play(opening: false);
+			DoorAudio.Play(open: false);
 		}
 		NetworkPlayer.NetworkLog("You've stopped hosting.", NetworkPlayer.LogMode.Local);
 		NetworkPlayer.NetworkLog(NetworkPlayer.HostPlayer.playerName + " has stopped hosting.", NetworkPlayer.LogMode.Clients, 0);
@@ -140,7 +140,7 @@ public class NetworkManager : global::Mirror.NetworkManager
 		yield return null;
 		Transport.activeTransport.ServerStop();
 		WebServer.ServerStop();
-		Retroarch.SetHostMode(enabled: false);
+		Retroarch.SetHostMode(host: false);
 	}
 
 	public override void OnServerDisconnect(NetworkConnection conn)

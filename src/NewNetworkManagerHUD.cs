@@ -40,7 +40,7 @@ public class NewNetworkManagerHUD : MonoBehaviour
     {
         manager = GetComponent<NetworkManager>();
         if (!Application.isEditor)
-            lastIP = Settings.LastAddress;
+            lastIP = Settings.LastAddress ?? "";
         hueTexture = new Texture2D(32, 22);
         hue = Settings.PlayerHue;
         playerName = Settings.PlayerName;

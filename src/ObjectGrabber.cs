@@ -4,6 +4,7 @@ using Mirror;
 using UnityEngine;
 
 public partial class ObjectGrabber : MonoBehaviour {
+  private Vector3 angularVelocity;
   static ObjectGrabber _instance;
   /// <summary>
   /// Shared by every grabber, so only one set of collider materials is backed up at a time, and
@@ -179,7 +180,7 @@ public partial class ObjectGrabber : MonoBehaviour {
       HandDistance = Mathf.Min(HandDistance, Vector3.Distance(carriedRigidbody.worldCenterOfMass, playerCameraTransform.position));
     }
 
-    Socket.OnGrabbedMessage(carriedObject, HandType._mp_undefined);
+    Socket.OnGrabbedMessage(carriedObject, HandType.UNDEFINED);
 
     Bounds carriedBounds = Utils.GetColliderBounds(carriedRigidbody);
     float carriedRadius = carriedBounds.extents.magnitude;
@@ -306,7 +307,7 @@ public partial class ObjectGrabber : MonoBehaviour {
     carriedRigidbody.angularVelocity = angularVelocity * .75f;
 
     NearCollisionsDisabler.Remove(carriedObject);
-    Socket.OnReleasedMessage(carriedObject, HandType._mp_undefined);
+    Socket.OnReleasedMessage(carriedObject, HandType.UNDEFINED);
 
     // carriedRigidbody stays set, so the network release below can still read it.
     carriedObject = null;

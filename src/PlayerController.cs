@@ -8,6 +8,7 @@ using UnityEngine.Rendering.PostProcessing;
 /// </summary>
 public partial class PlayerController : MonoBehaviour
 {
+	public static Vector3 TeleportTarget;
 	[SerializeField]
 	private Rigidbody ghost;
 	[SerializeField]
@@ -248,7 +249,6 @@ public partial class PlayerController : MonoBehaviour
 		// frame.
 		snapTurnHand = 0;
 		snapTurnButton = 0;
-		snapTurnKey = 0;
 
 		// Update the height
 		if (heightDirection != 0f)
@@ -288,6 +288,7 @@ public partial class PlayerController : MonoBehaviour
 				}
 			}
 		}
+		snapTurnKey = 0;
 
 		// Check y rotation limits
 		currentRotationY += rotation.y;

@@ -589,7 +589,7 @@ public class ScreenController : NetworkBehaviour {
                         relativeDir[i] = playerHead.InverseTransformDirection(direction[i] / magnitude[i]);
                         // Distance falloff is 1/d^1.5 clamped to 1, so anything within 1 m plays
                         // at full level and 4 m gives 0.125.
-                        distances[i] = Mathf.Clamp(1f / Mathf.Pow(magnitude[0], 1.5f), 0f, 1f);
+                        distances[i] = Mathf.Clamp(1f / Mathf.Pow(magnitude[i], 1.5f), 0f, 1f);
                     }
                     // Volume is cubed and the RetroarchVolume setting squared. Volume 0.5 gives
                     // 0.125 and the clamp maximum of 2 gives 8, before the 0.5 and soundMaxVolume

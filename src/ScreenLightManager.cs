@@ -172,9 +172,9 @@ public class ScreenLightManager : MonoBehaviour {
 			int counted = 0;
 			int[] avg = new int[3];
 
-			// Each screen owns heights[i] full atlas rows. Columns beyond a narrower texture's
-			// width are counted too.
-			int totalPxCount = heights[i] * w;
+			// Each screen owns its height in full atlas rows, read in the same reverse order as
+			// below. Columns beyond a narrower texture's width are counted too.
+			int totalPxCount = heights[heights.Length - 1 - i] * w;
 			for (int j = 0; j < totalPxCount; j++) {
 				// skip for when array is too small for some strange reason, do not throw error
 				if (pxIndex >= totalPixels) {

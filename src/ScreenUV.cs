@@ -5,9 +5,9 @@ public class ScreenUV : MonoBehaviour {
 
 	GameObject screen;
 	Mesh screenMesh;
-	Vector3 screenCenter;
-	Vector3 screenForward;
-	Vector3 screenUp;
+	public Vector3 screenCenter;
+	public Vector3 screenForward;
+	public Vector3 screenUp;
 
 	bool debugMode = false;
 

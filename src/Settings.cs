@@ -50,6 +50,8 @@ public class Settings : MonoBehaviour {
 	/// </summary>
 	public static float MenuDistance { get { return _menuDistance; } set {_menuDistance = value; WriteKey("menu_distance_vr", value.ToString()); } }
 
+	// RandomEvents values: -1 not chosen yet, 0 off, Low and above on.
+	public static class RandomEventsOption { public const int Low = 1; }
 	static int _randomEvents = -1;
 	public static int RandomEvents { get { return _randomEvents; } set {_randomEvents = value; WriteKey("random_events", value.ToString()); } }
 
@@ -110,8 +112,8 @@ public class Settings : MonoBehaviour {
 	static float _playerScale = 1;
 	public static float PlayerScale { get { return _playerScale; } set {_playerScale = value; WriteKey("player_scale", value.ToString()); } }
 
-	static InputManager.ViveTouchMode _viveTouchMode = InputManager.ViveTouchMode.PressAndTouch;
-	public static InputManager.ViveTouchMode ViveTouchMode { get { return _viveTouchMode; } set { _viveTouchMode = value; WriteKey("vive_touch_mode", ((int) value).ToString()); } }
+	static EmuVR.InputManager.ViveTouchMode _viveTouchMode = EmuVR.InputManager.ViveTouchMode.PressAndTouch;
+	public static EmuVR.InputManager.ViveTouchMode ViveTouchMode { get { return _viveTouchMode; } set { _viveTouchMode = value; WriteKey("vive_touch_mode", ((int) value).ToString()); } }
 	public static bool StartMouseLocked { get { return ParseBool(ReadKey("start_mouse_locked")); } set { WriteKey("start_mouse_locked", value.ToString().ToLower()); } }
 
 	static float _gunAlignment = 0;
@@ -209,7 +211,7 @@ public class Settings : MonoBehaviour {
 		_smoothRotationSpeed = ParseFloat(ReadKey("smooth_rotation_speed"), 3, 1, 5);
 		_altHandPhysics = ParseBool(ReadKey("alt_hand_physics"), false);
 		_playerScale = ParseFloat(ReadKey("player_scale"), 1, 0.2f, 1.5f);
-		_viveTouchMode = (InputManager.ViveTouchMode) ParseInt(ReadKey("vive_touch_mode"), 0, 0, 2);
+		_viveTouchMode = (EmuVR.InputManager.ViveTouchMode) ParseInt(ReadKey("vive_touch_mode"), 0, 0, 2);
 		_gunAlignment = ParseFloat(ReadKey("gun_alignment"), 0);
 		_gunGripTrigger = ParseInt(ReadKey("gun_grip_trigger"), 0);
 		_gunGripAction = ParseInt(ReadKey("gun_grip_action"), 0);
@@ -282,9 +284,8 @@ public class Settings : MonoBehaviour {
 		try {
 			string fileText = File.ReadAllText(SettingsPath, Encoding.UTF8);
 			Match m = Regex.Match(fileText, "^" + key + @" *= *""(.*)""\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-			// A pattern with one group always reports two groups, so a missing key yields an empty
-			// string. The Parse helpers treat that as their default. Null comes back only when the
-			// file is absent or the read throws.
+			// A failed match reports only group 0, so a missing key, like an absent file or a read
+			// that throws, gives null. The Parse helpers treat that as their default.
 			if(m.Groups.Count > 1) return m.Groups[1].ToString();
 		} catch(Exception) {}
 		return null;
@@ -308,7 +309,7 @@ public class Settings : MonoBehaviour {
 			if(Regex.Match(fileText, pattern, RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups.Count > 1) {
 				// Replaces every matching line, so duplicate entries for a key all receive the new
 				// value.
-				fileText = Regex.Replace(fileText, pattern, value, RegexOptions.IgnoreCase | RegexOptions.Multiline);
+				fileText = Regex.Replace(fileText, pattern, value.Replace("$", "$$"), RegexOptions.IgnoreCase | RegexOptions.Multiline);
 			} else {
 				fileText += "\r\n" + value;
 			}

@@ -292,7 +292,7 @@ public class SettingsMenu : MonoBehaviour
         // disabled there.
         if (season.interactable != isServer)
         {
-            foreach (Selectable setting in new Selectable[] { season, randomEvents, gameSpawner, objectSpawner, hideBaseboard,
+            foreach (UnityEngine.UI.Selectable setting in new UnityEngine.UI.Selectable[] { season, randomEvents, gameSpawner, objectSpawner, hideBaseboard,
                 PlayerVRSetup.VREnabled ? altHandPhysics : null })
             {
                 if (setting == null)
@@ -314,7 +314,7 @@ public class SettingsMenu : MonoBehaviour
         }
     }
 
-    public static void SetInteractable(Selectable selectable, bool interactable)
+    public static void SetInteractable(UnityEngine.UI.Selectable selectable, bool interactable)
     {
         selectable.interactable = interactable;
 

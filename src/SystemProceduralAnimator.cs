@@ -3,6 +3,7 @@ using UnityEngine;
 [System.Serializable]
 public partial class SystemProceduralAnimation
 {
+    public Vector3 beginPosition, endPosition, beginRotation, endRotation;
     public bool enabled = false;
     public Transform transform;
     public AnimationCurve customCurve;

@@ -23,9 +23,9 @@ public class WinterManager : MonoBehaviour
     void Start()
     {
         Instance = this;
+        skybox = RenderSettings.skybox;
         if (cubemap)
         {
-            skybox = RenderSettings.skybox;
             // The skybox material itself is changed, so the originals are kept to put back in
             // OnDestroy.
             cubemapBackup = (Cubemap)skybox.GetTexture("_CubemapTex");

@@ -11,9 +11,9 @@ using Mirror.LiteNetLib4Mirror;
 /// Static HTTP server on the transport's port number. It serves files only from "Saved Data/Cache"
 /// under the working directory, plus the handshake path.
 /// </summary>
-public class FileServer_Old
+public class WebServer
 {
-    private static WebServer server;
+    private static UniWebServer.WebServer server;
     private static string serverRoot;
 
     private static void Init()
@@ -30,7 +30,7 @@ public class FileServer_Old
         // Any running server is disposed first so a restart never leaves two listeners on the
         // port.
         ServerStop();
-        server = new WebServer(LiteNetLib4MirrorTransport.Singleton.port, 2, false) { logRequests = false };
+        server = new UniWebServer.WebServer(LiteNetLib4MirrorTransport.Singleton.port, 2, false) { logRequests = false };
         server.HandleRequest += HandleRequest;
         server.Start();
     }
@@ -99,7 +99,7 @@ public class FileServer_Old
                 {
                     // Disable keep-alive HTTP connections.
                     request.headers.Set("Connection", "Close");
-                    request.headers.Set("Content-Length", response.stream.Length);
+                    request.headers.Set("Content-Length", response.stream.Length.ToString());
 
                     // The status line and headers are written by hand as ASCII, and the file bytes
                     // follow raw on the same stream.

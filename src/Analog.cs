@@ -1,0 +1,13 @@
+namespace EmuVR.InputManager
+{
+    public enum Analog
+    {
+        ApproximateObject,
+        RotateObjectMouse,
+        RotateObjectController,
+        RotateCameraMouse,
+        RotateCameraVR,
+        RotateCameraController,
+        Walk
+    }
+}

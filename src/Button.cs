@@ -1,0 +1,44 @@
+namespace EmuVR.InputManager
+{
+    // Game actions; InputManager maps each to keys, mouse, gamepad and VR controller buttons.
+    public enum Button
+    {
+        EngageSystem,
+        DisengageSystem,
+        ToggleTV,
+        ChangeCable,
+        UberModifier,
+        GrabObject,
+        ThrowObject,
+        RotateObjectModifierA,
+        RotateObjectModifierB,
+        DistantGrabLeft,
+        DistantGrabRight,
+        LeftSelect,
+        RightSelect,
+        HandPointerLeft,
+        HandPointerRight,
+        LLeft,
+        LRight,
+        RLeft,
+        RRight,
+        RUp,
+        RDown,
+        HeightModifier,
+        HeightReset,
+        SnapTurnLeft,
+        SnapTurnRight,
+        TeleportForwardLeft,
+        TeleportForwardRight,
+        TeleportBackLeft,
+        TeleportBackRight,
+        WalkForward,
+        WalkBackward,
+        WalkLeft,
+        WalkRight,
+        LockCursor,
+        ToggleLockCursor,
+        VolumeUp,
+        VolumeDown
+    }
+}

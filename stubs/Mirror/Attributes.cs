@@ -1,0 +1,37 @@
+// Stand-in for Mirror's attributes and Channels (networking package, before v33; not available here): they only mark code. In the one-process host a Command, ClientRpc or TargetRpc is a plain call, and SyncVar hooks are called by the stand-in's frame check.
+using System;
+
+namespace Mirror
+{
+    public static partial class Channels
+    {
+        public const int DefaultReliable = 0;
+        public const int DefaultUnreliable = 1;
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public partial class SyncVarAttribute : Attribute
+    {
+        public string hook;
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public partial class CommandAttribute : Attribute
+    {
+        public int channel = Channels.DefaultReliable;
+        public bool ignoreAuthority;
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public partial class ClientRpcAttribute : Attribute
+    {
+        public int channel = Channels.DefaultReliable;
+        public bool excludeOwner;
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public partial class TargetRpcAttribute : Attribute
+    {
+        public int channel = Channels.DefaultReliable;
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for Mirror's NetworkAnimator (networking package, not available here): holds the Animator it would synchronise; SetTrigger sets it on that Animator.
+using UnityEngine;
+
+namespace Mirror
+{
+    public partial class NetworkAnimator : NetworkBehaviour
+    {
+        public Animator animator;
+        public bool clientAuthority;
+
+        public void SetTrigger(string triggerName)
+        {
+            if (animator != null) animator.SetTrigger(triggerName);
+        }
+    }
+}

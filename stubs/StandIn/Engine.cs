@@ -1,0 +1,200 @@
+// The stand-in engine's driver (not a Unity name): boots, runs frames, feeds input and registers prefabs and scenes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace StandIn
+{
+    public static class Engine
+    {
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly HashSet<Component> awoken = new HashSet<Component>();
+        static readonly HashSet<Component> started = new HashSet<Component>();
+        static readonly HashSet<Behaviour> enabledCalled = new HashSet<Behaviour>();
+        static readonly List<(UnityEngine.Object obj, float time)> pendingDestroy = new List<(UnityEngine.Object, float)>();
+        internal static readonly Dictionary<string, UnityEngine.Object> prefabs = new Dictionary<string, UnityEngine.Object>();
+        internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        static float fixedAccumulator;
+
+        // Actions run once at the end of every frame (the network stand-in's SyncVar check).
+        public static event Action FrameEnded;
+        // Raised when the engine is reset, before objects are cleared: stand-ins with static state clear it here.
+        public static event Action Resetting;
+        public static bool BuildingAssets { get; private set; }
+        public static bool QuitRequested { get; internal set; }
+        public static bool Booted { get; private set; }
+
+        // Starts the game as the player does: the BeforeSceneLoad methods, the main scene (kept as the
+        // scene "Main" so that it can be loaded again), then the AfterSceneLoad methods. Call Reset and
+        // register the prefabs first.
+        public static void Boot(Action buildMainScene, params Assembly[] assemblies)
+        {
+            Booted = true;
+            var methods = assemblies.SelectMany(a => a.GetTypes())
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+                .Where(p => p.a != null).OrderBy(p => p.m.DeclaringType.FullName, StringComparer.Ordinal).ToList();
+            foreach (var p in methods.Where(p => p.a.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)) p.m.Invoke(null, null);
+            if (buildMainScene != null) { scenes[SceneManager.GetActiveScene().name] = buildMainScene; buildMainScene(); }
+            foreach (var p in methods.Where(p => p.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad)) p.m.Invoke(null, null);
+        }
+
+        public static void Reset()
+        {
+            Resetting?.Invoke();
+            foreach (GameObject go in objects.ToArray()) if (go) go.DestroyNow();
+            objects.Clear(); behaviours.Clear(); awoken.Clear(); started.Clear(); enabledCalled.Clear(); pendingDestroy.Clear();
+            prefabs.Clear(); scenes.Clear(); FrameEnded = null; QuitRequested = false; fixedAccumulator = 0;
+            Booted = false; Time.Reset(); Input.Reset(); SceneManager.Reset();
+        }
+
+        // Builds objects that are assets (prefabs): they get no messages and are not found in the scene.
+        public static T BuildAsset<T>(Func<T> build)
+        {
+            bool was = BuildingAssets;
+            BuildingAssets = true;
+            try { return build(); } finally { BuildingAssets = was; }
+        }
+        public static GameObject RegisterPrefab(string path, Action<GameObject> setup)
+        {
+            GameObject go = BuildAsset(() => { var g = new GameObject(path.Split('/').Last()); setup?.Invoke(g); return g; });
+            prefabs[path] = go;
+            return go;
+        }
+        public static void RegisterResource(string path, UnityEngine.Object asset) => prefabs[path] = asset;
+        public static void RegisterScene(string name, Action build) => scenes[name] = build;
+
+        public static void PressKeys(IEnumerable<KeyCode> keys) => Input.SetHeld(keys);
+        public static void SetMouse(Vector3 position) => Input.mousePositionValue = position;
+        public static void SetAxis(string axis, float value) => Input.axes[axis] = value;
+
+        // Runs frames of the given length until Application.Quit or until the condition holds.
+        public static void RunUntilQuit(float deltaTime = 1f / 60f, Func<bool> until = null)
+        {
+            while (!QuitRequested && (until == null || !until())) Frame(deltaTime);
+        }
+        public static void RunFor(float seconds, float deltaTime = 1f / 60f)
+        {
+            float end = Time.unscaledTime + seconds;
+            while (!QuitRequested && Time.unscaledTime < end - 1e-4f) Frame(deltaTime);
+        }
+
+        public static void Frame(float deltaTime = 1f / 60f)
+        {
+            Time.Advance(deltaTime);
+            foreach (MonoBehaviour mb in Live()) if (!started.Contains(mb)) { started.Add(mb); Messages.Send(mb, "Start", null); }
+            fixedAccumulator += Time.deltaTime;
+            while (fixedAccumulator >= Time.fixedDeltaTime)
+            {
+                fixedAccumulator -= Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "FixedUpdate", null);
+                foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.Fixed);
+            }
+            foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "Update", null);
+            foreach (MonoBehaviour mb in Live()) InvokeEntry.Step(mb);
+            foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.Update);
+            foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "LateUpdate", null);
+            foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.EndOfFrame);
+            FrameEnded?.Invoke();
+            FlushDestroy();
+            Input.EndFrame();
+            SceneManager.FinishLoads();
+        }
+
+        static IEnumerable<MonoBehaviour> Live() => behaviours.ToArray().Where(mb => !mb.destroyed && mb.isActiveAndEnabled && awoken.Contains(mb));
+
+        public static void Quit()
+        {
+            if (QuitRequested) return;
+            foreach (MonoBehaviour mb in behaviours.ToArray().Where(m => !m.destroyed && m.isActiveAndEnabled)) Messages.Send(mb, "OnApplicationQuit", null);
+            QuitRequested = true;
+        }
+
+        internal static IEnumerable<GameObject> SceneObjects() => objects.ToArray().Where(g => !g.destroyed);
+        internal static void Register(GameObject go) => objects.Add(go);
+        internal static void Unregister(GameObject go) => objects.Remove(go);
+
+        internal static void ScheduleDestroy(UnityEngine.Object obj, float t)
+        {
+            if (obj is GameObject g && g.isAsset || obj is Component c && c.gameObject.isAsset) { obj.DestroyNow(); return; }
+            if (!pendingDestroy.Any(p => ReferenceEquals(p.obj, obj))) pendingDestroy.Add((obj, Time.time + t));
+        }
+        static void FlushDestroy()
+        {
+            foreach (var p in pendingDestroy.ToArray())
+                if (p.time <= Time.time + 1e-6f) { pendingDestroy.Remove(p); p.obj.DestroyNow(); }
+        }
+
+        // A component joins a live object: Awake and OnEnable now when its object is active.
+        internal static void ComponentAdded(Component c)
+        {
+            if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (c.gameObject.activeInHierarchy) Activate(c);
+        }
+        static void Activate(Component c)
+        {
+            if (!(c is MonoBehaviour mb) || mb.destroyed) return;
+            if (awoken.Add(mb)) Messages.Send(mb, "Awake", null);
+            if (mb.enabled && !mb.destroyed && mb.gameObject.activeInHierarchy && enabledCalled.Add(mb)) Messages.Send(mb, "OnEnable", null);
+        }
+        static void Deactivate(Component c)
+        {
+            if (c is MonoBehaviour mb && enabledCalled.Remove(mb))
+            {
+                foreach (var r in mb.coroutines.ToArray()) r.Stop();
+                Messages.Send(mb, "OnDisable", null);
+            }
+        }
+
+        // Adds every component of a newly built or copied hierarchy to the live set, then wakes them.
+        internal static void Adopt(GameObject root)
+        {
+            var all = new List<Component>();
+            Collect(root, all);
+            foreach (Component c in all) if (c is MonoBehaviour mb) behaviours.Add(mb);
+            foreach (Component c in all) if (c.gameObject.activeInHierarchy) Activate(c);
+        }
+        static void Collect(GameObject go, List<Component> list)
+        {
+            list.AddRange(go.components);
+            foreach (Transform t in go.transform.children.ToArray()) Collect(t.gameObject, list);
+        }
+
+        internal static void ActiveChanged(GameObject go, bool nowActive)
+        {
+            var all = new List<Component>();
+            Collect(go, all);
+            foreach (Component c in all)
+            {
+                if (nowActive) { if (c.gameObject.activeInHierarchy) Activate(c); }
+                else Deactivate(c);
+            }
+        }
+        internal static void EnabledChanged(Behaviour b, bool value)
+        {
+            if (value) Activate(b); else Deactivate(b);
+        }
+        internal static void ComponentDestroyed(Component c, bool wasActive)
+        {
+            if (c.destroyed) return;
+            Deactivate(c);
+            if (c is MonoBehaviour mb)
+            {
+                if (awoken.Contains(mb)) Messages.Send(mb, "OnDestroy", null);
+                mb.invokes.Clear();
+                behaviours.Remove(mb);
+            }
+            c.destroyed = true;
+            if (!(c is Transform)) c.gameObject.components.Remove(c);
+        }
+
+        internal static void UnloadSceneObjects(Func<GameObject, bool> which)
+        {
+            foreach (GameObject go in objects.ToArray().Where(g => g.transform.parent == null && which(g))) go.DestroyNow();
+        }
+    }
+}

@@ -1,0 +1,66 @@
+// Stand-in for UnityEngine's Joint, HingeJoint, FixedJoint and the joint structs (Unity physics, not available here): values kept, no simulation.
+namespace UnityEngine
+{
+    public partial struct JointSpring
+    {
+        public float spring;
+        public float damper;
+        public float targetPosition;
+    }
+
+    public partial struct JointMotor
+    {
+        public float targetVelocity { get; set; }
+        public float force { get; set; }
+        public bool freeSpin { get; set; }
+    }
+
+    public partial struct JointLimits
+    {
+        public float min { get; set; }
+        public float max { get; set; }
+        public float bounciness { get; set; }
+    }
+
+    public partial class Joint : Component
+    {
+        [SerializeField] Rigidbody m_ConnectedBody;
+        [SerializeField] Vector3 m_Anchor;
+        [SerializeField] Vector3 m_Axis = Vector3.right;
+        [SerializeField] Vector3 m_ConnectedAnchor;
+        [SerializeField] bool m_AutoConfigureConnectedAnchor = true;
+        [SerializeField] float m_BreakForce = float.PositiveInfinity;
+        [SerializeField] float m_BreakTorque = float.PositiveInfinity;
+        [SerializeField] bool m_EnableCollision;
+
+        public Rigidbody connectedBody { get => m_ConnectedBody; set => m_ConnectedBody = value; }
+        public Vector3 anchor { get => m_Anchor; set => m_Anchor = value; }
+        public Vector3 axis { get => m_Axis; set => m_Axis = value; }
+        public Vector3 connectedAnchor { get => m_ConnectedAnchor; set => m_ConnectedAnchor = value; }
+        public bool autoConfigureConnectedAnchor { get => m_AutoConfigureConnectedAnchor; set => m_AutoConfigureConnectedAnchor = value; }
+        public float breakForce { get => m_BreakForce; set => m_BreakForce = value; }
+        public float breakTorque { get => m_BreakTorque; set => m_BreakTorque = value; }
+        public bool enableCollision { get => m_EnableCollision; set => m_EnableCollision = value; }
+    }
+
+    public partial class HingeJoint : Joint
+    {
+        [SerializeField] bool m_UseSpring;
+        [SerializeField] JointSpring m_Spring;
+        [SerializeField] bool m_UseMotor;
+        [SerializeField] JointMotor m_Motor;
+        [SerializeField] bool m_UseLimits;
+        [SerializeField] JointLimits m_Limits;
+
+        public bool useSpring { get => m_UseSpring; set => m_UseSpring = value; }
+        public JointSpring spring { get => m_Spring; set => m_Spring = value; }
+        public bool useMotor { get => m_UseMotor; set => m_UseMotor = value; }
+        public JointMotor motor { get => m_Motor; set => m_Motor = value; }
+        public bool useLimits { get => m_UseLimits; set => m_UseLimits = value; }
+        public JointLimits limits { get => m_Limits; set => m_Limits = value; }
+        public float angle => 0f;
+        public float velocity => 0f;
+    }
+
+    public partial class FixedJoint : Joint { }
+}

@@ -1,0 +1,76 @@
+// Stand-in for UnityEngine.Rigidbody and its enums (Unity physics, not available here): values kept, moves set the transform, no simulation.
+using System;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+
+    public partial class Rigidbody : Component
+    {
+        [SerializeField] float m_Mass = 1f;
+        [SerializeField] float m_Drag;
+        [SerializeField] float m_AngularDrag = 0.05f;
+        [SerializeField] bool m_UseGravity = true;
+        [SerializeField] bool m_IsKinematic;
+        [SerializeField] RigidbodyInterpolation m_Interpolate;
+        [SerializeField] RigidbodyConstraints m_Constraints;
+        [SerializeField] CollisionDetectionMode m_CollisionDetection;
+        Vector3 centerOfMassValue, inertiaTensorValue = Vector3.one;
+        Quaternion inertiaTensorRotationValue = Quaternion.identity;
+
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get => m_Mass; set => m_Mass = value; }
+        public float drag { get => m_Drag; set => m_Drag = value; }
+        public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = value; }
+        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
+        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
+        public RigidbodyInterpolation interpolation { get => m_Interpolate; set => m_Interpolate = value; }
+        public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
+        public CollisionDetectionMode collisionDetectionMode { get => m_CollisionDetection; set => m_CollisionDetection = value; }
+        public bool freezeRotation
+        {
+            get => (m_Constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
+            set => m_Constraints = value ? m_Constraints | RigidbodyConstraints.FreezeRotation : m_Constraints & ~RigidbodyConstraints.FreezeRotation;
+        }
+        public float maxAngularVelocity { get; set; } = 7f;
+        public bool detectCollisions { get; set; } = true;
+
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 centerOfMass { get => centerOfMassValue; set => centerOfMassValue = value; }
+        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMassValue);
+        public Vector3 inertiaTensor { get => inertiaTensorValue; set => inertiaTensorValue = value; }
+        public Quaternion inertiaTensorRotation { get => inertiaTensorRotationValue; set => inertiaTensorRotationValue = value; }
+        public void ResetInertiaTensor() { inertiaTensorValue = Vector3.one; inertiaTensorRotationValue = Quaternion.identity; }
+        public void ResetCenterOfMass() => centerOfMassValue = Vector3.zero;
+
+        public void MovePosition(Vector3 position) => transform.position = position;
+        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
+        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
+
+        public bool IsSleeping() => false;
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() { }
+
+        // No simulation runs, so forces have no effect.
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
+        public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
+    }
+}
