@@ -26,14 +26,13 @@ namespace StandIn
         public static event Action Resetting;
         public static bool BuildingAssets { get; private set; }
         public static bool QuitRequested { get; internal set; }
-        public static bool Booted { get; private set; }
 
         // Starts the game as the player does: the BeforeSceneLoad methods, the main scene (kept as the
         // scene "Main" so that it can be loaded again), then the AfterSceneLoad methods. Call Reset and
         // register the prefabs first.
         public static void Boot(Action buildMainScene, params Assembly[] assemblies)
         {
-            Booted = true;
+            foreach (Assembly a in assemblies) ReloadStatics(a);
             var methods = assemblies.SelectMany(a => a.GetTypes())
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
@@ -43,13 +42,44 @@ namespace StandIn
             foreach (var p in methods.Where(p => p.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad)) p.m.Invoke(null, null);
         }
 
+        // Puts the static fields back to the values they had before the first boot, as Unity's domain
+        // reload does on each start; collections get their first contents back.
+        static readonly Dictionary<FieldInfo, object> firstValues = new Dictionary<FieldInfo, object>();
+        static readonly HashSet<Assembly> reloaded = new HashSet<Assembly>();
+        static void ReloadStatics(Assembly assembly)
+        {
+            bool first = reloaded.Add(assembly);
+            foreach (Type t in assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral))
+                {
+                    if (first) { firstValues[f] = Copy(f.GetValue(null)); continue; }
+                    object initial = firstValues[f], current = f.GetValue(null);
+                    if (!f.IsInitOnly) f.SetValue(null, Copy(initial));
+                    else if (current is Array array) Array.Copy((Array)initial, array, array.Length);
+                    else if (current is System.Collections.IEnumerable && !(current is string) && initial != null)
+                    {
+                        current.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(current, null);
+                        MethodInfo add = current.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == (current is System.Collections.IDictionary ? 2 : 1));
+                        foreach (object item in (System.Collections.IEnumerable)initial)
+                            add?.Invoke(current, current is System.Collections.IDictionary ? new[] { item.GetType().GetProperty("Key").GetValue(item), item.GetType().GetProperty("Value").GetValue(item) } : new[] { item });
+                    }
+                }
+        }
+        static object Copy(object value)
+        {
+            if (value is Array a) return a.Clone();
+            Type t = value?.GetType();
+            if (t != null && t.IsGenericType && t.Namespace == "System.Collections.Generic") return Activator.CreateInstance(t, value);
+            return value;
+        }
+
         public static void Reset()
         {
             Resetting?.Invoke();
             foreach (GameObject go in objects.ToArray()) if (go) go.DestroyNow();
             objects.Clear(); behaviours.Clear(); awoken.Clear(); started.Clear(); enabledCalled.Clear(); pendingDestroy.Clear();
             prefabs.Clear(); scenes.Clear(); FrameEnded = null; QuitRequested = false; fixedAccumulator = 0;
-            Booted = false; Time.Reset(); Input.Reset(); SceneManager.Reset();
+            Time.Reset(); Input.Reset(); SceneManager.Reset();
         }
 
         // Builds objects that are assets (prefabs): they get no messages and are not found in the scene.

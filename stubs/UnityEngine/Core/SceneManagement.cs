@@ -113,6 +113,7 @@ namespace UnityEngine.SceneManagement
         // Scene loads finish at the end of the frame that asked for them, as in Unity.
         internal static void FinishLoads()
         {
+            if (StandIn.Engine.QuitRequested) return;
             foreach (var p in pending.ToArray()) { pending.Remove(p); p.load(); p.op.Complete(); }
         }
     }
