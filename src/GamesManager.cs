@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Hashing;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -41,20 +42,12 @@ public class GamesManager : MonoBehaviour
 
     // CRCs by full file path, kept across scene loads so that a rescan reads only changed files.
     static readonly Dictionary<string, (long size, DateTime time, string crc)> crcCache = new Dictionary<string, (long, DateTime, string)>();
-    static uint[] crcTable;
-
-    // The game lists (path -> crc) the other players reported, by player index, and the state
-    // of each local crc against them: 0 all have it, 1 someone has another file at its path,
-    // 2 someone lacks it.
-    static readonly Dictionary<int, Dictionary<string, string>> playerGames = new Dictionary<int, Dictionary<string, string>>();
-    static readonly Dictionary<string, int> crcStates = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
     void Awake()
     {
         Instance = this;
         Scan();
         ready = true;
-        UpdateCrcStates();
     }
 
     void OnDestroy()
@@ -209,73 +202,22 @@ public class GamesManager : MonoBehaviour
         return medium;
     }
 
+    // Only this player's own library is known: nothing in the game reports another player's list,
+    // so every game counts as matching.
     public static int GetCrcDesyncState(string crc)
     {
-        if (string.IsNullOrEmpty(crc))
-        {
-            return 0;
-        }
-        return crcStates.TryGetValue(crc, out int state) ? state : 0;
+        return 0;
     }
 
-    // Called with the game list another player reports (path -> crc); null forgets the player.
-    public static void SetPlayerGames(int playerIndex, IDictionary<string, string> crcByPath)
-    {
-        if (crcByPath == null)
-        {
-            playerGames.Remove(playerIndex);
-        }
-        else
-        {
-            playerGames[playerIndex] = new Dictionary<string, string>(crcByPath, StringComparer.OrdinalIgnoreCase);
-        }
-        ReloadCrcMatch();
-    }
-
-    // Matches the library again against the players still present, and updates the markers.
+    // Refreshes the desync markers of the media in the room.
     public static void ReloadCrcMatch()
     {
-        UpdateCrcStates();
-
         foreach (GameMedium medium in FindObjectsOfType<GameMedium>())
         {
             if (medium.game != null && !string.IsNullOrEmpty(medium.game.path))
             {
                 medium.RefreshDesyncState();
             }
-        }
-    }
-
-    static void UpdateCrcStates()
-    {
-        foreach (int index in playerGames.Keys.ToList())
-        {
-            if (!NetworkPlayer.Players.ContainsKey(index) || index == NetworkPlayer.PlayerIndex)
-            {
-                playerGames.Remove(index);
-            }
-        }
-
-        crcStates.Clear();
-        foreach (Game game in Games)
-        {
-            if (string.IsNullOrEmpty(game.crc))
-            {
-                continue;
-            }
-
-            int state = 0;
-            foreach (Dictionary<string, string> other in playerGames.Values)
-            {
-                if (other.ContainsValue(game.crc))
-                {
-                    continue;
-                }
-                state = Math.Max(state, other.ContainsKey(game.path) ? 1 : 2);
-            }
-
-            crcStates.TryGetValue(game.crc, out int known);
-            crcStates[game.crc] = Math.Max(known, state);
         }
     }
 
@@ -378,36 +320,13 @@ public class GamesManager : MonoBehaviour
     }
 
     // CRC-32 (the zip polynomial), as 8 lower-case hex digits.
-    static string ComputeCrc(string file)
+    public static string ComputeCrc(string file)
     {
-        if (crcTable == null)
-        {
-            crcTable = new uint[256];
-            for (uint n = 0; n < 256; n++)
-            {
-                uint c = n;
-                for (int k = 0; k < 8; k++)
-                {
-                    c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-                }
-                crcTable[n] = c;
-            }
-        }
-
-        uint crc = 0xFFFFFFFFu;
-        byte[] buffer = new byte[1 << 16];
+        var crc = new Crc32();
         using (FileStream stream = File.OpenRead(file))
         {
-            int read;
-            while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                for (int i = 0; i < read; i++)
-                {
-                    crc = crcTable[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
-                }
-            }
+            crc.Append(stream);
         }
-
-        return (crc ^ 0xFFFFFFFFu).ToString("x8");
+        return crc.GetCurrentHashAsUInt32().ToString("x8");
     }
 }

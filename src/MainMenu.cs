@@ -32,7 +32,7 @@ public class MainMenu : MonoBehaviour
         return container != null && container.activeSelf;
     }
 
-    public void SetVisible(bool visible)
+    void SetVisible(bool visible)
     {
         if (container == null)
         {
@@ -44,11 +44,6 @@ public class MainMenu : MonoBehaviour
         }
         container.SetActive(visible);
         SendState();
-    }
-
-    public void ToggleVisible()
-    {
-        SetVisible(!GetVisible());
     }
 
     // Opens the menu on its netplay tab, or closes it.

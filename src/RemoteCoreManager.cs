@@ -23,7 +23,6 @@ public static class RemoteCoreManager
     static bool loadingWhitelist;
     static CoroutineManager whitelistRunner;
     static readonly Dictionary<string, RemoteCore> remoteCores = new Dictionary<string, RemoteCore>();
-    static uint[] crcTable;
 
     public class RemoteCore
     {
@@ -99,7 +98,7 @@ public static class RemoteCoreManager
                 string shared = RemoteTextureManager.CachePath(CoresFolder + "/" + core.Key + ".dll");
                 try
                 {
-                    if (File.Exists(core.Value) && allowed.Contains(ComputeCrc(core.Value)))
+                    if (File.Exists(core.Value) && allowed.Contains(GamesManager.ComputeCrc(core.Value)))
                     {
                         RemoteTextureManager.CopyIfChanged(core.Value, shared);
                     }
@@ -155,7 +154,7 @@ public static class RemoteCoreManager
 
             if (code == 200)
             {
-                Task<string> crc = Task.Run(() => ComputeCrc(download));
+                Task<string> crc = Task.Run(() => GamesManager.ComputeCrc(download));
                 while (!crc.IsCompleted)
                 {
                     yield return null;
@@ -196,40 +195,5 @@ public static class RemoteCoreManager
     {
         string path = corePath.Replace('\\', '/');
         return Path.IsPathRooted(path) ? path : Path.Combine("Retroarch", path);
-    }
-
-    // CRC-32 of the file (the zip polynomial), as 8 lower-case hex digits.
-    static string ComputeCrc(string file)
-    {
-        uint[] table = crcTable;
-        if (table == null)
-        {
-            table = new uint[256];
-            for (uint n = 0; n < 256; n++)
-            {
-                uint c = n;
-                for (int k = 0; k < 8; k++)
-                {
-                    c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-                }
-                table[n] = c;
-            }
-            crcTable = table;
-        }
-
-        uint crc = 0xFFFFFFFFu;
-        byte[] buffer = new byte[1 << 16];
-        using (FileStream stream = File.OpenRead(file))
-        {
-            int read;
-            while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                for (int i = 0; i < read; i++)
-                {
-                    crc = table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
-                }
-            }
-        }
-        return (crc ^ 0xFFFFFFFFu).ToString("x8");
     }
 }
