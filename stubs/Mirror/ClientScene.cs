@@ -53,14 +53,6 @@ namespace Mirror
             unspawnHandlers[identity.assetId] = unspawnHandler;
         }
 
-        public static void UnregisterPrefab(GameObject prefab)
-        {
-            NetworkIdentity identity = Identity(prefab);
-            if (identity == null) return;
-            prefabs.Remove(identity.assetId);
-            spawnHandlers.Remove(identity.assetId);
-            unspawnHandlers.Remove(identity.assetId);
-        }
 
         static NetworkIdentity Identity(GameObject prefab)
         {

@@ -6,7 +6,6 @@ namespace Mirror
     public partial class NetworkAnimator : NetworkBehaviour
     {
         public Animator animator;
-        public bool clientAuthority;
 
         public void SetTrigger(string triggerName)
         {

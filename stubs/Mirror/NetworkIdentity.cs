@@ -15,7 +15,6 @@ namespace Mirror
         // Prefab assets get their asset id when built (a copy keeps it); objects built live in a scene get a scene id.
         [SerializeField] string m_AssetId;
         [HideInInspector] public ulong sceneId;
-        public bool serverOnly;
 
         NetworkBehaviour[] networkBehavioursCache;
         NetworkConnectionToClient connectionToClientValue;

@@ -29,8 +29,6 @@ namespace Mirror
         public static string networkSceneName { get; protected set; } = "";
         public static AsyncOperation loadingSceneAsync;
         public NetworkManagerMode mode { get; private set; }
-        public bool isNetworkActive => NetworkServer.active || NetworkClient.active;
-        public int numPlayers => NetworkServer.connections.Count(kv => kv.Value.identity != null);
 
         NetworkConnection clientReadyConnection;
         bool finishStartHostPending;

@@ -235,7 +235,6 @@ namespace Mirror
         }
 
         public static void Destroy(GameObject obj) => DestroyObject(obj, true);
-        public static void UnSpawn(GameObject obj) => DestroyObject(obj, false);
 
         static void DestroyObject(GameObject obj, bool destroyServerObject)
         {

@@ -95,18 +95,9 @@ namespace StandIn
             prefabs[path] = go;
             return go;
         }
-        public static void RegisterResource(string path, UnityEngine.Object asset) => prefabs[path] = asset;
-        public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
         public static void PressKeys(IEnumerable<KeyCode> keys) => Input.SetHeld(keys);
-        public static void SetMouse(Vector3 position) => Input.mousePositionValue = position;
-        public static void SetAxis(string axis, float value) => Input.axes[axis] = value;
 
-        // Runs frames of the given length until Application.Quit or until the condition holds.
-        public static void RunUntilQuit(float deltaTime = 1f / 60f, Func<bool> until = null)
-        {
-            while (!QuitRequested && (until == null || !until())) Frame(deltaTime);
-        }
         public static void RunFor(float seconds, float deltaTime = 1f / 60f)
         {
             float end = Time.unscaledTime + seconds;

@@ -194,7 +194,6 @@ namespace UnityEngine
         internal bool done;
         public virtual bool isDone => done;
         public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { done = true; completed?.Invoke(this); }

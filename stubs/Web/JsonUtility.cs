@@ -49,14 +49,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (objectToOverwrite is Object engine && !(engine is MonoBehaviour || engine is ScriptableObject))
-                throw new ArgumentException("Engine types cannot be overwritten from JSON outside of the Editor.");
-            Populate(Parse(json), objectToOverwrite, objectToOverwrite.GetType(), 0);
-        }
 
         static bool IsPrimitive(Type t) => t == typeof(string) || t.IsEnum || (t.IsPrimitive && t != typeof(IntPtr) && t != typeof(UIntPtr));
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);

@@ -176,20 +176,6 @@ namespace UniWebServer
 
         public void Dispose() => Stop();
 
-        // With processRequestsInMainThread the requests wait here until the owner calls this from its Update.
-        public void ProcessRequests()
-        {
-            while (true)
-            {
-                Request req;
-                lock (mainThreadRequests)
-                {
-                    if (mainThreadRequests.Count == 0) return;
-                    req = mainThreadRequests.Dequeue();
-                }
-                Process(req);
-            }
-        }
 
         void Accept(TcpListener l, BlockingCollection<TcpClient> queue)
         {

@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler
         {
@@ -51,7 +50,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone => done;
         public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
         public float downloadProgress => done ? 1f : !started ? -1f : contentLength > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / contentLength) : 0f;
 
         public UnityWebRequest() { }
@@ -80,13 +78,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
 
-        public void SetRequestHeader(string name, string value)
-        {
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a request header with a null or empty name");
-            if (started) throw new InvalidOperationException("UnityWebRequest has already been sent and its request headers cannot be altered");
-            requestHeaders[name] = value;
-        }
-        public string GetResponseHeader(string name) => responseHeaders != null && responseHeaders.TryGetValue(name, out string v) ? v : null;
 
         // Starts the request in the background; isDone turns true when it has finished, failed or been aborted.
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -242,7 +233,6 @@ namespace UnityEngine.Networking
 
     public sealed partial class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     // The texture is made from the downloaded bytes on first access, on the caller's thread.
@@ -263,7 +253,6 @@ namespace UnityEngine.Networking
                 return tex;
             }
         }
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
     // Writes the body to a file as it arrives; an aborted or failed download removes the file when removeFileOnAbort is set.
@@ -324,13 +313,5 @@ namespace UnityEngine.Networking
     public sealed partial class UploadHandlerRaw : UploadHandler
     {
         public UploadHandlerRaw(byte[] data) { this.data = data; }
-    }
-
-    public static partial class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) =>
-            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
-        public static UnityWebRequest GetTexture(Uri uri) => GetTexture(uri?.ToString(), false);
     }
 }

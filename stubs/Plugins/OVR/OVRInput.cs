@@ -117,12 +117,8 @@ public static partial class OVRInput
     public static Vector2 Get(Axis2D virtualMask, Controller controllerMask = Controller.Active, bool ignoreDeadzone = false) => Vector2.zero;
     public static Vector2 Get(RawAxis2D rawMask, Controller controllerMask = Controller.Active, bool ignoreDeadzone = false) => Vector2.zero;
 
-    public static Controller GetConnectedControllers() => Controller.None;
-    public static Controller GetActiveController() => Controller.None;
-    public static bool IsControllerConnected(Controller controller) => false;
 
     public static bool GetControllerPositionTracked(Controller controllerType) => false;
-    public static bool GetControllerOrientationTracked(Controller controllerType) => false;
     public static Vector3 GetLocalControllerPosition(Controller controllerType) => Vector3.zero;
     public static Quaternion GetLocalControllerRotation(Controller controllerType) => Quaternion.identity;
     public static Vector3 GetLocalControllerVelocity(Controller controllerType) => Vector3.zero;

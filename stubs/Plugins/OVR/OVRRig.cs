@@ -35,8 +35,6 @@ public partial class OVRTracker
 {
     public partial struct Frustum
     {
-        public float nearZ;
-        public float farZ;
         public Vector2 fov;
     }
 

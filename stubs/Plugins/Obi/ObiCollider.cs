@@ -52,7 +52,6 @@ namespace Obi
             }
         }
 
-        public int ParticleCount => handledParticleIndices.Count;
 
         public void AddParticle(int index, Vector3 position, Quaternion orientation, float invMass, float invRotationalMass = 0f)
         {

@@ -47,7 +47,6 @@ namespace Obi
             }
         }
 
-        public bool Initialized => initialized;
         public bool InSolver => solver != null && solver.actors.Contains(this);
 
         // True when the actor joins its solver; false without a solver, before initialization, or
@@ -83,8 +82,6 @@ namespace Obi
         [SerializeField] ObiDistanceConstraints distanceConstraints = new ObiDistanceConstraints();
 
         public int UsedParticles => usedParticles;
-        public int TotalParticles => totalParticles;
-        public float InterparticleDistance => interParticleDistance;
         public ObiDistanceConstraints DistanceConstraints => distanceConstraints;
         public float RestLength
         {

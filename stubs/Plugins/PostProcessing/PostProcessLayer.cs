@@ -35,10 +35,6 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public sealed partial class TemporalAntialiasing
     {
-        public float jitterSpread = 0.75f;
-        public float sharpness = 0.25f;
-        public float stationaryBlending = 0.95f;
-        public float motionBlending = 0.85f;
     }
 
     [Serializable]
@@ -52,14 +48,11 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public sealed partial class FastApproximateAntialiasing
     {
-        public bool fastMode;
-        public bool keepAlpha;
     }
 
     [Serializable]
     public sealed partial class Fog
     {
         public bool enabled = true;
-        public bool excludeSkybox = true;
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public partial class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
         public float blendDistance;
         public float weight = 1f;
         public float priority;
@@ -104,7 +103,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed partial class ScreenSpaceReflections : PostProcessEffectSettings
     {
         public ScreenSpaceReflectionPresetParameter preset = new ScreenSpaceReflectionPresetParameter { value = ScreenSpaceReflectionPreset.Medium };
-        public IntParameter maximumIterationCount = new IntParameter { value = 16 };
         public ScreenSpaceReflectionResolutionParameter resolution = new ScreenSpaceReflectionResolutionParameter { value = ScreenSpaceReflectionResolution.Downsampled };
     }
 }

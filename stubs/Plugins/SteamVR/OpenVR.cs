@@ -4,7 +4,6 @@ namespace Valve.VR
     public static partial class OpenVR
     {
         public const uint k_unTrackedDeviceIndex_Hmd = 0;
-        public const uint k_unMaxTrackedDeviceCount = 64;
         public const uint k_unTrackedDeviceIndexInvalid = 0xFFFFFFFF;
 
         public static CVRSystem System => null;
@@ -32,18 +31,8 @@ namespace Valve.VR
     public partial struct TrackedDevicePose_t
     {
         public HmdMatrix34_t mDeviceToAbsoluteTracking;
-        public ETrackingResult eTrackingResult;
-        public bool bPoseIsValid;
     }
 
-    public enum ETrackingResult
-    {
-        Uninitialized = 1,
-        Calibrating_InProgress = 100,
-        Calibrating_OutOfRange = 101,
-        Running_OK = 200,
-        Running_OutOfRange = 201,
-    }
 
     public enum EVRCompositorError
     {
@@ -68,15 +57,6 @@ namespace Valve.VR
         OptOut = 3,
     }
 
-    public enum ETrackedDeviceClass
-    {
-        Invalid = 0,
-        HMD = 1,
-        Controller = 2,
-        GenericTracker = 3,
-        TrackingReference = 4,
-        DisplayRedirect = 5,
-    }
 
     public enum EVRButtonId
     {

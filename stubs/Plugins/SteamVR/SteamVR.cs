@@ -7,9 +7,7 @@ public partial class SteamVR
     public static bool active => false;
     public static SteamVR instance => null;
 
-    public CVRSystem hmd { get; private set; }
     public CVRCompositor compositor { get; private set; }
-    public string hmd_TrackingSystemName => GetStringProperty(ETrackedDeviceProperty.Prop_TrackingSystemName_String);
     public string hmd_ModelNumber => GetStringProperty(ETrackedDeviceProperty.Prop_ModelNumber_String);
 
     SteamVR() { }
@@ -46,25 +44,11 @@ public partial class SteamVR_Utils
 
 public partial class SteamVR_Controller
 {
-    public partial class ButtonMask
-    {
-        public const ulong System = 1ul << (int)EVRButtonId.k_EButton_System;
-        public const ulong ApplicationMenu = 1ul << (int)EVRButtonId.k_EButton_ApplicationMenu;
-        public const ulong Grip = 1ul << (int)EVRButtonId.k_EButton_Grip;
-        public const ulong Axis0 = 1ul << (int)EVRButtonId.k_EButton_Axis0;
-        public const ulong Axis1 = 1ul << (int)EVRButtonId.k_EButton_Axis1;
-        public const ulong Touchpad = Axis0;
-        public const ulong Trigger = Axis1;
-    }
-
-    public enum DeviceRelation { First, Leftmost, Rightmost, FarthestLeft, FarthestRight }
-
     public partial class Device
     {
         public uint index { get; private set; }
         public bool valid => false;
         public bool connected => false;
-        public bool hasTracking => false;
         public SteamVR_Utils.RigidTransform transform => SteamVR_Utils.RigidTransform.identity;
         public Vector3 velocity => Vector3.zero;
         public Vector3 angularVelocity => Vector3.zero;
@@ -72,22 +56,13 @@ public partial class SteamVR_Controller
         public Device(uint i) { index = i; }
 
         public bool GetPress(ulong buttonMask) => false;
-        public bool GetPressDown(ulong buttonMask) => false;
-        public bool GetPressUp(ulong buttonMask) => false;
         public bool GetPress(EVRButtonId buttonId) => false;
-        public bool GetPressDown(EVRButtonId buttonId) => false;
-        public bool GetPressUp(EVRButtonId buttonId) => false;
         public bool GetTouch(ulong buttonMask) => false;
-        public bool GetTouchDown(ulong buttonMask) => false;
-        public bool GetTouchUp(ulong buttonMask) => false;
         public bool GetTouch(EVRButtonId buttonId) => false;
-        public bool GetTouchDown(EVRButtonId buttonId) => false;
-        public bool GetTouchUp(EVRButtonId buttonId) => false;
         public Vector2 GetAxis(EVRButtonId buttonId = EVRButtonId.k_EButton_Axis0) => Vector2.zero;
         public void TriggerHapticPulse(ushort durationMicroSec = 500, EVRButtonId buttonId = EVRButtonId.k_EButton_Axis0) { }
     }
 
     public static Device Input(int deviceIndex) => new Device((uint)deviceIndex);
 
-    public static int GetDeviceIndex(DeviceRelation relation, ETrackedDeviceClass deviceClass = ETrackedDeviceClass.Controller, int relativeTo = (int)OpenVR.k_unTrackedDeviceIndex_Hmd) => -1;
 }

@@ -48,7 +48,6 @@ namespace XInputDotNetPure
     public partial struct GamePadState
     {
         public bool IsConnected { get; private set; }
-        public uint PacketNumber { get; private set; }
         public GamePadButtons Buttons { get; private set; }
         public GamePadDPad DPad { get; private set; }
         public GamePadTriggers Triggers { get; private set; }
@@ -65,6 +64,5 @@ namespace XInputDotNetPure
     {
         public static GamePadState GetState(PlayerIndex playerIndex) => GamePadState.Disconnected;
         public static GamePadState GetState(PlayerIndex playerIndex, GamePadDeadZone deadZone) => GamePadState.Disconnected;
-        public static void SetVibration(PlayerIndex playerIndex, float leftMotor, float rightMotor) { }
     }
 }

@@ -69,7 +69,6 @@ namespace UnityEngine
     {
         internal readonly List<StandIn.CoroutineRunner> coroutines = new List<StandIn.CoroutineRunner>();
         internal readonly List<StandIn.InvokeEntry> invokes = new List<StandIn.InvokeEntry>();
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.CoroutineRunner.Start(this, routine, null);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -85,10 +84,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => invokes.Add(new StandIn.InvokeEntry(methodName, Time.time + time, -1f));
         public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add(new StandIn.InvokeEntry(methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.MethodName == methodName);
-        public bool IsInvoking() => invokes.Count > 0;
-        public bool IsInvoking(string methodName) => invokes.Exists(i => i.MethodName == methodName);
 
         public static void print(object message) => Debug.Log(message);
     }

@@ -146,8 +146,6 @@ namespace UnityEngine
             }
             return StandIn.Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => StandIn.Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 

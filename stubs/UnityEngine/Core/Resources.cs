@@ -14,7 +14,6 @@ namespace UnityEngine
             return StandIn.Placeholders.Blank(type, path);
         }
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 }
 

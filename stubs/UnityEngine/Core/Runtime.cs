@@ -13,11 +13,9 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => unscaledTime + (float)(clock.Elapsed.TotalSeconds - lastFrameClock);
         static double lastFrameClock;
         internal static float levelLoadTime;
@@ -38,10 +36,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static Vector3 mousePositionValue;
         public static Vector3 mousePosition => mousePositionValue;
-        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
-        public static string inputString { get; internal set; } = "";
 
         internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); mousePositionValue = Vector3.zero; }
         // Makes exactly these keys held: the ones newly held are down this frame, the ones let go are up.
@@ -65,17 +60,14 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0;
         public static bool GetButtonDown(string buttonName) => false;
-        public static string[] GetJoystickNames() => new string[0];
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
         public static event Action<string, LogType> Logged;
         static void Write(LogType type, object message)
         {
@@ -85,13 +77,10 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -101,29 +90,17 @@ namespace UnityEngine
         public static void Break() { }
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13 }
-    public enum SystemLanguage { English = 10, Unknown = 42 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
         // The game's folder is the working folder; Unity's data folder sits inside it.
         public static string dataPath => System.IO.Path.Combine(Environment.CurrentDirectory, "Game_Data");
-        public static string persistentDataPath => Environment.CurrentDirectory;
-        public static string streamingAssetsPath => System.IO.Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => System.IO.Path.GetTempPath();
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
         public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
         public static string version => "1.0";
         public static string unityVersion => "2019.4";
-        public static string productName => "Game";
-        public static string companyName => "";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void Quit() => StandIn.Engine.Quit();
         public static void Quit(int exitCode) => StandIn.Engine.Quit();
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
@@ -143,7 +120,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };

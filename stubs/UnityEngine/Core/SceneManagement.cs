@@ -13,9 +13,7 @@ namespace UnityEngine.SceneManagement
         internal string sceneName;
         public string name => sceneName;
         public string path => sceneName == null ? "" : "Assets/Scenes/" + sceneName + ".unity";
-        public bool IsValid() => handle != 0;
         public bool isLoaded { get { int h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
-        public int buildIndex => handle - 1;
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;
@@ -49,7 +47,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => active;
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; Scene old = active; active = scene; activeSceneChanged?.Invoke(old, scene); return true; }
         public static Scene GetSceneAt(int index) => loaded[index];
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name || s.path == name);
 

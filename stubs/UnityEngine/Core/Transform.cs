@@ -21,16 +21,7 @@ namespace UnityEngine
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public int GetSiblingIndex() => parentRef != null ? parentRef.children.IndexOf(this) : 0;
-        public void SetSiblingIndex(int index)
-        {
-            if (parentRef == null) return;
-            parentRef.children.Remove(this);
-            parentRef.children.Insert(Mathf.Clamp(index, 0, parentRef.children.Count), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
 
         public Transform Find(string n)
         {

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         static System.Random s_Rng = new System.Random();
 
-        public static void InitState(int seed) => s_Rng = new System.Random(seed);
 
         // Uniform in [0, 1], both ends included.
         public static float value => (float)(s_Rng.Next(0, int.MaxValue) / (double)(int.MaxValue - 1));

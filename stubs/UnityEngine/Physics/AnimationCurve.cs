@@ -49,8 +49,6 @@ namespace UnityEngine
         }
         public int length => m_Curve.Count;
         public Keyframe this[int index] => m_Curve[index];
-        public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
-        public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
 
         // Smooth tangents are worked out for the new key from its neighbours.
         public int AddKey(float time, float value)
@@ -67,13 +65,6 @@ namespace UnityEngine
             m_Curve.Insert(index, key);
             return index;
         }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Curve.RemoveAt(index);
-            m_Curve.RemoveAll(k => k.time == key.time);
-            return AddKey(key);
-        }
-        public void RemoveKey(int index) => m_Curve.RemoveAt(index);
 
         void SmoothAround(int index)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
     public partial class AnimatorControllerParameter
     {
         public string name { get; set; } = "";
-        public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
     }
 
@@ -18,13 +17,10 @@ namespace UnityEngine
     {
         internal int hash;
         internal float time;
-        public int fullPathHash => hash;
         public int shortNameHash => hash;
-        public int nameHash => hash;
         public float normalizedTime => time;
         public float length => 0f;
         public bool loop => false;
-        public bool IsName(string name) => hash != 0 && Animator.StringToHash(name) == hash;
     }
 
     public partial class RuntimeAnimatorController : Object
@@ -51,7 +47,6 @@ namespace UnityEngine
             get => this[clip.name];
             set => this[clip.name] = value;
         }
-        public int overridesCount => overrides.Count;
         public override AnimationClip[] animationClips => overrides.Values.ToArray();
     }
 

@@ -52,7 +52,6 @@ namespace UnityEngine
             position = Elapsed();
             playing = false; paused = true;
         }
-        public void UnPause() { if (paused) Play(); }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }

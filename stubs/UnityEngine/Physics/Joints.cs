@@ -4,15 +4,12 @@ namespace UnityEngine
     public partial struct JointSpring
     {
         public float spring;
-        public float damper;
         public float targetPosition;
     }
 
     public partial struct JointMotor
     {
-        public float targetVelocity { get; set; }
         public float force { get; set; }
-        public bool freeSpin { get; set; }
     }
 
     public partial struct JointLimits
@@ -36,11 +33,6 @@ namespace UnityEngine
         public Rigidbody connectedBody { get => m_ConnectedBody; set => m_ConnectedBody = value; }
         public Vector3 anchor { get => m_Anchor; set => m_Anchor = value; }
         public Vector3 axis { get => m_Axis; set => m_Axis = value; }
-        public Vector3 connectedAnchor { get => m_ConnectedAnchor; set => m_ConnectedAnchor = value; }
-        public bool autoConfigureConnectedAnchor { get => m_AutoConfigureConnectedAnchor; set => m_AutoConfigureConnectedAnchor = value; }
-        public float breakForce { get => m_BreakForce; set => m_BreakForce = value; }
-        public float breakTorque { get => m_BreakTorque; set => m_BreakTorque = value; }
-        public bool enableCollision { get => m_EnableCollision; set => m_EnableCollision = value; }
     }
 
     public partial class HingeJoint : Joint
@@ -52,10 +44,7 @@ namespace UnityEngine
         [SerializeField] bool m_UseLimits;
         [SerializeField] JointLimits m_Limits;
 
-        public bool useSpring { get => m_UseSpring; set => m_UseSpring = value; }
         public JointSpring spring { get => m_Spring; set => m_Spring = value; }
-        public bool useMotor { get => m_UseMotor; set => m_UseMotor = value; }
-        public JointMotor motor { get => m_Motor; set => m_Motor = value; }
         public bool useLimits { get => m_UseLimits; set => m_UseLimits = value; }
         public JointLimits limits { get => m_Limits; set => m_Limits = value; }
         public float angle => 0f;

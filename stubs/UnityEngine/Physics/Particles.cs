@@ -14,13 +14,10 @@ namespace UnityEngine
         bool playing, paused;
 
         public bool isPlaying => playing;
-        public bool isPaused => paused;
-        public bool isStopped => !playing && !paused;
 
         public void Play(bool withChildren = true) { foreach (ParticleSystem p in Systems(withChildren)) { p.playing = true; p.paused = false; } }
         public void Pause(bool withChildren = true) { foreach (ParticleSystem p in Systems(withChildren)) if (p.playing) { p.playing = false; p.paused = true; } }
         public void Stop(bool withChildren = true) { foreach (ParticleSystem p in Systems(withChildren)) { p.playing = false; p.paused = false; } }
-        public void Emit(int count) { }
         ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
     }
 
@@ -32,7 +29,6 @@ namespace UnityEngine
         [SerializeField] ParticleSystem.MinMaxCurve m_DirectionY;
         [SerializeField] ParticleSystem.MinMaxCurve m_DirectionZ;
         public ParticleSystem.MinMaxCurve directionX { get => m_DirectionX; set => m_DirectionX = value; }
-        public ParticleSystem.MinMaxCurve directionY { get => m_DirectionY; set => m_DirectionY = value; }
         public ParticleSystem.MinMaxCurve directionZ { get => m_DirectionZ; set => m_DirectionZ = value; }
     }
 }

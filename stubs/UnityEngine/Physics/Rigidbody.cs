@@ -33,10 +33,8 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get => m_Mass; set => m_Mass = value; }
         public float drag { get => m_Drag; set => m_Drag = value; }
-        public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = value; }
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
-        public RigidbodyInterpolation interpolation { get => m_Interpolate; set => m_Interpolate = value; }
         public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
         public CollisionDetectionMode collisionDetectionMode { get => m_CollisionDetection; set => m_CollisionDetection = value; }
         public bool freezeRotation
@@ -49,12 +47,10 @@ namespace UnityEngine
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 centerOfMass { get => centerOfMassValue; set => centerOfMassValue = value; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMassValue);
         public Vector3 inertiaTensor { get => inertiaTensorValue; set => inertiaTensorValue = value; }
         public Quaternion inertiaTensorRotation { get => inertiaTensorRotationValue; set => inertiaTensorRotationValue = value; }
         public void ResetInertiaTensor() { inertiaTensorValue = Vector3.one; inertiaTensorRotationValue = Quaternion.identity; }
-        public void ResetCenterOfMass() => centerOfMassValue = Vector3.zero;
 
         public void MovePosition(Vector3 position) => transform.position = position;
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
@@ -62,13 +58,10 @@ namespace UnityEngine
 
         public bool IsSleeping() => false;
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
 
         // No simulation runs, so forces have no effect.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
