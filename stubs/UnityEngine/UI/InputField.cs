@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.InputField (Unity UI package, not available here): real in its text, caret, selection, focus and events;
+// Stand-in for UnityEngine.UI.InputField (Unity UI package, not available here): real in its text, caret, selection, focus and end-edit event;
 // it reads no keyboard itself, keys reach it only through ProcessEvent.
 using System;
 using UnityEngine.Events;
@@ -6,30 +6,22 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler
+    public partial class InputField : Selectable, IPointerClickHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine, MultiLineNewline }
         public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
-        public enum InputType { Standard, AutoCorrect, Password }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+        public enum InputType { Standard, Password }
         [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
         protected enum EditState { Continue, Finish }
 
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
-        [SerializeField] ContentType m_ContentType = ContentType.Standard;
         [SerializeField] InputType m_InputType = InputType.Standard;
         [SerializeField] char m_AsteriskChar = '*';
         [SerializeField] LineType m_LineType = LineType.SingleLine;
         [SerializeField] CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        OnValidateInput m_OnValidateInput;
-        [SerializeField] Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] bool m_ReadOnly;
         [SerializeField] bool m_ShouldActivateOnSelect = true;
@@ -41,31 +33,11 @@ namespace UnityEngine.UI
         bool m_WasCanceled;
         string m_OriginalText = "";
 
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public ContentType contentType { get => m_ContentType; set { m_ContentType = value; if (value == ContentType.Password) m_InputType = InputType.Password; } }
-        public InputType inputType { get => m_InputType; set => m_InputType = value; }
-        public char asteriskChar { get => m_AsteriskChar; set { m_AsteriskChar = value; UpdateLabel(); } }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public bool multiLine => m_LineType != LineType.SingleLine;
-        public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) SetText(m_Text.Substring(0, m_CharacterLimit), true); }
-        }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
-        public Color caretColor { get => m_CaretColor; set => m_CaretColor = value; }
-        public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool shouldActivateOnSelect { get => m_ShouldActivateOnSelect; set => m_ShouldActivateOnSelect = value; }
+        public SubmitEvent onEndEdit => m_OnEndEdit;
+        public bool readOnly => m_ReadOnly;
         public bool isFocused => m_AllowInput;
-        public bool wasCanceled => m_WasCanceled;
 
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
+        public string text { get => m_Text; set => SetText(value); }
 
         protected int caretPositionInternal { get => m_CaretPosition; set => m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         protected int caretSelectPositionInternal { get => m_CaretSelectPosition; set => m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
@@ -75,7 +47,7 @@ namespace UnityEngine.UI
         bool hasSelection => m_CaretPosition != m_CaretSelectPosition;
 
         // Null, NUL characters and (single line) line breaks are dropped, the limit applies, the caret stays in the text.
-        void SetText(string value, bool sendCallback)
+        void SetText(string value)
         {
             if (m_Text == value) return;
             if (value == null) value = "";
@@ -90,11 +62,9 @@ namespace UnityEngine.UI
             m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
             if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
             else if (m_CaretSelectPosition > m_Text.Length) m_CaretSelectPosition = m_Text.Length;
-            if (sendCallback) SendOnValueChanged();
             UpdateLabel();
         }
 
-        protected void SendOnValueChanged() => m_OnValueChanged?.Invoke(m_Text);
         protected void SendOnSubmit() => m_OnEndEdit?.Invoke(m_Text);
 
         public void ForceLabelUpdate() => UpdateLabel();
@@ -131,7 +101,7 @@ namespace UnityEngine.UI
             m_AllowInput = false;
             if (IsInteractable())
             {
-                if (m_WasCanceled) SetText(m_OriginalText, true);
+                if (m_WasCanceled) SetText(m_OriginalText);
                 m_CaretPosition = m_CaretSelectPosition = 0;
                 SendOnSubmit();
             }
@@ -177,7 +147,7 @@ namespace UnityEngine.UI
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            if (shouldActivateOnSelect) ActivateInputField();
+            if (m_ShouldActivateOnSelect) ActivateInputField();
         }
 
         public override void OnDeselect(BaseEventData eventData)
@@ -191,17 +161,6 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             ActivateInputField();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (!isFocused) m_ShouldActivateNextUpdate = true;
-        }
-
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
-        public virtual void OnBeginDrag(PointerEventData eventData) { }
-        public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
 
         // One key event: editing keys, Ctrl shortcuts, Return/Escape, or a typed character.
         public void ProcessEvent(Event e) => KeyPressed(e);
@@ -222,7 +181,7 @@ namespace UnityEngine.UI
                 case KeyCode.V when ctrl: Append(GUIUtility.systemCopyBuffer ?? ""); return EditState.Continue;
                 case KeyCode.X when ctrl:
                     if (m_InputType != InputType.Password) GUIUtility.systemCopyBuffer = SelectedText();
-                    Delete(); SendOnValueChanged(); UpdateLabel();
+                    Delete(); UpdateLabel();
                     return EditState.Continue;
                 case KeyCode.Return:
                 case KeyCode.KeypadEnter:
@@ -233,7 +192,7 @@ namespace UnityEngine.UI
                     return EditState.Finish;
             }
             char c = e.character;
-            if (!multiLine && (c == '\t' || c == '\r' || c == '\n')) return EditState.Continue;
+            if (m_LineType == LineType.SingleLine && (c == '\t' || c == '\r' || c == '\n')) return EditState.Continue;
             if (c == '\r' || c == (char)3) c = '\n';
             if (c != 0) Append(c);
             return EditState.Continue;
@@ -272,7 +231,6 @@ namespace UnityEngine.UI
             if (hasSelection) Delete();
             else if (m_CaretPosition < m_Text.Length) m_Text = m_Text.Remove(m_CaretPosition, 1);
             else return;
-            SendOnValueChanged();
             UpdateLabel();
         }
 
@@ -286,7 +244,6 @@ namespace UnityEngine.UI
                 m_CaretPosition = m_CaretSelectPosition = m_CaretPosition - 1;
             }
             else return;
-            SendOnValueChanged();
             UpdateLabel();
         }
 
@@ -300,8 +257,7 @@ namespace UnityEngine.UI
         protected virtual void Append(char input)
         {
             if (char.IsSurrogate(input) || m_ReadOnly) return;
-            if (m_OnValidateInput != null) input = m_OnValidateInput(m_Text, m_CaretPosition, input);
-            else if (m_CharacterValidation != CharacterValidation.None) input = Validate(m_Text, m_CaretPosition, input);
+            if (m_CharacterValidation != CharacterValidation.None) input = Validate(m_Text, m_CaretPosition, input);
             if (input == 0) return;
             Insert(input);
         }
@@ -314,7 +270,6 @@ namespace UnityEngine.UI
             else if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) return;
             m_Text = m_Text.Insert(m_CaretPosition, c.ToString());
             m_CaretPosition = m_CaretSelectPosition = m_CaretPosition + 1;
-            SendOnValueChanged();
             UpdateLabel();
         }
 

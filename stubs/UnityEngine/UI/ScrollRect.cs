@@ -1,46 +1,24 @@
 // Stand-in for UnityEngine.UI.ScrollRect (Unity UI package, not available here): the normalized positions are real rect maths
 // between content and viewport, drags and scrolls sent from code move the content; no inertia or elasticity runs.
-using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
+    public partial class ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
-        [Serializable] public partial class ScrollRectEvent : UnityEvent<Vector2> { }
+        public enum MovementType { Elastic, Clamped }
 
         [SerializeField] RectTransform m_Content;
         [SerializeField] bool m_Horizontal = true;
         [SerializeField] bool m_Vertical = true;
         [SerializeField] MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] float m_Elasticity = 0.1f;
-        [SerializeField] bool m_Inertia = true;
-        [SerializeField] float m_DecelerationRate = 0.135f;
         [SerializeField] float m_ScrollSensitivity = 1f;
         [SerializeField] RectTransform m_Viewport;
-        [SerializeField] Scrollbar m_HorizontalScrollbar;
-        [SerializeField] Scrollbar m_VerticalScrollbar;
-        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         bool m_Dragging;
-        Vector2 m_PrevPosition;
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => m_HorizontalScrollbar = value; }
-        public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public Vector2 velocity { get; set; }
+        public RectTransform content => m_Content;
+        public RectTransform viewport => m_Viewport;
 
         protected RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -78,18 +56,11 @@ namespace UnityEngine.UI
             Vector3 local = m_Content.localPosition;
             local[axis] += offset;
             m_Content.localPosition = local;
-            velocity = Vector2.zero;
         }
 
-        public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalizedPosition(value, 0); }
+        public float horizontalNormalizedPosition => GetNormalized(0);
         public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalizedPosition(value, 1); }
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-        }
-
-        public virtual void StopMovement() => velocity = Vector2.zero;
+        public Vector2 normalizedPosition => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
 
         // Moves the content by the delta on the scrolling axes, kept inside the viewport when clamped.
         protected virtual void SetContentAnchoredPosition(Vector2 position)
@@ -106,11 +77,6 @@ namespace UnityEngine.UI
             Vector2 n = normalizedPosition;
             if (m_Horizontal && (n.x < 0f || n.x > 1f)) SetNormalizedPosition(Mathf.Clamp01(n.x), 0);
             if (m_Vertical && (n.y < 0f || n.y > 1f)) SetNormalizedPosition(Mathf.Clamp01(n.y), 1);
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) velocity = Vector2.zero;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
@@ -149,29 +115,9 @@ namespace UnityEngine.UI
             SetContentAnchoredPosition(m_Content.anchoredPosition + delta * m_ScrollSensitivity);
         }
 
-        // After the frame's moves the scrollbars follow and listeners hear a new position.
-        protected virtual void LateUpdate()
-        {
-            if (m_Content == null) return;
-            Vector2 pos = m_Content.anchoredPosition;
-            if (pos == m_PrevPosition) return;
-            m_PrevPosition = pos;
-            Vector2 n = normalizedPosition;
-            if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.value = n.x;
-            if (m_VerticalScrollbar != null) m_VerticalScrollbar.value = n.y;
-            m_OnValueChanged.Invoke(n);
-        }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            if (m_Content != null) m_PrevPosition = m_Content.anchoredPosition;
-        }
-
         protected override void OnDisable()
         {
             m_Dragging = false;
-            velocity = Vector2.zero;
             base.OnDisable();
         }
     }
