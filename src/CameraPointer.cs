@@ -64,7 +64,7 @@ public class CameraPointer : MonoBehaviour
                 crosshair3D.transform.localScale = Vector3.one * hit.distance * 0.01f / PlayerVRSetup.PlayerScale;
             }
 
-            // Components are looked up only when the hit object changes; the first Basic plug
+            // Components are looked up only when the hit object changes; the first AV plug
             // among its children becomes the pointed plug.
             if (lastHit != hit.transform.gameObject) {
                 lastHit = hit.transform.gameObject;

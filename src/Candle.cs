@@ -34,8 +34,9 @@ public class Candle : LightEmitter, ISelectableMessage, ISwitchable
         }
     }
 
-    // Start, not Awake, so that LightEmitter.Awake registers the candle for probe captures.
-    void Start()
+    // Hides LightEmitter's Awake: the candle's light goes with its flame and is left out of probe
+    // captures.
+    void Awake()
     {
         renderer = GetComponent<Renderer>();
         direction = flame.position;

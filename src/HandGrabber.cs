@@ -603,8 +603,9 @@ public partial class HandGrabber : MonoBehaviour
                 distanceGrabData.progress = -1;
                 grabPos = pos + Vector3.Scale(distanceGrabData.centerOffset, distanceGrabData.scaleEnd);
                 scaleTo = distanceGrabData.scaleEnd;
-                // When the pull finishes, the offset is captured again at the final position and
-                // scale, and the object then follows the hand in the normal way below.
+                // When the pull finishes, the offset is captured again at the final position, and
+                // the object then follows the hand in the normal way below.
+                grabbedRigidbody.transform.position = grabPos;
                 UpdateGrabOffset();
                 if (distanceGrabData.scaleBegin != distanceGrabData.scaleEnd)
                 {

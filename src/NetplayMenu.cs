@@ -470,7 +470,7 @@ public class NetplayMenu : MonoBehaviour
         long decimalValue = (uint)IPAddress.NetworkToHostOrder((int)IPAddress.Parse(ip).Address);
         byte[] code = new byte[8];
         // Nibble i is bits 4i..4i+3, lowest first. 0x01020304 gives 4,0,3,0,2,0,1,0, which is
-        // "OAUAIAEA".
+        // "UAOAIAEA".
         for (int i = 0; i < code.Length; ++i) { code[i] = (byte)((decimalValue >> i * 4) % 16); }
         char[] letters = new char[8];
         for (int i = 0; i < code.Length; ++i) { letters[i] = CODE_ELEMENTS[code[i]]; }

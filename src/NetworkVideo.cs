@@ -22,16 +22,14 @@ public class NetworkVideo : NetworkBehaviour
         }
     }
 
-    void Awake()
+    void Update()
     {
+        // The console adds its Retroarch in its Start, after this component has woken.
         if (retroarch == null)
         {
             retroarch = GetComponentInParent<Retroarch>();
         }
-    }
 
-    void Update()
-    {
         if (NetworkServer.active && retroarch != null)
         {
             int reported = retroarch.isRunning ? retroarch.videoTime : 0;

@@ -25,8 +25,8 @@ public class PlayerMouseLook : MonoBehaviour {
 		if (GetComponent<Rigidbody>())
 			GetComponent<Rigidbody>().freezeRotation = true;
 
-		// Set rotationY to the object's current local y rot (in case we start with the object rotated)
-		rotationY = -transform.localEulerAngles.x;
+		// Set rotationY to the object's current pitch, signed (in case we start with the object rotated)
+		rotationY = -Mathf.DeltaAngle(0f, transform.localEulerAngles.x);
 	}
 
 	// State of cursor lock

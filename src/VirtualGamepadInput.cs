@@ -520,6 +520,19 @@ public class VirtualGamepadInput
                         break;
                 }
             }
+            else if (SteamVRInput.GetUp(SteamVRInput.Button.LGrip))
+            {
+                // Same release-all rule when the grip is let go.
+                switch (button)
+                {
+                    case Button.DpadRight:
+                    case Button.DpadLeft:
+                    case Button.DpadDown:
+                    case Button.DpadUp:
+                        pressed = true;
+                        break;
+                }
+            }
         }
 
         if (pressed)

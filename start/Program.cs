@@ -17,9 +17,12 @@ public static class Program
     const float FrameTime = 1f / 60f;
 
     // Builds the game as the engine loads it; the start and the tests both begin here.
-    public static void Setup()
+    // devices: what is plugged in at launch (a headset, controllers, a pad), set after the reset has
+    // disconnected everything.
+    public static void Setup(Action devices = null)
     {
         Engine.Reset();
+        devices?.Invoke();
         RegisterPrefabs();
         Engine.Boot(BuildMainScene, typeof(GameManager).Assembly);
     }
@@ -30,14 +33,59 @@ public static class Program
         {
             go.AddComponent<NetworkIdentity>();
             var head = Mesh(go, "Head", "HandFresnel").transform;
-            Mesh(go, "Hands", "HandFresnelOccluded");
+            var hands = Mesh(go, "Hands", "HandFresnelOccluded").gameObject;
+            // The VR hands as the other players see them: each hand's model, the colliders that push
+            // things on the server, and the components that sync its pose and animator.
+            foreach (HandType side in new[] { HandType.Left, HandType.Right })
+            {
+                var hand = Child(hands, side + "Hand");
+                Child(hand, "Model", typeof(Animator));
+                Set(go.AddComponent<NetworkHandController>(), ("handType", side), ("hand", hand.transform),
+                    ("collidersRigidbody", Child(go, side + "HandColliders", typeof(Rigidbody), typeof(SphereCollider)).GetComponent<Rigidbody>()),
+                    ("networkAnimator", go.AddComponent<FlexNetworkAnimator>()), ("flex", go.AddComponent<FlexNetworkTransform>()),
+                    ("lightGunFlex", go.AddComponent<FlexNetworkTransform>()));
+            }
             var menu = Mesh(go, "RemoteMenu", "RemoteMenu").gameObject;
             menu.SetActive(false);
             var lightGun = Child(go, "LightGun");
             lightGun.SetActive(false);
             Set(go.AddComponent<NetworkPlayer>(), ("head", head), ("remoteMenu", menu.transform), ("nameTag", Mesh(go, "NameTag", "NameTag")), ("lightGun", lightGun.transform));
         });
-        Engine.RegisterPrefab("Prefabs/NetworkCable", go => { go.AddComponent<NetworkIdentity>(); go.AddComponent<LineRenderer>(); go.AddComponent<NetworkCable>(); });
+        // A cable being plugged as the other players see it: a curve between its two ends.
+        Engine.RegisterPrefab("Prefabs/NetworkCable", go =>
+        {
+            go.AddComponent<NetworkIdentity>();
+            var line = go.AddComponent<LineRenderer>();
+            line.positionCount = 32;
+            Set(go.AddComponent<NetworkCable>(), ("lineRenderer", line), ("start", Child(go, "Start").transform), ("end", Child(go, "End").transform));
+        });
+        // A cable: the rope along its path, with the cursor that sets its length and its drawn mesh;
+        // the container is the solver that holds every cable.
+        Engine.RegisterPrefab("Cable", go =>
+        {
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<Obi.ObiCurve>();
+            go.AddComponent<Obi.ObiRope>();
+            go.AddComponent<Obi.ObiRopeCursor>();
+            go.AddComponent<Obi.ObiRopeExtrudedRenderer>();
+            go.AddComponent<Cable>();
+        });
+        Engine.RegisterPrefab("CableContainer", go => go.AddComponent<Obi.ObiSolver>());
+        // A cable's end: grabbable, kinematic while in its socket, its capsule the part the hand takes,
+        // and the guide line drawn to the plug it is about to join; the hints show where it fits.
+        Engine.RegisterPrefab("CablePlug", go =>
+        {
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            var capsule = go.AddComponent<CapsuleCollider>();
+            capsule.radius = 0.005f;
+            capsule.height = 0.03f;
+            capsule.direction = 2;
+            go.AddComponent<LineRenderer>();
+            go.AddComponent<Selectable>();
+            go.AddComponent<CablePlug>();
+        });
+        Engine.RegisterPrefab("PlugHintMale", go => go.AddComponent<MeshRenderer>());
+        Engine.RegisterPrefab("PlugHintFemale", go => go.AddComponent<MeshRenderer>());
         Engine.RegisterPrefab("Prefabs/NetworkManager", go =>
         {
             var transport = go.AddComponent<LiteNetLib4MirrorTransport>();
@@ -46,6 +94,18 @@ public static class Program
             manager.playerPrefab = player;
         });
         Engine.RegisterPrefab("[Graphy Default]", null);
+        // A TV's lights in front of and behind its screen.
+        Engine.RegisterPrefab("Prefabs/screen_light", go => go.AddComponent<Light>());
+        Engine.RegisterPrefab("Prefabs/bezel_light", go => go.AddComponent<Light>());
+        // Draws a TV's volume overlay: a camera on the hidden container with the volume digits and bar.
+        Engine.RegisterPrefab("Prefabs/ScreenOverlayRenderer", go =>
+        {
+            var container = Child(go, "Container");
+            container.SetActive(false);
+            UnityEngine.UI.Text Text(string name) => Child(container, name, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+            Set(go.AddComponent<ScreenOverlayRenderer>(), ("camera", Child(go, "Camera", typeof(Camera)).GetComponent<Camera>()), ("container", container),
+                ("volumeTextLeft", Text("VolumeLeft")), ("volumeTextRight", Text("VolumeRight")), ("volumeBarLeft", Text("VolumeBar")));
+        });
     }
 
     // The main scene's root objects that the boot path looks up. They are built inactive and woken
@@ -61,11 +121,17 @@ public static class Program
             roots.Add(go);
             return go;
         }
-        var player = Root("Player", typeof(PlayerVRSetup));
+        var player = Root("Player", typeof(PlayerVRSetup), typeof(Rigidbody));
+        var eyes = Child(player, "HeightContainer");
+        // On the desktop the container holds the eye height; in VR the headset gives it.
+        eyes.transform.localPosition = new Vector3(0f, PlayerVRSetup.VREnabled ? 0f : 1.5f, 0f);
+        Set(player.GetComponent<PlayerVRSetup>(), ("heightContainer", eyes.transform));
+        Set(player.AddComponent<PlayerController>(), ("ghost", Root("PlayerGhost", typeof(Rigidbody)).GetComponent<Rigidbody>()), ("body", Child(player, "Body").transform));
         var gun = Child(player, "Lightgun");
-        Set(gun.AddComponent<LightgunController>(), ("gunMesh", Child(gun, "GunMesh").transform), ("triggerMesh", Child(gun, "Trigger").transform),
+        Set(gun.AddComponent<LightgunController>(), ("gunMesh", Child(gun, "GunMesh").transform), ("triggerMesh", Child(gun, "Trigger").transform), ("handMeshes", new Transform[0]),
             ("spinHinge", Child(gun, "SpinHinge", typeof(Rigidbody), typeof(HingeJoint)).GetComponent<HingeJoint>()),
             ("spinFixedJoint", Child(gun, "SpinFixed", typeof(Rigidbody)).GetComponent<Rigidbody>()));
+        gun.transform.Find("GunMesh").gameObject.SetActive(false); // shown while a light gun game is controlled
         Root("XInput", typeof(XInput));
         var probe = Root("ReflectionProbe", typeof(ReflectionProbe));
         Set(probe.AddComponent<ReflectionProbeManager>(), ("reflectionProbe", probe.GetComponent<ReflectionProbe>()));

@@ -80,6 +80,8 @@ namespace StandIn
             objects.Clear(); behaviours.Clear(); awoken.Clear(); started.Clear(); enabledCalled.Clear(); pendingDestroy.Clear();
             prefabs.Clear(); scenes.Clear(); FrameEnded = null; QuitRequested = false; fixedAccumulator = 0;
             Time.Reset(); Input.Reset(); SceneManager.Reset();
+            Pad = null; VRDevice = VRControllers = null; VRControls.Clear(); frameVRControls.Clear(); lastVRControls.Clear();
+            SpoutSenders.Clear();
         }
 
         // Builds objects that are assets (prefabs): they get no messages and are not found in the scene.
@@ -95,8 +97,41 @@ namespace StandIn
             prefabs[path] = go;
             return go;
         }
+        // Registers a data asset that is not a GameObject (curves, a database…) at its Resources path.
+        public static T RegisterAsset<T>(string path, T asset) where T : UnityEngine.Object
+        {
+            prefabs[path] = asset;
+            return asset;
+        }
 
+        public static void RegisterScene(string name, Action build) => scenes[name] = build;
         public static void PressKeys(IEnumerable<KeyCode> keys) => Input.SetHeld(keys);
+
+        // Devices: none is connected unless a test sets it; Reset disconnects them all.
+        // Pad: the XInput pad in slot One (null: none) – its held buttons (1) and axes by XInputDotNetPure's
+        // names: A, B, X, Y, Start, Back, Guide, LeftShoulder, RightShoulder, LeftStick, RightStick,
+        // DPadUp/Down/Left/Right; LeftTrigger, RightTrigger (0 to 1), LeftStickX/Y, RightStickX/Y (-1 to 1).
+        public static Dictionary<string, float> Pad;
+        // VRDevice: the headset XR has loaded, "Oculus" or "OpenVR" (null: none). VRControllers: the type that
+        // SteamVR reports for both controllers ("knuckles", "vive_controller", …; null: none tracked).
+        public static string VRDevice, VRControllers;
+        // The controllers in the player's hands by the Touch names, read by OVRInput and SteamVR alike (for a
+        // wand: B and Y are the menu buttons, the thumbstick is the touchpad): buttons A, B, X, Y, Start,
+        // LThumbstick, RThumbstick, LSystem, RSystem (1: pressed); axes LIndexTrigger, RIndexTrigger,
+        // LHandTrigger, RHandTrigger (0 to 1), LThumbstickX/Y, RThumbstickX/Y (-1 to 1); per hand (L, R) the
+        // pose in tracking space: PositionX/Y/Z, RotationX/Y/Z (Euler degrees), VelocityX/Y/Z, AngularVelocityX/Y/Z.
+        public static readonly Dictionary<string, float> VRControls = new Dictionary<string, float>();
+        // VRControls as the runtime samples them at the start of this frame and of the last one (for
+        // presses that begin or end); the stand-ins read these.
+        internal static readonly Dictionary<string, float> frameVRControls = new Dictionary<string, float>(), lastVRControls = new Dictionary<string, float>();
+        static void Copy(Dictionary<string, float> from, Dictionary<string, float> to) { to.Clear(); foreach (var c in from) to[c.Key] = c.Value; }
+        internal static float Read(Dictionary<string, float> controls, string name) => controls != null && name != null && controls.TryGetValue(name, out float v) ? v : 0f;
+
+        // The Spout senders that share a picture, by name, with its size (none unless a test shares one).
+        public static readonly Dictionary<string, (int width, int height)> SpoutSenders = new Dictionary<string, (int, int)>();
+
+        // Sets an input axis ("Mouse X", "Mouse ScrollWheel", …) until it is set again.
+        public static void SetAxis(string name, float value) => Input.axes[name] = value;
 
         public static void RunFor(float seconds, float deltaTime = 1f / 60f)
         {
@@ -107,6 +142,7 @@ namespace StandIn
         public static void Frame(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
+            Copy(frameVRControls, lastVRControls); Copy(VRControls, frameVRControls);
             foreach (MonoBehaviour mb in Live()) if (!started.Contains(mb)) { started.Add(mb); Messages.Send(mb, "Start", null); }
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime)

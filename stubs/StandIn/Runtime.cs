@@ -62,6 +62,7 @@ namespace StandIn
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingOn;
+        float waitUntil;
         public IEnumerator Root { get; }
         public string MethodName { get; }
         public bool Done { get; private set; }
@@ -98,7 +99,7 @@ namespace StandIn
                 case null: return phase == Phase.Update;
                 case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
                 case WaitForFixedUpdate _: return phase == Phase.Fixed;
-                case WaitForSeconds w: return phase == Phase.Update && Time.time >= w.until;
+                case WaitForSeconds _: return phase == Phase.Update && Time.time >= waitUntil;
                 case Coroutine c: return phase == Phase.Update && (c.runner == null || c.runner.Done);
                 case AsyncOperation op: return phase == Phase.Update && op.isDone;
                 default: return phase == Phase.Update;
@@ -118,7 +119,7 @@ namespace StandIn
                 if (!more) { stack.Pop(); continue; }
                 object current = top.Current;
                 if (current is IEnumerator nested) { stack.Push(nested); continue; }
-                if (current is WaitForSeconds w) w.until = Time.time + w.seconds;
+                if (current is WaitForSeconds w) waitUntil = Time.time + w.seconds;
                 waitingOn = current;
                 return;
             }
@@ -151,7 +152,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction { internal StandIn.CoroutineRunner runner; }
     public sealed class WaitForSeconds : YieldInstruction
     {
-        internal readonly float seconds; internal float until;
+        internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }

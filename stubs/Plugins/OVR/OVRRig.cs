@@ -5,6 +5,9 @@ using UnityEngine;
 public partial class OVRCameraRig : MonoBehaviour
 {
     public event Action<OVRCameraRig> UpdatedAnchors;
+
+    // The rig updates its tracking anchors once a frame, then tells its listeners.
+    void Update() => UpdatedAnchors?.Invoke(this);
 }
 
 public partial class OVRManager : MonoBehaviour

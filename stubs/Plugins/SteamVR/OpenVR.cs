@@ -1,4 +1,4 @@
-// Stand-in for Valve.VR (the OpenVR C# API shipped with the SteamVR plugin, not available here): no runtime, so OpenVR.System and OpenVR.Compositor are null.
+// Stand-in for Valve.VR (the OpenVR C# API shipped with the SteamVR plugin, not available here): no runtime, so OpenVR.System and OpenVR.Compositor are null, unless the driver has loaded the OpenVR headset (StandIn.Engine.VRDevice).
 namespace Valve.VR
 {
     public static partial class OpenVR
@@ -6,19 +6,51 @@ namespace Valve.VR
         public const uint k_unTrackedDeviceIndex_Hmd = 0;
         public const uint k_unTrackedDeviceIndexInvalid = 0xFFFFFFFF;
 
-        public static CVRSystem System => null;
-        public static CVRCompositor Compositor => null;
+        // The runtime is up while the driver has loaded the OpenVR headset (StandIn.Engine.VRDevice).
+        static readonly CVRSystem system = new CVRSystem();
+        static readonly CVRCompositor compositor = new CVRCompositor();
+        public static CVRSystem System => StandIn.Engine.VRDevice == "OpenVR" ? system : null;
+        public static CVRCompositor Compositor => StandIn.Engine.VRDevice == "OpenVR" ? compositor : null;
+
+        // The driver's controllers (StandIn.Engine.VRControllers) are devices 1 (left hand) and 2 (right
+        // hand); the hand's prefix in StandIn.Engine.VRControls, or null.
+        internal static string Hand(uint deviceIndex) =>
+            System == null || StandIn.Engine.VRControllers == null ? null : deviceIndex == 1 ? "L" : deviceIndex == 2 ? "R" : null;
     }
 
     public partial class CVRSystem
     {
-        public uint GetTrackedDeviceIndexForControllerRole(ETrackedControllerRole unDeviceType) => OpenVR.k_unTrackedDeviceIndexInvalid;
+        internal CVRSystem() { }
+
+        public uint GetTrackedDeviceIndexForControllerRole(ETrackedControllerRole unDeviceType)
+        {
+            uint index = unDeviceType == ETrackedControllerRole.LeftHand ? 1u : unDeviceType == ETrackedControllerRole.RightHand ? 2u : OpenVR.k_unTrackedDeviceIndexInvalid;
+            return OpenVR.Hand(index) != null ? index : OpenVR.k_unTrackedDeviceIndexInvalid;
+        }
     }
 
     public partial class CVRCompositor
     {
+        internal CVRCompositor() { }
+
+        // The controller's pose from the driver, right-handed as OpenVR gives it.
         public EVRCompositorError GetLastPoseForTrackedDeviceIndex(uint unDeviceIndex, ref TrackedDevicePose_t pOutputPose, ref TrackedDevicePose_t pOutputGamePose)
-            => EVRCompositorError.IndexOutOfRange;
+        {
+            string hand = OpenVR.Hand(unDeviceIndex);
+            if (hand == null) return EVRCompositorError.IndexOutOfRange;
+            System.Func<string, float> v = name => StandIn.Engine.Read(StandIn.Engine.frameVRControls, hand + name);
+            var rot = UnityEngine.Quaternion.Euler(v("RotationX"), v("RotationY"), v("RotationZ"));
+            UnityEngine.Vector3 r = rot * UnityEngine.Vector3.right, u = rot * UnityEngine.Vector3.up, f = rot * UnityEngine.Vector3.forward;
+            var m = new HmdMatrix34_t
+            {
+                m0 = r.x, m1 = u.x, m2 = -f.x, m3 = v("PositionX"),
+                m4 = r.y, m5 = u.y, m6 = -f.y, m7 = v("PositionY"),
+                m8 = -r.z, m9 = -u.z, m10 = f.z, m11 = -v("PositionZ"),
+            };
+            pOutputPose.mDeviceToAbsoluteTracking = m;
+            pOutputGamePose.mDeviceToAbsoluteTracking = m;
+            return EVRCompositorError.None;
+        }
     }
 
     public partial struct HmdMatrix34_t

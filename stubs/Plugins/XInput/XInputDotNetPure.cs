@@ -1,4 +1,6 @@
-// Stand-in for XInputDotNetPure (native gamepad wrapper, not available here): no pad is connected, so every state reads disconnected and released.
+// Stand-in for XInputDotNetPure (native gamepad wrapper, not available here): no pad is connected unless the driver sets one (StandIn.Engine.Pad, in slot One); else every state reads disconnected and released.
+using System.Collections.Generic;
+
 namespace XInputDotNetPure
 {
     public enum PlayerIndex { One, Two, Three, Four }
@@ -58,11 +60,36 @@ namespace XInputDotNetPure
             Buttons = GamePadButtons.AllReleased,
             DPad = GamePadDPad.AllReleased,
         };
+
+        // The driver's pad (StandIn.Engine.Pad), by XInputDotNetPure's names.
+        internal static GamePadState Read(Dictionary<string, float> pad)
+        {
+            float Axis(string name) => StandIn.Engine.Read(pad, name);
+            ButtonState Button(string name) => Axis(name) >= 0.5f ? ButtonState.Pressed : ButtonState.Released;
+            return new GamePadState
+            {
+                IsConnected = true,
+                Buttons = new GamePadButtons
+                {
+                    Start = Button("Start"), Back = Button("Back"), LeftStick = Button("LeftStick"), RightStick = Button("RightStick"),
+                    LeftShoulder = Button("LeftShoulder"), RightShoulder = Button("RightShoulder"), Guide = Button("Guide"),
+                    A = Button("A"), B = Button("B"), X = Button("X"), Y = Button("Y"),
+                },
+                DPad = new GamePadDPad { Up = Button("DPadUp"), Down = Button("DPadDown"), Left = Button("DPadLeft"), Right = Button("DPadRight") },
+                Triggers = new GamePadTriggers { Left = Axis("LeftTrigger"), Right = Axis("RightTrigger") },
+                ThumbSticks = new GamePadThumbSticks
+                {
+                    Left = new GamePadThumbSticks.StickValue { X = Axis("LeftStickX"), Y = Axis("LeftStickY") },
+                    Right = new GamePadThumbSticks.StickValue { X = Axis("RightStickX"), Y = Axis("RightStickY") },
+                },
+            };
+        }
     }
 
     public static partial class GamePad
     {
-        public static GamePadState GetState(PlayerIndex playerIndex) => GamePadState.Disconnected;
-        public static GamePadState GetState(PlayerIndex playerIndex, GamePadDeadZone deadZone) => GamePadState.Disconnected;
+        public static GamePadState GetState(PlayerIndex playerIndex) =>
+            playerIndex == PlayerIndex.One && StandIn.Engine.Pad != null ? GamePadState.Read(StandIn.Engine.Pad) : GamePadState.Disconnected;
+        public static GamePadState GetState(PlayerIndex playerIndex, GamePadDeadZone deadZone) => GetState(playerIndex);
     }
 }

@@ -30,6 +30,10 @@ namespace StandIn
                 ? UnityEngine.ScriptableObject.CreateInstance(type)
                 : (UnityEngine.Object)Activator.CreateInstance(type, true);
             obj.name = System.IO.Path.GetFileName(path);
+            // As Unity's serializer leaves no serialized curve null, a blank data asset holds empty curves.
+            foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                if (f.FieldType == typeof(UnityEngine.AnimationCurve) && f.GetValue(obj) == null && (f.IsPublic || f.IsDefined(typeof(UnityEngine.SerializeField), false)))
+                    f.SetValue(obj, new UnityEngine.AnimationCurve());
             return obj;
         }
     }

@@ -118,6 +118,8 @@ namespace UnityEngine
 
     public static class Screen
     {
+        // The window as the stand-in starts it; reset with the engine.
+        static Screen() { StandIn.Engine.Resetting += () => { SetResolution(1920, 1080, FullScreenMode.Windowed); }; }
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; }

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// Job 17: the gamepad, and the VR controllers as a virtual pad.
+public class GamepadTests : GameTest
+{
+    [Fact]
+    public void PadTurnsAndTouchControllersPlayAsAVirtualPad()
+    {
+        HandGrabber[] hands = null;
+        VRScene.Start("Oculus", pad: new Dictionary<string, float>(), scene: () => hands = VRScene.BuildHands());
+        GameObject rightHandModel = hands[(int)HandType.Right].transform.Find("Model").gameObject;
+        Assert.True(XInput.IsConnected);
+        Assert.True(rightHandModel.activeSelf);
+
+        // The pad's left shoulder snap-turns the player; using the pad puts the VR hands away.
+        float yaw = PlayerVRSetup.PlayerRig.eulerAngles.y;
+        Engine.Pad["LeftShoulder"] = 1f;
+        Engine.RunFor(0.1f);
+        Engine.Pad["LeftShoulder"] = 0f;
+        Engine.RunFor(0.1f);
+        Assert.Equal(-45f, Mathf.DeltaAngle(yaw, PlayerVRSetup.PlayerRig.eulerAngles.y), 3);
+        Assert.False(rightHandModel.activeSelf);
+
+        // Unplugged it is gone; plugged back in with the shoulder held, that is no new press.
+        Engine.Pad = null;
+        Engine.Frame();
+        Assert.False(XInput.IsConnected);
+        Engine.Pad = new Dictionary<string, float> { ["LeftShoulder"] = 1f };
+        yaw = PlayerVRSetup.PlayerRig.eulerAngles.y;
+        Engine.RunFor(0.1f);
+        Assert.True(XInput.IsConnected);
+        Assert.Equal(0f, Mathf.DeltaAngle(yaw, PlayerVRSetup.PlayerRig.eulerAngles.y), 3);
+
+        // The Touch controllers bring the hands back and play as a pad: A is the pad's A (button 0),
+        // the left stick its left stick in sevenths of full travel (axis 1 is right).
+        Engine.VRControls["A"] = 1f;
+        Engine.VRControls["LThumbstickX"] = 0.6f;
+        Engine.Frame();
+        Assert.True(rightHandModel.activeSelf);
+        Assert.Equal(new[] { "BINPUT DOWN 0", "AINPUT 1 18724" }, VirtualPad.Forwarded());
+        Engine.Frame();
+        Assert.Empty(VirtualPad.Forwarded());
+        Assert.True(VirtualGamepadInput.GetButton(0));
+        Engine.VRControls["A"] = 0f;
+        Engine.VRControls["LThumbstickX"] = 0f;
+        Engine.Frame();
+        Assert.Equal(new[] { "BINPUT UP 0", "AINPUT 1 0" }, VirtualPad.Forwarded());
+        Assert.False(VirtualGamepadInput.GetButton(0));
+        Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
+    }
+
+    // Vive wands: while the left grip is held the left touchpad is the D-pad. Let go of the grip
+    // before the pad, the D-pad direction is let go too, as the Touch layouts do with their modifier.
+    [Fact]
+    public void WandDpadDirectionIsLetGoWithTheGrip()
+    {
+        VRScene.Start("OpenVR", "vive_controller", scene: () => VRScene.BuildHands());
+        Engine.VRControls["LHandTrigger"] = 1f;
+        Engine.Frame();
+        VirtualPad.Forwarded();
+        Engine.VRControls["LThumbstick"] = 1f;
+        Engine.VRControls["LThumbstickX"] = -0.8f;
+        Engine.Frame();
+        Assert.Contains("BINPUT DOWN 12", VirtualPad.Forwarded());
+
+        Engine.VRControls["LHandTrigger"] = 0f;
+        Engine.Frame();
+        Assert.Contains("BINPUT UP 12", VirtualPad.Forwarded());
+        Assert.False(VirtualGamepadInput.GetButton(12));
+    }
+}
+
+// Test-only: what Retroarch sends the emulator for the virtual pad in a frame (its input loop, read
+// after the frame as the emulator would get it).
+static class VirtualPad
+{
+    public static List<string> Forwarded()
+    {
+        var sent = new List<string>();
+        for (int i = 0; i < VirtualGamepadInput.BUTTON_COUNT; i++)
+        {
+            if (VirtualGamepadInput.GetButtonDown(i))
+                sent.Add("BINPUT DOWN " + i);
+            if (VirtualGamepadInput.GetButtonUp(i))
+                sent.Add("BINPUT UP " + i);
+        }
+        for (int i = 0; i < VirtualGamepadInput.AXIS_COUNT; i++)
+        {
+            int value = VirtualGamepadInput.GetAxis(i, true);
+            if (value != -999999)
+                sent.Add("AINPUT " + i + " " + value);
+        }
+        return sent;
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mirror;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class LightgunTests : GameTest
+{
+    // ---- Scene building: a console joined to a TV, with a light gun game in it ----
+
+    // The emulator stands in as a script that keeps the commands it is sent.
+    static string FakeEmulator()
+    {
+        Directory.CreateDirectory("Retroarch/temp_cache");
+        string exe = Path.GetFullPath("Retroarch/retroarch.exe");
+        File.WriteAllText(exe, "#!/bin/sh\nexec cat > commands.txt\n");
+        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        return Path.GetFullPath("Retroarch/commands.txt");
+    }
+
+    static GameObject Thing(string name, Vector3 position)
+    {
+        var go = new GameObject(name, typeof(BoxCollider), typeof(Rigidbody), typeof(NetworkIdentity));
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<Selectable>();
+        return go;
+    }
+
+    static GameObject Spawn(GameObject go)
+    {
+        go.SetActive(true);
+        NetworkServer.Spawn(go);
+        return go;
+    }
+
+    static GameObject Tv(Vector3 position)
+    {
+        GameObject tv = Thing("TV", position);
+        var screen = new GameObject("screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
+        screen.transform.SetParent(tv.transform, false);
+        screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
+        {
+            vertices = new[] { new Vector3(-0.2f, 0.15f, -0.2f), new Vector3(0.2f, 0.15f, -0.2f), new Vector3(-0.2f, -0.15f, -0.2f), new Vector3(0.2f, -0.15f, -0.2f) },
+            normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+            uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
+        };
+        screen.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        tv.AddComponent<ScreenController>();
+        return Spawn(tv);
+    }
+
+    static GameSystem Console(Vector3 position)
+    {
+        GameObject console = Thing("Console", position);
+        var system = console.AddComponent<GameSystem>();
+        system.systemName = "Console";
+        Spawn(console);
+        return system;
+    }
+
+    // The GUN commands the emulator has got, waiting (a little) for the pipe to deliver them.
+    static string[] GunCommands(string file, int expected)
+    {
+        string[] found = new string[0];
+        for (int i = 0; i < 100 && found.Length < expected; i++)
+        {
+            System.Threading.Thread.Sleep(20);
+            try { found = File.ReadAllLines(file).Where(l => l.StartsWith("VRCMD GUN")).ToArray(); }
+            catch (IOException) { }
+        }
+        return found;
+    }
+
+    // The desktop gun: with a light gun game running on the controlled TV, the trigger (Space or the
+    // left mouse button) shoots – a shot that hits nothing goes off-screen – and the right mouse
+    // button reloads.
+    [Fact]
+    public void TheDesktopGunShootsAndReloadsOnTheControlledScreen()
+    {
+        string commands = FakeEmulator();
+        Start();
+        new GameObject("SelectableManager", typeof(SelectableManager));
+        GameObject tv = Tv(new Vector3(0f, 1f, 1.5f));
+        GameSystem console = Console(new Vector3(0.5f, 0.5f, 1.5f));
+        Engine.Frame();
+        console.Screen = tv;
+        console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
+        LightgunController gun = UnityEngine.Object.FindObjectOfType<LightgunController>();
+        Transform gunMesh = gun.GunMesh;
+        Engine.Frame();
+        Assert.False(gunMesh.gameObject.activeSelf);
+
+        // Power on with F, then a short F takes control of the game.
+        SelectableManager.SelectedObject = console.gameObject;
+        Hold(0.05f, KeyCode.F);
+        Engine.RunFor(0.3f);
+        Assert.True(console.retroarchIsRunning);
+        Hold(0.05f, KeyCode.F);
+        Engine.RunFor(0.1f);
+        Assert.Same(console, GameSystem.ControlledSystem);
+        Assert.True(gunMesh.gameObject.activeSelf);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+        Hold(0.1f, KeyCode.Space);
+        Hold(0.1f, KeyCode.Mouse1);
+        // Taking control counts the trigger as held, so a trigger that is up is let go first.
+        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, GunCommands(commands, 5));
+
+        // Escape lets go of the game: the gun is put away, the cursor freed.
+        Hold(0.05f, KeyCode.Escape);
+        Assert.Null(GameSystem.ControlledSystem);
+        Assert.False(gunMesh.gameObject.activeSelf);
+        Assert.True(Cursor.visible);
+        console.Power(false);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+}

@@ -1,0 +1,95 @@
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class MoveTests : GameTest
+{
+    static float Yaw => PlayerVRSetup.PlayerCamera.transform.eulerAngles.y;
+    static float Height => PlayerVRSetup.HeightContainer.localPosition.y;
+
+    [Fact]
+    public void WalkLookChangeHeightAndTeleportOnTheDesktop()
+    {
+        Start();
+        Assert.True(Cursor.visible);
+
+        // W walks along the view at up to one unit a second.
+        Hold(0.5f, KeyCode.W);
+        Vector3 velocity = PlayerController.Rigidbody.velocity;
+        Assert.InRange(velocity.z, 0.9f, 1f);
+        Assert.InRange(velocity.x, -0.01f, 0.01f);
+
+        // The mouse turns the view only while the cursor is locked: ` locks it.
+        Engine.SetAxis("Mouse X", 1f);
+        Engine.RunFor(0.2f);
+        Assert.InRange(Mathf.DeltaAngle(0f, Yaw), -0.01f, 0.01f);
+        Hold(0.05f, KeyCode.BackQuote);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.False(Cursor.visible);
+        float before = Yaw;
+        Engine.RunFor(0.3f);
+        Engine.SetAxis("Mouse X", 0f);
+        Engine.Frame();
+        float turned = Mathf.DeltaAngle(before, Yaw);
+        Assert.InRange(turned, 30f, 90f);
+
+        // Walking now follows the new heading.
+        Hold(0.5f, KeyCode.W);
+        velocity = PlayerController.Rigidbody.velocity;
+        Vector3 forward = Quaternion.Euler(0f, Yaw, 0f) * Vector3.forward;
+        Assert.True(Vector3.Angle(forward, new Vector3(velocity.x, 0f, velocity.z)) < 1f);
+
+        // ` again unlocks; the right mouse button locks only while held.
+        Hold(0.05f, KeyCode.BackQuote);
+        Assert.True(Cursor.visible);
+        Engine.PressKeys(new[] { KeyCode.Mouse1 });
+        Engine.Frame();
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Hold(0f);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+
+        // E raises the view, Q lowers it (never below 0.75), R puts it back.
+        Assert.Equal(1.5f, Height, 3);
+        Hold(0.3f, KeyCode.E);
+        Assert.InRange(Height, 1.7f, 1.85f);
+        Hold(1.5f, KeyCode.Q);
+        Assert.Equal(0.75f, Height, 3);
+        Hold(0.05f, KeyCode.R);
+        Assert.Equal(1.5f, Height, 3);
+
+        // A teleport moves the player so that the head stands over the target; the height stays.
+        PlayerController.TeleportTarget = new Vector3(3f, 0f, 4f);
+        Engine.RunFor(0.1f);
+        Vector3 head = PlayerVRSetup.PlayerCamera.transform.position;
+        Assert.Equal(3f, head.x, 2);
+        Assert.Equal(4f, head.z, 2);
+        Assert.Equal(1.5f, head.y, 2);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The mouse-look camera looks only while the right button is held (locking the cursor for that
+    // time), and goes on from the pitch it started with, also when that was upwards.
+    [Fact]
+    public void MouseLookGoesOnFromTheStartingPitch()
+    {
+        Start();
+        var look = new GameObject("LookCamera", typeof(Camera), typeof(PlayerMouseLook)).transform;
+        look.localEulerAngles = new Vector3(-10f, 20f, 0f);
+        Engine.Frame();
+
+        Engine.SetAxis("Mouse X", 1f);
+        Engine.SetAxis("Mouse Y", 1f);
+        Engine.RunFor(0.1f);
+        Assert.Equal(350f, look.localEulerAngles.x, 2);
+
+        Engine.PressKeys(new[] { KeyCode.Mouse1 });
+        Engine.RunFor(0.1f);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.Equal(-28f, Mathf.DeltaAngle(0f, look.localEulerAngles.x), 2);
+        Assert.Equal(38f, look.localEulerAngles.y, 2);
+
+        Hold(0f);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Assert.True(Cursor.visible);
+    }
+}

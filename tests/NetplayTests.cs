@@ -1,0 +1,436 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using LiteNetLib;
+using Mirror;
+using Mirror.LiteNetLib4Mirror;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class NetplayTests : GameTest
+{
+    // The netplay tab of the UI scene (a scene asset, not in the repository): the controls its
+    // NetplayMenu is given, and a player row template with a kick button. It is kept across scene
+    // reloads, as the UI is.
+    sealed class Menu
+    {
+        public NetplayMenu menu;
+        public InputField nickname, hostPassword, connectAddress, connectPassword;
+        public Slider color;
+        public Dropdown showPlayerNames;
+        public Image colorHandle;
+        public Button resetColor, host, connect;
+        public Text status, playerCount, log;
+        public Transform players;
+
+        public string HostLabel => host.GetComponentInChildren<Text>().text;
+        public string ConnectLabel => connect.GetComponentInChildren<Text>().text;
+        public LobbyPlayer[] Rows => players.GetComponentsInChildren<LobbyPlayer>();
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static Button LabelledButton(GameObject parent, string name)
+    {
+        var go = Child(parent, name, typeof(Button));
+        Child(go, "Text", typeof(Text));
+        return go.GetComponent<Button>();
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+    static Menu BuildMenu()
+    {
+        var root = new GameObject("NetplayMenu");
+        root.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(root);
+        var m = new Menu();
+        InputField Field(string name) => Child(root, name, typeof(InputField)).GetComponent<InputField>();
+        Text Label(string name) => Child(root, name, typeof(Text)).GetComponent<Text>();
+        m.nickname = Field("Nickname");
+        m.hostPassword = Field("HostPassword");
+        m.connectAddress = Field("ConnectAddress");
+        m.connectPassword = Field("ConnectPassword");
+        m.color = Child(root, "Color", typeof(Slider)).GetComponent<Slider>();
+        m.showPlayerNames = Child(root, "ShowPlayerNames", typeof(Dropdown)).GetComponent<Dropdown>();
+        foreach (string option in new[] { "Never", "With 3+ players", "Always" }) m.showPlayerNames.options.Add(new Dropdown.OptionData(option));
+        m.colorHandle = Child(root, "ColorHandle", typeof(Image)).GetComponent<Image>();
+        m.resetColor = LabelledButton(root, "ResetColor");
+        m.host = LabelledButton(root, "Host");
+        m.connect = LabelledButton(root, "Connect");
+        m.status = Label("Status");
+        m.playerCount = Label("PlayerCount");
+        m.log = Label("Log");
+        m.players = Child(root, "Players").transform;
+        var template = Child(root, "PlayerTemplate");
+        template.SetActive(false);
+        var row = template.AddComponent<LobbyPlayer>();
+        row.playerName = Child(template, "Name", typeof(Text)).GetComponent<Text>();
+        row.ping = Child(template, "Ping", typeof(Text)).GetComponent<Text>();
+        row.color = Child(template, "Color", typeof(Image)).GetComponent<Image>();
+        row.kick = LabelledButton(template, "Kick");
+        m.menu = root.AddComponent<NetplayMenu>();
+        foreach (var (field, value) in new (string, object)[] {
+            ("nickname", m.nickname), ("showPlayerNames", m.showPlayerNames),
+            ("color", m.color), ("resetColor", m.resetColor), ("colorHandle", m.colorHandle),
+            ("host", m.host), ("hostAddressLabel", Label("HostAddressLabel")), ("hostAddress", Label("HostAddress")),
+            ("copyHostAddress", LabelledButton(root, "CopyHostAddress")), ("hostPassword", m.hostPassword), ("connect", m.connect),
+            ("connectAddress", m.connectAddress), ("pasteConnectAddress", LabelledButton(root, "PasteConnectAddress")),
+            ("connectPassword", m.connectPassword), ("status", m.status), ("playerCount", m.playerCount),
+            ("lobbyPlayerTemplate", row), ("playersContainer", m.players),
+            ("logScrollRect", Child(root, "LogScroll", typeof(ScrollRect)).GetComponent<ScrollRect>()), ("logText", m.log) })
+            Set(m.menu, field, value);
+        root.SetActive(true);
+        return m;
+    }
+
+    // A working folder as the game is installed (the emulator's temp_cache, where the netplay log
+    // goes) with the CRC whitelist of shared cores on this machine's file server, then the game as
+    // the start builds it, its netplay menu, and the transport on a free port of this machine.
+    Menu StartWithMenu(out ushort port)
+    {
+        port = FreePort();
+        Directory.CreateDirectory("Retroarch/temp_cache");
+        Directory.CreateDirectory("Saved Data");
+        File.WriteAllText("Saved Data/settings.ini", $"crc_whitelist_url = \"http://127.0.0.1:{port}/Saved%20Data/Cache/corecrc.txt\"\r\nname = \"Ann\"");
+        Start();
+        Menu m = BuildMenu();
+        LiteNetLib4MirrorTransport.Singleton.port = port;
+        LiteNetLib4MirrorTransport.Singleton.serverIPv4BindAddress = "127.0.0.1";
+        Engine.Frame();
+        return m;
+    }
+
+    static ushort FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return (ushort)port;
+    }
+
+    // Frames for the given seconds, with the other side's socket polled in between.
+    static void Run(float seconds, NetManager other = null)
+    {
+        float end = Time.unscaledTime + seconds;
+        while (Time.unscaledTime < end - 1e-4f)
+        {
+            Engine.Frame();
+            other?.PollEvents();
+            System.Threading.Thread.Sleep(2);
+        }
+    }
+
+    // Frames until the condition holds, for at most a few seconds of real time (sockets and
+    // file copies take their own time).
+    static void RunUntil(Func<bool> done, NetManager other = null)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < 5) Run(1f / 60f, other);
+        Assert.True(done());
+    }
+
+    // The other side of a session: a LiteNetLib peer speaking the transport's connection key.
+    static NetManager Peer(bool accept)
+    {
+        var listener = new EventBasedNetListener();
+        if (accept) listener.ConnectionRequestEvent += r => r.AcceptIfKey("LiteNetLib4Mirror");
+        return new NetManager(listener) { IPv6Enabled = false };
+    }
+
+    static HttpResponseMessage Get(ushort port, string path)
+    {
+        using var http = new HttpClient();
+        return http.GetAsync("http://127.0.0.1:" + port + path).Result;
+    }
+
+    [Fact]
+    public void HostingOpensThePortAndTheFileServerAndStopHostingClosesThem()
+    {
+        Menu m = StartWithMenu(out ushort port);
+        Directory.CreateDirectory("Saved Data/Cache/Games/NES");
+        File.WriteAllText("Saved Data/Cache/Games/NES/Duck Hunt.png", "label");
+
+        m.hostPassword.text = "SeCret";
+        m.host.onClick.Invoke();
+        Run(0.1f);
+
+        Assert.Equal("Hosting", m.status.text);
+        Assert.Equal("Stop Hosting", m.HostLabel);
+        Assert.False(m.connect.interactable);
+        Assert.Equal("secret", NetworkManager.Password);
+        Assert.True(LiteNetLib4MirrorTransport.Singleton.ServerActive());
+        Assert.Equal("1 player", m.playerCount.text);
+        Assert.Same(NetworkPlayer.Instance, Assert.Single(m.Rows).networkPlayer);
+        Assert.Equal("Ann", Assert.Single(m.Rows).playerName.text);
+        Assert.Contains("You're hosting.", m.log.text);
+        Assert.Contains("You're hosting.\r\n", File.ReadAllText(Directory.GetFiles("Retroarch/temp_cache", "*_netplay.log").Single()));
+        HttpResponseMessage handshake = Get(port, "/handshake");
+        Assert.Equal(264, (int)handshake.StatusCode);
+        HttpResponseMessage label = Get(port, "/Saved%20Data/Cache/Games/NES/Duck%20Hunt.png");
+        Assert.Equal(HttpStatusCode.OK, label.StatusCode);
+        Assert.Equal("image/png", label.Content.Headers.ContentType.MediaType);
+        Assert.Equal("label", label.Content.ReadAsStringAsync().Result);
+
+        m.host.onClick.Invoke();
+        Run(0.1f);
+
+        Assert.Equal("Offline", m.status.text);
+        Assert.Equal("Host", m.HostLabel);
+        Assert.True(m.connect.interactable);
+        Assert.Contains("You've stopped hosting.", m.log.text);
+        Assert.False(LiteNetLib4MirrorTransport.Singleton.ServerActive());
+        Assert.Throws<AggregateException>(() => Get(port, "/handshake"));
+        Assert.True(NetworkServer.active);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void AnAddressCodeConnectsToTheHostAndDisconnectOrAKickLeavesForHosting()
+    {
+        Menu m = StartWithMenu(out ushort port);
+        NetManager host = Peer(accept: true);
+        try
+        {
+            host.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, port);
+            string code = NetplayMenu.IpToCode("127.0.0.1");
+            Assert.Equal("EAAAAAYD", code);
+
+            m.connectAddress.text = code.ToLower();
+            m.connectPassword.text = "PASS";
+            m.connect.onClick.Invoke();
+            RunUntil(() => NetworkClient.isConnected && !NetworkClient.isLocalClient, host);
+            Run(0.05f, host);
+
+            Assert.Equal(1, host.ConnectedPeersCount);
+            Assert.Equal("127.0.0.1", NetworkManager.Instance.networkAddress);
+            Assert.Equal("pass", NetworkManager.Password);
+            Assert.Equal("eaaaaayd", Settings.LastAddress);
+            Assert.False(NetworkServer.active);
+            Assert.Equal("Disconnect", m.ConnectLabel);
+            Assert.StartsWith("Connected to ", m.status.text);
+            Assert.False(m.host.interactable);
+
+            m.connect.onClick.Invoke();
+            RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null, host);
+
+            Assert.Contains("You left the server.", m.log.text);
+            Assert.Equal("Connect", m.ConnectLabel);
+            Assert.Equal("Offline", m.status.text);
+            Assert.True(m.host.interactable);
+
+            m.connect.onClick.Invoke();
+            RunUntil(() => host.ConnectedPeersCount == 1 && NetworkClient.isConnected, host);
+            host.DisconnectAll();
+            RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null, host);
+
+            Assert.Equal(2, m.log.text.Split("You left the server.").Length - 1);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            host.Stop();
+        }
+    }
+
+    [Fact]
+    public void AConnectionAttemptCanBeCancelledAndAnUnreachableHostIsReported()
+    {
+        Menu m = StartWithMenu(out ushort port);
+        m.connectAddress.text = "127.0.0.1";
+
+        m.connect.onClick.Invoke();
+        RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient);
+        Run(0.05f);
+        Assert.Equal("Cancel Connection Attempt", m.ConnectLabel);
+        Assert.Equal("Connecting to 127.0.0.1", m.status.text);
+        m.connect.onClick.Invoke();
+        RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null);
+        Assert.Contains("Connection Attempt Cancelled.", m.log.text);
+
+        LiteNetLib4MirrorTransport.Singleton.maxConnectAttempts = 2;
+        LiteNetLib4MirrorTransport.Singleton.reconnectDelay = 50;
+        m.connect.onClick.Invoke();
+        RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient);
+        RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null);
+        Assert.Contains("Could not connect to host.", m.log.text);
+        Assert.Equal("Offline", m.status.text);
+
+        // A name longer than DNS allows fails before any lookup leaves the machine.
+        m.connectAddress.text = new string('a', 300);
+        m.connect.onClick.Invoke();
+        RunUntil(() => m.log.text.Contains("Could not resolve address."));
+        Assert.True(NetworkClient.isLocalClient);
+    }
+
+    [Fact]
+    public void AGuestJoinsThePlayerListAndLeavesWhenKickedOrWhenHostingStops()
+    {
+        Menu m = StartWithMenu(out ushort port);
+        m.showPlayerNames.value = 2;
+        m.host.onClick.Invoke();
+        NetManager guest = Peer(accept: false);
+        try
+        {
+            guest.Start();
+            NetworkPlayer Join()
+            {
+                guest.Connect("127.0.0.1", port, "LiteNetLib4Mirror");
+                RunUntil(() => NetworkServer.connections.Count == 2, guest);
+                // The guest's AddPlayer and name messages, which the stand-in does not carry.
+                NetworkConnectionToClient conn = NetworkServer.connections.Values.Single(c => c.connectionId != 0);
+                NetworkManager.Instance.OnServerAddPlayer(conn);
+                NetworkPlayer player = conn.identity.GetComponent<NetworkPlayer>();
+                player.CmdSetPlayerName("Bob");
+                Run(0.1f, guest);
+                return player;
+            }
+
+            NetworkPlayer bob = Join();
+            Assert.Contains("Bob has joined the room.", m.log.text);
+            Assert.Equal("2 players", m.playerCount.text);
+            Assert.Equal(new[] { "Ann", "Bob" }, m.Rows.Select(r => r.playerName.text).OrderBy(n => n));
+            Assert.True(bob.GetComponentsInChildren<Renderer>(true).Single(r => r.name == "NameTag").gameObject.activeSelf);
+            LobbyPlayer row = m.Rows.Single(r => r.networkPlayer == bob);
+            Assert.True(row.kick.gameObject.activeSelf);
+            Assert.False(m.Rows.Single(r => r != row).kick.gameObject.activeSelf);
+
+            row.kick.onClick.Invoke();
+            RunUntil(() => guest.ConnectedPeersCount == 0 && m.Rows.Length == 1, guest);
+            Assert.Contains("Bob left.", m.log.text);
+            Assert.Equal("1 player", m.playerCount.text);
+            Assert.Single(NetworkPlayer.Players);
+
+            Join();
+            m.host.onClick.Invoke();
+            RunUntil(() => guest.ConnectedPeersCount == 0 && NetworkPlayer.Players.Count == 1, guest);
+            Run(0.05f, guest);
+            Assert.Contains("You've stopped hosting.", m.log.text);
+            Assert.DoesNotContain("has stopped hosting.", m.log.text);
+            Assert.False(LiteNetLib4MirrorTransport.Singleton.ServerActive());
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            guest.Stop();
+        }
+    }
+
+    [Fact]
+    public void NameAndColourAreSavedAndSentAndTheirEmptyValuesGetDefaults()
+    {
+        Menu m = StartWithMenu(out _);
+        NetworkPlayer player = NetworkPlayer.Instance;
+        Assert.Equal("Ann", m.nickname.text);
+
+        m.nickname.onEndEdit.Invoke("Cleo");
+        m.color.value = 0.25f;
+        Run(0.05f);
+        Assert.Equal("Cleo", Settings.PlayerName);
+        Assert.Equal("Cleo", player.playerName);
+        Assert.Equal(0.25f, Settings.PlayerHue);
+        Assert.Equal(0.25f, player.Hue);
+        Assert.True(m.colorHandle.enabled);
+
+        m.nickname.onEndEdit.Invoke("");
+        m.resetColor.onClick.Invoke();
+        Run(0.05f);
+        Assert.Null(Settings.PlayerName);
+        Assert.Equal("Player 1", player.playerName);
+        Assert.Equal(-1f, Settings.PlayerHue);
+        Assert.Equal(0.575f, player.Hue);
+        Assert.False(m.colorHandle.enabled);
+        Assert.Equal(0.25f, m.color.value);
+    }
+
+    [Fact]
+    public void TheFileServerGivesTheWhitelistedCoresAndNothingOutsideTheCache()
+    {
+        foreach (var (system, core) in new[] { ("NES", "fceumm_libretro"), ("SNES", "snes9x_libretro") })
+        {
+            Directory.CreateDirectory("Games/" + system);
+            File.WriteAllText($"Games/{system}/media.txt", $"core = \"{core}\"");
+            File.WriteAllText($"Games/{system}/Game.rom", "rom");
+            Directory.CreateDirectory("Retroarch/cores");
+            File.WriteAllText($"Retroarch/cores/{core}.dll", "build of " + core);
+        }
+        Directory.CreateDirectory("Saved Data/Cache/cores");
+        File.WriteAllText("Saved Data/Cache/cores/snes9x_libretro.dll", "shared before");
+        var crc = new System.IO.Hashing.Crc32();
+        crc.Append(Encoding.ASCII.GetBytes("build of fceumm_libretro"));
+        File.WriteAllText("Saved Data/Cache/corecrc.txt", "fceumm_libretro.dll 0x" + crc.GetCurrentHashAsUInt32().ToString("X8") + "\n");
+        File.WriteAllText("Saved Data/Cache2.txt", "not shared");
+        Menu m = StartWithMenu(out ushort port);
+
+        m.host.onClick.Invoke();
+        RunUntil(() => File.Exists("Saved Data/Cache/cores/fceumm_libretro.dll") && !File.Exists("Saved Data/Cache/cores/snes9x_libretro.dll"));
+
+        HttpResponseMessage shared = Get(port, "/Saved%20Data/Cache/cores/fceumm_libretro.dll");
+        Assert.Equal(HttpStatusCode.OK, shared.StatusCode);
+        Assert.Equal("build of fceumm_libretro", shared.Content.ReadAsStringAsync().Result);
+        foreach (string path in new[] { "/Saved%20Data/Cache/cores/snes9x_libretro.dll", "/Saved%20Data/settings.ini", "/Saved%20Data/Cache/..%2Fsettings.ini", "/Saved%20Data/Cache/..%2F..%2FSaved%20Data/Cache2.txt" })
+        {
+            HttpResponseMessage response = Get(port, path);
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            Assert.EndsWith(" not found.", response.Content.ReadAsStringAsync().Result);
+        }
+    }
+
+    [Fact]
+    public void KeysTypeIntoTheFocusedFieldAndReturnEndsTheEdit()
+    {
+        Menu m = StartWithMenu(out _);
+        var events = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        UnityEngine.Object.DontDestroyOnLoad(events);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(m.nickname.gameObject);
+        Run(0.05f);
+        Assert.True(NetplayMenu.IsFocusingInputField);
+
+        void Type(params KeyCode[] keys)
+        {
+            Engine.PressKeys(keys.Take(keys.Length - 1));
+            Engine.Frame();
+            Engine.PressKeys(keys);
+            Engine.Frame();
+            Engine.PressKeys(new KeyCode[0]);
+            Engine.Frame();
+        }
+        Type(KeyCode.LeftShift, KeyCode.Z);
+        Type(KeyCode.O);
+        Type(KeyCode.E);
+        Type(KeyCode.RightShift, KeyCode.Minus);
+        Type(KeyCode.Keypad7);
+        Type(KeyCode.KeypadPeriod);
+        Type(KeyCode.KeypadMinus);
+        Type(KeyCode.Backspace);
+        Assert.Equal("Zoe_7.", m.nickname.text);
+
+        Type(KeyCode.Return);
+        Assert.False(NetplayMenu.IsFocusingInputField);
+        Assert.Equal("Zoe_7.", Settings.PlayerName);
+        Assert.Equal("Zoe_7.", NetworkPlayer.Instance.playerName);
+    }
+
+    [Fact]
+    public void OnlyAddressesBecomeCodesAndOnlyCodesBecomeAddresses()
+    {
+        Assert.Equal("[Error]", NetplayMenu.IpToCode("[Error]"));
+        Assert.Equal("1.2.3.4", NetplayMenu.CodeToIp("1.2.3.4"));
+        Assert.Equal("12345678", NetplayMenu.CodeToIp("12345678"));
+        Assert.Equal("myhost12", NetplayMenu.CodeToIp("myhost12"));
+    }
+}

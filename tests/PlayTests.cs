@@ -1,0 +1,402 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Mirror;
+using Mirror.LiteNetLib4Mirror;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests : GameTest
+{
+    const UnixFileMode Executable = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute;
+
+    // Stands in for the emulator: notes its process id, working folder and arguments, reports a
+    // line and the video time, then records each line of its standard input until the input
+    // closes or it is killed. With quitAfter it quits after reading that many lines instead.
+    static void WriteEmulator(int quitAfter = 0)
+    {
+        Directory.CreateDirectory("Retroarch");
+        string input = quitAfter > 0
+            ? $"for i in $(seq {quitAfter}); do IFS= read -r line && printf '%s\\n' \"$line\" >> stdin.txt; done\nexit 1\n"
+            : "while IFS= read -r line; do printf '%s\\n' \"$line\" >> stdin.txt; done\n";
+        File.WriteAllText("Retroarch/retroarch.exe",
+            "#!/bin/bash\n" +
+            "echo $$ > pid.txt\n" +
+            "printf '%s\\n' \"$PWD\" \"$@\" > launch.txt\n" +
+            "echo 'VRCMD PRINT hello'\n" +
+            "echo 'VRCMD TIME 83'\n" + input);
+        File.SetUnixFileMode("Retroarch/retroarch.exe", Executable);
+    }
+
+    static void WriteGame(string folder, string file, string media, string core)
+    {
+        Directory.CreateDirectory("Games/" + folder);
+        File.WriteAllText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
+        File.WriteAllText($"Games/{folder}/{file}", "data");
+    }
+
+    static void WriteSettings(string text)
+    {
+        Directory.CreateDirectory("Saved Data");
+        File.WriteAllText("Saved Data/settings.ini", text);
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    // A medium type's prefab as the medium database holds it: the medium with its plug.
+    static void RegisterMedium(string media)
+    {
+        GameObject prefab = Engine.BuildAsset(() =>
+        {
+            var go = new GameObject("Medium", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
+            go.AddComponent<GameMedium>();
+            go.AddComponent<Selectable>();
+            Child(go, "plug", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<Socket>().socketType = Socket.SocketType.Media;
+            return go;
+        });
+        MediumDatabase.Instance.media.Add(new MediumData { id = media, Prefab = prefab });
+    }
+
+    // A TV as the room holds it: a screen mesh (a quad facing the player) with a speaker at each
+    // side, and its AV input.
+    static GameObject BuildTv()
+    {
+        var tv = new GameObject("TV", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
+        tv.SetActive(false);
+        tv.transform.position = new Vector3(0f, 1f, 2f);
+        var screen = Child(tv, "screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
+        screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
+        {
+            vertices = new[] { new Vector3(-0.3f, 0.2f, 0f), new Vector3(0.3f, 0.2f, 0f), new Vector3(-0.3f, -0.2f, 0f), new Vector3(0.3f, -0.2f, 0f) },
+            normals = Enumerable.Repeat(Vector3.back, 4).ToArray(),
+            uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
+        };
+        screen.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        Child(screen, "left_speaker").transform.localPosition = new Vector3(-0.4f, 0f, 0f);
+        Child(screen, "right_speaker").transform.localPosition = new Vector3(0.4f, 0f, 0f);
+        var avIn = Child(tv, "av_in").AddComponent<CableSocket>();
+        avIn.isSystem = false;
+        avIn.socketType = CableSocket.SocketType.AV;
+        tv.AddComponent<Selectable>();
+        tv.AddComponent<ScreenController>();
+        return tv;
+    }
+
+    // A console set in the room with a game in its media slot, its AV cable run to a screen.
+    static GameObject BuildConsole(string systemName, string gamePath, GameObject screen)
+    {
+        var console = new GameObject("Console", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
+        console.SetActive(false);
+        console.transform.position = new Vector3(0f, 0.5f, 1.5f);
+        var slot = Child(console, "media_slot", typeof(Rigidbody)).AddComponent<Socket>();
+        slot.socketType = Socket.SocketType.Media;
+        slot.isFemale = true;
+        slot.typeData = systemName;
+        Child(console, "av_out").AddComponent<CableSocket>().socketType = CableSocket.SocketType.AV;
+        console.AddComponent<Selectable>();
+        console.AddComponent<GameSystemState>();
+        var system = console.AddComponent<GameSystem>();
+        slot.gameSystem = system; // the slot hands its medium to the console, as the prefab sets it
+        system.systemName = systemName;
+        Set(system, "gamePath", gamePath);
+        Set(system, "_screen", screen);
+        return console;
+    }
+
+    // Spawns the room's objects as the server does, then lets them start. The console's animator
+    // controller (blank art here) moves the power layer to its On or Off state as the On parameter
+    // changes; the test does that for it.
+    static void Spawn(GameObject tv, GameObject console)
+    {
+        tv.SetActive(true);
+        console.SetActive(true);
+        NetworkServer.Spawn(tv);
+        NetworkServer.Spawn(console);
+        var animator = console.GetComponent<Animator>();
+        Engine.FrameEnded += () =>
+        {
+            string power = animator && animator.GetBool("On") ? "On" : "Off";
+            if (animator && animator.GetCurrentAnimatorStateInfo(0).shortNameHash != Animator.StringToHash(power)) animator.Play(power, 0);
+        };
+        Engine.RunFor(0.2f);
+    }
+
+    // Runs frames until the condition holds or a few real seconds pass (the emulator is a real process).
+    static bool RunUntil(Func<bool> condition, double seconds = 5)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed.TotalSeconds > seconds) return false;
+            Engine.Frame();
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    static bool Ended(int pid)
+    {
+        try { return Process.GetProcessById(pid).HasExited; }
+        catch (ArgumentException) { return true; }
+    }
+
+    static string[] Input() => File.Exists("Retroarch/stdin.txt") ? File.ReadAllLines("Retroarch/stdin.txt") : new string[0];
+
+    // Selects the console, presses F to power it on, and waits for the emulator to start; the
+    // emulator then shares its picture under the name it was given.
+    static string[] PowerOn(GameObject console)
+    {
+        SelectableManager.SelectedObject = console;
+        Engine.PressKeys(new[] { KeyCode.F });
+        Engine.Frame();
+        Engine.PressKeys(new KeyCode[0]);
+        Assert.True(RunUntil(() => Input().Length > 0));
+        string[] launch = File.ReadAllLines("Retroarch/launch.txt");
+        Engine.SpoutSenders["EmuVR " + launch[2]] = (256, 224);
+        Engine.RunFor(0.1f);
+        return launch;
+    }
+
+    [Fact]
+    public void PlayingAGameRunsTheEmulatorWithTheKeysUntilPowerOff()
+    {
+        WriteEmulator();
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        Start();
+        RegisterMedium("SNES");
+        var tv = BuildTv();
+        var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+        Spawn(tv, console);
+        var system = console.GetComponent<GameSystem>();
+        var screen = tv.GetComponent<ScreenController>();
+        Assert.Equal("SNES/Game", system.GameMedium.name);
+        Assert.True(system.IsConnected);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Cable>());
+
+        string[] launch = PowerOn(console);
+
+        Assert.Equal(Path.GetFullPath("Retroarch"), launch[0]);
+        Assert.Equal(new[] { "--emuvr", launch[2], "-L", "cores\\snes9x_libretro.dll", "..\\Games\\SNES\\Game.sfc",
+            "--log-file", launch[7], "--appendconfig", "emuvr_override.cfg", "--appendoptions", "emuvr_core_override.cfg",
+            "--nick", "Player 1", "--port", "4701" }, launch.Skip(1));
+        Assert.True(Guid.TryParse(launch[2], out _));
+        Assert.Matches(@"^\./temp_cache/\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d_[0-9a-f]{4}_snes9x_libretro\.log$", launch[7]);
+        Assert.True(system.SystemState.IsOn);
+        Assert.True(screen.tvOn);
+        Assert.True(screen.receivingTexture);
+
+        Hold(0.05f, KeyCode.F);
+        Assert.Same(system, GameSystem.ControlledSystem);
+        Hold(0.05f, KeyCode.X);
+        // The reset gesture of a VR hand, as the hand sends it.
+        console.SendMessage("OnGestureMessage", new FingerGestureMessage(GestureActionType.Reset, true));
+        Hold(0.05f, KeyCode.Escape);
+        Assert.Null(GameSystem.ControlledSystem);
+        Assert.True(RunUntil(() => console.GetComponent<Retroarch>().videoTime == 83 && Log.Contains("Log: [Retroarch] hello")));
+
+        Hold(1.1f, KeyCode.F);
+
+        int pid = int.Parse(File.ReadAllText("Retroarch/pid.txt"));
+        Assert.True(RunUntil(() => Ended(pid)));
+        Assert.False(system.SystemState.IsOn);
+        Assert.Equal(-1, system.portIndex);
+        string[] input = Input();
+        Assert.Equal(new[] { " ", "VRCMD TTL", "VRCMD SETINPUT 1" }, input.Take(3));
+        Assert.Equal(new[] { "VRCMD KEYINPUT DOWN 120", "VRCMD KEYINPUT UP 120", "RESET", "VRCMD SETINPUT 0" },
+            input.Where(l => l.Contains(" 120") || l == "RESET" || l == "VRCMD SETINPUT 0"));
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The VCR shows the play position its emulator reports; a random event plays a clip from the
+    // web instead of the tape, with no core and no netplay.
+    [Fact]
+    public void ARandomEventPlaysAClipAndTheVcrShowsItsTime()
+    {
+        WriteEmulator();
+        WriteGame("VHS", "Film.mp4", "Video (VHS)", "ffmpeg_libretro");
+        WriteSettings("random_events = \"2\"\r\nrandom_game_chance = \"1\"\r\n");
+        Start();
+        RegisterMedium("Video (VHS)");
+        var tv = BuildTv();
+        var vcr = BuildConsole("Video (VHS)", "Games\\VHS\\Film.mp4", tv);
+        var video = vcr.AddComponent<NetworkVideo>();
+        var panel = Child(vcr, "display");
+        var display = panel.AddComponent<VCRDisplay>();
+        TextMeshProUGUI Text(string name) => Child(panel, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        display.play = Child(panel, "play");
+        display.playIcon = Child(panel, "play_icon");
+        display.am = Child(panel, "am");
+        display.pm = Child(panel, "pm");
+        display.colon = Child(panel, "colon");
+        display.hourText = Text("hour");
+        display.hoursText = Text("hours");
+        display.minutesText = Text("minutes");
+        display.systemState = vcr.GetComponent<GameSystemState>();
+        display.networkVideo = video;
+        Spawn(tv, vcr);
+
+        string[] launch = PowerOn(vcr);
+        Assert.True(RunUntil(() => display.minutesText.text == "23"));
+
+        Assert.Contains(launch[5], new[] { "sp1", "sp2", "sp3", "r1" }.Select(n => $"https://media.example/ee/{n}.mp4"));
+        Assert.Equal(new[] { "-L", "", vcr.GetComponent<GameSystem>().randomEventUrl }, launch.Skip(3).Take(3));
+        Assert.DoesNotContain("--nick", launch);
+        Assert.True(display.play.activeSelf);
+        Assert.Equal("01", display.hoursText.text);
+        Assert.False(display.hourText.gameObject.activeSelf);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The emulator is kept alive with a TTL line each second; one that quits is noticed, and after
+    // the tolerance the console is switched off and its netplay port freed.
+    [Fact]
+    public void AConsoleWhoseEmulatorQuitsSwitchesOff()
+    {
+        WriteEmulator(quitAfter: 2);
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        WriteSettings("ra_ttl = \"4\"\r\nra_tolerance = \"2\"\r\n");
+        Start();
+        RegisterMedium("SNES");
+        var tv = BuildTv();
+        var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+        Spawn(tv, console);
+        var system = console.GetComponent<GameSystem>();
+
+        string[] launch = PowerOn(console);
+        Assert.Equal("4", launch[launch.ToList().IndexOf("--ttl") + 1]);
+        Assert.Equal("4701", launch[launch.ToList().IndexOf("--port") + 1]);
+        int pid = int.Parse(File.ReadAllText("Retroarch/pid.txt"));
+        Assert.True(RunUntil(() => Ended(pid)));
+        Engine.RunFor(2.2f);
+
+        Assert.False(system.SystemState.IsOn);
+        Assert.False(system.retroarchIsRunning);
+        Assert.Equal(-1, system.portIndex);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The emulator's sound comes out of the TV's speakers: each speaker's gain falls with its
+    // distance to the player's head and is panned by its side, and the TV's volume scales them all.
+    [Fact]
+    public void TheSpeakersArePannedAndScaledByTheVolume()
+    {
+        WriteEmulator();
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        Start();
+        var curves = ScriptableObject.CreateInstance<TVCurves>();
+        foreach (FieldInfo f in typeof(TVCurves).GetFields()) f.SetValue(curves, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+        Engine.RegisterAsset("Curves/TVCurves", curves);
+        RegisterMedium("SNES");
+        var tv = BuildTv();
+        var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+        Transform head = PlayerVRSetup.PlayerCamera.transform;
+        tv.transform.Find("screen_mesh/left_speaker").position = head.position - head.right;
+        tv.transform.Find("screen_mesh/right_speaker").position = head.position + head.right * 4f;
+        Spawn(tv, console);
+
+        PowerOn(console);
+        Assert.True(RunUntil(() => Pans().Length > 0));
+        SelectableManager.SelectedObject = tv;
+        Hold(0.5f, KeyCode.Minus);
+        float volume = tv.GetComponent<ScreenController>().volume;
+        float v3 = volume * volume * volume;
+
+        Assert.True(volume < 0.8f);
+        Assert.Equal(new[] { 1f, 0f, 0f, 0.125f }, Pans()[0], new Near());
+        Assert.True(RunUntil(() => new[] { v3, 0f, 0f, 0.125f * v3 }.SequenceEqual(Pans().Last(), new Near())));
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The gains of the PAN lines the emulator was sent.
+    static float[][] Pans() => Input().Where(l => l.StartsWith("VRCMD PAN "))
+        .Select(l => l.Split(' ').Skip(2).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+
+    // Hosting puts the running emulator into netplay: one whose game adds the netplay config (left
+    // out while not hosting) is restarted with it, as the host; holding F9 for two seconds while
+    // playing asks it once to resync.
+    [Fact]
+    public void HostingRestartsTheEmulatorAsHostAndF9Resyncs()
+    {
+        WriteEmulator();
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        File.AppendAllText("Games/SNES/media.txt", "append_config = \"cfg/emuvr_netplay_ex_override.cfg\"\r\n");
+        WriteSettings("crc_whitelist_url = \"http://127.0.0.1:1/\"\r\n");
+        Start();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        LiteNetLib4MirrorTransport.Singleton.port = (ushort)port;
+        LiteNetLib4MirrorTransport.Singleton.serverIPv4BindAddress = "127.0.0.1";
+        RegisterMedium("SNES");
+        var tv = BuildTv();
+        var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+        Spawn(tv, console);
+        string[] first = PowerOn(console);
+        Hold(0.05f, KeyCode.F);
+
+        NetworkManager.StartListen();
+        Assert.True(RunUntil(() => File.ReadAllText("Retroarch/launch.txt").Contains("--host")));
+        string[] second = File.ReadAllLines("Retroarch/launch.txt");
+        Hold(2.5f, KeyCode.F9);
+        Hold(0.05f, KeyCode.Escape);
+
+        Assert.Equal("emuvr_override.cfg", first[first.ToList().IndexOf("--appendconfig") + 1]);
+        Assert.DoesNotContain("--host", first);
+        Assert.Equal("emuvr_override.cfg|cfg/emuvr_netplay_ex_override.cfg", second[second.ToList().IndexOf("--appendconfig") + 1]);
+        Assert.Equal(new[] { "--nick", "Player 1", "--port", (port + 1).ToString(), "--host" }, second.TakeLast(5));
+        Assert.Single(Input(), l => l == "VRCMD RESYNC");
+    }
+
+    // In VR the controllers are the game's pad: while the player plays, a button's press and release
+    // and each stick half's travel are forwarded.
+    [Fact]
+    public void InVrTheControllersArePlayedAsAPad()
+    {
+        WriteEmulator();
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        Program.Setup(() => Engine.VRDevice = "Oculus");
+        Engine.RunFor(0.5f);
+        RegisterMedium("SNES");
+        var tv = BuildTv();
+        var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+        Spawn(tv, console);
+        PowerOn(console);
+        Hold(0.05f, KeyCode.F);
+
+        foreach (string control in new[] { "B", "LThumbstickX" })
+        {
+            Engine.VRControls[control] = 1f;
+            Engine.RunFor(0.05f);
+            Engine.VRControls[control] = 0f;
+            Engine.RunFor(0.05f);
+        }
+        Hold(0.05f, KeyCode.Escape);
+
+        Assert.True(RunUntil(() => Input().Contains("VRCMD SETINPUT 0")));
+        Assert.Equal(new[] { "VRCMD BINPUT DOWN 1", "VRCMD BINPUT UP 1", "VRCMD AINPUT 1 32767", "VRCMD AINPUT 1 0" },
+            Input().Where(l => l.StartsWith("VRCMD BINPUT") || l.StartsWith("VRCMD AINPUT")));
+    }
+
+    sealed class Near : System.Collections.Generic.IEqualityComparer<float>
+    {
+        public bool Equals(float a, float b) => Math.Abs(a - b) < 1e-4f;
+        public int GetHashCode(float f) => 0;
+    }
+}

@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mirror;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using Xunit;
+
+public class SettingsTests : GameTest
+{
+    [Fact]
+    public void MenuShowsTheFileWritesAndAppliesChangesAndTheWizardSavesRandomEvents()
+    {
+        // Summer: the test room has no seasonal decorations to load.
+        Directory.CreateDirectory("Saved Data");
+        File.WriteAllText("Saved Data/settings.ini", "season = \"1\"\r\nssr = \"3\"\r\nsnap_rotation_value = \"30\"\r\n");
+        Start();
+        var room = SettingsScene.BuildRoom();
+        SettingsMenu menu = SettingsScene.BuildMenu();
+        SettingsWizard wizard = SettingsScene.BuildWizard();
+        Engine.Frame();
+
+        Assert.Equal(3, menu.ssrQuality.value);
+        Assert.Equal(30f, menu.snapRotation.value);
+        Assert.Equal("1920x1080", menu.resolution.options[menu.resolution.value].text);
+        Assert.True(wizard != null);
+
+        menu.hideBaseboard.isOn = true;
+        menu.ssrQuality.value = 5;
+        menu.smaa.isOn = false;
+        menu.ssaa.value = 1.46f;
+        SettingsScene.Release(menu.ssaa.gameObject);
+        menu.resolution.value = menu.resolution.options.FindIndex(o => o.text == "1280x720");
+        SettingsScene.Click(wizard.transform.Find("High").gameObject);
+        SettingsScene.Click(wizard.transform.Find("Confirm").gameObject);
+        Engine.RunFor(0.1f);
+
+        string ini = File.ReadAllText("Saved Data/settings.ini");
+        Assert.Contains("hide_baseboard = \"true\"", ini);
+        Assert.Contains("ssr = \"5\"", ini);
+        Assert.Contains("smaa = \"false\"", ini);
+        Assert.Contains("ssaa = \"1.5\"", ini);
+        Assert.Contains("win_res = \"1280x720\"", ini);
+        Assert.Contains("random_events = \"2\"", ini);
+        Assert.Contains("snap_rotation_value = \"30\"", ini);
+        Assert.False(room.baseboard.enabled);
+        Assert.True(room.volume.profile.GetSetting<ScreenSpaceReflections>().enabled.value);
+        Assert.Equal(ScreenSpaceReflectionPreset.Higher, room.volume.profile.GetSetting<ScreenSpaceReflections>().preset.value);
+        Assert.Equal(PostProcessLayer.Antialiasing.None, room.layer.antialiasingMode);
+        Assert.Equal(1.5f, UnityEngine.XR.XRSettings.eyeTextureResolutionScale);
+        Assert.Equal(1280, Screen.width);
+        Assert.True(wizard == null);
+        Assert.Equal(2, menu.randomEvents.value);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+}
+
+// The objects of the UI and room scenes that the settings need, built as the scenes hold them.
+static class SettingsScene
+{
+    public static void SetField(object target, string field, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new ArgumentException(field);
+    }
+
+    // Slider ranges and dropdown sizes as the menu offers them.
+    static readonly (string name, float min, float max, bool whole)[] sliders =
+    {
+        ("clockTime", 0, 1, false), ("retroarchVolume", 0, 2, false), ("menuDistance", 0, 1, false), ("ssaa", 0.5f, 2, false),
+        ("snapRotation", 15, 90, true), ("smoothRotationSpeed", 1, 5, false), ("playerScale", 0.5f, 1.5f, false),
+        ("gunAlignment", 0, 5, false), ("gunRecoil", 0, 10, true),
+    };
+    static readonly (string name, int count)[] dropdowns =
+    {
+        ("season", 6), ("gameSpawner", 4), ("randomEvents", 3), ("resolution", 0), ("aoQuality", 5), ("ssrQuality", 8),
+        ("screenLightColorUpdate", 3), ("screenLightBounceQuality", 3), ("screenLightShadowQuality", 5), ("labelResolution", 3),
+        ("labelFallbackResolution", 2), ("movementMode", 2), ("rotationMode", 2), ("viveTouchMode", 3), ("gunAlignmentDirection", 2),
+        ("gunGripTrigger", 3), ("gunGripAction", 3), ("gunPointUp", 3), ("gunPointDown", 3),
+    };
+
+    // A row holds a label, the control and the row's tooltip; a value text sits in its control's row.
+    public static GameObject Row(Transform parent, string name)
+    {
+        var row = new GameObject(name + " Row", typeof(RectTransform));
+        row.transform.SetParent(parent, false);
+        var label = new GameObject("Label", typeof(RectTransform), typeof(Text));
+        label.transform.SetParent(row.transform, false);
+        var tooltip = new GameObject("Tooltip", typeof(RectTransform));
+        tooltip.transform.SetParent(row.transform, false);
+        var content = new GameObject("Content", typeof(RectTransform));
+        content.transform.SetParent(tooltip.transform, false);
+        var text = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
+        text.transform.SetParent(content.transform, false);
+        text.GetComponent<TextMeshProUGUI>().text = "About " + name;
+        Tooltip tip = tooltip.AddComponent<Tooltip>();
+        tip.content = content;
+        tip.text = text.GetComponent<TextMeshProUGUI>();
+        return row;
+    }
+
+    public static SettingsMenu BuildMenu()
+    {
+        var root = new GameObject("Settings", typeof(RectTransform));
+        root.SetActive(false);
+        SettingsMenu menu = root.AddComponent<SettingsMenu>();
+        foreach (FieldInfo f in typeof(SettingsMenu).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (f.FieldType == typeof(Text)) continue;
+            GameObject row = Row(root.transform, f.Name);
+            var control = new GameObject(f.Name, typeof(RectTransform), f.FieldType);
+            control.transform.SetParent(row.transform, false);
+            f.SetValue(menu, control.GetComponent(f.FieldType));
+            FieldInfo valueText = typeof(SettingsMenu).GetField(f.Name + "Text");
+            if (valueText != null)
+            {
+                var text = new GameObject(valueText.Name, typeof(RectTransform), typeof(Text));
+                text.transform.SetParent(row.transform, false);
+                valueText.SetValue(menu, text.GetComponent<Text>());
+            }
+            if (control.GetComponent<Slider>() is Slider slider)
+            {
+                var range = sliders.First(s => s.name == f.Name);
+                SetField(slider, "m_WholeNumbers", range.whole);
+                slider.maxValue = range.max;
+                slider.minValue = range.min;
+            }
+            if (control.GetComponent<Dropdown>() is Dropdown dropdown)
+            {
+                int count = dropdowns.First(d => d.name == f.Name).count;
+                for (int i = 0; i < count; i++) dropdown.options.Add(new Dropdown.OptionData("Option " + i));
+            }
+        }
+        root.SetActive(true);
+        return menu;
+    }
+
+    // The first-run prompt: a choice of random events (Off, Low, High) and a confirm button.
+    public static SettingsWizard BuildWizard()
+    {
+        var root = new GameObject("SettingsWizard", typeof(RectTransform));
+        root.SetActive(false);
+        SettingsWizard wizard = root.AddComponent<SettingsWizard>();
+        var warning = new GameObject("FilePermissionWarning", typeof(RectTransform));
+        warning.transform.SetParent(root.transform, false);
+        warning.SetActive(false);
+        string[] choices = { "Off", "Low", "High" };
+        for (int i = 0; i < choices.Length; i++)
+        {
+            int value = i;
+            Button(root.transform, choices[i]).onClick.AddListener(() => wizard.SetValue(value));
+        }
+        Button(root.transform, "Confirm").onClick.AddListener(wizard.Confirm);
+        root.SetActive(true);
+        return wizard;
+    }
+
+    public static Button Button(Transform parent, string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform), typeof(Button));
+        go.transform.SetParent(parent, false);
+        var label = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
+        label.transform.SetParent(go.transform, false);
+        label.GetComponent<TextMeshProUGUI>().text = name;
+        return go.GetComponent<Button>();
+    }
+
+    // The room's season manager, baseboard, and the camera's and scene's post-processing.
+    public static (Renderer baseboard, PostProcessLayer layer, PostProcessVolume volume) BuildRoom()
+    {
+        var seasons = new GameObject("SeasonManager", typeof(NetworkIdentity), typeof(SeasonManager));
+        NetworkServer.Spawn(seasons);
+        var baseboard = new GameObject("Baseboard", typeof(MeshFilter), typeof(MeshRenderer), typeof(BaseboardController));
+        var camera = new GameObject("Camera", typeof(Camera), typeof(PostProcessLayer));
+        var profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        profile.AddSettings<AmbientOcclusion>();
+        profile.AddSettings<ScreenSpaceReflections>();
+        var volume = new GameObject("PostProcessVolume").AddComponent<PostProcessVolume>();
+        volume.sharedProfile = profile;
+        return (baseboard.GetComponent<Renderer>(), camera.GetComponent<PostProcessLayer>(), volume);
+    }
+
+    static PointerEventData Pointer() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+    public static void Click(GameObject target) => ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerClickHandler);
+    public static void Release(GameObject target) => ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerUpHandler);
+}
