@@ -1,8 +1,8 @@
-using Mirror;
 using Obi;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 // Job 9: choose a plug and connect or disconnect it, in VR plug in and out; the cable is drawn.
 public class CableTests : GameTest
@@ -136,8 +136,8 @@ static class CableScene
     // A console with its AV out: the socket holds a plug, and the lead shown while a cable is in.
     public static GameObject Console(Vector3 position)
     {
-        GameObject console = Thing("Console", position);
-        ObjectScene.Set(console.AddComponent<GameSystem>(), "systemName", "Console");
+        GameObject console = Thing("Console", position, 0.3f);
+        Set(console.AddComponent<GameSystem>(), "systemName", "Console");
         Socket(console, "AV Out", true, CableSocket.SocketType.AV);
         return Spawn(console);
     }
@@ -145,50 +145,23 @@ static class CableScene
     // A TV with its screen and its AV in.
     public static GameObject Tv(Vector3 position)
     {
-        GameObject tv = Thing("TV", position);
-        var screen = new GameObject("screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
-        screen.transform.SetParent(tv.transform, false);
-        screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
-        {
-            vertices = new[] { new Vector3(-0.5f, 0.5f, 0.5f), new Vector3(0.5f, 0.5f, 0.5f), new Vector3(-0.5f, -0.5f, 0.5f), new Vector3(0.5f, -0.5f, 0.5f) },
-            normals = new[] { Vector3.forward, Vector3.forward, Vector3.forward, Vector3.forward },
-            uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
-        };
-        screen.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        GameObject tv = Thing("TV", position, 0.3f);
+        ScreenMesh(tv, 0.5f, 0.5f, 0.5f, Vector3.forward);
         tv.AddComponent<ScreenController>();
         Socket(tv, "AV In", false, CableSocket.SocketType.AV);
         return Spawn(tv);
     }
 
-    static GameObject Thing(string name, Vector3 position)
-    {
-        var thing = new GameObject(name, typeof(BoxCollider), typeof(Rigidbody), typeof(NetworkIdentity));
-        thing.SetActive(false);
-        thing.transform.position = position;
-        thing.transform.localScale = Vector3.one * 0.3f;
-        thing.AddComponent<Selectable>();
-        return thing;
-    }
-
     static void Socket(GameObject owner, string name, bool isSystem, CableSocket.SocketType type)
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(owner.transform, false);
+        var go = Child(owner, name);
         go.transform.localPosition = new Vector3(0f, 0f, -0.5f);
         go.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
-        var lead = new GameObject("Lead");
-        lead.transform.SetParent(go.transform, false);
+        var lead = Child(go, "Lead");
         lead.SetActive(false);
         var socket = go.AddComponent<CableSocket>();
         socket.isSystem = isSystem;
         socket.socketType = type;
         socket.plugObject = lead;
-    }
-
-    static GameObject Spawn(GameObject thing)
-    {
-        thing.SetActive(true);
-        NetworkServer.Spawn(thing);
-        return thing;
     }
 }

@@ -15,19 +15,13 @@ public class CustomTextureTests : GameTest
         return go.AddComponent<T>();
     }
 
-    static void WriteText(string path, string text)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-        File.WriteAllText(path, text);
-    }
-
     [Fact]
     public void ImageFilesBecomeTexturesAndMaterials()
     {
-        LibraryTests.WritePng("Custom/poster.png", Color.green);
+        WritePng("Custom/poster.png", Color.green);
         WriteText("Custom/poster.txt", "tiling_x = \"2\"\noffset_y = \"0.5\"\n");
-        LibraryTests.WritePng("Custom/wood.jpg", Color.yellow);
-        LibraryTests.WritePng("Custom/wood_normal.png", Color.blue);
+        WritePng("Custom/wood.jpg", Color.yellow);
+        WritePng("Custom/wood_normal.png", Color.blue);
         Start();
 
         var poster = Surface<CustomTextureLoader>("Poster");
@@ -40,7 +34,7 @@ public class CustomTextureTests : GameTest
         floor.material = template;
         floor.StartCoroutine(floor.Load());
         Renderer posterRenderer = poster.GetComponent<Renderer>(), floorRenderer = floor.GetComponent<Renderer>();
-        LibraryTests.RunUntil(() => posterRenderer.enabled && floorRenderer.sharedMaterial.GetTexture("_NormalTex") != null);
+        RunUntil(() => posterRenderer.enabled && floorRenderer.sharedMaterial.GetTexture("_NormalTex") != null);
 
         // The image, with the tiling of its .txt file times the multiplier, is the surface's texture.
         Assert.True(posterRenderer.enabled);

@@ -7,28 +7,10 @@ using Xunit;
 
 public class LibraryTests : GameTest
 {
-    // A small image written as a PNG file.
-    internal static void WritePng(string path, Color color, int size = 8)
-    {
-        var texture = new Texture2D(size, size);
-        var pixels = new Color[size * size];
-        for (int i = 0; i < pixels.Length; i++) pixels[i] = color;
-        texture.SetPixels(pixels, 0);
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-        File.WriteAllBytes(path, texture.EncodeToPNG());
-    }
-
-    static void WriteText(string path, string text)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-        File.WriteAllText(path, text);
-    }
-
     // A child with a mesh renderer and a plain material, as a label surface of the art.
     static Renderer Surface(GameObject parent, string name, bool active = true)
     {
-        var child = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
-        child.transform.SetParent(parent.transform, false);
+        var child = Child(parent, name, typeof(MeshFilter), typeof(MeshRenderer));
         child.SetActive(active);
         var renderer = child.GetComponent<Renderer>();
         renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
@@ -62,9 +44,7 @@ public class LibraryTests : GameTest
         {
             var go = new GameObject("Generic", typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable), typeof(GameSystem));
             Surface(go, "Generic_Label", false);
-            var slot = new GameObject("MediaSocket", typeof(Rigidbody), typeof(Socket));
-            slot.transform.SetParent(go.transform, false);
-            var socket = slot.GetComponent<Socket>();
+            var socket = Child(go, "MediaSocket", typeof(Rigidbody), typeof(Socket)).GetComponent<Socket>();
             socket.socketType = Socket.SocketType.Media;
             socket.isFemale = true;
             socket.typeData = "Generic";
@@ -85,17 +65,6 @@ public class LibraryTests : GameTest
 
     static bool HasLabel(string id, Renderer renderer, int resolution)
         => LabelData.UpdateRenderer(id, renderer, resolution, false);
-
-    // Runs frames until the condition holds: image files are read in the background, in real time.
-    internal static void RunUntil(System.Func<bool> condition, float seconds = 2f)
-    {
-        float end = Time.unscaledTime + seconds;
-        while (!condition() && Time.unscaledTime < end)
-        {
-            Engine.Frame();
-            System.Threading.Thread.Sleep(2);
-        }
-    }
 
     [Fact]
     public void GamesAreFoundAndEachMediumGetsItsLabel()

@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using Mirror;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -20,34 +18,10 @@ public class LightgunTests : GameTest
         return Path.GetFullPath("Retroarch/commands.txt");
     }
 
-    static GameObject Thing(string name, Vector3 position)
-    {
-        var go = new GameObject(name, typeof(BoxCollider), typeof(Rigidbody), typeof(NetworkIdentity));
-        go.SetActive(false);
-        go.transform.position = position;
-        go.AddComponent<Selectable>();
-        return go;
-    }
-
-    static GameObject Spawn(GameObject go)
-    {
-        go.SetActive(true);
-        NetworkServer.Spawn(go);
-        return go;
-    }
-
     static GameObject Tv(Vector3 position)
     {
         GameObject tv = Thing("TV", position);
-        var screen = new GameObject("screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
-        screen.transform.SetParent(tv.transform, false);
-        screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
-        {
-            vertices = new[] { new Vector3(-0.2f, 0.15f, -0.2f), new Vector3(0.2f, 0.15f, -0.2f), new Vector3(-0.2f, -0.15f, -0.2f), new Vector3(0.2f, -0.15f, -0.2f) },
-            normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
-            uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
-        };
-        screen.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        ScreenMesh(tv, 0.2f, 0.15f, -0.2f, Vector3.back);
         tv.AddComponent<ScreenController>();
         return Spawn(tv);
     }

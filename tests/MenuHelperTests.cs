@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 public class MenuHelperTests : GameTest
 {
@@ -82,7 +83,7 @@ static class MenuScene
         return go;
     }
 
-    static void Size(GameObject go, Vector2 size) => SettingsScene.SetField(go.GetComponent<RectTransform>(), "m_SizeDelta", size);
+    static void Size(GameObject go, Vector2 size) => Set(go.GetComponent<RectTransform>(), "m_SizeDelta", size);
 
     public static Menu Build()
     {
@@ -100,8 +101,7 @@ static class MenuScene
             Button button = SettingsScene.Button(root.transform, "Tab " + i);
             TabButton tab = menu.tabs[i] = button.gameObject.AddComponent<TabButton>();
             tab.isSelected = i == 0;
-            SettingsScene.SetField(tab, "leftPanel", panel);
-            SettingsScene.SetField(tab, "rightPanel", Ui("Right " + i, panel.transform));
+            Set(tab, ("leftPanel", panel), ("rightPanel", Ui("Right " + i, panel.transform)));
             button.onClick.AddListener(tab.Clicked);
         }
 
@@ -112,8 +112,7 @@ static class MenuScene
         for (int i = 0; i < 8; i++) SettingsScene.Button(content.transform, "Item " + i);
         content.AddComponent<ParentScroll>();
         menu.list = scroll.AddComponent<ScrollRect>();
-        SettingsScene.SetField(menu.list, "m_Content", content.GetComponent<RectTransform>());
-        SettingsScene.SetField(menu.list, "m_Horizontal", false);
+        Set(menu.list, ("m_Content", content.GetComponent<RectTransform>()), ("m_Horizontal", false));
 
         root.SetActive(true);
         return menu;

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using LiteNetLib;
 using Mirror;
@@ -35,22 +33,12 @@ public class NetplayTests : GameTest
         public LobbyPlayer[] Rows => players.GetComponentsInChildren<LobbyPlayer>();
     }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static Button LabelledButton(GameObject parent, string name)
     {
         var go = Child(parent, name, typeof(Button));
         Child(go, "Text", typeof(Text));
         return go.GetComponent<Button>();
     }
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
     static Menu BuildMenu()
     {
@@ -82,8 +70,7 @@ public class NetplayTests : GameTest
         row.ping = Child(template, "Ping", typeof(Text)).GetComponent<Text>();
         row.color = Child(template, "Color", typeof(Image)).GetComponent<Image>();
         row.kick = LabelledButton(template, "Kick");
-        m.menu = root.AddComponent<NetplayMenu>();
-        foreach (var (field, value) in new (string, object)[] {
+        m.menu = Set(root.AddComponent<NetplayMenu>(),
             ("nickname", m.nickname), ("showPlayerNames", m.showPlayerNames),
             ("color", m.color), ("resetColor", m.resetColor), ("colorHandle", m.colorHandle),
             ("host", m.host), ("hostAddressLabel", Label("HostAddressLabel")), ("hostAddress", Label("HostAddress")),
@@ -91,8 +78,7 @@ public class NetplayTests : GameTest
             ("connectAddress", m.connectAddress), ("pasteConnectAddress", LabelledButton(root, "PasteConnectAddress")),
             ("connectPassword", m.connectPassword), ("status", m.status), ("playerCount", m.playerCount),
             ("lobbyPlayerTemplate", row), ("playersContainer", m.players),
-            ("logScrollRect", Child(root, "LogScroll", typeof(ScrollRect)).GetComponent<ScrollRect>()), ("logText", m.log) })
-            Set(m.menu, field, value);
+            ("logScrollRect", Child(root, "LogScroll", typeof(ScrollRect)).GetComponent<ScrollRect>()), ("logText", m.log));
         root.SetActive(true);
         return m;
     }
@@ -104,23 +90,13 @@ public class NetplayTests : GameTest
     {
         port = FreePort();
         Directory.CreateDirectory("Retroarch/temp_cache");
-        Directory.CreateDirectory("Saved Data");
-        File.WriteAllText("Saved Data/settings.ini", $"crc_whitelist_url = \"http://127.0.0.1:{port}/Saved%20Data/Cache/corecrc.txt\"\r\nname = \"Ann\"");
+        WriteText("Saved Data/settings.ini", $"crc_whitelist_url = \"http://127.0.0.1:{port}/Saved%20Data/Cache/corecrc.txt\"\r\nname = \"Ann\"");
         Start();
         Menu m = BuildMenu();
         LiteNetLib4MirrorTransport.Singleton.port = port;
         LiteNetLib4MirrorTransport.Singleton.serverIPv4BindAddress = "127.0.0.1";
         Engine.Frame();
         return m;
-    }
-
-    static ushort FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return (ushort)port;
     }
 
     // Frames for the given seconds, with the other side's socket polled in between.
@@ -162,8 +138,7 @@ public class NetplayTests : GameTest
     public void HostingOpensThePortAndTheFileServerAndStopHostingClosesThem()
     {
         Menu m = StartWithMenu(out ushort port);
-        Directory.CreateDirectory("Saved Data/Cache/Games/NES");
-        File.WriteAllText("Saved Data/Cache/Games/NES/Duck Hunt.png", "label");
+        WriteText("Saved Data/Cache/Games/NES/Duck Hunt.png", "label");
 
         m.hostPassword.text = "SeCret";
         m.host.onClick.Invoke();
@@ -362,14 +337,11 @@ public class NetplayTests : GameTest
     {
         foreach (var (system, core) in new[] { ("NES", "fceumm_libretro"), ("SNES", "snes9x_libretro") })
         {
-            Directory.CreateDirectory("Games/" + system);
-            File.WriteAllText($"Games/{system}/media.txt", $"core = \"{core}\"");
+            WriteText($"Games/{system}/media.txt", $"core = \"{core}\"");
             File.WriteAllText($"Games/{system}/Game.rom", "rom");
-            Directory.CreateDirectory("Retroarch/cores");
-            File.WriteAllText($"Retroarch/cores/{core}.dll", "build of " + core);
+            WriteText($"Retroarch/cores/{core}.dll", "build of " + core);
         }
-        Directory.CreateDirectory("Saved Data/Cache/cores");
-        File.WriteAllText("Saved Data/Cache/cores/snes9x_libretro.dll", "shared before");
+        WriteText("Saved Data/Cache/cores/snes9x_libretro.dll", "shared before");
         var crc = new System.IO.Hashing.Crc32();
         crc.Append(Encoding.ASCII.GetBytes("build of fceumm_libretro"));
         File.WriteAllText("Saved Data/Cache/corecrc.txt", "fceumm_libretro.dll 0x" + crc.GetCurrentHashAsUInt32().ToString("X8") + "\n");

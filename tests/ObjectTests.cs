@@ -1,8 +1,8 @@
-using System.Reflection;
 using Mirror;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 // Jobs 4 and 10: carry, rotate, throw and trash objects on the desktop, point at and select them, and
 // float or drop them with the zero-gravity chord.
@@ -127,16 +127,12 @@ public class ObjectTests : GameTest
 // The scene objects the jobs need, built as the UI and room scenes hold them.
 static class ObjectScene
 {
-    public static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-
     // The desktop player's parts that the start leaves to the scene: the grabber with its hand in
     // front of the camera, and the selection outline.
     public static ObjectGrabber DesktopPlayer()
     {
         GameObject camera = PlayerVRSetup.PlayerCamera;
-        var hand = new GameObject("Hand");
-        hand.transform.SetParent(camera.transform, false);
+        var hand = Child(camera, "Hand");
         var grabber = camera.AddComponent<ObjectGrabber>();
         Set(grabber, "hand", hand.transform);
 
@@ -156,9 +152,7 @@ static class ObjectScene
         item.AddComponent<Rigidbody>();
         item.AddComponent<NetworkIdentity>();
         item.AddComponent<Selectable>();
-        item.SetActive(true);
-        NetworkServer.Spawn(item);
-        return item;
+        return Spawn(item);
     }
 
     // The VR hands under the headset's rig, as the rig holds them: each with its grip point, its
@@ -175,22 +169,15 @@ static class ObjectScene
             hand.SetActive(false);
             hand.transform.SetParent(rig, false);
             hand.GetComponent<Rigidbody>().isKinematic = true;
-            var grip = new GameObject("Grip");
-            grip.transform.SetParent(hand.transform, false);
-            var mesh = new GameObject("Mesh", typeof(Animator));
-            mesh.transform.SetParent(hand.transform, false);
+            var grip = Child(hand, "Grip");
+            var mesh = Child(hand, "Mesh", typeof(Animator));
             var volume = hand.AddComponent<SphereCollider>();
             volume.isTrigger = true;
             volume.radius = 0.05f;
             Set(hand.AddComponent<HandController>(), "handType", side);
-            var grabber = hand.AddComponent<HandGrabber>();
-            Set(grabber, "gripTransform", grip.transform);
-            Set(grabber, "meshContainer", mesh);
-            Set(grabber, "colliderLayerMask", (LayerMask)(-1));
-            Set(grabber, "grabVolumes", new Collider[] { volume });
-            Set(grabber, "handType", side);
+            hands[(int)side] = Set(hand.AddComponent<HandGrabber>(), ("gripTransform", grip.transform), ("meshContainer", mesh),
+                ("colliderLayerMask", (LayerMask)(-1)), ("grabVolumes", new Collider[] { volume }), ("handType", side));
             hand.SetActive(true);
-            hands[(int)side] = grabber;
         }
         return hands;
     }
@@ -210,10 +197,8 @@ static class ObjectScene
     {
         var go = new GameObject("TrashButton");
         go.SetActive(false);
-        var normal = new GameObject("Normal", typeof(RectTransform));
-        var hover = new GameObject("Hover", typeof(RectTransform));
-        normal.transform.SetParent(go.transform, false);
-        hover.transform.SetParent(go.transform, false);
+        var normal = Child(go, "Normal", typeof(RectTransform));
+        var hover = Child(go, "Hover", typeof(RectTransform));
         hover.SetActive(false);
         var bin = go.AddComponent<TrashItemButton>();
         bin.normal = normal.GetComponent<RectTransform>();

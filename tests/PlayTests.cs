@@ -3,10 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Mirror;
 using Mirror.LiteNetLib4Mirror;
 using StandIn;
@@ -23,11 +20,10 @@ public class PlayTests : GameTest
     // closes or it is killed. With quitAfter it quits after reading that many lines instead.
     static void WriteEmulator(int quitAfter = 0)
     {
-        Directory.CreateDirectory("Retroarch");
         string input = quitAfter > 0
             ? $"for i in $(seq {quitAfter}); do IFS= read -r line && printf '%s\\n' \"$line\" >> stdin.txt; done\nexit 1\n"
             : "while IFS= read -r line; do printf '%s\\n' \"$line\" >> stdin.txt; done\n";
-        File.WriteAllText("Retroarch/retroarch.exe",
+        WriteText("Retroarch/retroarch.exe",
             "#!/bin/bash\n" +
             "echo $$ > pid.txt\n" +
             "printf '%s\\n' \"$PWD\" \"$@\" > launch.txt\n" +
@@ -38,26 +34,11 @@ public class PlayTests : GameTest
 
     static void WriteGame(string folder, string file, string media, string core)
     {
-        Directory.CreateDirectory("Games/" + folder);
-        File.WriteAllText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
+        WriteText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
         File.WriteAllText($"Games/{folder}/{file}", "data");
     }
 
-    static void WriteSettings(string text)
-    {
-        Directory.CreateDirectory("Saved Data");
-        File.WriteAllText("Saved Data/settings.ini", text);
-    }
-
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    static void WriteSettings(string text) => WriteText("Saved Data/settings.ini", text);
 
     // A medium type's prefab as the medium database holds it: the medium with its plug.
     static void RegisterMedium(string media)
@@ -80,14 +61,7 @@ public class PlayTests : GameTest
         var tv = new GameObject("TV", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
         tv.SetActive(false);
         tv.transform.position = new Vector3(0f, 1f, 2f);
-        var screen = Child(tv, "screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
-        screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
-        {
-            vertices = new[] { new Vector3(-0.3f, 0.2f, 0f), new Vector3(0.3f, 0.2f, 0f), new Vector3(-0.3f, -0.2f, 0f), new Vector3(0.3f, -0.2f, 0f) },
-            normals = Enumerable.Repeat(Vector3.back, 4).ToArray(),
-            uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
-        };
-        screen.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        var screen = ScreenMesh(tv, 0.3f, 0.2f, 0f, Vector3.back);
         Child(screen, "left_speaker").transform.localPosition = new Vector3(-0.4f, 0f, 0f);
         Child(screen, "right_speaker").transform.localPosition = new Vector3(0.4f, 0f, 0f);
         var avIn = Child(tv, "av_in").AddComponent<CableSocket>();
@@ -114,8 +88,7 @@ public class PlayTests : GameTest
         var system = console.AddComponent<GameSystem>();
         slot.gameSystem = system; // the slot hands its medium to the console, as the prefab sets it
         system.systemName = systemName;
-        Set(system, "gamePath", gamePath);
-        Set(system, "_screen", screen);
+        Set(system, ("gamePath", gamePath), ("_screen", screen));
         return console;
     }
 
@@ -135,19 +108,6 @@ public class PlayTests : GameTest
             if (animator && animator.GetCurrentAnimatorStateInfo(0).shortNameHash != Animator.StringToHash(power)) animator.Play(power, 0);
         };
         Engine.RunFor(0.2f);
-    }
-
-    // Runs frames until the condition holds or a few real seconds pass (the emulator is a real process).
-    static bool RunUntil(Func<bool> condition, double seconds = 5)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (watch.Elapsed.TotalSeconds > seconds) return false;
-            Engine.Frame();
-            Thread.Sleep(5);
-        }
-        return true;
     }
 
     static bool Ended(int pid)
@@ -338,11 +298,8 @@ public class PlayTests : GameTest
         File.AppendAllText("Games/SNES/media.txt", "append_config = \"cfg/emuvr_netplay_ex_override.cfg\"\r\n");
         WriteSettings("crc_whitelist_url = \"http://127.0.0.1:1/\"\r\n");
         Start();
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        LiteNetLib4MirrorTransport.Singleton.port = (ushort)port;
+        ushort port = FreePort();
+        LiteNetLib4MirrorTransport.Singleton.port = port;
         LiteNetLib4MirrorTransport.Singleton.serverIPv4BindAddress = "127.0.0.1";
         RegisterMedium("SNES");
         var tv = BuildTv();

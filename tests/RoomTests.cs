@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 using Mirror;
@@ -145,8 +144,7 @@ public class RoomTests : GameTest
     public void ConsolesKeepTheirScreensAndGamesTheirPlaces()
     {
         Summer();
-        Directory.CreateDirectory("Games/NES");
-        File.WriteAllText("Games/NES/Quest.nes", "rom");
+        WriteText("Games/NES/Quest.nes", "rom");
         Start();
         KeepRoom();
         GameObject tvPrefab = ScreenPrefab("TV_90s");
@@ -226,14 +224,7 @@ public class RoomTests : GameTest
         GameObject prefab = Engine.BuildAsset(() =>
         {
             var go = new GameObject(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable), typeof(ScreenController));
-            var mesh = Child(go, "screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
-            mesh.GetComponent<Renderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            mesh.GetComponent<MeshFilter>().sharedMesh = new Mesh
-            {
-                vertices = new[] { new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f), new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f) },
-                normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
-                uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
-            };
+            ScreenMesh(go, 0.5f, 0.5f, 0f, Vector3.back);
             return go;
         });
         InventoryDatabase.Instance.screens.Add(prefab);
@@ -352,19 +343,6 @@ public class RoomTests : GameTest
         var go = Child(parent, name, typeof(RectTransform));
         go.SetActive(false);
         return go.GetComponent<RectTransform>();
-    }
-
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, params (string field, object value)[] values)
-    {
-        foreach (var (field, value) in values)
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     static T Field<T>(object target, string field) =>

@@ -27,13 +27,6 @@ public class RoomThingsTests : GameTest
     // A selectable part that is not picked up (a switch, a clock).
     static void Fixed(GameObject go) => go.AddComponent<Selectable>().isGrabbable = false;
 
-    // The network objects of a loaded room are spawned by the host.
-    static void Spawn(GameObject root)
-    {
-        root.SetActive(true);
-        if (root.GetComponent<NetworkIdentity>()) NetworkServer.Spawn(root);
-    }
-
     static GameObject SelectionManager() => Make("SelectableManager", null, typeof(SelectableManager));
 
     class Fan
@@ -246,9 +239,6 @@ public class RoomThingsTests : GameTest
 
     // ---- Seasons and their decorations ----
 
-    static void Set(object target, string field, object value)
-        => target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-
     // A prefab asset built as the editor keeps it (inactive parts stay inactive).
     static GameObject Prefab(string name, Action<GameObject> build)
         => Engine.BuildAsset(() => { var go = new GameObject(name); build?.Invoke(go); return go; });
@@ -327,8 +317,7 @@ public class RoomThingsTests : GameTest
     [Fact]
     public void TheSeasonSettingLoadsItsDecorationsAndTheLightsFollowTheNight()
     {
-        System.IO.Directory.CreateDirectory("Saved Data");
-        System.IO.File.WriteAllText("Saved Data/settings.ini", "season = \"5\"\r\n");
+        WriteText("Saved Data/settings.ini", "season = \"5\"\r\n");
         Start();
         // The settings menu's clock: not real time, 21:36.
         TimeManager.RealTime = false;

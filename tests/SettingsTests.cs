@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 public class SettingsTests : GameTest
 {
@@ -17,8 +17,7 @@ public class SettingsTests : GameTest
     public void MenuShowsTheFileWritesAndAppliesChangesAndTheWizardSavesRandomEvents()
     {
         // Summer: the test room has no seasonal decorations to load.
-        Directory.CreateDirectory("Saved Data");
-        File.WriteAllText("Saved Data/settings.ini", "season = \"1\"\r\nssr = \"3\"\r\nsnap_rotation_value = \"30\"\r\n");
+        WriteText("Saved Data/settings.ini", "season = \"1\"\r\nssr = \"3\"\r\nsnap_rotation_value = \"30\"\r\n");
         Start();
         var room = SettingsScene.BuildRoom();
         SettingsMenu menu = SettingsScene.BuildMenu();
@@ -63,16 +62,6 @@ public class SettingsTests : GameTest
 // The objects of the UI and room scenes that the settings need, built as the scenes hold them.
 static class SettingsScene
 {
-    public static void SetField(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new ArgumentException(field);
-    }
-
     // Slider ranges and dropdown sizes as the menu offers them.
     static readonly (string name, float min, float max, bool whole)[] sliders =
     {
@@ -91,16 +80,11 @@ static class SettingsScene
     // A row holds a label, the control and the row's tooltip; a value text sits in its control's row.
     public static GameObject Row(Transform parent, string name)
     {
-        var row = new GameObject(name + " Row", typeof(RectTransform));
-        row.transform.SetParent(parent, false);
-        var label = new GameObject("Label", typeof(RectTransform), typeof(Text));
-        label.transform.SetParent(row.transform, false);
-        var tooltip = new GameObject("Tooltip", typeof(RectTransform));
-        tooltip.transform.SetParent(row.transform, false);
-        var content = new GameObject("Content", typeof(RectTransform));
-        content.transform.SetParent(tooltip.transform, false);
-        var text = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
-        text.transform.SetParent(content.transform, false);
+        var row = Child(parent.gameObject, name + " Row", typeof(RectTransform));
+        Child(row, "Label", typeof(RectTransform), typeof(Text));
+        var tooltip = Child(row, "Tooltip", typeof(RectTransform));
+        var content = Child(tooltip, "Content", typeof(RectTransform));
+        var text = Child(content, "Text", typeof(RectTransform), typeof(TextMeshProUGUI));
         text.GetComponent<TextMeshProUGUI>().text = "About " + name;
         Tooltip tip = tooltip.AddComponent<Tooltip>();
         tip.content = content;
@@ -117,20 +101,15 @@ static class SettingsScene
         {
             if (f.FieldType == typeof(Text)) continue;
             GameObject row = Row(root.transform, f.Name);
-            var control = new GameObject(f.Name, typeof(RectTransform), f.FieldType);
-            control.transform.SetParent(row.transform, false);
+            var control = Child(row, f.Name, typeof(RectTransform), f.FieldType);
             f.SetValue(menu, control.GetComponent(f.FieldType));
             FieldInfo valueText = typeof(SettingsMenu).GetField(f.Name + "Text");
             if (valueText != null)
-            {
-                var text = new GameObject(valueText.Name, typeof(RectTransform), typeof(Text));
-                text.transform.SetParent(row.transform, false);
-                valueText.SetValue(menu, text.GetComponent<Text>());
-            }
+                valueText.SetValue(menu, Child(row, valueText.Name, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             if (control.GetComponent<Slider>() is Slider slider)
             {
                 var range = sliders.First(s => s.name == f.Name);
-                SetField(slider, "m_WholeNumbers", range.whole);
+                Set(slider, "m_WholeNumbers", range.whole);
                 slider.maxValue = range.max;
                 slider.minValue = range.min;
             }
@@ -150,9 +129,7 @@ static class SettingsScene
         var root = new GameObject("SettingsWizard", typeof(RectTransform));
         root.SetActive(false);
         SettingsWizard wizard = root.AddComponent<SettingsWizard>();
-        var warning = new GameObject("FilePermissionWarning", typeof(RectTransform));
-        warning.transform.SetParent(root.transform, false);
-        warning.SetActive(false);
+        Child(root, "FilePermissionWarning", typeof(RectTransform)).SetActive(false);
         string[] choices = { "Off", "Low", "High" };
         for (int i = 0; i < choices.Length; i++)
         {
@@ -166,11 +143,8 @@ static class SettingsScene
 
     public static Button Button(Transform parent, string name)
     {
-        var go = new GameObject(name, typeof(RectTransform), typeof(Button));
-        go.transform.SetParent(parent, false);
-        var label = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
-        label.transform.SetParent(go.transform, false);
-        label.GetComponent<TextMeshProUGUI>().text = name;
+        var go = Child(parent.gameObject, name, typeof(RectTransform), typeof(Button));
+        Child(go, "Text", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = name;
         return go.GetComponent<Button>();
     }
 

@@ -30,8 +30,7 @@ public class StartAndQuitTests : GameTest
     [Fact]
     public void DebugModeShowsTheStatsOverlay()
     {
-        Directory.CreateDirectory("Saved Data");
-        File.WriteAllText("Saved Data/settings.ini", "debug = \"1\"\r\n");
+        WriteText("Saved Data/settings.ini", "debug = \"1\"\r\n");
 
         Start();
 

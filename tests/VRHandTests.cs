@@ -5,6 +5,7 @@ using Mirror;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 // Job 11: VR hands – grab, distance grab, throw, gestures.
 public class VRHandTests : GameTest
@@ -107,27 +108,6 @@ static class VRScene
         Engine.RunFor(0.5f);
     }
 
-    // Sets serialized fields as the editor's inspector does.
-    public static T Set<T>(T target, params (string field, object value)[] values)
-    {
-        foreach (var (field, value) in values)
-        {
-            Type type = target.GetType();
-            FieldInfo info = null;
-            for (; info == null && type != null; type = type.BaseType)
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            info.SetValue(target, value);
-        }
-        return target;
-    }
-
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     // The two hands of the VR rig (on Oculus an OVRCameraRig): each a kinematic body with its grab volume, a
     // grip point, the hand model with its animator and fist collider, its grabber, controller and
     // pointer; under a container that takes the player's scale.
@@ -181,9 +161,7 @@ static class VRScene
         go.AddComponent<MeshRenderer>();
         go.AddComponent<Selectable>();
         go.AddComponent<NetworkIdentity>();
-        go.SetActive(true);
-        NetworkServer.Spawn(go);
-        return go;
+        return Spawn(go);
     }
 
     // Where a controller is in tracking space, how it is turned and how fast it moves.

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 // Job 16: the virtual keyboard in VR.
 public class VirtualKeyboardTests : GameTest
@@ -85,24 +86,20 @@ class KeyboardScene
 
         var keyboard = new GameObject("VirtualKeyboard");
         keyboard.SetActive(false);
-        scene.Container = new GameObject("Keys");
-        scene.Container.transform.SetParent(keyboard.transform, false);
+        scene.Container = Child(keyboard, "Keys");
         foreach (string text in labels)
         {
-            var key = new GameObject("Key " + text, typeof(Image));
-            key.transform.SetParent(scene.Container.transform, false);
+            var key = Child(scene.Container, "Key " + text, typeof(Image));
             TextMeshProUGUI label = null;
             if (text != null)
             {
-                var child = new GameObject("Label");
-                child.transform.SetParent(key.transform, false);
-                label = child.AddComponent<TextMeshProUGUI>();
+                label = Child(key, "Label").AddComponent<TextMeshProUGUI>();
                 label.text = text;
             }
             key.AddComponent<VirtualKey>().label = label;
             scene.Keys[text ?? ""] = key;
         }
-        VRScene.Set(keyboard.AddComponent<VirtualKeyboard>(), ("container", scene.Container), ("audioSource", keyboard.AddComponent<AudioSource>()),
+        Set(keyboard.AddComponent<VirtualKeyboard>(), ("container", scene.Container), ("audioSource", keyboard.AddComponent<AudioSource>()),
             ("keyHover", new AudioClip()), ("keyClick", new AudioClip()));
         keyboard.SetActive(true);
         return scene;
