@@ -318,6 +318,8 @@ public class PlayTests : GameTest
         Assert.DoesNotContain("--host", first);
         Assert.Equal("emuvr_override.cfg|cfg/emuvr_netplay_ex_override.cfg", second[second.ToList().IndexOf("--appendconfig") + 1]);
         Assert.Equal(new[] { "--nick", "Player 1", "--port", (port + 1).ToString(), "--host" }, second.TakeLast(5));
+        // The emulator writes what it reads in its own time: wait for the disengage after the resync.
+        Assert.True(RunUntil(() => Input().SkipWhile(l => l != "VRCMD RESYNC").Contains("VRCMD SETINPUT 0")));
         Assert.Single(Input(), l => l == "VRCMD RESYNC");
     }
 
