@@ -307,10 +307,14 @@ public class PlayTests : GameTest
         Spawn(tv, console);
         string[] first = PowerOn(console);
         Hold(0.05f, KeyCode.F);
+        // Past the launch's own two-second check, which closes an emulator whose console is off.
+        Engine.RunFor(2f);
 
         NetworkManager.StartListen();
         Assert.True(RunUntil(() => File.ReadAllText("Retroarch/launch.txt").Contains("--host")));
         string[] second = File.ReadAllLines("Retroarch/launch.txt");
+        // The restarted emulator's picture comes back before the keys reach it again.
+        Assert.True(RunUntil(() => GameSystem.ControlledCanReceiveCommand && Input().Count(l => l == " ") == 2));
         Hold(2.5f, KeyCode.F9);
         Hold(0.05f, KeyCode.Escape);
 
