@@ -4,10 +4,8 @@ using UnityEngine;
 
 // Named animation curves that consoles share for their procedural animations; an asset in
 // Resources/Databases/GameSystemCurveDatabase.
-public class GameSystemCurveDatabase : ScriptableObject
+public class GameSystemCurveDatabase : DatabaseAsset
 {
-    const string ResourcePath = "Databases/GameSystemCurveDatabase";
-
     [Serializable]
     public class NamedCurve
     {
@@ -17,28 +15,7 @@ public class GameSystemCurveDatabase : ScriptableObject
 
     public List<NamedCurve> curves = new List<NamedCurve>();
 
-    static GameSystemCurveDatabase instance;
-    public static GameSystemCurveDatabase Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = Resources.Load<GameSystemCurveDatabase>(ResourcePath);
-                if (instance == null)
-                {
-                    instance = CreateInstance<GameSystemCurveDatabase>();
-                }
-            }
-            return instance;
-        }
-    }
-
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-    static void StaticInit()
-    {
-        instance = null;
-    }
+    public static GameSystemCurveDatabase Instance => Load<GameSystemCurveDatabase>();
 
     // Null when there is no curve of that name.
     public static AnimationCurve FindCurve(string name)

@@ -4,38 +4,15 @@ using UnityEngine;
 
 // The props and screens the player can take from the inventory, found by prefab name; an asset in
 // Resources/Databases/InventoryDatabase.
-public class InventoryDatabase : ScriptableObject
+public class InventoryDatabase : DatabaseAsset
 {
-    const string ResourcePath = "Databases/InventoryDatabase";
-
     public List<GameObject> objects = new List<GameObject>();
     public List<GameObject> screens = new List<GameObject>();
 
     public IEnumerable<GameObject> Objects => objects.Where(o => o != null);
     public IEnumerable<GameObject> Screens => screens.Where(o => o != null);
 
-    static InventoryDatabase instance;
-    public static InventoryDatabase Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = Resources.Load<InventoryDatabase>(ResourcePath);
-                if (instance == null)
-                {
-                    instance = CreateInstance<InventoryDatabase>();
-                }
-            }
-            return instance;
-        }
-    }
-
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-    static void StaticInit()
-    {
-        instance = null;
-    }
+    public static InventoryDatabase Instance => Load<InventoryDatabase>();
 
     public static bool ContainsPrefab(string name)
     {

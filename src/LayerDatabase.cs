@@ -2,10 +2,8 @@ using UnityEngine;
 
 // The project's physics layers that the code sets and tests; an asset in
 // Resources/Databases/LayerDatabase, loaded on first use so that it is there for any Awake.
-public class LayerDatabase : ScriptableObject
+public class LayerDatabase : DatabaseAsset
 {
-    const string ResourcePath = "Databases/LayerDatabase";
-
     // Layers the cables collide with; the scenery on them gets rope colliders.
     public LayerMask CableCollision;
     public int SocketMale = -1;
@@ -13,28 +11,14 @@ public class LayerDatabase : ScriptableObject
     // Copies of a plugged medium's colliders kept on the socket.
     public int GhostSocketColliders = -1;
 
-    static LayerDatabase instance;
     public static LayerDatabase Instance
     {
         get
         {
-            if (instance == null)
-            {
-                instance = Resources.Load<LayerDatabase>(ResourcePath);
-                if (instance == null)
-                {
-                    instance = CreateInstance<LayerDatabase>();
-                }
-                instance.FillUnset();
-            }
-            return instance;
+            LayerDatabase database = Load<LayerDatabase>();
+            database.FillUnset();
+            return database;
         }
-    }
-
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-    static void StaticInit()
-    {
-        instance = null;
     }
 
     // Entries left unset take the project layer of their own name; cables then collide with the

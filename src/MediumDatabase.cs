@@ -5,9 +5,8 @@ using UnityEngine;
 
 // The medium types (cartridges, discs, tapes) with their prefab and label look; an asset in
 // Resources/Databases/MediumDatabase.
-public class MediumDatabase : ScriptableObject
+public class MediumDatabase : DatabaseAsset
 {
-    const string ResourcePath = "Databases/MediumDatabase";
     // Stands for any medium type that has no prefab of its own (see GenericMedia).
     const string GenericId = "Generic";
 
@@ -15,30 +14,9 @@ public class MediumDatabase : ScriptableObject
     public Material blitOverlay;
     public List<MediumData> media = new List<MediumData>();
 
-    static MediumDatabase instance;
     static Material plainBlit;
 
-    public static MediumDatabase Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = Resources.Load<MediumDatabase>(ResourcePath);
-                if (instance == null)
-                {
-                    instance = CreateInstance<MediumDatabase>();
-                }
-            }
-            return instance;
-        }
-    }
-
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-    static void StaticInit()
-    {
-        instance = null;
-    }
+    public static MediumDatabase Instance => Load<MediumDatabase>();
 
     public static Material BlitOverlay
     {

@@ -4,36 +4,14 @@ using System.Linq;
 using UnityEngine;
 
 // The console prefabs by id; an asset in Resources/Databases/SystemDatabase.
-public class SystemDatabase : ScriptableObject
+public class SystemDatabase : DatabaseAsset
 {
-    const string ResourcePath = "Databases/SystemDatabase";
     // Plays any medium type that has no console of its own (see GenericSystem).
     const string GenericId = "Generic";
 
     public List<SystemData> systems = new List<SystemData>();
 
-    static SystemDatabase instance;
-    public static SystemDatabase Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = Resources.Load<SystemDatabase>(ResourcePath);
-                if (instance == null)
-                {
-                    instance = CreateInstance<SystemDatabase>();
-                }
-            }
-            return instance;
-        }
-    }
-
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-    static void StaticInit()
-    {
-        instance = null;
-    }
+    public static SystemDatabase Instance => Load<SystemDatabase>();
 
     public static IEnumerable<SystemData> SystemDataList => Instance.systems.Where(s => s != null && s.Prefab != null);
 
