@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace StandIn
 {
-    public static class Engine
+    public static partial class Engine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -82,7 +82,16 @@ namespace StandIn
             Time.Reset(); Input.Reset(); SceneManager.Reset();
             Pad = null; VRDevice = VRControllers = null; VRControls.Clear(); frameVRControls.Clear(); lastVRControls.Clear();
             SpoutSenders.Clear();
+            ResetPhysics(); ResetRendering();
         }
+
+        // The parts of a frame that other files of the driver fill in: the physics step after each
+        // FixedUpdate, the cameras after LateUpdate, then IMGUI; and their resets.
+        static partial void StepPhysics();
+        static partial void Render();
+        static partial void DrawGUI();
+        static partial void ResetPhysics();
+        static partial void ResetRendering();
 
         // Builds objects that are assets (prefabs): they get no messages and are not found in the scene.
         public static T BuildAsset<T>(Func<T> build)
@@ -149,12 +158,15 @@ namespace StandIn
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "FixedUpdate", null);
+                StepPhysics();
                 foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.Fixed);
             }
             foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "Update", null);
             foreach (MonoBehaviour mb in Live()) InvokeEntry.Step(mb);
             foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.Update);
             foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "LateUpdate", null);
+            Render();
+            DrawGUI();
             foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.EndOfFrame);
             FrameEnded?.Invoke();
             FlushDestroy();
