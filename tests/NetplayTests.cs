@@ -124,7 +124,7 @@ public class NetplayTests : GameTest
     static NetManager Peer(bool accept)
     {
         var listener = new EventBasedNetListener();
-        if (accept) listener.ConnectionRequestEvent += r => r.AcceptIfKey("LiteNetLib4Mirror");
+        if (accept) listener.ConnectionRequestEvent += r => r.AcceptIfKey("LiteNetLib4Mirrorpass");
         return new NetManager(listener) { IPv6Enabled = false };
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Mirror's attributes and Channels (networking package, before v33; not available here): they only mark code. In the one-process host a Command, ClientRpc or TargetRpc is a plain call, and SyncVar hooks are called by the stand-in's frame check.
+// Stand-in for Mirror's attributes and Channels (networking package, before v33; not available here): they mark the methods that the stand-in routes between server and clients (RemoteCalls) and the fields it synchronises (HostLoop).
 using System;
 
 namespace Mirror

@@ -1,4 +1,4 @@
-// Stand-in for Mirror's ClientScene (networking package, not available here): the local player, the ready state, Ready/AddPlayer (handled at once by the host's own server) and the registered prefabs and spawn handlers.
+// Stand-in for Mirror's ClientScene (networking package, not available here): the local player, the ready state, Ready/AddPlayer (handled at once by the host's own server, sent by a remote client), the registered prefabs and spawn handlers, and a remote client's spawn, destroy and SyncVar messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +17,8 @@ namespace Mirror
         public static readonly Dictionary<Guid, GameObject> prefabs = new Dictionary<Guid, GameObject>();
         internal static readonly Dictionary<Guid, SpawnDelegate> spawnHandlers = new Dictionary<Guid, SpawnDelegate>();
         internal static readonly Dictionary<Guid, UnSpawnDelegate> unspawnHandlers = new Dictionary<Guid, UnSpawnDelegate>();
+        // Objects spawned between the server's start and finish messages start their client side together at the finish.
+        static bool spawnFinished = true;
 
         public static bool Ready(NetworkConnection conn)
         {
@@ -26,6 +28,7 @@ namespace Mirror
             readyConnection = conn;
             conn.isReady = true;
             if (conn is ULocalConnectionToServer local) NetworkServer.OnClientReadyMessage(local.connectionToClient);
+            else conn.Send(new NetworkWriter(MessageType.Ready));
             return true;
         }
 
@@ -35,6 +38,7 @@ namespace Mirror
             if (!ready) { Debug.LogError("Must call AddPlayer() with a connection the first time to become ready."); return false; }
             if (readyConnection.identity != null) { Debug.LogError("ClientScene.AddPlayer: a PlayerController was already added. Did you call AddPlayer twice?"); return false; }
             if (readyConnection is ULocalConnectionToServer local) NetworkServer.OnAddPlayerMessage(local.connectionToClient);
+            else readyConnection.Send(new NetworkWriter(MessageType.AddPlayer));
             return true;
         }
 
@@ -92,6 +96,90 @@ namespace Mirror
             if (isLocal) identity.StartLocalPlayer();
         }
 
+        internal static void OnSpawnStarted() => spawnFinished = false;
+
+        internal static void OnSpawnFinished()
+        {
+            foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.OrderBy(i => i.netId).ToArray()) if (identity != null) StartOnClient(identity);
+            spawnFinished = true;
+        }
+
+        // The server spawned an object, or sends one again: a scene object by its scene id, a prefab's copy through
+        // its spawn handler or its registered prefab; then its place and SyncVars, and its client side starts.
+        internal static void OnSpawn(NetworkReader reader)
+        {
+            uint netId = reader.Read<uint>();
+            bool isLocalPlayer = reader.Read<bool>(), isOwner = reader.Read<bool>();
+            ulong sceneId = reader.Read<ulong>();
+            Guid assetId = reader.Read<Guid>();
+            Vector3 position = reader.Read<Vector3>();
+            Quaternion rotation = reader.Read<Quaternion>();
+            Vector3 scale = reader.Read<Vector3>();
+            if (!NetworkIdentity.spawned.TryGetValue(netId, out NetworkIdentity identity) || identity == null)
+                identity = sceneId != 0 ? SpawnSceneObject(sceneId) : SpawnPrefab(assetId, position, rotation);
+            if (identity == null) return;
+            identity.netId = netId;
+            NetworkIdentity.spawned[netId] = identity;
+            identity.isClient = true;
+            identity.connectionToServer = NetworkClient.connection;
+            identity.hasAuthority = isOwner;
+            if (isLocalPlayer) InternalAddPlayer(identity);
+            identity.transform.localPosition = position;
+            identity.transform.localRotation = rotation;
+            identity.transform.localScale = scale;
+            foreach (NetworkBehaviour nb in identity.NetworkBehaviours) HostLoop.ReadSyncVars(nb, reader);
+            if (spawnFinished) StartOnClient(identity);
+        }
+
+        static NetworkIdentity SpawnSceneObject(ulong sceneId)
+        {
+            NetworkIdentity identity = StandIn.Engine.SceneObjects().Select(g => g.GetComponent<NetworkIdentity>()).FirstOrDefault(i => i != null && i.sceneId == sceneId && i.netId == 0);
+            if (identity == null) { Debug.LogError("Spawn scene object not found for " + sceneId.ToString("X")); return null; }
+            identity.gameObject.SetActive(true);
+            return identity;
+        }
+
+        static NetworkIdentity SpawnPrefab(Guid assetId, Vector3 position, Quaternion rotation)
+        {
+            GameObject obj = spawnHandlers.TryGetValue(assetId, out SpawnDelegate handler) ? handler(position, assetId)
+                : prefabs.TryGetValue(assetId, out GameObject prefab) ? UnityEngine.Object.Instantiate(prefab, position, rotation) : null;
+            NetworkIdentity identity = obj != null ? obj.GetComponent<NetworkIdentity>() : null;
+            if (identity == null) Debug.LogError("Failed to spawn server object, did you forget to add it to the NetworkManager? assetId=" + assetId);
+            return identity;
+        }
+
+        static void StartOnClient(NetworkIdentity identity)
+        {
+            identity.NotifyAuthority();
+            identity.StartClient();
+            if (identity == localPlayer) identity.StartLocalPlayer();
+        }
+
+        internal static void OnDestroyMessage(uint netId)
+        {
+            if (!NetworkIdentity.spawned.TryGetValue(netId, out NetworkIdentity identity)) return;
+            NetworkIdentity.spawned.Remove(netId);
+            if (identity != null) Unspawn(identity);
+        }
+
+        // A client's copy goes: through the unspawn handler, as a scene object that is put back, or destroyed.
+        static void Unspawn(NetworkIdentity identity)
+        {
+            identity.StopClient();
+            if (unspawnHandlers.TryGetValue(identity.assetId, out UnSpawnDelegate unspawn)) unspawn(identity.gameObject);
+            else if (identity.sceneId != 0) { identity.ResetState(); identity.gameObject.SetActive(false); }
+            else UnityEngine.Object.Destroy(identity.gameObject);
+        }
+
+        internal static void OnSyncVars(NetworkReader reader)
+        {
+            uint netId = reader.Read<uint>();
+            int index = reader.Read<int>();
+            ulong changed = reader.Read<ulong>();
+            if (NetworkIdentity.spawned.TryGetValue(netId, out NetworkIdentity identity) && identity != null && index >= 0 && index < identity.NetworkBehaviours.Length)
+                HostLoop.ReadSyncVars(identity.NetworkBehaviours[index], reader, changed);
+        }
+
         internal static void Shutdown()
         {
             DestroyAllClientObjects();
@@ -101,6 +189,7 @@ namespace Mirror
             readyConnection = null;
             ready = false;
             localPlayer = null;
+            spawnFinished = true;
         }
 
         // In the host the server still owns the objects: only their client side stops.
@@ -109,17 +198,15 @@ namespace Mirror
             foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.ToArray())
             {
                 if (identity == null) continue;
-                identity.StopClient();
-                if (NetworkServer.active) continue;
-                if (unspawnHandlers.TryGetValue(identity.assetId, out UnSpawnDelegate unspawn)) unspawn(identity.gameObject);
-                else if (identity.sceneId != 0) { identity.ResetState(); identity.gameObject.SetActive(false); }
-                else UnityEngine.Object.Destroy(identity.gameObject);
+                if (NetworkServer.active) identity.StopClient();
+                else Unspawn(identity);
             }
             if (!NetworkServer.active) NetworkIdentity.spawned.Clear();
         }
 
         internal static void ResetForEngine()
         {
+            spawnFinished = true;
             localPlayer = null;
             ready = false;
             readyConnection = null;

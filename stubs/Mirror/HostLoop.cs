@@ -1,4 +1,4 @@
-// The Mirror stand-in's end-of-frame work (not a Mirror name): polls the transports, delivers the host's local messages, calls SyncVar hooks on a change, and clears the network state when the engine is reset.
+// The Mirror stand-in's end-of-frame work (not a Mirror name): polls the transports, delivers the host's local messages, sends the server's SyncVar changes to the clients and calls their hooks, and clears the network state when the engine is reset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace Mirror
         internal static void Hook()
         {
             if (!resetHooked) { resetHooked = true; StandIn.Engine.Resetting += OnResetting; }
-            if (!frameHooked) { frameHooked = true; StandIn.Engine.FrameEnded += OnFrameEnded; }
+            if (!frameHooked) { frameHooked = true; StandIn.Engine.FrameEnded += OnFrameEnded; RemoteCalls.Patch(); }
         }
 
         static void OnFrameEnded()
@@ -82,9 +82,11 @@ namespace Mirror
             return Equals(a, b);
         }
 
-        // Calls the hook with (old, new) for each SyncVar of a spawned object whose value changed since the last look.
+        // On the server: calls the hook with (old, new) for each SyncVar of a spawned object whose value changed
+        // since the last look, and sends the changes to the ready clients. A client gets its values from the server.
         static void CheckSyncVars()
         {
+            if (!NetworkServer.active) return;
             foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.ToArray())
             {
                 if (identity == null)
@@ -92,25 +94,62 @@ namespace Mirror
                     foreach (var pair in NetworkIdentity.spawned.Where(p => ReferenceEquals(p.Value, identity)).ToArray()) NetworkIdentity.spawned.Remove(pair.Key);
                     continue;
                 }
-                foreach (NetworkBehaviour nb in identity.NetworkBehaviours)
+                NetworkBehaviour[] behaviours = identity.NetworkBehaviours;
+                for (int index = 0; index < behaviours.Length; index++)
                 {
+                    NetworkBehaviour nb = behaviours[index];
                     if (nb == null) continue;
                     SyncField[] fields = Fields(nb.GetType());
                     if (fields.Length == 0) continue;
                     if (nb.syncVarValues == null) { nb.syncVarValues = fields.Select(f => f.field.GetValue(nb)).ToArray(); continue; }
+                    ulong changed = 0;
                     for (int i = 0; i < fields.Length; i++)
                     {
                         object now = fields[i].field.GetValue(nb), old = nb.syncVarValues[i];
                         if (Same(old, now)) continue;
+                        changed |= 1UL << i;
                         nb.syncVarValues[i] = now;
-                        MethodInfo hook = fields[i].hook;
-                        if (hook == null) continue;
-                        try { hook.Invoke(nb, hook.GetParameters().Length == 2 ? new[] { old, now } : new[] { now }); }
-                        catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                        CallHook(nb, fields[i], old, now);
                         // A value the hook itself sets does not call the hook again, as Mirror's hook guard.
                         nb.syncVarValues[i] = fields[i].field.GetValue(nb);
                     }
+                    if (changed == 0 || identity.netId == 0) continue;
+                    var message = new NetworkWriter(MessageType.SyncVars);
+                    message.Write(identity.netId);
+                    message.Write(index);
+                    message.Write(changed);
+                    for (int i = 0; i < fields.Length; i++) if ((changed & 1UL << i) != 0) message.Write(nb.syncVarValues[i], fields[i].field.FieldType);
+                    NetworkServer.SendToReady(message);
                 }
+            }
+        }
+
+        static void CallHook(NetworkBehaviour nb, SyncField field, object old, object now)
+        {
+            MethodInfo hook = field.hook;
+            if (hook == null) return;
+            try { hook.Invoke(nb, hook.GetParameters().Length == 2 ? new[] { old, now } : new[] { now }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+        }
+
+        // Every SyncVar of the object, for its spawn message.
+        internal static void WriteSyncVars(NetworkIdentity identity, NetworkWriter message)
+        {
+            foreach (NetworkBehaviour nb in identity.NetworkBehaviours)
+                foreach (SyncField f in Fields(nb.GetType())) message.Write(f.field.GetValue(nb), f.field.FieldType);
+        }
+
+        // On a client: sets the values the server sent (all of them, or the ones marked changed) and calls the hook of
+        // each that differs from the value here.
+        internal static void ReadSyncVars(NetworkBehaviour nb, NetworkReader reader, ulong which = ulong.MaxValue)
+        {
+            SyncField[] fields = Fields(nb.GetType());
+            for (int i = 0; i < fields.Length; i++)
+            {
+                if ((which & 1UL << i) == 0) continue;
+                object now = reader.Read(fields[i].field.FieldType), old = fields[i].field.GetValue(nb);
+                fields[i].field.SetValue(nb, now);
+                if (!Same(old, now)) CallHook(nb, fields[i], old, now);
             }
         }
 
@@ -132,6 +171,7 @@ namespace Mirror
             Transport.activeTransport = null;
             LiteNetLib4Mirror.LiteNetLib4MirrorTransport.Singleton = null;
             NetworkManager.ResetStatics();
+            NetworkIdentity.ResetIds();
         }
     }
 }

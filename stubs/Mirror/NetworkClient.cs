@@ -1,4 +1,4 @@
-// Stand-in for Mirror's NetworkClient (networking package, not available here): the host's local client, whose messages from the server wait in a queue until the NetworkManager's LateUpdate (or the end of the frame), and a remote client that only connects and disconnects through the transport.
+// Stand-in for Mirror's NetworkClient (networking package, not available here): the host's local client, whose messages from the server wait in a queue until the NetworkManager's LateUpdate (or the end of the frame), and a remote client whose messages come through the transport.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,6 +18,7 @@ namespace Mirror
         static readonly Queue<Action> localQueue = new Queue<Action>();
         // The NetworkManager's handlers (Mirror's message handlers).
         internal static Action<NetworkConnection> onConnect, onDisconnect, onNotReady;
+        internal static Action<string> onScene;
 
         public static void Connect(string address)
         {
@@ -28,6 +29,7 @@ namespace Mirror
             if (t == null) { Debug.LogError("NetworkClient.Connect: no active transport"); return; }
             t.OnClientConnected = OnTransportConnected;
             t.OnClientDisconnected = OnTransportDisconnected;
+            t.OnClientDataReceived = OnTransportData;
             t.ClientConnect(address);
         }
 
@@ -74,7 +76,7 @@ namespace Mirror
             else if (connection != null)
             {
                 Transport t = Transport.activeTransport;
-                if (t != null) { t.OnClientConnected = null; t.OnClientDisconnected = null; }
+                if (t != null) { t.OnClientConnected = null; t.OnClientDisconnected = null; t.OnClientDataReceived = null; }
                 connection.Disconnect();
             }
         }
@@ -84,6 +86,7 @@ namespace Mirror
             ClientScene.Shutdown();
             connectState = ConnectState.None;
             onConnect = onDisconnect = onNotReady = null;
+            onScene = null;
             localQueue.Clear();
             connection = null;
         }
@@ -114,6 +117,25 @@ namespace Mirror
             onConnect?.Invoke(connection);
         }
 
+        // A message from the server.
+        static void OnTransportData(ArraySegment<byte> data)
+        {
+            if (!isConnected) return;
+            var reader = new NetworkReader(data);
+            switch ((MessageType)reader.Read<byte>())
+            {
+                case MessageType.NotReady: OnNotReadyMessage(); break;
+                case MessageType.Scene: onScene?.Invoke(reader.Read<string>()); break;
+                case MessageType.SpawnStarted: ClientScene.OnSpawnStarted(); break;
+                case MessageType.Spawn: ClientScene.OnSpawn(reader); break;
+                case MessageType.SpawnFinished: ClientScene.OnSpawnFinished(); break;
+                case MessageType.Destroy: ClientScene.OnDestroyMessage(reader.Read<uint>()); break;
+                case MessageType.SyncVars: ClientScene.OnSyncVars(reader); break;
+                case MessageType.Rpc: RemoteCalls.Receive(reader, null); break;
+                case MessageType.OwnerState: OwnerState.Receive(reader, data, null); break;
+            }
+        }
+
         static void OnTransportDisconnected()
         {
             if (connection == null || !active) return;
@@ -128,6 +150,7 @@ namespace Mirror
             connection = null;
             localQueue.Clear();
             onConnect = onDisconnect = onNotReady = null;
+            onScene = null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mirror's NetworkConnection and its subclasses (networking package, not available here): the host's local pair of connections, and remote ones that only connect and disconnect through the transport.
+// Stand-in for Mirror's NetworkConnection and its subclasses (networking package, not available here): the host's local pair of connections, and remote ones whose messages go through the transport.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,6 +17,8 @@ namespace Mirror
 
         public abstract string address { get; }
         public abstract void Disconnect();
+        // Sends a message to the other side; the host's local connections hand on directly instead.
+        internal virtual void Send(NetworkWriter message, int channelId = Channels.DefaultReliable) { }
 
         internal void AddOwnedObject(NetworkIdentity obj) => clientOwnedObjects.Add(obj);
         internal void RemoveOwnedObject(NetworkIdentity obj) => clientOwnedObjects.Remove(obj);
@@ -43,6 +45,8 @@ namespace Mirror
             isReady = false;
             if (Transport.activeTransport != null) Transport.activeTransport.ServerDisconnect(connectionId);
         }
+
+        internal override void Send(NetworkWriter message, int channelId = Channels.DefaultReliable) => Transport.activeTransport?.ServerSend(connectionId, channelId, message.ToArraySegment());
     }
 
     public partial class NetworkConnectionToServer : NetworkConnection
@@ -57,6 +61,8 @@ namespace Mirror
             ClientScene.HandleClientDisconnect(this);
             if (Transport.activeTransport != null) Transport.activeTransport.ClientDisconnect();
         }
+
+        internal override void Send(NetworkWriter message, int channelId = Channels.DefaultReliable) => Transport.activeTransport?.ClientSend(channelId, message.ToArraySegment());
     }
 
     // The host's connection as the server sees its own client.
@@ -65,6 +71,7 @@ namespace Mirror
         internal ULocalConnectionToServer connectionToServer;
         public ULocalConnectionToClient() : base(LocalConnectionId) { }
         public override string address => "localhost";
+        internal override void Send(NetworkWriter message, int channelId = Channels.DefaultReliable) { }
         public override void Disconnect()
         {
             isReady = false;
@@ -77,6 +84,7 @@ namespace Mirror
     {
         internal ULocalConnectionToClient connectionToClient;
         public override string address => "localhost";
+        internal override void Send(NetworkWriter message, int channelId = Channels.DefaultReliable) { }
         public override void Disconnect()
         {
             isReady = false;

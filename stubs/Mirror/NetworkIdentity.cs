@@ -1,7 +1,10 @@
-// Stand-in for Mirror's NetworkIdentity (networking package, not available here): netIds, the spawned table, server/client/authority flags and the start/stop callbacks of the object's NetworkBehaviours.
+// Stand-in for Mirror's NetworkIdentity (networking package, not available here): netIds, the spawned table, server/client/authority flags, the asset and scene ids that both games give an object, and the start/stop callbacks of the object's NetworkBehaviours.
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Mirror
 {
@@ -10,10 +13,21 @@ namespace Mirror
     {
         public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
         static uint nextNetworkId = 1;
-        static ulong nextSceneId = 1;
+        // Scene ids count the objects of the scene being built, so the same object of the same scene has the same id in every game.
+        static int sceneHandle;
+        static uint sceneCounter;
+        static readonly Dictionary<Guid, AssetId> assetIds = new Dictionary<Guid, AssetId>();
 
-        // Prefab assets get their asset id when built (a copy keeps it); objects built live in a scene get a scene id.
-        [SerializeField] string m_AssetId;
+        // A prefab's asset id, made from its names when first asked, so that every game gives it the same one.
+        // Not [Serializable]: a copy of the prefab shares this holder with it.
+        sealed class AssetId
+        {
+            public NetworkIdentity prefab;
+            public Guid id;
+        }
+
+        // Prefab assets hold an asset id (a copy keeps it); objects built live in a scene get a scene id.
+        [SerializeField] AssetId asset;
         [HideInInspector] public ulong sceneId;
 
         NetworkBehaviour[] networkBehavioursCache;
@@ -23,9 +37,13 @@ namespace Mirror
 
         NetworkIdentity()
         {
-            m_AssetId = Guid.NewGuid().ToString("N");
-            if (!StandIn.Engine.BuildingAssets) sceneId = nextSceneId++;
+            if (StandIn.Engine.BuildingAssets) { asset = new AssetId { prefab = this }; return; }
+            Scene scene = SceneManager.GetActiveScene();
+            if (scene.GetHashCode() != sceneHandle) { sceneHandle = scene.GetHashCode(); sceneCounter = 0; }
+            sceneId = (ulong)BitConverter.ToUInt32(Hash(scene.name), 0) << 32 | ++sceneCounter;
         }
+
+        static byte[] Hash(string text) => MD5.HashData(Encoding.UTF8.GetBytes(text ?? ""));
 
         public uint netId { get; internal set; }
         public bool isServer { get; internal set; }
@@ -47,10 +65,22 @@ namespace Mirror
             }
         }
 
+        // From the prefab's path of names; prefabs of the same names are told apart in the order they are first asked.
         public Guid assetId
         {
-            get => string.IsNullOrEmpty(m_AssetId) ? Guid.Empty : new Guid(m_AssetId);
-            internal set => m_AssetId = value == Guid.Empty ? "" : value.ToString("N");
+            get
+            {
+                if (asset == null) return Guid.Empty;
+                if (asset.id != Guid.Empty) return asset.id;
+                string path = "";
+                for (Transform t = asset.prefab.transform; t != null; t = t.parent) path = t.name + "/" + path;
+                for (int n = 0; asset.id == Guid.Empty; n++)
+                {
+                    var id = new Guid(Hash(path + n));
+                    if (!assetIds.ContainsKey(id)) { assetIds[id] = asset; asset.id = id; }
+                }
+                return asset.id;
+            }
         }
 
         public NetworkBehaviour[] NetworkBehaviours
@@ -79,6 +109,13 @@ namespace Mirror
         }
 
         internal static void ResetNextNetworkId() => nextNetworkId = 1;
+
+        // The engine is reset: scenes and prefabs are built again.
+        internal static void ResetIds()
+        {
+            sceneHandle = 0;
+            assetIds.Clear();
+        }
 
         internal void StartServer()
         {

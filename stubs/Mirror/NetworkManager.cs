@@ -106,6 +106,7 @@ namespace Mirror
             NetworkClient.onConnect = OnClientConnectInternal;
             NetworkClient.onDisconnect = OnClientDisconnect;
             NetworkClient.onNotReady = OnClientNotReadyMessageInternal;
+            NetworkClient.onScene = OnClientSceneMessage;
             if (playerPrefab != null) ClientScene.RegisterPrefab(playerPrefab);
             foreach (GameObject prefab in spawnPrefabs) if (prefab != null) ClientScene.RegisterPrefab(prefab);
         }
@@ -191,11 +192,14 @@ namespace Mirror
             networkSceneName = "";
         }
 
-        // Loads the scene on the server; the host's client is made not ready and becomes ready again once it has loaded.
+        // Loads the scene on the server; the clients are made not ready, told to load it, and become ready again once they have loaded.
         public virtual void ServerChangeScene(string newSceneName)
         {
             if (string.IsNullOrEmpty(newSceneName)) { Debug.LogError("ServerChangeScene empty scene name"); return; }
             NetworkServer.SetAllClientsNotReady();
+            var message = new NetworkWriter(MessageType.Scene);
+            message.Write(newSceneName);
+            foreach (NetworkConnectionToClient conn in NetworkServer.connections.Values) conn.Send(message);
             networkSceneName = newSceneName;
             OnServerChangeScene(newSceneName);
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
@@ -295,6 +299,11 @@ namespace Mirror
         }
 
         void OnClientNotReadyMessageInternal(NetworkConnection conn) => OnClientNotReady(conn);
+
+        void OnClientSceneMessage(string sceneName)
+        {
+            if (!NetworkServer.active) ClientChangeScene(sceneName, SceneOperation.Normal);
+        }
 
         public virtual void OnServerConnect(NetworkConnection conn) { }
 

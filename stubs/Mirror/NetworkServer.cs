@@ -1,4 +1,4 @@
-// Stand-in for Mirror's NetworkServer (networking package, not available here): connections, spawning and unspawning in one process; the host's own client is told of spawns through the local queue, remote clients only connect and disconnect.
+// Stand-in for Mirror's NetworkServer (networking package, not available here): connections, their ready state and players, spawning and destroying; the host's own client is told of spawns through the local queue, ready remote clients by spawn and destroy messages through the transport.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +34,7 @@ namespace Mirror
             {
                 t.OnServerConnected = OnTransportConnected;
                 t.OnServerDisconnected = OnTransportDisconnected;
+                t.OnServerDataReceived = OnTransportData;
                 if (!dontListen) t.ServerStart();
             }
             active = true;
@@ -128,6 +129,45 @@ namespace Mirror
             OnDisconnected(conn);
         }
 
+        // A remote client's message.
+        static void OnTransportData(int connectionId, ArraySegment<byte> data)
+        {
+            if (!connections.TryGetValue(connectionId, out NetworkConnectionToClient conn)) return;
+            var reader = new NetworkReader(data);
+            switch ((MessageType)reader.Read<byte>())
+            {
+                case MessageType.Ready: OnClientReadyMessage(conn); break;
+                case MessageType.AddPlayer: OnAddPlayerMessage(conn); break;
+                case MessageType.Command: RemoteCalls.Receive(reader, conn); break;
+                case MessageType.OwnerState: OwnerState.Receive(reader, data, conn); break;
+            }
+        }
+
+        // The remote clients that are ready (the host's own client is told directly).
+        internal static IEnumerable<NetworkConnectionToClient> ReadyConnections()
+            => connections.Values.Where(c => c.isReady && !(c is ULocalConnectionToClient)).ToArray();
+
+        internal static void SendToReady(NetworkWriter message, NetworkConnection except = null, int channelId = Channels.DefaultReliable)
+        {
+            foreach (NetworkConnectionToClient conn in ReadyConnections()) if (conn != except) conn.Send(message, channelId);
+        }
+
+        // The object as this client is to have it: where it is, its SyncVars, and whether it is this client's player and owned by it.
+        static void SendSpawn(NetworkIdentity identity, NetworkConnection conn)
+        {
+            var message = new NetworkWriter(MessageType.Spawn);
+            message.Write(identity.netId);
+            message.Write(conn.identity == identity);
+            message.Write(identity.connectionToClient == conn);
+            message.Write(identity.sceneId);
+            message.Write(identity.assetId);
+            message.Write(identity.transform.localPosition);
+            message.Write(identity.transform.localRotation);
+            message.Write(identity.transform.localScale);
+            HostLoop.WriteSyncVars(identity, message);
+            conn.Send(message);
+        }
+
         // The host's client sent Ready or AddPlayer: the server side runs at once, as Mirror's local connection does.
         internal static void OnClientReadyMessage(NetworkConnection conn)
         {
@@ -136,11 +176,19 @@ namespace Mirror
         }
         internal static void OnAddPlayerMessage(NetworkConnection conn) => onAddPlayer?.Invoke(conn);
 
+        // A client that becomes ready is sent every spawned object, between the start and finish messages.
         public static void SetClientReady(NetworkConnection conn)
         {
+            bool wasReady = conn.isReady;
             conn.isReady = true;
             if (conn is ULocalConnectionToClient)
                 foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.ToArray()) ShowToHost(identity);
+            else if (!wasReady)
+            {
+                conn.Send(new NetworkWriter(MessageType.SpawnStarted));
+                foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.OrderBy(i => i.netId).ToArray()) if (identity != null) SendSpawn(identity, conn);
+                conn.Send(new NetworkWriter(MessageType.SpawnFinished));
+            }
         }
 
         public static void SetClientNotReady(NetworkConnection conn)
@@ -148,6 +196,7 @@ namespace Mirror
             if (!conn.isReady) return;
             conn.isReady = false;
             if (conn is ULocalConnectionToClient) NetworkClient.Enqueue(NetworkClient.OnNotReadyMessage);
+            else conn.Send(new NetworkWriter(MessageType.NotReady));
         }
 
         public static void SetAllClientsNotReady()
@@ -165,6 +214,7 @@ namespace Mirror
             if (ownerConnection is ULocalConnectionToClient) identity.hasAuthority = true;
             identity.StartServer();
             ShowToHost(identity);
+            foreach (NetworkConnectionToClient conn in ReadyConnections()) SendSpawn(identity, conn);
         }
 
         public static void Spawn(GameObject obj, GameObject ownerPlayer)
@@ -223,7 +273,8 @@ namespace Mirror
             }
             SetClientReady(conn);
             if (identity.netId == 0) Spawn(player, identity.connectionToClient);
-            else ShowToHost(identity);
+            else if (conn is ULocalConnectionToClient) ShowToHost(identity);
+            else SendSpawn(identity, conn);
             return true;
         }
 
@@ -246,7 +297,12 @@ namespace Mirror
         static void DestroyObject(NetworkIdentity identity, bool destroyServerObject)
         {
             if (identity.netId != 0 && NetworkIdentity.spawned.TryGetValue(identity.netId, out NetworkIdentity entry) && ReferenceEquals(entry, identity))
+            {
                 NetworkIdentity.spawned.Remove(identity.netId);
+                var message = new NetworkWriter(MessageType.Destroy);
+                message.Write(identity.netId);
+                SendToReady(message);
+            }
             identity.connectionToClient?.RemoveOwnedObject(identity);
             if (NetworkClient.active && localClientActive) identity.StopClient();
             identity.StopServer();

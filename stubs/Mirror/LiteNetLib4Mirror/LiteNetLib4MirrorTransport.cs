@@ -1,4 +1,4 @@
-// Stand-in for LiteNetLib4Mirror's LiteNetLib4MirrorTransport and LiteNetLib4MirrorClient (Mirror transport, not available here): real UDP on the LiteNetLib package. The server listens on its port and reports connects and disconnects; a client connects or, when it cannot reach the address, reports a disconnect. No game messages travel.
+// Stand-in for LiteNetLib4Mirror's LiteNetLib4MirrorTransport and LiteNetLib4MirrorClient (Mirror transport, not available here): real UDP on the LiteNetLib package. The server listens on its port and lets in clients whose key holds its auth code; connects, disconnects and messages are reported at the next poll, and a client that cannot reach the address or is refused reports a disconnect.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +22,8 @@ namespace Mirror.LiteNetLib4Mirror
         public int disconnectTimeout = 5000;
         public int reconnectDelay = 500;
         public int maxConnectAttempts = 10;
+        // Part of the connection key: a client gets in only with the server's code.
+        public string authCode = "";
 
         NetManager server, client;
         NetPeer serverPeer;
@@ -56,7 +58,7 @@ namespace Mirror.LiteNetLib4Mirror
             server = NewManager(listener);
             listener.ConnectionRequestEvent += request =>
             {
-                if (server.ConnectedPeersCount < maxConnections) request.AcceptIfKey(ConnectKey);
+                if (server.ConnectedPeersCount < maxConnections) request.AcceptIfKey(ConnectKey + authCode);
                 else request.Reject();
             };
             listener.PeerConnectedEvent += peer =>
@@ -71,6 +73,12 @@ namespace Mirror.LiteNetLib4Mirror
                 if (!clients.Remove(id)) return;
                 pending.Add(() => OnServerDisconnected?.Invoke(id));
             };
+            listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
+            {
+                int id = peer.Id + 1;
+                var data = new ArraySegment<byte>(reader.GetRemainingBytes());
+                pending.Add(() => { if (clients.ContainsKey(id)) OnServerDataReceived?.Invoke(id, data); });
+            };
             IPAddress bind = IPAddress.TryParse(serverIPv4BindAddress, out IPAddress parsed) ? parsed : IPAddress.Any;
             if (!server.Start(bind, IPAddress.IPv6Any, port))
             {
@@ -79,6 +87,23 @@ namespace Mirror.LiteNetLib4Mirror
                 return;
             }
             running.Add(this);
+        }
+
+        // Mirror's default channels: reliable and ordered, or unreliable (the newest only).
+        static DeliveryMethod Delivery(int channelId) => channelId == Channels.DefaultUnreliable ? DeliveryMethod.Sequenced : DeliveryMethod.ReliableOrdered;
+
+        public override bool ServerSend(int connectionId, int channelId, ArraySegment<byte> segment)
+        {
+            if (server == null || !clients.TryGetValue(connectionId, out NetPeer peer)) return false;
+            peer.Send(segment.Array, segment.Offset, segment.Count, Delivery(channelId));
+            return true;
+        }
+
+        public override bool ClientSend(int channelId, ArraySegment<byte> segment)
+        {
+            if (!ClientConnected()) return false;
+            serverPeer.Send(segment.Array, segment.Offset, segment.Count, Delivery(channelId));
+            return true;
         }
 
         public override bool ServerDisconnect(int connectionId)
@@ -111,6 +136,11 @@ namespace Mirror.LiteNetLib4Mirror
             var listener = new EventBasedNetListener();
             client = NewManager(listener);
             listener.PeerConnectedEvent += peer => pending.Add(() => OnClientConnected?.Invoke());
+            listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
+            {
+                var data = new ArraySegment<byte>(reader.GetRemainingBytes());
+                pending.Add(() => { if (serverPeer == peer) OnClientDataReceived?.Invoke(data); });
+            };
             listener.PeerDisconnectedEvent += (peer, info) => pending.Add(() =>
             {
                 StopClientSocket();
@@ -119,7 +149,7 @@ namespace Mirror.LiteNetLib4Mirror
             running.Add(this);
             try
             {
-                if (client.Start()) serverPeer = client.Connect(address, port, ConnectKey);
+                if (client.Start()) serverPeer = client.Connect(address, port, ConnectKey + authCode);
             }
             catch (Exception e)
             {
