@@ -24,6 +24,9 @@ public class Clock : MonoBehaviour, ISelectableMessage
 
 	private float second;
 
+	// Held in the last frame: the turned time is kept once the arrows are let go.
+	private bool turning;
+
 	public SkyManager skyManager;
 
 	public FanController fanController;
@@ -62,6 +65,11 @@ public class Clock : MonoBehaviour, ISelectableMessage
 		{
 			TimeManager.FlowTime(num);
 		}
+		else if (turning)
+		{
+			TimeManager.Store();
+		}
+		turning = num != 0f;
 		// The seconds hand follows the real clock. Minutes and hours follow TimeManager's shifted
 		// time.
 		second = DateTime.Now.Second;

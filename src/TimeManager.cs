@@ -1,7 +1,10 @@
 using System;
 
 // The in-game clock: a fraction of a day (0 midnight, 0.5 noon). In real time it follows the
-// computer's clock; otherwise it runs with the real clock shifted by an offset.
+// computer's clock; otherwise it runs with the real clock shifted by an offset. The choice is kept in
+// settings.ini (use_system_clock, and time: the shifted clock's reading), read at start (no stored
+// time: real time) and written when it changes, except while a saved room is loaded at start (the
+// room's clock wins then, as for the season).
 public static class TimeManager
 {
     // Hours the clock moves per second while FlowTime is held.
@@ -16,7 +19,14 @@ public static class TimeManager
     public static bool RealTime
     {
         get { return realTime; }
-        set { realTime = value; }
+        set
+        {
+            if (realTime != value)
+            {
+                realTime = value;
+                Store();
+            }
+        }
     }
 
     public static float Time
@@ -31,8 +41,14 @@ public static class TimeManager
         }
         set
         {
+            // The settings menu sets back the time it shows each frame: that is no change.
+            if (value == (float)Wrap(Now + offset))
+            {
+                return;
+            }
             // The offset is kept while in real time, so leaving real time shows this time again.
             offset = Wrap(value) - Now;
+            Store();
         }
     }
 
@@ -51,6 +67,27 @@ public static class TimeManager
             realTime = false;
         }
         offset = Wrap(offset + direction * FlowHoursPerSecond / 24.0 * UnityEngine.Time.unscaledDeltaTime);
+    }
+
+    [UnityEngine.RuntimeInitializeOnLoadMethod]
+    static void Load()
+    {
+        float time = Settings.Time;
+        realTime = time < 0 || Settings.UseSystemClock;
+        if (time >= 0)
+        {
+            offset = time - Now;
+        }
+    }
+
+    // Writes the choice; the clock's owner calls it once turning stops, not every frame of the turn.
+    public static void Store()
+    {
+        if (!LevelSerializer.WillLoadLevel())
+        {
+            Settings.UseSystemClock = realTime;
+            Settings.Time = (float)Wrap(Now + offset);
+        }
     }
 
     // The real time of day, read once a frame so that a value read and written back in the same

@@ -57,6 +57,28 @@ public class SettingsTests : GameTest
         Assert.Equal(2, menu.randomEvents.value);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
+
+    [Fact]
+    public void TheClockChoiceIsKeptOverARestart()
+    {
+        Start();
+        SettingsMenu menu = SettingsScene.BuildMenu();
+        Engine.Frame();
+        menu.realTimeClock.isOn = false;
+        menu.clockTime.value = 0.8f; // 19:12
+        Engine.RunFor(0.5f);
+
+        Start();
+        Assert.False(TimeManager.RealTime);
+        Assert.Equal(19 * 60 + 12, TimeManager.TimeSpan.TotalMinutes, 0);
+        menu = SettingsScene.BuildMenu();
+        Engine.Frame();
+        Assert.False(menu.realTimeClock.isOn);
+        menu.realTimeClock.isOn = true;
+
+        Start();
+        Assert.True(TimeManager.RealTime);
+    }
 }
 
 // The objects of the UI and room scenes that the settings need, built as the scenes hold them.
