@@ -98,6 +98,10 @@ public class GamesManager : MonoBehaviour
                 gamesByPath[game.path] = game;
             }
         }
+
+        // The usage stats report how many games and medium types the library holds.
+        Analytics.gamesCount = games.Count;
+        Analytics.mediaCount = games.Select(g => g.media).Distinct(StringComparer.OrdinalIgnoreCase).Count();
     }
 
     static Game ReadGame(string file, string folder, Dictionary<string, string> mediaKeys)

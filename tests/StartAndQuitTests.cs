@@ -51,6 +51,19 @@ public class StartAndQuitTests : GameTest
     }
 
     [Fact]
+    public void QuittingReportsTheGamesAndMediumTypesOfTheLibrary()
+    {
+        WriteText("Games/SNES/Star Fox.sfc", "rom one");
+        WriteText("Games/SNES/F-Zero.sfc", "rom two");
+        WriteText("Games/Vectrex/Mine Storm.vec", "rom three");
+        Start();
+
+        Hold(0.1f, KeyCode.LeftShift, KeyCode.Escape);
+
+        Assert.Contains(Log, l => l.Contains("games: 3, system: 2"));
+    }
+
+    [Fact]
     public void EscapeAloneDoesNotQuit()
     {
         Start();
