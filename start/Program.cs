@@ -94,9 +94,10 @@ public static class Program
             manager.playerPrefab = player;
         });
         Engine.RegisterPrefab("[Graphy Default]", null);
-        // A TV's lights in front of and behind its screen.
+        // A TV's lights in front of and behind its screen; the bezel light's range follows the TV's size,
+        // and its helper (the editor's marker) goes at start.
         Engine.RegisterPrefab("Prefabs/screen_light", go => go.AddComponent<Light>());
-        Engine.RegisterPrefab("Prefabs/bezel_light", go => go.AddComponent<Light>());
+        Engine.RegisterPrefab("Prefabs/bezel_light", go => Set(go.AddComponent<BezelLight>(), ("light", go.AddComponent<Light>()), ("helper", Child(go, "Helper"))));
         // Draws a TV's volume overlay: a camera on the hidden container with the volume digits and bar.
         Engine.RegisterPrefab("Prefabs/ScreenOverlayRenderer", go =>
         {

@@ -373,6 +373,20 @@ public class RoomThingsTests : GameTest
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
+    // ---- Screen lights ----
+
+    [Fact]
+    public void ATvsBezelLightTakesItsRangeFromTheTvsSize()
+    {
+        Start();
+        GameObject tv = CableScene.Tv(new Vector3(0f, 1f, 2f));
+        Engine.RunFor(1f);
+
+        BezelLight bezel = tv.GetComponentInChildren<BezelLight>();
+        Assert.Equal(0.3f * 0.73f, bezel.light.range, 4);
+        Assert.True(bezel.helper == null);
+    }
+
     // ---- Candle, flashlight and the reflection probe ----
 
     static Candle BuildCandle(out Light light, out GameObject flame)
