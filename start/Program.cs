@@ -184,7 +184,7 @@ public static class Program
         {
             if (Time.unscaledTime >= busyUntil - 1e-4f)
             {
-                if (holding) { Engine.PressKeys(new KeyCode[0]); holding = false; }
+                if (holding) { Engine.PressKeys(new KeyCode[0]); heldAxes.ForEach(axis => Engine.SetAxis(axis, 0f)); holding = false; }
                 if (lines.TryTake(out string line)) busyUntil = Time.unscaledTime + Apply(line, ref holding);
                 else if (lines.IsCompleted) { Application.Quit(); break; }
             }
@@ -196,21 +196,27 @@ public static class Program
         return 0;
     }
 
-    // A line holds keys joined by '+' for the seconds that follow them (one frame if none), or waits
-    // for a bare number of seconds.
+    // A line holds keys and mouse axes (`Mouse X=2`) joined by '+' for the seconds that follow them
+    // (one frame if none), or waits for a bare number of seconds.
+    static readonly List<string> heldAxes = new List<string>();
     static float Apply(string line, ref bool holding)
     {
         string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0) return 0f;
         if (float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float wait)) return wait;
+        float hold = FrameTime;
+        bool timed = parts.Length > 1 && float.TryParse(parts[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out hold);
         var keys = new List<KeyCode>();
-        foreach (string name in parts[0].Split('+'))
+        heldAxes.Clear();
+        foreach (string name in string.Join(" ", parts, 0, timed ? parts.Length - 1 : parts.Length).Split('+'))
         {
-            if (Enum.TryParse(name, true, out KeyCode key)) keys.Add(key);
+            string[] axis = name.Split('=');
+            if (axis.Length == 2 && float.TryParse(axis[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value)) { Engine.SetAxis(axis[0], value); heldAxes.Add(axis[0]); }
+            else if (Enum.TryParse(name, true, out KeyCode key)) keys.Add(key);
             else Console.Error.WriteLine("Unknown key: " + name);
         }
         Engine.PressKeys(keys);
         holding = true;
-        return parts.Length > 1 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float hold) ? hold : FrameTime;
+        return timed ? hold : FrameTime;
     }
 }

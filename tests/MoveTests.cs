@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -65,6 +67,19 @@ public class MoveTests : GameTest
         Assert.Equal(4f, head.z, 2);
         Assert.Equal(1.5f, head.y, 2);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // The start's standard input moves the mouse: once ` locks the cursor, the view turns with it.
+    [Fact]
+    public void TheStartsMouseLinesTurnTheViewOnceTheCursorIsLocked()
+    {
+        TextReader input = Console.In;
+        Console.SetIn(new StringReader("BackQuote\nMouse X=1+Mouse Y=0.5 0.5\n"));
+        try { Program.Main(new string[0]); } finally { Console.SetIn(input); }
+
+        // Three degrees a physics step for each unit, for 25 steps.
+        Assert.InRange(Yaw, 70f, 80f);
+        Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0f, PlayerVRSetup.PlayerCamera.transform.eulerAngles.x)), 35f, 40f);
     }
 
     // The mouse-look camera looks only while the right button is held (locking the cursor for that
