@@ -92,6 +92,7 @@ public static class Program
             transport.port = 4700;
             var manager = go.AddComponent<NetworkManager>();
             manager.playerPrefab = player;
+            go.AddComponent<NewNetworkManagerHUD>();
         });
         Engine.RegisterPrefab("[Graphy Default]", null);
         // A TV's lights in front of and behind its screen.

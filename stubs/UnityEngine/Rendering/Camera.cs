@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Camera, Light, ReflectionProbe, Projector and LightProbeProxyVolume (Unity engine, not available here): they keep their settings and draw nothing; each frame the enabled cameras raise onPreCull/onPostRender.
+// Stand-in for UnityEngine.Camera, Light, ReflectionProbe, Projector and LightProbeProxyVolume (Unity engine, not available here): they keep their settings and draw nothing; a camera's render (each frame for the enabled cameras, StandIn.Engine) raises onPreCull/onPostRender and sends OnWillRenderObject to the renderers in its view.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Rendering;
 
@@ -11,32 +12,10 @@ namespace UnityEngine
     {
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull, onPostRender;
-        static bool hooked;
 
         static Camera()
         {
-            StandIn.Engine.Resetting += () => { onPreCull = onPostRender = null; hooked = false; };
-        }
-
-        public Camera()
-        {
-            if (hooked) return;
-            hooked = true;
-            StandIn.Engine.FrameEnded += RenderFrame;
-        }
-
-        // After LateUpdate, as Unity renders: each enabled camera raises its callbacks; nothing is drawn.
-        static void RenderFrame()
-        {
-            foreach (Camera cam in allCameras.OrderBy(c => c.depth))
-            {
-                if (!cam.isActiveAndEnabled) continue;
-                foreach (CameraCallback callback in new[] { onPreCull, onPostRender })
-                {
-                    try { callback?.Invoke(cam); }
-                    catch (Exception e) { Debug.LogException(e); }
-                }
-            }
+            StandIn.Engine.Resetting += () => onPreCull = onPostRender = null;
         }
 
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
@@ -62,7 +41,45 @@ namespace UnityEngine
         public int pixelWidth => m_TargetTexture ? m_TargetTexture.width : (int)(Screen.width * m_Rect.width);
         public int pixelHeight => m_TargetTexture ? m_TargetTexture.height : (int)(Screen.height * m_Rect.height);
 
-        public void Render() { }
+        // A render draws nothing: it raises the callbacks and sends OnWillRenderObject to the renderers in view.
+        public void Render() => RenderView();
+        internal List<Renderer> RenderView()
+        {
+            Invoke(onPreCull);
+            var inView = FindObjectsOfType<Renderer>().Where(r => r.enabled && InView(r.bounds)).ToList();
+            foreach (Renderer r in inView)
+                foreach (MonoBehaviour mb in r.GetComponents<MonoBehaviour>())
+                    if (mb.isActiveAndEnabled) StandIn.Messages.Send(mb, "OnWillRenderObject", null);
+            Invoke(onPostRender);
+            return inView;
+        }
+        void Invoke(CameraCallback callback)
+        {
+            try { callback?.Invoke(this); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
+        // The view (a pyramid, or a box when orthographic, between the clip planes) against a world box,
+        // plane by plane: the box is out when its corner farthest inside a plane is outside it.
+        bool InView(Bounds bounds)
+        {
+            Bounds view = Renderer.ToWorld(bounds, Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse);
+            Vector3 min = view.min, max = view.max;
+            float halfHeight = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * max.z;
+            float halfWidth = halfHeight * aspect;
+            return max.z >= nearClipPlane && min.z <= farClipPlane
+                && max.x >= -halfWidth && min.x <= halfWidth && max.y >= -halfHeight && min.y <= halfHeight;
+        }
+
+        // The ray from the camera through a point of its picture, in pixels (as ScreenPointToRay).
+        internal (Vector3 origin, Vector3 direction) PixelRay(Vector2 pixel)
+        {
+            float x = pixel.x / pixelWidth * 2f - 1f, y = pixel.y / pixelHeight * 2f - 1f;
+            if (orthographic)
+                return (transform.TransformPoint(new Vector3(x * orthographicSize * aspect, y * orthographicSize, 0f)), transform.forward);
+            float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return (transform.position, transform.rotation * new Vector3(x * tan * aspect, y * tan, 1f).normalized);
+        }
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate-mode GUI – GUI, GUILayout, GUILayoutOption, Event, GUIUtility (Unity engine, not available here): draws nothing, no button is ever pressed, edit fields and toggles return what they are given.
+// Stand-in for Unity's immediate-mode GUI – GUI, GUILayout, GUILayoutOption, Event, GUIUtility (Unity engine, not available here): draws nothing; buttons, toggles and text fields answer the driver's presses and typing (StandIn.Engine.PressGUI, TypeGUI).
 using System;
 
 namespace UnityEngine
@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public static Color color { get; set; } = Color.white;
 
-        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text) => StandIn.Engine.GUIText(text);
     }
 
     [Flags] public enum EventModifiers { Shift = 1, Control = 2, Alt = 4, Command = 8 }
@@ -23,7 +23,7 @@ namespace UnityEngine
     {
         static Event currentEvent;
         static Event() { StandIn.Engine.Resetting += () => currentEvent = null; }
-        // No GUI pass runs here: the current event is a blank event unless one is set.
+        // The OnGUI pass has no input events: the current event is a blank event unless one is set.
         public static Event current { get => currentEvent ?? (currentEvent = new Event()); set => currentEvent = value; }
 
         public Event() { }
@@ -96,13 +96,18 @@ namespace UnityEngine
         public static void EndVertical() { }
         public static void FlexibleSpace() { }
 
-        public static void Label(string text, params GUILayoutOption[] options) { }
+        public static void Label(string text, params GUILayoutOption[] options) => StandIn.Engine.GUIText(text);
         public static void Label(Texture image, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
-        public static string TextArea(string text, params GUILayoutOption[] options) => text;
-        public static string PasswordField(string password, char maskChar, int maxLength, params GUILayoutOption[] options) => password;
+        public static bool Button(string text, params GUILayoutOption[] options) => StandIn.Engine.GUIPressed(text);
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => StandIn.Engine.GUIPressed(text) ? !value : value;
+        public static string TextField(string text, params GUILayoutOption[] options) => StandIn.Engine.GUITyped(text);
+        public static string TextArea(string text, params GUILayoutOption[] options) => StandIn.Engine.GUITyped(text);
+        // What is typed keeps to the field's length, as in Unity.
+        public static string PasswordField(string password, char maskChar, int maxLength, params GUILayoutOption[] options)
+        {
+            string typed = StandIn.Engine.GUITyped(password);
+            return typed != password && maxLength > 0 && typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
+        }
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
     }
 }

@@ -7,6 +7,8 @@ namespace Unity.Collections
     {
         T[] items;
 
+        internal NativeArray(T[] items) { this.items = items; }
+
         public bool IsCreated => items != null;
         public int Length => items?.Length ?? 0;
         public T this[int index]

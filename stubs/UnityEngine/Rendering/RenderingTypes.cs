@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Rendering namespace (Unity engine, not available here): command buffers record nothing, GPU readback finishes at once with no data, and the enums the scripts name.
+// Stand-in for Unity's UnityEngine.Rendering namespace (Unity engine, not available here): command buffers record nothing, GPU readback finishes at once with the texture's pixels, and the enums the scripts name.
 using System;
 using Unity.Collections;
 
@@ -43,20 +43,21 @@ namespace UnityEngine.Rendering
         public void SetGlobalTexture(string name, RenderTargetIdentifier value) { }
     }
 
-    // A readback that is done at once and carries no data (no GPU here).
+    // A readback that is done at once and carries the pixels the texture had when it was asked for.
     public partial struct AsyncGPUReadbackRequest
     {
         internal bool requested;
+        internal Color32[] data;
         public bool done => true;
         public bool hasError => !requested;
-        public NativeArray<T> GetData<T>(int layer = 0) where T : struct => default;
+        public NativeArray<T> GetData<T>(int layer = 0) where T : struct => data is T[] items ? new NativeArray<T>(items) : default;
     }
 
     public static class AsyncGPUReadback
     {
         public static AsyncGPUReadbackRequest Request(Texture src, int mipIndex = 0, Action<AsyncGPUReadbackRequest> callback = null)
         {
-            var request = new AsyncGPUReadbackRequest { requested = true };
+            var request = new AsyncGPUReadbackRequest { requested = true, data = Array.ConvertAll(src.Pixels ?? new Color[0], c => (Color32)c) };
             callback?.Invoke(request);
             return request;
         }

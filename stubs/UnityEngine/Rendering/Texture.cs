@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's textures (Unity engine, not available here): Texture2D keeps real pixels (mip 0 only), LoadImage/EncodeToPNG go through StbImageSharp/StbImageWriteSharp; render textures, arrays and cubemaps hold only their settings.
+// Stand-in for UnityEngine's textures (Unity engine, not available here): Texture2D and RenderTexture keep real pixels (mip 0 only), LoadImage/EncodeToPNG go through StbImageSharp/StbImageWriteSharp; arrays and cubemaps hold only their settings.
 using System;
 using System.IO;
 
@@ -33,6 +33,9 @@ namespace UnityEngine
         public float mipMapBias { get => m_MipMapBias; set => m_MipMapBias = value; }
         public int mipmapCount => m_MipCount;
 
+        // The pixels of mip 0 by rows from the bottom, the array itself; null where none are held (read as clear).
+        internal virtual Color[] Pixels => null;
+
         internal static int MipCount(int w, int h)
         {
             int n = 1, size = Math.Max(w, h);
@@ -66,6 +69,7 @@ namespace UnityEngine
 
         public override int width { get => m_Width; set { } }
         public override int height { get => m_Height; set { } }
+        internal override Color[] Pixels => m_Pixels;
 
         public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex)
             => new Texture2D(width, height, format, mipChain, linear);
@@ -99,8 +103,19 @@ namespace UnityEngine
         public void Apply() => Apply(true, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        // Render textures hold no pixels, so there is nothing to read back.
-        public void ReadPixels(Rect source, int destX, int destY) { }
+        // Reads the active render texture's pixels in the rectangle into this texture at destX, destY (the screen has none).
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture from = RenderTexture.active;
+            if (!from) return;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int fx = (int)source.x + x, fy = (int)source.y + y, tx = destX + x, ty = destY + y;
+                    if (fx < from.width && fy < from.height && tx < m_Width && ty < m_Height)
+                        m_Pixels[ty * m_Width + tx] = Store(from.Pixels[fy * from.width + fx]);
+                }
+        }
 
         internal bool Decode(byte[] data)
         {
@@ -183,9 +198,12 @@ namespace UnityEngine
         }
     }
 
-    // A render target: keeps its size and settings; nothing is ever drawn into it.
+    // A render target: keeps its size, settings and pixels; only blits draw into it.
     public partial class RenderTexture : Texture
     {
+        Color[] m_Pixels;
+        internal override Color[] Pixels => m_Pixels != null && m_Pixels.Length == m_Width * m_Height ? m_Pixels : (m_Pixels = new Color[m_Width * m_Height]);
+
         static RenderTexture activeTexture;
         static RenderTexture() { StandIn.Engine.Resetting += () => activeTexture = null; }
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI package, not available here): event data, handler interfaces,
-// ExecuteEvents sending to components for real, selection, EventTrigger; no pointer is raycast, so only code sends pointer events.
+// ExecuteEvents sending to components for real, selection, EventTrigger; the raycasts and the mouse's module are in InputModules.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +30,8 @@ namespace UnityEngine.EventSystems
         public GameObject rawPointerPress { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public bool dragging { get; set; }
         public bool eligibleForClick { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
@@ -49,6 +51,7 @@ namespace UnityEngine.EventSystems
     {
         GameObject m_GameObject;
         public GameObject gameObject => m_GameObject;
+        internal RaycastResult(GameObject gameObject) { m_GameObject = gameObject; }
     }
 
     public interface IEventSystemHandler { }
@@ -79,6 +82,10 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 
@@ -168,8 +175,6 @@ namespace UnityEngine.EventSystems
             ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
             m_SelectionGuard = false;
         }
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
 
         protected override void OnEnable()
         {

@@ -1,19 +1,21 @@
 // Stand-in for UnityEngine.UI's Graphic, MaskableGraphic, Text, Image and RawImage (Unity UI package, not available here):
-// they hold their colour, text, sprite and texture; cross-fades run over time on the CanvasRenderer's colour; nothing is drawn.
+// they hold their colour, text, sprite and texture, and whether UI raycasts find them; cross-fades run over time on the CanvasRenderer's colour; nothing is drawn.
 using System.Collections;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     [DisallowMultipleComponent]
-    [RequireComponent(typeof(CanvasRenderer))]
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract partial class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
+        [SerializeField] bool m_RaycastTarget = true;
         CanvasRenderer m_CanvasRenderer;
         Coroutine m_Fade;
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; } }
+        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public CanvasRenderer canvasRenderer
         {
             get
