@@ -40,13 +40,15 @@ public class CustomTextureTests : GameTest
         Assert.True(posterRenderer.enabled);
         Assert.IsType<RenderTexture>(posterRenderer.sharedMaterial.mainTexture);
         Assert.Equal(1024, posterRenderer.sharedMaterial.mainTexture.width);
+        Assert.All(Pixels((RenderTexture)posterRenderer.sharedMaterial.mainTexture), c => Assert.Equal(Color.green, c));
         Assert.Equal(new Vector4(2, 3, 0, 0.5f), posterRenderer.sharedMaterial.GetVector("_MainTex_ST"));
         // The material is a copy of the template with the base image and the maps that exist.
         Material floorMaterial = floorRenderer.sharedMaterial;
         Assert.NotSame(template, floorMaterial);
         Assert.Same(template.shader, floorMaterial.shader);
         Assert.IsType<RenderTexture>(floorMaterial.GetTexture("_MainTex"));
-        Assert.IsType<RenderTexture>(floorMaterial.GetTexture("_NormalTex"));
+        Assert.Equal(Color.yellow, Pixels((RenderTexture)floorMaterial.GetTexture("_MainTex"))[0]);
+        Assert.Equal(Color.blue, Pixels((RenderTexture)floorMaterial.GetTexture("_NormalTex"))[0]);
         Assert.Null(floorMaterial.GetTexture("_GlossinessMap"));
         Assert.Null(template.GetTexture("_MainTex"));
         // The host shares the images with its guests.

@@ -440,4 +440,61 @@ public class RoomThingsTests : GameTest
         Assert.Equal(Vector3.zero, flashlight.button.transform.localPosition);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
+
+    // ---- Window culling and screen lights ----
+
+    // A window 2 m in front of the player: in view, the garden behind it is on and its backdrop off;
+    // turning away culls the garden again.
+    [Fact]
+    public void AWindowInViewShowsTheGardenAndTurningAwayCullsIt()
+    {
+        Start();
+        GameObject window = Make("Window", null), garden = Make("Garden", null), backdrop = Make("Backdrop", null);
+        window.transform.position = new Vector3(0f, 1.5f, 2f);
+        ScreenMesh(window, 0.5f, 0.5f, 0f, Vector3.back).AddComponent<WindowVisibility>();
+        var culling = Make("WindowCulling", null).AddComponent<WindowCullingManager>();
+        culling.objects = new System.Collections.Generic.List<GameObject> { garden };
+        culling.replacements = new System.Collections.Generic.List<GameObject> { backdrop };
+        foreach (GameObject go in new[] { window, garden, backdrop, culling.gameObject }) go.SetActive(true);
+        Engine.RunFor(0.05f);
+        Assert.True(garden.activeSelf);
+        Assert.False(backdrop.activeSelf);
+
+        Hold(0.05f, KeyCode.BackQuote);
+        Engine.SetAxis("Mouse X", 1f);
+        Engine.RunFor(0.6f);
+        Engine.SetAxis("Mouse X", 0f);
+        Engine.Frame();
+        Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0f, PlayerVRSetup.PlayerCamera.transform.eulerAngles.y)), 60f, 180f);
+        Assert.False(garden.activeSelf);
+        Assert.True(backdrop.activeSelf);
+    }
+
+    // A TV that is on shows the picture it receives, and its lights take the picture's colour.
+    [Fact]
+    public void ATvShowingARedPictureLightsTheRoomRed()
+    {
+        Start();
+        var lights = Make("ScreenLightManager", null).AddComponent<ScreenLightManager>();
+        lights.blitShader = Shader.Find("Hidden/ScreenLightAtlas");
+        lights.gameObject.SetActive(true);
+        GameObject tv = CableScene.Tv(new Vector3(0f, 1.5f, 2f));
+        var screen = tv.GetComponent<ScreenController>();
+        Engine.Frame();
+        screen.SharingName = "Emulator";
+        Engine.SpoutSenders["Emulator"] = (64, 48);
+        screen.TVToggle(true);
+        Engine.RunFor(0.1f);
+        // The emulator draws a red picture into the shared texture.
+        var receiver = tv.GetComponentInChildren<ScreenReceiver>();
+        var red = new Color[64 * 48];
+        Array.Fill(red, Color.red);
+        receiver.Texture.SetPixels(red, 0);
+        Engine.RunFor(0.1f);
+
+        Assert.All(Pixels((RenderTexture)receiver.GetComponent<Renderer>().sharedMaterial.GetTexture("_EmissionMap")), c => Assert.Equal(Color.red, c));
+        Assert.Equal(Color.red, screen.LightColor);
+        Assert.All(tv.GetComponentsInChildren<Light>(), light => Assert.Equal(Color.red, light.color));
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
 }
