@@ -8,14 +8,12 @@ public class LightgunTests : GameTest
 {
     // ---- Scene building: a console joined to a TV, with a light gun game in it ----
 
-    // The emulator stands in as a script that keeps the commands it is sent.
-    static string FakeEmulator()
+    // The emulator's stand-in, with the light gun game and its core in place.
+    static void PlaceEmulator()
     {
-        Directory.CreateDirectory("Retroarch/temp_cache");
-        string exe = Path.GetFullPath("Retroarch/retroarch.exe");
-        File.WriteAllText(exe, "#!/bin/sh\nexec cat > commands.txt\n");
-        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        return Path.GetFullPath("Retroarch/commands.txt");
+        PlayTests.PlaceEmulator("fceumm_libretro");
+        Directory.CreateDirectory("Games/NES");
+        File.WriteAllText("Games/NES/Duck.nes", "data");
     }
 
     static GameObject Tv(Vector3 position)
@@ -35,15 +33,14 @@ public class LightgunTests : GameTest
         return system;
     }
 
-    // The GUN commands the emulator has got, waiting (a little) for the pipe to deliver them.
-    static string[] GunCommands(string file, int expected)
+    // The GUN commands the emulator has got, waiting (a little) for it to log them.
+    static string[] GunCommands(int expected)
     {
         string[] found = new string[0];
         for (int i = 0; i < 100 && found.Length < expected; i++)
         {
             System.Threading.Thread.Sleep(20);
-            try { found = File.ReadAllLines(file).Where(l => l.StartsWith("VRCMD GUN")).ToArray(); }
-            catch (IOException) { }
+            found = PlayTests.Logged("input").Where(l => l.StartsWith("VRCMD GUN")).ToArray();
         }
         return found;
     }
@@ -54,7 +51,7 @@ public class LightgunTests : GameTest
     [Fact]
     public void TheDesktopGunShootsAndReloadsOnTheControlledScreen()
     {
-        string commands = FakeEmulator();
+        PlaceEmulator();
         Start();
         new GameObject("SelectableManager", typeof(SelectableManager));
         GameObject tv = Tv(new Vector3(0f, 1f, 1.5f));
@@ -81,7 +78,7 @@ public class LightgunTests : GameTest
         Hold(0.1f, KeyCode.Space);
         Hold(0.1f, KeyCode.Mouse1);
         // Taking control counts the trigger as held, so a trigger that is up is let go first.
-        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, GunCommands(commands, 5));
+        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, GunCommands(5));
 
         // Escape lets go of the game: the gun is put away, the cursor freed.
         Hold(0.05f, KeyCode.Escape);

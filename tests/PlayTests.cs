@@ -13,29 +13,29 @@ using Xunit;
 
 public class PlayTests : GameTest
 {
-    const UnixFileMode Executable = UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute;
-
-    // Stands in for the emulator: notes its process id, working folder and arguments, reports a
-    // line and the video time, then records each line of its standard input until the input
-    // closes or it is killed. With quitAfter it quits after reading that many lines instead.
-    static void WriteEmulator(int quitAfter = 0)
+    // Puts the emulator's stand-in at Retroarch/retroarch.exe as README tells (the tests' build
+    // makes it in Emulator/ beside them), with a file for each core the games name.
+    internal static void PlaceEmulator(params string[] cores)
     {
-        string input = quitAfter > 0
-            ? $"for i in $(seq {quitAfter}); do IFS= read -r line && printf '%s\\n' \"$line\" >> stdin.txt; done\nexit 1\n"
-            : "while IFS= read -r line; do printf '%s\\n' \"$line\" >> stdin.txt; done\n";
-        WriteText("Retroarch/retroarch.exe",
-            "#!/bin/bash\n" +
-            "echo $$ > pid.txt\n" +
-            "printf '%s\\n' \"$PWD\" \"$@\" > launch.txt\n" +
-            "echo 'VRCMD PRINT hello'\n" +
-            "echo 'VRCMD TIME 83'\n" + input);
-        File.SetUnixFileMode("Retroarch/retroarch.exe", Executable);
+        Directory.CreateDirectory("Retroarch/cores");
+        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Emulator")))
+            File.Copy(file, Path.Combine("Retroarch", Path.GetFileName(file)));
+        foreach (string core in cores) File.WriteAllText($"Retroarch/cores/{core}.dll", "core");
     }
 
-    static void WriteGame(string folder, string file, string media, string core)
+    // The lines of one kind ("argument", "input", "process", "folder") that the emulator wrote in
+    // the log of a launch (the last one unless told), without their kind.
+    internal static string[] Logged(string kind, int launch = -1)
+    {
+        string[] logs = Directory.Exists("Retroarch/temp_cache") ? Directory.GetFiles("Retroarch/temp_cache", "*.log").Order().ToArray() : new string[0];
+        string log = logs.ElementAtOrDefault(launch < 0 ? logs.Length + launch : launch);
+        return log == null ? new string[0] : File.ReadAllLines(log).Where(l => l.StartsWith(kind + ": ")).Select(l => l.Substring(kind.Length + 2)).ToArray();
+    }
+
+    static void WriteGame(string folder, string file, string media, string core, int size = 4)
     {
         WriteText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
-        File.WriteAllText($"Games/{folder}/{file}", "data");
+        File.WriteAllBytes($"Games/{folder}/{file}", new byte[size]);
     }
 
     static void WriteSettings(string text) => WriteText("Saved Data/settings.ini", text);
@@ -116,28 +116,26 @@ public class PlayTests : GameTest
         catch (ArgumentException) { return true; }
     }
 
-    static string[] Input() => File.Exists("Retroarch/stdin.txt") ? File.ReadAllLines("Retroarch/stdin.txt") : new string[0];
+    static string[] Input() => Logged("input");
 
-    // Selects the console, presses F to power it on, and waits for the emulator to start; the
-    // emulator then shares its picture under the name it was given.
+    // Selects the console, presses F to power it on, and waits for the emulator to read its input
+    // (or refuse to start); returns the emulator's arguments.
     static string[] PowerOn(GameObject console)
     {
         SelectableManager.SelectedObject = console;
         Engine.PressKeys(new[] { KeyCode.F });
         Engine.Frame();
         Engine.PressKeys(new KeyCode[0]);
-        Assert.True(RunUntil(() => Input().Length > 0));
-        string[] launch = File.ReadAllLines("Retroarch/launch.txt");
-        Engine.SpoutSenders["EmuVR " + launch[2]] = (256, 224);
-        Engine.RunFor(0.1f);
-        return launch;
+        Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0));
+        return Logged("argument");
     }
 
     [Fact]
     public void PlayingAGameRunsTheEmulatorWithTheKeysUntilPowerOff()
     {
-        WriteEmulator();
-        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
+        PlaceEmulator("snes9x_libretro");
+        WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro", 256 * 224 * 4);
+        File.WriteAllText("Games/SNES/Other.sfc", "data");
         Start();
         RegisterMedium("SNES");
         var tv = BuildTv();
@@ -151,15 +149,18 @@ public class PlayTests : GameTest
 
         string[] launch = PowerOn(console);
 
-        Assert.Equal(Path.GetFullPath("Retroarch"), launch[0]);
-        Assert.Equal(new[] { "--emuvr", launch[2], "-L", "cores\\snes9x_libretro.dll", "..\\Games\\SNES\\Game.sfc",
-            "--log-file", launch[7], "--appendconfig", "emuvr_override.cfg", "--appendoptions", "emuvr_core_override.cfg",
-            "--nick", "Player 1", "--port", "4701" }, launch.Skip(1));
-        Assert.True(Guid.TryParse(launch[2], out _));
-        Assert.Matches(@"^\./temp_cache/\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d_[0-9a-f]{4}_snes9x_libretro\.log$", launch[7]);
+        Assert.Equal(Path.GetFullPath("Retroarch"), Logged("folder").Single());
+        Assert.Equal(new[] { "--emuvr", launch[1], "-L", "cores\\snes9x_libretro.dll", "..\\Games\\SNES\\Game.sfc",
+            "--log-file", launch[6], "--appendconfig", "emuvr_override.cfg", "--appendoptions", "emuvr_core_override.cfg",
+            "--nick", "Player 1", "--port", "4701" }, launch);
+        Assert.True(Guid.TryParse(launch[1], out _));
+        Assert.Matches(@"^\./temp_cache/\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d_[0-9a-f]{4}_snes9x_libretro\.log$", launch[6]);
         Assert.True(system.SystemState.IsOn);
         Assert.True(screen.tvOn);
-        Assert.True(screen.receivingTexture);
+        // The TV receives the emulator's picture, the game's bytes in rows of 256 pixels.
+        Assert.True(RunUntil(() => screen.receivingTexture));
+        Texture2D picture = tv.GetComponentInChildren<ScreenReceiver>().Texture;
+        Assert.Equal((256, 224), (picture.width, picture.height));
 
         Hold(0.05f, KeyCode.F);
         Assert.Same(system, GameSystem.ControlledSystem);
@@ -168,11 +169,12 @@ public class PlayTests : GameTest
         console.SendMessage("OnGestureMessage", new FingerGestureMessage(GestureActionType.Reset, true));
         Hold(0.05f, KeyCode.Escape);
         Assert.Null(GameSystem.ControlledSystem);
-        Assert.True(RunUntil(() => console.GetComponent<Retroarch>().videoTime == 83 && Log.Contains("Log: [Retroarch] hello")));
+        Assert.True(RunUntil(() => console.GetComponent<Retroarch>().videoTime > 0 && Log.Contains("Log: [Retroarch] reset Game.sfc")));
+        Assert.Contains("Log: [Retroarch] snes9x_libretro.dll loaded Game.sfc", Log);
 
         Hold(1.1f, KeyCode.F);
 
-        int pid = int.Parse(File.ReadAllText("Retroarch/pid.txt"));
+        int pid = int.Parse(Logged("process").Single());
         Assert.True(RunUntil(() => Ended(pid)));
         Assert.False(system.SystemState.IsOn);
         Assert.Equal(-1, system.portIndex);
@@ -188,7 +190,7 @@ public class PlayTests : GameTest
     [Fact]
     public void ARandomEventPlaysAClipAndTheVcrShowsItsTime()
     {
-        WriteEmulator();
+        PlaceEmulator();
         WriteGame("VHS", "Film.mp4", "Video (VHS)", "ffmpeg_libretro");
         WriteSettings("random_events = \"2\"\r\nrandom_game_chance = \"1\"\r\n");
         Start();
@@ -212,23 +214,23 @@ public class PlayTests : GameTest
         Spawn(tv, vcr);
 
         string[] launch = PowerOn(vcr);
-        Assert.True(RunUntil(() => display.minutesText.text == "23"));
+        Assert.True(RunUntil(() => display.minutesText.text == "01"));
 
-        Assert.Contains(launch[5], new[] { "sp1", "sp2", "sp3", "r1" }.Select(n => $"https://media.example/ee/{n}.mp4"));
-        Assert.Equal(new[] { "-L", "", vcr.GetComponent<GameSystem>().randomEventUrl }, launch.Skip(3).Take(3));
+        Assert.Contains(launch[4], new[] { "sp1", "sp2", "sp3", "r1" }.Select(n => $"https://media.example/ee/{n}.mp4"));
+        Assert.Equal(new[] { "-L", "", vcr.GetComponent<GameSystem>().randomEventUrl }, launch.Skip(2).Take(3));
         Assert.DoesNotContain("--nick", launch);
         Assert.True(display.play.activeSelf);
-        Assert.Equal("01", display.hoursText.text);
+        Assert.Equal("00", display.hoursText.text);
         Assert.False(display.hourText.gameObject.activeSelf);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
-    // The emulator is kept alive with a TTL line each second; one that quits is noticed, and after
-    // the tolerance the console is switched off and its netplay port freed.
+    // An emulator that quits (here: it finds no core for the game) is noticed, and after the
+    // tolerance the console is switched off and its netplay port freed.
     [Fact]
     public void AConsoleWhoseEmulatorQuitsSwitchesOff()
     {
-        WriteEmulator(quitAfter: 2);
+        PlaceEmulator();
         WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
         WriteSettings("ra_ttl = \"4\"\r\nra_tolerance = \"2\"\r\n");
         Start();
@@ -241,7 +243,7 @@ public class PlayTests : GameTest
         string[] launch = PowerOn(console);
         Assert.Equal("4", launch[launch.ToList().IndexOf("--ttl") + 1]);
         Assert.Equal("4701", launch[launch.ToList().IndexOf("--port") + 1]);
-        int pid = int.Parse(File.ReadAllText("Retroarch/pid.txt"));
+        int pid = int.Parse(Logged("process").Single());
         Assert.True(RunUntil(() => Ended(pid)));
         Engine.RunFor(2.2f);
 
@@ -256,7 +258,7 @@ public class PlayTests : GameTest
     [Fact]
     public void TheSpeakersArePannedAndScaledByTheVolume()
     {
-        WriteEmulator();
+        PlaceEmulator("snes9x_libretro");
         WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
         Start();
         var curves = ScriptableObject.CreateInstance<TVCurves>();
@@ -287,15 +289,17 @@ public class PlayTests : GameTest
     static float[][] Pans() => Input().Where(l => l.StartsWith("VRCMD PAN "))
         .Select(l => l.Split(' ').Skip(2).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToArray();
 
-    // Hosting puts the running emulator into netplay: one whose game adds the netplay config (left
-    // out while not hosting) is restarted with it, as the host; holding F9 for two seconds while
-    // playing asks it once to resync.
-    [Fact]
-    public void HostingRestartsTheEmulatorAsHostAndF9Resyncs()
+    // Hosting puts the running emulator into netplay: it is told to host, or, when its game adds
+    // the netplay config (left out while not hosting), restarted with it as the host; holding F9
+    // for two seconds while playing asks it once to resync.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void HostingPutsTheEmulatorIntoNetplayAndF9Resyncs(bool netplayConfig)
     {
-        WriteEmulator();
+        PlaceEmulator("snes9x_libretro");
         WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
-        File.AppendAllText("Games/SNES/media.txt", "append_config = \"cfg/emuvr_netplay_ex_override.cfg\"\r\n");
+        if (netplayConfig) File.AppendAllText("Games/SNES/media.txt", "append_config = \"cfg/emuvr_netplay_ex_override.cfg\"\r\n");
         WriteSettings("crc_whitelist_url = \"http://127.0.0.1:1/\"\r\n");
         Start();
         ushort port = FreePort();
@@ -311,17 +315,26 @@ public class PlayTests : GameTest
         Engine.RunFor(2f);
 
         NetworkManager.StartListen();
-        Assert.True(RunUntil(() => File.ReadAllText("Retroarch/launch.txt").Contains("--host")));
-        string[] second = File.ReadAllLines("Retroarch/launch.txt");
-        // The restarted emulator's picture comes back before the keys reach it again.
-        Assert.True(RunUntil(() => GameSystem.ControlledCanReceiveCommand && Input().Count(l => l == " ") == 2));
+        if (netplayConfig)
+        {
+            Assert.True(RunUntil(() => Logged("argument", 1).Contains("--host")));
+            // The restart takes the picture away, and with it the player's control: once the
+            // restarted emulator's picture is back, the player takes the game again.
+            Assert.True(RunUntil(() => tv.GetComponent<ScreenController>().receivingTexture && Input().Length > 0));
+            Hold(0.05f, KeyCode.F);
+        }
+        else Assert.True(RunUntil(() => Input().Contains("VRCMD NETPLAY HOST")));
         Hold(2.5f, KeyCode.F9);
         Hold(0.05f, KeyCode.Escape);
 
+        string[] last = Logged("argument");
         Assert.Equal("emuvr_override.cfg", first[first.ToList().IndexOf("--appendconfig") + 1]);
         Assert.DoesNotContain("--host", first);
-        Assert.Equal("emuvr_override.cfg|cfg/emuvr_netplay_ex_override.cfg", second[second.ToList().IndexOf("--appendconfig") + 1]);
-        Assert.Equal(new[] { "--nick", "Player 1", "--port", (port + 1).ToString(), "--host" }, second.TakeLast(5));
+        if (netplayConfig)
+        {
+            Assert.Equal("emuvr_override.cfg|cfg/emuvr_netplay_ex_override.cfg", last[last.ToList().IndexOf("--appendconfig") + 1]);
+            Assert.Equal(new[] { "--nick", "Player 1", "--port", (port + 1).ToString(), "--host" }, last.TakeLast(5));
+        }
         // The emulator writes what it reads in its own time: wait for the disengage after the resync.
         Assert.True(RunUntil(() => Input().SkipWhile(l => l != "VRCMD RESYNC").Contains("VRCMD SETINPUT 0")));
         Assert.Single(Input(), l => l == "VRCMD RESYNC");
@@ -332,7 +345,7 @@ public class PlayTests : GameTest
     [Fact]
     public void InVrTheControllersArePlayedAsAPad()
     {
-        WriteEmulator();
+        PlaceEmulator("snes9x_libretro");
         WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
         Program.Setup(() => Engine.VRDevice = "Oculus");
         Engine.RunFor(0.5f);

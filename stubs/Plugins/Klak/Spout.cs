@@ -1,6 +1,9 @@
-// Stand-in for KlakSpout's plugin classes PluginEntry and Util (Spout texture-sharing plugin, Windows-only native code, not available here): a receiver finds only the senders the driver shares (StandIn.Engine.SpoutSenders), so no picture arrives unless a test shares one.
+// Stand-in for KlakSpout's plugin classes PluginEntry and Util (Spout texture-sharing plugin, Windows-only native code, not available here): a receiver finds the senders the driver shares (StandIn.Engine.SpoutSenders) and those that other programs share while they run, such as the emulator's stand-in (stubs/Emulator): a file per sender in the spout-senders folder under the temporary folder, named by the sender's name in lower case, that starts with a line "<process id> <width> <height>".
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using StandIn;
 
 namespace Klak.Spout
@@ -12,18 +15,37 @@ namespace Klak.Spout
         // The open receivers, with the sender name each one reads.
         internal static readonly Dictionary<IntPtr, string> receivers = new Dictionary<IntPtr, string>();
         static int lastReceiver;
+        static readonly string senders = Path.Combine(Path.GetTempPath(), "spout-senders");
+
+        // The picture's size of the sender of this name (null: none shares under it); names match
+        // ignoring case.
+        static (int width, int height)? Sender(string name)
+        {
+            if (name == null) return null;
+            if (Engine.SpoutSenders.TryGetValue(name, out var size)) return size;
+            string file = Path.Combine(senders, name.ToLowerInvariant());
+            if (!File.Exists(file)) return null;
+            try
+            {
+                int[] head = File.ReadLines(file).First().Split(' ').Select(int.Parse).ToArray();
+                using (Process process = Process.GetProcessById(head[0])) if (!process.HasExited) return (head[1], head[2]);
+            }
+            catch (Exception e) when (e is IOException || e is ArgumentException || e is FormatException || e is InvalidOperationException) { }
+            return null;
+        }
 
         public static IntPtr CreateReceiver(string name)
         {
-            if (name == null || !Engine.SpoutSenders.ContainsKey(name)) return IntPtr.Zero;
+            if (Sender(name) == null) return IntPtr.Zero;
             var ptr = new IntPtr(++lastReceiver);
             receivers[ptr] = name;
             return ptr;
         }
-        public static bool CheckValid(IntPtr ptr) => receivers.TryGetValue(ptr, out string name) && Engine.SpoutSenders.ContainsKey(name);
+        static (int width, int height)? Received(IntPtr ptr) => receivers.TryGetValue(ptr, out string name) ? Sender(name) : null;
+        public static bool CheckValid(IntPtr ptr) => Received(ptr) != null;
         public static IntPtr GetTexturePointer(IntPtr ptr) => CheckValid(ptr) ? ptr : IntPtr.Zero;
-        public static int GetTextureWidth(IntPtr ptr) => CheckValid(ptr) ? Engine.SpoutSenders[receivers[ptr]].width : 0;
-        public static int GetTextureHeight(IntPtr ptr) => CheckValid(ptr) ? Engine.SpoutSenders[receivers[ptr]].height : 0;
+        public static int GetTextureWidth(IntPtr ptr) => Received(ptr)?.width ?? 0;
+        public static int GetTextureHeight(IntPtr ptr) => Received(ptr)?.height ?? 0;
     }
 
     public static partial class Util
