@@ -14,8 +14,6 @@ public class LobbyPlayer : MonoBehaviour
     public Image color;
     public Button kick;
 
-    bool hadPlayer;
-
     void Awake()
     {
         if (kick != null)
@@ -26,16 +24,16 @@ public class LobbyPlayer : MonoBehaviour
 
     void Update()
     {
-        // A row whose player left goes; the template, which never had one, stays.
+        // A row whose player left (a destroyed object, also while the list was hidden) goes; the
+        // template, which never had one, stays.
         if (networkPlayer == null)
         {
-            if (hadPlayer)
+            if (!ReferenceEquals(networkPlayer, null))
             {
                 Destroy(gameObject);
             }
             return;
         }
-        hadPlayer = true;
 
         if (playerName != null && playerName.text != networkPlayer.playerName)
         {

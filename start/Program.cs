@@ -34,17 +34,26 @@ public static class Program
             go.AddComponent<NetworkIdentity>();
             var head = Mesh(go, "Head", "HandFresnel").transform;
             var hands = Mesh(go, "Hands", "HandFresnelOccluded").gameObject;
-            // The VR hands as the other players see them: each hand's model, the colliders that push
-            // things on the server, and the components that sync its pose and animator.
+            // The VR hands as the other players see them: each hand's model and light gun, the colliders
+            // that push things on the server, and the components that sync their poses and the animator
+            // (the owner's own hand drives them); the head's pose is synced too.
             foreach (HandType side in new[] { HandType.Left, HandType.Right })
             {
                 var hand = Child(hands, side + "Hand");
-                Child(hand, "Model", typeof(Animator));
+                var model = Child(hand, "Model", typeof(Animator));
+                var gun = Child(hand, "LightGun");
+                gun.SetActive(false);
+                var animator = go.AddComponent<FlexNetworkAnimator>();
+                animator.animator = model.GetComponent<Animator>();
+                var flex = go.AddComponent<FlexNetworkTransform>();
+                flex.TargetTransform = model.transform;
+                var gunFlex = go.AddComponent<FlexNetworkTransform>();
+                gunFlex.TargetTransform = gun.transform;
                 Set(go.AddComponent<NetworkHandController>(), ("handType", side), ("hand", hand.transform),
                     ("collidersRigidbody", Child(go, side + "HandColliders", typeof(Rigidbody), typeof(SphereCollider)).GetComponent<Rigidbody>()),
-                    ("networkAnimator", go.AddComponent<FlexNetworkAnimator>()), ("flex", go.AddComponent<FlexNetworkTransform>()),
-                    ("lightGunFlex", go.AddComponent<FlexNetworkTransform>()));
+                    ("networkAnimator", animator), ("flex", flex), ("lightGunFlex", gunFlex));
             }
+            go.AddComponent<FlexNetworkTransform>().TargetTransform = head;
             var menu = Mesh(go, "RemoteMenu", "RemoteMenu").gameObject;
             menu.SetActive(false);
             var lightGun = Child(go, "LightGun");
@@ -171,6 +180,8 @@ public static class Program
     public static int Main(string[] args)
     {
         Setup();
+        // A port other than the prefab's (a second game hosting on this machine): --port N
+        if (args.Length == 2 && args[0] == "--port") LiteNetLib4MirrorTransport.Singleton.port = ushort.Parse(args[1]);
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
@@ -198,10 +209,19 @@ public static class Program
     }
 
     // A line holds keys and mouse axes (`Mouse X=2`) joined by '+' for the seconds that follow them
-    // (one frame if none), or waits for a bare number of seconds.
+    // (one frame if none), or waits for a bare number of seconds, or presses the netplay panel's button
+    // of a quoted text (`"Host"`, `"Kick"#1` the second) or types into the field after that label or
+    // button (`"Name:"=Bea`, `"Client"=127.0.0.1`).
     static readonly List<string> heldAxes = new List<string>();
     static float Apply(string line, ref bool holding)
     {
+        string[] gui = line.Trim().Split('"', 3);
+        if (gui.Length == 3 && gui[0] == "")
+        {
+            if (gui[2].StartsWith("=")) Engine.TypeGUI(gui[1], gui[2].Substring(1));
+            else Engine.PressGUI(gui[1], int.TryParse(gui[2].TrimStart('#'), out int occurrence) ? occurrence : 0);
+            return FrameTime;
+        }
         string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0) return 0f;
         if (float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float wait)) return wait;

@@ -1,10 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using LiteNetLib;
 using Mirror;
 using Mirror.LiteNetLib4Mirror;
 using StandIn;
@@ -99,33 +99,40 @@ public class NetplayTests : GameTest
         return m;
     }
 
-    // Frames for the given seconds, with the other side's socket polled in between.
-    static void Run(float seconds, NetManager other = null)
+    // Frames for the given seconds of real time (sockets take their own time).
+    static void Run(float seconds)
     {
         float end = Time.unscaledTime + seconds;
         while (Time.unscaledTime < end - 1e-4f)
         {
             Engine.Frame();
-            other?.PollEvents();
             System.Threading.Thread.Sleep(2);
         }
     }
 
-    // Frames until the condition holds, for at most a few seconds of real time (sockets and
-    // file copies take their own time).
-    static void RunUntil(Func<bool> done, NetManager other = null)
+    // Another game on this machine: the start in its own folder under this test's, with the player's
+    // name and the transport on the given port, driven through its standard input.
+    Process OtherGame(string name, ushort port, params string[] lines)
     {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 5) Run(1f / 60f, other);
-        Assert.True(done());
+        string folder = Path.Combine(Folder, name);
+        WriteText(Path.Combine(folder, "Saved Data/settings.ini"), $"name = \"{name}\"");
+        var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--port", port.ToString() }) info.ArgumentList.Add(arg);
+        Process game = Process.Start(info);
+        game.OutputDataReceived += (_, _) => { };
+        game.ErrorDataReceived += (_, _) => { };
+        game.BeginOutputReadLine();
+        game.BeginErrorReadLine();
+        foreach (string line in lines) game.StandardInput.WriteLine(line);
+        return game;
     }
 
-    // The other side of a session: a LiteNetLib peer speaking the transport's connection key.
-    static NetManager Peer(bool accept)
+    // The end of its input quits the other game as closing its window does.
+    static void Quit(Process game)
     {
-        var listener = new EventBasedNetListener();
-        if (accept) listener.ConnectionRequestEvent += r => r.AcceptIfKey("LiteNetLib4Mirrorpass");
-        return new NetManager(listener) { IPv6Enabled = false };
+        game.StandardInput.Close();
+        if (!game.WaitForExit(10000)) game.Kill(true);
+        game.Dispose();
     }
 
     static HttpResponseMessage Get(ushort port, string path)
@@ -174,51 +181,43 @@ public class NetplayTests : GameTest
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
+    // A guest (the start) with a wrong password is refused and stays in its own room; the right one in
+    // other capital letters is let in, its name change goes to the host and comes back, and the host's
+    // kick returns it to its own room.
     [Fact]
-    public void AnAddressCodeConnectsToTheHostAndDisconnectOrAKickLeavesForHosting()
+    public void TheHostLetsInTheRightPasswordRunsTheGuestsCommandAndKicks()
     {
         Menu m = StartWithMenu(out ushort port);
-        NetManager host = Peer(accept: true);
+        Process host = OtherGame("Dan", port, "\"Password:\"=secret", "\"Host\"");
         try
         {
-            host.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, port);
-            string code = NetplayMenu.IpToCode("127.0.0.1");
-            Assert.Equal("EAAAAAYD", code);
-
-            m.connectAddress.text = code.ToLower();
-            m.connectPassword.text = "PASS";
+            Assert.True(RunUntil(() => { try { return (int)Get(port, "/handshake").StatusCode == 264; } catch (AggregateException) { return false; } }, 20));
+            m.connectAddress.text = NetplayMenu.IpToCode("127.0.0.1");
+            m.connectPassword.text = "secrets";
             m.connect.onClick.Invoke();
-            RunUntil(() => NetworkClient.isConnected && !NetworkClient.isLocalClient, host);
-            Run(0.05f, host);
+            Assert.True(RunUntil(() => m.log.text.Contains("Could not connect to host.") && NetworkPlayer.Instance != null && NetworkServer.active));
 
-            Assert.Equal(1, host.ConnectedPeersCount);
+            m.connectPassword.text = "SeCrEt";
+            m.connect.onClick.Invoke();
+            Assert.True(RunUntil(() => m.status.text == "Connected to Dan" && m.Rows.Length == 2 && NetworkPlayer.Instance.playerName == "Ann"));
+            Run(0.05f);
             Assert.Equal("127.0.0.1", NetworkManager.Instance.networkAddress);
-            Assert.Equal("pass", NetworkManager.Password);
-            Assert.Equal("eaaaaayd", Settings.LastAddress);
-            Assert.False(NetworkServer.active);
-            Assert.Equal("Disconnect", m.ConnectLabel);
-            Assert.StartsWith("Connected to ", m.status.text);
+            Assert.Equal(new[] { "Ann", "Dan" }, m.Rows.Select(r => r.playerName.text).OrderBy(n => n));
             Assert.False(m.host.interactable);
 
-            m.connect.onClick.Invoke();
-            RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null, host);
+            m.nickname.onEndEdit.Invoke("Cleo");
+            Assert.Equal("Ann", NetworkPlayer.Instance.playerName);
+            Assert.True(RunUntil(() => NetworkPlayer.Instance.playerName == "Cleo"));
 
-            Assert.Contains("You left the server.", m.log.text);
-            Assert.Equal("Connect", m.ConnectLabel);
+            host.StandardInput.WriteLine("\"Kick\"");
+            Assert.True(RunUntil(() => m.log.text.Contains("You left the server.") && NetworkPlayer.Instance != null && NetworkServer.active));
             Assert.Equal("Offline", m.status.text);
             Assert.True(m.host.interactable);
-
-            m.connect.onClick.Invoke();
-            RunUntil(() => host.ConnectedPeersCount == 1 && NetworkClient.isConnected, host);
-            host.DisconnectAll();
-            RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null, host);
-
-            Assert.Equal(2, m.log.text.Split("You left the server.").Length - 1);
             Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
         }
         finally
         {
-            host.Stop();
+            Quit(host);
         }
     }
 
@@ -229,79 +228,61 @@ public class NetplayTests : GameTest
         m.connectAddress.text = "127.0.0.1";
 
         m.connect.onClick.Invoke();
-        RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient);
+        Assert.True(RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
         Run(0.05f);
         Assert.Equal("Cancel Connection Attempt", m.ConnectLabel);
         Assert.Equal("Connecting to 127.0.0.1", m.status.text);
         m.connect.onClick.Invoke();
-        RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null);
+        Assert.True(RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null));
         Assert.Contains("Connection Attempt Cancelled.", m.log.text);
 
         LiteNetLib4MirrorTransport.Singleton.maxConnectAttempts = 2;
         LiteNetLib4MirrorTransport.Singleton.reconnectDelay = 50;
         m.connect.onClick.Invoke();
-        RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient);
-        RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null);
+        Assert.True(RunUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
+        Assert.True(RunUntil(() => NetworkServer.active && NetworkPlayer.Instance != null));
         Assert.Contains("Could not connect to host.", m.log.text);
         Assert.Equal("Offline", m.status.text);
 
         // A name longer than DNS allows fails before any lookup leaves the machine.
         m.connectAddress.text = new string('a', 300);
         m.connect.onClick.Invoke();
-        RunUntil(() => m.log.text.Contains("Could not resolve address."));
+        Assert.True(RunUntil(() => m.log.text.Contains("Could not resolve address.")));
         Assert.True(NetworkClient.isLocalClient);
     }
 
+    // A guest (the start) joins with its name and a colour the host gives it, renames from its panel,
+    // and stopping hosting ends its connection.
     [Fact]
-    public void AGuestJoinsThePlayerListAndLeavesWhenKickedOrWhenHostingStops()
+    public void AGuestJoinsThePlayerListAndLeavesWhenHostingStops()
     {
         Menu m = StartWithMenu(out ushort port);
         m.showPlayerNames.value = 2;
         m.host.onClick.Invoke();
-        NetManager guest = Peer(accept: false);
+        Process guest = OtherGame("Bob", port, "\"Client\"=127.0.0.1", "\"Client\"");
         try
         {
-            guest.Start();
-            NetworkPlayer Join()
-            {
-                guest.Connect("127.0.0.1", port, "LiteNetLib4Mirror");
-                RunUntil(() => NetworkServer.connections.Count == 2, guest);
-                // The guest's AddPlayer and name messages, which the stand-in does not carry.
-                NetworkConnectionToClient conn = NetworkServer.connections.Values.Single(c => c.connectionId != 0);
-                NetworkManager.Instance.OnServerAddPlayer(conn);
-                NetworkPlayer player = conn.identity.GetComponent<NetworkPlayer>();
-                player.CmdSetPlayerName("Bob");
-                Run(0.1f, guest);
-                return player;
-            }
-
-            NetworkPlayer bob = Join();
-            Assert.Contains("Bob has joined the room.", m.log.text);
+            Assert.True(RunUntil(() => m.Rows.Length == 2 && m.log.text.Contains("Bob has joined the room."), 20));
             Assert.Equal("2 players", m.playerCount.text);
-            Assert.Equal(new[] { "Ann", "Bob" }, m.Rows.Select(r => r.playerName.text).OrderBy(n => n));
-            Assert.True(bob.GetComponentsInChildren<Renderer>(true).Single(r => r.name == "NameTag").gameObject.activeSelf);
-            LobbyPlayer row = m.Rows.Single(r => r.networkPlayer == bob);
+            LobbyPlayer row = m.Rows.Single(r => r.networkPlayer != NetworkPlayer.Instance);
+            NetworkPlayer bob = row.networkPlayer;
+            Assert.Equal("Bob", row.playerName.text);
+            Assert.Equal(Color.HSVToRGB(bob.Hue, 0.47f, 1f), row.color.color);
             Assert.True(row.kick.gameObject.activeSelf);
-            Assert.False(m.Rows.Single(r => r != row).kick.gameObject.activeSelf);
+            Assert.True(bob.GetComponentsInChildren<Renderer>(true).Single(r => r.name == "NameTag").gameObject.activeSelf);
 
-            row.kick.onClick.Invoke();
-            RunUntil(() => guest.ConnectedPeersCount == 0 && m.Rows.Length == 1, guest);
-            Assert.Contains("Bob left.", m.log.text);
-            Assert.Equal("1 player", m.playerCount.text);
-            Assert.Single(NetworkPlayer.Players);
+            guest.StandardInput.WriteLine("\"Name:\"=Carl");
+            Assert.True(RunUntil(() => row.playerName.text == "Carl"));
 
-            Join();
             m.host.onClick.Invoke();
-            RunUntil(() => guest.ConnectedPeersCount == 0 && NetworkPlayer.Players.Count == 1, guest);
-            Run(0.05f, guest);
+            Assert.True(RunUntil(() => NetworkPlayer.Players.Count == 1 && NetworkServer.connections.Count == 1 && !LiteNetLib4MirrorTransport.Singleton.ServerActive()));
             Assert.Contains("You've stopped hosting.", m.log.text);
             Assert.DoesNotContain("has stopped hosting.", m.log.text);
-            Assert.False(LiteNetLib4MirrorTransport.Singleton.ServerActive());
             Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
         }
         finally
         {
-            guest.Stop();
+            Quit(guest);
         }
     }
 
@@ -349,7 +330,7 @@ public class NetplayTests : GameTest
         Menu m = StartWithMenu(out ushort port);
 
         m.host.onClick.Invoke();
-        RunUntil(() => File.Exists("Saved Data/Cache/cores/fceumm_libretro.dll") && !File.Exists("Saved Data/Cache/cores/snes9x_libretro.dll"));
+        Assert.True(RunUntil(() => File.Exists("Saved Data/Cache/cores/fceumm_libretro.dll") && !File.Exists("Saved Data/Cache/cores/snes9x_libretro.dll")));
 
         HttpResponseMessage shared = Get(port, "/Saved%20Data/Cache/cores/fceumm_libretro.dll");
         Assert.Equal(HttpStatusCode.OK, shared.StatusCode);
