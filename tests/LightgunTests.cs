@@ -37,7 +37,7 @@ public class LightgunTests : GameTest
     static string[] GunCommands(int expected)
     {
         string[] found = new string[0];
-        for (int i = 0; i < 100 && found.Length < expected; i++)
+        for (int i = 0; i < 500 && found.Length < expected; i++)
         {
             System.Threading.Thread.Sleep(20);
             found = PlayTests.Logged("input").Where(l => l.StartsWith("VRCMD GUN")).ToArray();

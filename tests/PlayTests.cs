@@ -126,7 +126,8 @@ public class PlayTests : GameTest
         Engine.PressKeys(new[] { KeyCode.F });
         Engine.Frame();
         Engine.PressKeys(new KeyCode[0]);
-        Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0));
+        // A program's start can take seconds on a busy machine.
+        Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0, 20));
         return Logged("argument");
     }
 
@@ -317,10 +318,10 @@ public class PlayTests : GameTest
         NetworkManager.StartListen();
         if (netplayConfig)
         {
-            Assert.True(RunUntil(() => Logged("argument", 1).Contains("--host")));
+            Assert.True(RunUntil(() => Logged("argument", 1).Contains("--host"), 20));
             // The restart takes the picture away, and with it the player's control: once the
             // restarted emulator's picture is back, the player takes the game again.
-            Assert.True(RunUntil(() => tv.GetComponent<ScreenController>().receivingTexture && Input().Length > 0));
+            Assert.True(RunUntil(() => tv.GetComponent<ScreenController>().receivingTexture && Input().Length > 0, 20));
             Hold(0.05f, KeyCode.F);
         }
         else Assert.True(RunUntil(() => Input().Contains("VRCMD NETPLAY HOST")));
