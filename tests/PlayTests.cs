@@ -284,6 +284,10 @@ public class PlayTests : GameTest
         Assert.Equal(new[] { 1f, 0f, 0f, 0.125f }, Pans()[0], new Near());
         Assert.True(RunUntil(() => new[] { v3, 0f, 0f, 0.125f * v3 }.SequenceEqual(Pans().Last(), new Near())));
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+
+        // Quitting the game closes its emulators.
+        Hold(0.05f, KeyCode.LeftShift, KeyCode.Escape);
+        Assert.True(RunUntil(() => Ended(int.Parse(Logged("process").Single()))));
     }
 
     // The gains of the PAN lines the emulator was sent.

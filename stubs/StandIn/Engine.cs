@@ -19,6 +19,7 @@ namespace StandIn
         internal static readonly Dictionary<string, UnityEngine.Object> prefabs = new Dictionary<string, UnityEngine.Object>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static float fixedAccumulator;
+        static bool inFrame;
 
         // Actions run once at the end of every frame (the network stand-in's SyncVar check).
         public static event Action FrameEnded;
@@ -78,7 +79,7 @@ namespace StandIn
             Resetting?.Invoke();
             foreach (GameObject go in objects.ToArray()) if (go) go.DestroyNow();
             objects.Clear(); behaviours.Clear(); awoken.Clear(); started.Clear(); enabledCalled.Clear(); pendingDestroy.Clear();
-            prefabs.Clear(); scenes.Clear(); FrameEnded = null; QuitRequested = false; fixedAccumulator = 0;
+            prefabs.Clear(); scenes.Clear(); FrameEnded = null; QuitRequested = inFrame = false; fixedAccumulator = 0;
             Time.Reset(); Input.Reset(); SceneManager.Reset();
             Pad = null; VRDevice = VRControllers = null; VRControls.Clear(); frameVRControls.Clear(); lastVRControls.Clear();
             SpoutSenders.Clear();
@@ -150,6 +151,7 @@ namespace StandIn
 
         public static void Frame(float deltaTime = 1f / 60f)
         {
+            inFrame = true;
             Time.Advance(deltaTime);
             Copy(frameVRControls, lastVRControls); Copy(VRControls, frameVRControls);
             foreach (MonoBehaviour mb in Live()) if (!started.Contains(mb)) { started.Add(mb); Messages.Send(mb, "Start", null); }
@@ -170,6 +172,9 @@ namespace StandIn
             foreach (MonoBehaviour mb in Live()) CoroutineRunner.Step(mb, CoroutineRunner.Phase.EndOfFrame);
             FrameEnded?.Invoke();
             FlushDestroy();
+            // On quitting, the scene's objects are destroyed (OnDisable, OnDestroy) once the frame is done.
+            if (QuitRequested) UnloadSceneObjects(_ => true);
+            inFrame = false;
             Input.EndFrame();
             SceneManager.FinishLoads();
         }
@@ -181,6 +186,7 @@ namespace StandIn
             if (QuitRequested) return;
             foreach (MonoBehaviour mb in behaviours.ToArray().Where(m => !m.destroyed && m.isActiveAndEnabled)) Messages.Send(mb, "OnApplicationQuit", null);
             QuitRequested = true;
+            if (!inFrame) UnloadSceneObjects(_ => true);
         }
 
         internal static IEnumerable<GameObject> SceneObjects() => objects.ToArray().Where(g => !g.destroyed);
