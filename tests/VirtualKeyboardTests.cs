@@ -49,9 +49,9 @@ public class VirtualKeyboardTests : GameTest
         Assert.Equal("", scene.Field.text);
         Engine.Frame();
 
-        // With nothing focused the keyboard stays a moment, then closes.
-        EventSystem.current.SetSelectedGameObject(null);
-        Engine.RunFor(0.1f);
+        // Pressing another control takes the focus: the keyboard stays a moment, then closes.
+        KeyboardScene.Press(scene.Done);
+        Engine.RunFor(0.05f);
         Assert.True(scene.Container.activeSelf);
         Engine.RunFor(0.2f);
         Assert.False(scene.Container.activeSelf);
@@ -60,12 +60,16 @@ public class VirtualKeyboardTests : GameTest
     }
 }
 
-// Test-only scene building: the UI scene's event system with the VR input module, a text field and the
-// VR keyboard with its keys.
+// Test-only scene building: the UI scene's event system with the VR input module and its event
+// camera, and a world-space canvas in front of the player with a text field, a button and the VR
+// keyboard with its keys in a row.
 class KeyboardScene
 {
+    // How the right controller is held: turned a little, as a hand is.
+    static readonly Vector3 Turned = new Vector3(0f, 10f, 0f);
+
     public InputFieldSelectable Field;
-    public GameObject Container;
+    public GameObject Container, Done;
     public readonly Dictionary<string, GameObject> Keys = new Dictionary<string, GameObject>();
 
     // A null label makes a key without text (the extra spacebars), found under "".
@@ -75,21 +79,30 @@ class KeyboardScene
         var events = new GameObject("EventSystem");
         events.SetActive(false);
         events.AddComponent<EventSystem>();
-        events.AddComponent<VRInputModule>();
+        var eventCamera = new GameObject("EventCamera").AddComponent<Camera>();
+        eventCamera.enabled = false;
+        events.AddComponent<VRInputModule>().eventCamera = eventCamera;
         events.SetActive(true);
 
-        var field = new GameObject("NameField");
-        field.SetActive(false);
-        field.AddComponent<Image>();
-        scene.Field = field.AddComponent<InputFieldSelectable>();
-        field.SetActive(true);
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.SetActive(false);
+        canvas.transform.position = new Vector3(0f, 1.2f, 1f);
+        canvas.transform.localScale = Vector3.one * 0.001f;
+        Canvas ui = canvas.AddComponent<Canvas>();
+        ui.renderMode = RenderMode.WorldSpace;
+        ui.worldCamera = eventCamera;
+        scene.Field = Child(canvas, "NameField", typeof(Image), typeof(InputFieldSelectable)).GetComponent<InputFieldSelectable>();
+        scene.Field.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 200f);
+        scene.Done = Child(canvas, "Done", typeof(Image), typeof(Button));
+        scene.Done.GetComponent<RectTransform>().anchoredPosition = new Vector2(200f, 200f);
 
-        var keyboard = new GameObject("VirtualKeyboard");
-        keyboard.SetActive(false);
+        var keyboard = Child(canvas, "VirtualKeyboard");
         scene.Container = Child(keyboard, "Keys");
+        float x = 0f;
         foreach (string text in labels)
         {
             var key = Child(scene.Container, "Key " + text, typeof(Image));
+            key.GetComponent<RectTransform>().anchoredPosition = new Vector2(x += 120f, 0f);
             TextMeshProUGUI label = null;
             if (text != null)
             {
@@ -101,19 +114,22 @@ class KeyboardScene
         }
         Set(keyboard.AddComponent<VirtualKeyboard>(), ("container", scene.Container), ("audioSource", keyboard.AddComponent<AudioSource>()),
             ("keyHover", new AudioClip()), ("keyClick", new AudioClip()));
-        keyboard.SetActive(true);
+        canvas.SetActive(true);
         return scene;
     }
 
-    // What the VR input module does when its pointer presses the object it hits (the UI raycast is
-    // the test's): another selectable takes the selection, then the press goes to the object.
+    // Holds the right controller so that its pointer's ray meets the target, then pulls and lets go of
+    // the trigger.
     public static void Press(GameObject target)
     {
-        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-        GameObject selectable = ExecuteEvents.GetEventHandler<ISelectHandler>(target);
-        if (selectable != null && selectable != EventSystem.current.currentSelectedGameObject)
-            EventSystem.current.SetSelectedGameObject(null, data);
-        ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+        Transform tracking = PlayerController.preTransform;
+        Vector3 hand = target.transform.position - tracking.rotation * Quaternion.Euler(Turned) * Vector3.forward * 0.4f;
+        VRScene.Pose("R", tracking.InverseTransformPoint(hand), Turned);
+        Engine.RunFor(0.05f);
+        Engine.VRControls["RIndexTrigger"] = 1f;
+        Engine.Frame();
+        Engine.VRControls["RIndexTrigger"] = 0f;
+        Engine.Frame();
     }
 
     public static string Label(GameObject key) => key.GetComponent<VirtualKey>().label.text;
