@@ -108,12 +108,13 @@ namespace UnityEngine
         {
             RenderTexture from = RenderTexture.active;
             if (!from) return;
+            Color[] pixels = from.Pixels;
             for (int y = 0; y < (int)source.height; y++)
                 for (int x = 0; x < (int)source.width; x++)
                 {
                     int fx = (int)source.x + x, fy = (int)source.y + y, tx = destX + x, ty = destY + y;
                     if (fx < from.width && fy < from.height && tx < m_Width && ty < m_Height)
-                        m_Pixels[ty * m_Width + tx] = Store(from.Pixels[fy * from.width + fx]);
+                        m_Pixels[ty * m_Width + tx] = Store(pixels[fy * from.width + fx]);
                 }
         }
 
