@@ -35,7 +35,7 @@ public class PlayTests : GameTest
     static void WriteGame(string folder, string file, string media, string core, int size = 4)
     {
         WriteText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
-        File.WriteAllBytes($"Games/{folder}/{file}", new byte[size]);
+        File.WriteAllBytes($"Games/{folder}/{file}", Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
     }
 
     static void WriteSettings(string text) => WriteText("Saved Data/settings.ini", text);
@@ -160,8 +160,10 @@ public class PlayTests : GameTest
         Assert.True(screen.tvOn);
         // The TV receives the emulator's picture, the game's bytes in rows of 256 pixels.
         Assert.True(RunUntil(() => screen.receivingTexture));
+        Engine.Frame();
         Texture2D picture = tv.GetComponentInChildren<ScreenReceiver>().Texture;
         Assert.Equal((256, 224), (picture.width, picture.height));
+        Assert.Equal(new Color32(4, 5, 6, 7), picture.GetPixels32()[1]);
 
         Hold(0.05f, KeyCode.F);
         Assert.Same(system, GameSystem.ControlledSystem);

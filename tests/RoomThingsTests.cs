@@ -496,15 +496,14 @@ public class RoomThingsTests : GameTest
         var screen = tv.GetComponent<ScreenController>();
         Engine.Frame();
         screen.SharingName = "Emulator";
-        Engine.SpoutSenders["Emulator"] = (64, 48);
-        screen.TVToggle(true);
-        Engine.RunFor(0.1f);
-        // The emulator draws a red picture into the shared texture.
-        var receiver = tv.GetComponentInChildren<ScreenReceiver>();
+        // The emulator shares a red picture.
         var red = new Color[64 * 48];
         Array.Fill(red, Color.red);
-        receiver.Texture.SetPixels(red, 0);
-        Engine.RunFor(0.1f);
+        Engine.SpoutSenders["Emulator"] = new Texture2D(64, 48);
+        Engine.SpoutSenders["Emulator"].SetPixels(red, 0);
+        screen.TVToggle(true);
+        Engine.RunFor(0.2f);
+        var receiver = tv.GetComponentInChildren<ScreenReceiver>();
 
         Assert.All(Pixels((RenderTexture)receiver.GetComponent<Renderer>().sharedMaterial.GetTexture("_EmissionMap")), c => Assert.Equal(Color.red, c));
         Assert.Equal(Color.red, screen.LightColor);

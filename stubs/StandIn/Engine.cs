@@ -137,8 +137,8 @@ namespace StandIn
         static void Copy(Dictionary<string, float> from, Dictionary<string, float> to) { to.Clear(); foreach (var c in from) to[c.Key] = c.Value; }
         internal static float Read(Dictionary<string, float> controls, string name) => controls != null && name != null && controls.TryGetValue(name, out float v) ? v : 0f;
 
-        // The Spout senders that share a picture, by name, with its size (none unless a test shares one).
-        public static readonly Dictionary<string, (int width, int height)> SpoutSenders = new Dictionary<string, (int, int)>();
+        // The Spout senders that share a picture, by name, with the picture (none unless a test shares one).
+        public static readonly Dictionary<string, Texture2D> SpoutSenders = new Dictionary<string, Texture2D>();
 
         // Sets an input axis ("Mouse X", "Mouse ScrollWheel", …) until it is set again.
         public static void SetAxis(string name, float value) => Input.axes[name] = value;

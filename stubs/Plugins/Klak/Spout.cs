@@ -1,4 +1,4 @@
-// Stand-in for KlakSpout's plugin classes PluginEntry and Util (Spout texture-sharing plugin, Windows-only native code, not available here): a receiver finds the senders the driver shares (StandIn.Engine.SpoutSenders) and those that other programs share while they run, such as the emulator's stand-in (stubs/Emulator): a file per sender in the spout-senders folder under the temporary folder, named by the sender's name in lower case, that starts with a line "<process id> <width> <height>".
+// Stand-in for KlakSpout's plugin classes PluginEntry and Util (Spout texture-sharing plugin, Windows-only native code, not available here): a receiver finds the pictures the driver shares (StandIn.Engine.SpoutSenders) and those that other programs share while they run, such as the emulator's stand-in (stubs/Emulator): a file per sender in the spout-senders folder under the temporary folder, named by the sender's name in lower case, that starts with a line "<process id> <width> <height>" and goes on with the picture's RGBA bytes; each Update event copies the picture into the texture made over the receiver's pointer.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,7 +22,7 @@ namespace Klak.Spout
         static (int width, int height)? Sender(string name)
         {
             if (name == null) return null;
-            if (Engine.SpoutSenders.TryGetValue(name, out var size)) return size;
+            if (Engine.SpoutSenders.TryGetValue(name, out UnityEngine.Texture2D shared)) return (shared.width, shared.height);
             string file = Path.Combine(senders, name.ToLowerInvariant());
             if (!File.Exists(file)) return null;
             try
@@ -46,13 +46,32 @@ namespace Klak.Spout
         public static IntPtr GetTexturePointer(IntPtr ptr) => CheckValid(ptr) ? ptr : IntPtr.Zero;
         public static int GetTextureWidth(IntPtr ptr) => Received(ptr)?.width ?? 0;
         public static int GetTextureHeight(IntPtr ptr) => Received(ptr)?.height ?? 0;
+
+        // Copies the sender's picture into the texture made over the receiver's pointer.
+        internal static void Update(IntPtr ptr)
+        {
+            if (!receivers.TryGetValue(ptr, out string name) || !UnityEngine.Texture2D.external.TryGetValue(ptr, out UnityEngine.Texture2D texture)) return;
+            UnityEngine.Color[] pixels = Engine.SpoutSenders.TryGetValue(name, out UnityEngine.Texture2D shared) ? shared.GetPixels(0) : FilePixels(name);
+            if (pixels != null && pixels.Length >= texture.width * texture.height) texture.SetPixels(pixels, 0);
+        }
+        static UnityEngine.Color[] FilePixels(string name)
+        {
+            byte[] data;
+            try { data = File.ReadAllBytes(Path.Combine(senders, name.ToLowerInvariant())); }
+            catch (IOException) { return null; }
+            int start = Array.IndexOf(data, (byte)'\n') + 1;
+            var pixels = new UnityEngine.Color[(data.Length - start) / 4];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = new UnityEngine.Color32(data[start + 4 * i], data[start + 4 * i + 1], data[start + 4 * i + 2], data[start + 4 * i + 3]);
+            return pixels;
+        }
     }
 
     public static partial class Util
     {
         public static void IssuePluginEvent(PluginEntry.Event pluginEvent, IntPtr ptr)
         {
-            if (pluginEvent == PluginEntry.Event.Dispose) PluginEntry.receivers.Remove(ptr);
+            if (pluginEvent == PluginEntry.Event.Update) PluginEntry.Update(ptr);
+            else if (PluginEntry.receivers.Remove(ptr)) UnityEngine.Texture2D.external.Remove(ptr);
         }
     }
 }

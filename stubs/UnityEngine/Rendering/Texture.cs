@@ -71,8 +71,10 @@ namespace UnityEngine
         public override int height { get => m_Height; set { } }
         internal override Color[] Pixels => m_Pixels;
 
+        // The textures made over a native texture, by its pointer: the plugin that owns it writes their pixels.
+        internal static readonly System.Collections.Generic.Dictionary<IntPtr, Texture2D> external = new System.Collections.Generic.Dictionary<IntPtr, Texture2D>();
         public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex)
-            => new Texture2D(width, height, format, mipChain, linear);
+            => external[nativeTex] = new Texture2D(width, height, format, mipChain, linear);
 
         bool IsFloat => m_Format == TextureFormat.RHalf || m_Format == TextureFormat.RGHalf || m_Format == TextureFormat.RGBAHalf
             || m_Format == TextureFormat.RFloat || m_Format == TextureFormat.RGFloat || m_Format == TextureFormat.RGBAFloat || m_Format == TextureFormat.BC6H;
