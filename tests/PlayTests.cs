@@ -35,7 +35,7 @@ public class PlayTests : GameTest
     static void WriteGame(string folder, string file, string media, string core, int size = 4)
     {
         WriteText($"Games/{folder}/media.txt", $"media = \"{media}\"\r\ncore = \"{core}\"\r\n");
-        File.WriteAllBytes($"Games/{folder}/{file}", new byte[size]);
+        File.WriteAllBytes($"Games/{folder}/{file}", Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
     }
 
     static void WriteSettings(string text) => WriteText("Saved Data/settings.ini", text);
@@ -126,7 +126,8 @@ public class PlayTests : GameTest
         Engine.PressKeys(new[] { KeyCode.F });
         Engine.Frame();
         Engine.PressKeys(new KeyCode[0]);
-        Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0));
+        // A program's start can take seconds on a busy machine.
+        Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0, 20));
         return Logged("argument");
     }
 
@@ -159,8 +160,10 @@ public class PlayTests : GameTest
         Assert.True(screen.tvOn);
         // The TV receives the emulator's picture, the game's bytes in rows of 256 pixels.
         Assert.True(RunUntil(() => screen.receivingTexture));
+        Engine.Frame();
         Texture2D picture = tv.GetComponentInChildren<ScreenReceiver>().Texture;
         Assert.Equal((256, 224), (picture.width, picture.height));
+        Assert.Equal(new Color32(4, 5, 6, 7), picture.GetPixels32()[1]);
 
         Hold(0.05f, KeyCode.F);
         Assert.Same(system, GameSystem.ControlledSystem);
@@ -283,6 +286,10 @@ public class PlayTests : GameTest
         Assert.Equal(new[] { 1f, 0f, 0f, 0.125f }, Pans()[0], new Near());
         Assert.True(RunUntil(() => new[] { v3, 0f, 0f, 0.125f * v3 }.SequenceEqual(Pans().Last(), new Near())));
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+
+        // Quitting the game closes its emulators.
+        Hold(0.05f, KeyCode.LeftShift, KeyCode.Escape);
+        Assert.True(RunUntil(() => Ended(int.Parse(Logged("process").Single()))));
     }
 
     // The gains of the PAN lines the emulator was sent.
@@ -317,10 +324,10 @@ public class PlayTests : GameTest
         NetworkManager.StartListen();
         if (netplayConfig)
         {
-            Assert.True(RunUntil(() => Logged("argument", 1).Contains("--host")));
+            Assert.True(RunUntil(() => Logged("argument", 1).Contains("--host"), 20));
             // The restart takes the picture away, and with it the player's control: once the
             // restarted emulator's picture is back, the player takes the game again.
-            Assert.True(RunUntil(() => tv.GetComponent<ScreenController>().receivingTexture && Input().Length > 0));
+            Assert.True(RunUntil(() => tv.GetComponent<ScreenController>().receivingTexture && Input().Length > 0, 20));
             Hold(0.05f, KeyCode.F);
         }
         else Assert.True(RunUntil(() => Input().Contains("VRCMD NETPLAY HOST")));
