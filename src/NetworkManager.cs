@@ -12,7 +12,8 @@ public class NetworkManager : global::Mirror.NetworkManager
 	private bool shouldConnect;
 	private static readonly Dictionary<Guid, GameObject> compoundPrefabs = new Dictionary<Guid, GameObject>();
 	private static readonly Dictionary<Guid, GameObject> customPrefabs = new Dictionary<Guid, GameObject>();
-	public static string Password { get => LiteNetLib4MirrorTransport.Singleton.authCode; set => LiteNetLib4MirrorTransport.Singleton.authCode = value; }
+	// The transport's auth code: a guest gets in with the host's password, in any capital letters.
+	public static string Password { get => LiteNetLib4MirrorTransport.Singleton.authCode; set => LiteNetLib4MirrorTransport.Singleton.authCode = value.ToLower(); }
 
 	public static string Address => LiteNetLib4MirrorTransport.Singleton.clientAddress;
 

@@ -13,9 +13,8 @@ namespace Mirror
     {
         public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
         static uint nextNetworkId = 1;
-        // Scene ids count the objects of the scene being built, so the same object of the same scene has the same id in every game.
-        static int sceneHandle;
-        static uint sceneCounter;
+        // Scene ids count the objects of each loaded scene, so the same object of the same scene has the same id in every game.
+        static readonly Dictionary<int, uint> sceneCounts = new Dictionary<int, uint>();
         static readonly Dictionary<Guid, AssetId> assetIds = new Dictionary<Guid, AssetId>();
 
         // A prefab's asset id, made from its names when first asked, so that every game gives it the same one.
@@ -39,8 +38,9 @@ namespace Mirror
         {
             if (StandIn.Engine.BuildingAssets) { asset = new AssetId { prefab = this }; return; }
             Scene scene = SceneManager.GetActiveScene();
-            if (scene.GetHashCode() != sceneHandle) { sceneHandle = scene.GetHashCode(); sceneCounter = 0; }
-            sceneId = (ulong)BitConverter.ToUInt32(Hash(scene.name), 0) << 32 | ++sceneCounter;
+            sceneCounts.TryGetValue(scene.GetHashCode(), out uint count);
+            sceneCounts[scene.GetHashCode()] = ++count;
+            sceneId = (ulong)BitConverter.ToUInt32(Hash(scene.name), 0) << 32 | count;
         }
 
         static byte[] Hash(string text) => MD5.HashData(Encoding.UTF8.GetBytes(text ?? ""));
@@ -113,7 +113,7 @@ namespace Mirror
         // The engine is reset: scenes and prefabs are built again.
         internal static void ResetIds()
         {
-            sceneHandle = 0;
+            sceneCounts.Clear();
             assetIds.Clear();
         }
 
