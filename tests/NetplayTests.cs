@@ -181,9 +181,9 @@ public class NetplayTests : GameTest
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
-    // A guest (the start) with a wrong password is refused and stays in its own room; the right one in
-    // other capital letters is let in, its name change goes to the host and comes back, and the host's
-    // kick returns it to its own room.
+    // This game as the guest of another (the start) that hosts with a password: a wrong password is
+    // refused and the guest stays in its own room; the right one in other capital letters is let in, the
+    // name change goes to the host and comes back, and the host's kick returns the guest to its own room.
     [Fact]
     public void TheHostLetsInTheRightPasswordRunsTheGuestsCommandAndKicks()
     {
@@ -251,8 +251,8 @@ public class NetplayTests : GameTest
         Assert.True(NetworkClient.isLocalClient);
     }
 
-    // A guest (the start) joins with its name and a colour the host gives it, renames from its panel,
-    // and stopping hosting ends its connection.
+    // Another game (the start) joins this one's room with its name and a colour the host gives it,
+    // renames from its panel, and stopping hosting ends its connection.
     [Fact]
     public void AGuestJoinsThePlayerListAndLeavesWhenHostingStops()
     {
@@ -262,11 +262,10 @@ public class NetplayTests : GameTest
         Process guest = OtherGame("Bob", port, "\"Client\"=127.0.0.1", "\"Client\"");
         try
         {
-            Assert.True(RunUntil(() => m.Rows.Length == 2 && m.log.text.Contains("Bob has joined the room."), 20));
+            Assert.True(RunUntil(() => m.log.text.Contains("Bob has joined the room.") && m.Rows.Any(r => r.playerName.text == "Bob"), 20));
             Assert.Equal("2 players", m.playerCount.text);
             LobbyPlayer row = m.Rows.Single(r => r.networkPlayer != NetworkPlayer.Instance);
             NetworkPlayer bob = row.networkPlayer;
-            Assert.Equal("Bob", row.playerName.text);
             Assert.Equal(Color.HSVToRGB(bob.Hue, 0.47f, 1f), row.color.color);
             Assert.True(row.kick.gameObject.activeSelf);
             Assert.True(bob.GetComponentsInChildren<Renderer>(true).Single(r => r.name == "NameTag").gameObject.activeSelf);

@@ -110,7 +110,7 @@ namespace Mirror
                 Debug.LogWarning("Command for object without authority [netId=" + netId + "]");
                 return;
             }
-            object[] args = method.GetParameters().Select(p => typeof(NetworkConnection).IsAssignableFrom(p.ParameterType) ? NetworkClient.connection : reader.Read(p.ParameterType)).ToArray();
+            object[] args = method.GetParameters().Select(p => typeof(NetworkConnection).IsAssignableFrom(p.ParameterType) ? sender ?? NetworkClient.connection : reader.Read(p.ParameterType)).ToArray();
             arrived = command == null ? method : null;
             try { method.Invoke(identity.NetworkBehaviours[index], args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
