@@ -75,6 +75,7 @@ public static class Program
         // and the guide line drawn to the plug it is about to join; the hints show where it fits.
         Engine.RegisterPrefab("CablePlug", go =>
         {
+            go.layer = LayerMask.NameToLayer("CablePlug"); // meets only other plugs
             go.AddComponent<Rigidbody>().isKinematic = true;
             var capsule = go.AddComponent<CapsuleCollider>();
             capsule.radius = 0.005f;
@@ -124,11 +125,15 @@ public static class Program
             return go;
         }
         var player = Root("Player", typeof(PlayerVRSetup), typeof(Rigidbody));
+        // The player's body keeps its height (PlayerController eases its vertical speed to nought)
+        // and stays upright; so does the ghost that follows the head over the floor.
+        var ghost = Root("PlayerGhost", typeof(Rigidbody)).GetComponent<Rigidbody>();
+        foreach (Rigidbody body in new[] { player.GetComponent<Rigidbody>(), ghost }) { body.useGravity = false; body.freezeRotation = true; }
         var eyes = Child(player, "HeightContainer");
         // On the desktop the container holds the eye height; in VR the headset gives it.
         eyes.transform.localPosition = new Vector3(0f, PlayerVRSetup.VREnabled ? 0f : 1.5f, 0f);
         Set(player.GetComponent<PlayerVRSetup>(), ("heightContainer", eyes.transform));
-        Set(player.AddComponent<PlayerController>(), ("ghost", Root("PlayerGhost", typeof(Rigidbody)).GetComponent<Rigidbody>()), ("body", Child(player, "Body").transform));
+        Set(player.AddComponent<PlayerController>(), ("ghost", ghost), ("body", Child(player, "Body").transform));
         var gun = Child(player, "Lightgun");
         Set(gun.AddComponent<LightgunController>(), ("gunMesh", Child(gun, "GunMesh").transform), ("triggerMesh", Child(gun, "Trigger").transform), ("handMeshes", new Transform[0]),
             ("spinHinge", Child(gun, "SpinHinge", typeof(Rigidbody), typeof(HingeJoint)).GetComponent<HingeJoint>()),

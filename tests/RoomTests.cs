@@ -82,6 +82,7 @@ public class RoomTests : GameTest
         File.WriteAllBytes("Saved Data/Rooms\\Slot2.png", new Texture2D(8, 4).EncodeToPNG());
 
         Program.Setup();
+        RegisterRoom();
         InventoryPrefab("TV_70s (Small)");
         InventoryPrefab("TV_70s");
         InventoryPrefab("M&M's");
@@ -128,6 +129,7 @@ public class RoomTests : GameTest
         File.AppendAllText("Saved Data/settings.ini", "auto_load_level = \"3\"\r\nstart_spawn = \"0\"\r\n");
 
         Program.Setup();
+        RegisterRoom();
         InventoryPrefab("Crate");
         BuildRoom(startSpawns: true);
         Engine.RunFor(0.5f);
@@ -214,7 +216,7 @@ public class RoomTests : GameTest
         Child(tvs, "StartTV", typeof(NetworkIdentity));
         var objects = new GameObject("StartObjects", typeof(StartSpawnController));
         objects.GetComponent<StartSpawnController>().mode = StartSpawnController.Mode.Objects;
-        Child(objects, "StartCrate", typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable));
+        Child(objects, "StartCrate", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable));
         return new[] { season, tvs, objects };
     }
 
@@ -223,7 +225,7 @@ public class RoomTests : GameTest
     {
         GameObject prefab = Engine.BuildAsset(() =>
         {
-            var go = new GameObject(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable), typeof(ScreenController));
+            var go = new GameObject(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(ScreenController));
             ScreenMesh(go, 0.5f, 0.5f, 0f, Vector3.back);
             return go;
         });
@@ -236,7 +238,7 @@ public class RoomTests : GameTest
     {
         GameObject prefab = Engine.BuildAsset(() =>
         {
-            var go = new GameObject(id, typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable), typeof(GameSystem));
+            var go = new GameObject(id, typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(GameSystem));
             go.GetComponent<GameSystem>().systemName = id;
             return go;
         });
@@ -246,7 +248,7 @@ public class RoomTests : GameTest
 
     static GameObject MediumPrefab(string id)
     {
-        GameObject prefab = Engine.BuildAsset(() => new GameObject(id + " Cartridge", typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable), typeof(GameMedium)));
+        GameObject prefab = Engine.BuildAsset(() => new GameObject(id + " Cartridge", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(GameMedium)));
         MediumDatabase.Instance.media.Add(new MediumData { id = id, Prefab = prefab });
         return prefab;
     }
@@ -259,7 +261,7 @@ public class RoomTests : GameTest
             var go = new GameObject(name, typeof(NetworkIdentity), typeof(CompoundObject));
             for (int i = 0; i < parts.Length; i++)
             {
-                var part = Child(go, parts[i], typeof(Rigidbody));
+                var part = Child(go, parts[i], typeof(Rigidbody), typeof(BoxCollider));
                 part.transform.localPosition = new Vector3(0f, 0f, i);
                 go.GetComponent<CompoundObject>().children.Add(part.transform);
             }
@@ -273,7 +275,7 @@ public class RoomTests : GameTest
     {
         GameObject prefab = Engine.BuildAsset(() =>
         {
-            var go = new GameObject(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(Selectable));
+            var go = new GameObject(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable));
             return go;
         });
         InventoryDatabase.Instance.objects.Add(prefab);

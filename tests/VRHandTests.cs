@@ -58,7 +58,8 @@ public class VRHandTests : GameTest
         Assert.Null(right.GrabbedObject);
         Assert.False(body.isKinematic);
         Assert.True(body.useGravity);
-        Assert.True(Vector3.Distance(PlayerVRSetup.PlayerRig.TransformVector(new Vector3(0f, 0f, 3f)), body.velocity) < 1e-4f);
+        Vector3 thrown = PlayerVRSetup.PlayerRig.TransformVector(new Vector3(0f, 0f, 3f));
+        Assert.True(Vector3.Distance(new Vector3(thrown.x, 0f, thrown.z), new Vector3(body.velocity.x, 0f, body.velocity.z)) < 1e-4f);
         Assert.Equal(0f, animator.GetFloat("Flex"));
         Assert.True(networkHand.enabled);
         Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
@@ -74,7 +75,7 @@ public class VRHandTests : GameTest
         HandGrabber left = hands[(int)HandType.Left], right = hands[(int)HandType.Right];
         VRScene.Pose("L", new Vector3(-0.2f, 1f, 0.3f), Turned);
         VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), Turned);
-        GameObject cartridge = VRScene.Grabbable("Cartridge", new Vector3(0f, 1f, 3f));
+        GameObject cartridge = VRScene.Grabbable("Cartridge", new Vector3(0f, 0.01f, 3f));
         Engine.VRControls["RIndexTrigger"] = 0.3f;
         Engine.RunFor(0.1f);
         Engine.VRControls["RIndexTrigger"] = 0f;
@@ -85,7 +86,7 @@ public class VRHandTests : GameTest
         Engine.VRControls["LHandTrigger"] = 1f;
         Engine.RunFor(0.1f);
         Assert.Null(left.GrabbedObject);
-        Assert.Equal(new Vector3(0f, 1f, 3f), cartridge.transform.position);
+        Assert.Equal(new Vector3(0f, 0.01f, 3f), cartridge.transform.position);
 
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.Frame();
@@ -104,6 +105,7 @@ static class VRScene
     public static void Start(string device, string controllers = null, Dictionary<string, float> pad = null, Action scene = null)
     {
         Program.Setup(() => { Engine.VRDevice = device; Engine.VRControllers = controllers; Engine.Pad = pad; });
+        GameTest.RegisterRoom();
         scene?.Invoke();
         Engine.RunFor(0.5f);
     }

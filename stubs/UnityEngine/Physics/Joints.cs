@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Joint, HingeJoint, FixedJoint and the joint structs (Unity physics, not available here): values kept, no simulation.
+// Stand-in for UnityEngine's Joint, HingeJoint, FixedJoint and the joint structs (Unity physics, not available here): values kept; the driver's fixed step (StandIn/Physics.cs) holds a hinge's body on its anchor, turning only about its axis.
 namespace UnityEngine
 {
     public partial struct JointSpring
@@ -30,7 +30,17 @@ namespace UnityEngine
         [SerializeField] float m_BreakTorque = float.PositiveInfinity;
         [SerializeField] bool m_EnableCollision;
 
-        public Rigidbody connectedBody { get => m_ConnectedBody; set => m_ConnectedBody = value; }
+        // Joining a body sets the connected anchor where the anchor is now (in that body's space, or
+        // in the world without one), as Unity's automatic setting does.
+        public Rigidbody connectedBody { get => m_ConnectedBody; set { m_ConnectedBody = value; AnchorHere(); } }
+        internal bool anchored;
+        internal void AnchorHere()
+        {
+            Vector3 world = transform.TransformPoint(m_Anchor);
+            if (m_AutoConfigureConnectedAnchor) m_ConnectedAnchor = m_ConnectedBody ? m_ConnectedBody.transform.InverseTransformPoint(world) : world;
+            anchored = true;
+        }
+        internal Vector3 ConnectedAnchorInWorld => m_ConnectedBody ? m_ConnectedBody.transform.TransformPoint(m_ConnectedAnchor) : m_ConnectedAnchor;
         public Vector3 anchor { get => m_Anchor; set => m_Anchor = value; }
         public Vector3 axis { get => m_Axis; set => m_Axis = value; }
     }

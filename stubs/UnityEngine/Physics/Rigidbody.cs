@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody and its enums (Unity physics, not available here): values kept, moves set the transform, no simulation.
+// Stand-in for UnityEngine.Rigidbody and its enums (Unity physics, not available here): values kept, moves set the transform, forces change the velocities at once; the driver's fixed step (StandIn/Physics.cs) moves the body.
 using System;
 
 namespace UnityEngine
@@ -33,6 +33,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get => m_Mass; set => m_Mass = value; }
         public float drag { get => m_Drag; set => m_Drag = value; }
+        internal float angularDrag => m_AngularDrag;
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
         public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
@@ -56,14 +57,34 @@ namespace UnityEngine
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
-        public bool IsSleeping() => false;
+        // At rest: neither moving nor turning (the fixed step stops a body that lies on something).
+        public bool IsSleeping() => velocity.sqrMagnitude < 1e-4f && angularVelocity.sqrMagnitude < 1e-4f;
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
 
-        // No simulation runs, so forces have no effect.
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
+        // The velocity change that a force in the given mode makes over one fixed step.
+        Vector3 Change(Vector3 force, ForceMode mode, float perMass) =>
+            mode == ForceMode.VelocityChange ? force : mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime
+            : mode == ForceMode.Impulse ? force * perMass : force * (perMass * Time.fixedDeltaTime);
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (!m_IsKinematic) velocity += Change(force, mode, 1f / m_Mass);
+        }
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+        // The torque is about the body's own axes, each turned against its inertia.
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (m_IsKinematic) return;
+            Vector3 change = Change(torque, mode, 1f);
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse)
+                change = new Vector3(change.x / inertiaTensorValue.x, change.y / inertiaTensorValue.y, change.z / inertiaTensorValue.z);
+            angularVelocity += transform.rotation * change;
+        }
+        public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeTorque(new Vector3(x, y, z), mode);
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(force, mode);
+            AddRelativeTorque(Quaternion.Inverse(transform.rotation) * Vector3.Cross(position - worldCenterOfMass, force), mode);
+        }
     }
 }

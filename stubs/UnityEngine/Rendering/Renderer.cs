@@ -125,6 +125,7 @@ namespace UnityEngine
         [SerializeField] Vector3[] m_Vertices = new Vector3[0];
         [SerializeField] Vector3[] m_Normals = new Vector3[0];
         [SerializeField] Vector2[] m_UV = new Vector2[0];
+        [SerializeField] int[] m_Triangles = new int[0];
         [SerializeField] Bounds m_Bounds;
 
         public Mesh() { }
@@ -132,13 +133,15 @@ namespace UnityEngine
         internal void CopyFrom(Mesh other)
         {
             m_Vertices = (Vector3[])other.m_Vertices.Clone(); m_Normals = (Vector3[])other.m_Normals.Clone();
-            m_UV = (Vector2[])other.m_UV.Clone();
+            m_UV = (Vector2[])other.m_UV.Clone(); m_Triangles = (int[])other.m_Triangles.Clone();
             m_Bounds = other.m_Bounds;
         }
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
+        // Three vertex indices a triangle (the mesh collider's faces).
+        public int[] triangles { get => (int[])m_Triangles.Clone(); set => m_Triangles = value != null ? (int[])value.Clone() : new int[0]; }
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
         public void RecalculateBounds()
