@@ -24,10 +24,11 @@ public class PlayTests : GameTest
     }
 
     // The lines of one kind ("argument", "input", "process", "folder") that the emulator wrote in
-    // the log of a launch (the last one unless told), without their kind.
+    // the log of a launch (the last one unless told), without their kind. Launches are counted by
+    // when their logs were made: two in the same second sort by a random part of their names.
     internal static string[] Logged(string kind, int launch = -1)
     {
-        string[] logs = Directory.Exists("Retroarch/temp_cache") ? Directory.GetFiles("Retroarch/temp_cache", "*.log").Order().ToArray() : new string[0];
+        string[] logs = Directory.Exists("Retroarch/temp_cache") ? Directory.GetFiles("Retroarch/temp_cache", "*.log").OrderBy(File.GetCreationTimeUtc).ToArray() : new string[0];
         string log = logs.ElementAtOrDefault(launch < 0 ? logs.Length + launch : launch);
         return log == null ? new string[0] : File.ReadAllLines(log).Where(l => l.StartsWith(kind + ": ")).Select(l => l.Substring(kind.Length + 2)).ToArray();
     }
