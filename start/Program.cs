@@ -81,6 +81,10 @@ public static class Program
             capsule.radius = 0.005f;
             capsule.height = 0.03f;
             capsule.direction = 2;
+            // The reach within which it meets another plug.
+            var reach = go.AddComponent<SphereCollider>();
+            reach.isTrigger = true;
+            reach.radius = 0.02f;
             go.AddComponent<LineRenderer>();
             go.AddComponent<Selectable>();
             go.AddComponent<CablePlug>();
@@ -132,13 +136,49 @@ public static class Program
         var eyes = Child(player, "HeightContainer");
         // On the desktop the container holds the eye height; in VR the headset gives it.
         eyes.transform.localPosition = new Vector3(0f, PlayerVRSetup.VREnabled ? 0f : 1.5f, 0f);
-        Set(player.GetComponent<PlayerVRSetup>(), ("heightContainer", eyes.transform));
+        // The rig of the headset in use (or the desktop's) with its camera, which points at, carries
+        // and outlines what the view rests on (things, not a screen's light gun collider or a plug:
+        // the plug is reached through its owner), and shows the crosshairs.
+        PlayerVRSetup.VRSDK mode = PlayerVRSetup.VRMode;
+        var rig = Child(eyes, mode == PlayerVRSetup.VRSDK.None ? "DesktopRig" : mode + "Rig");
+        if (mode == PlayerVRSetup.VRSDK.Oculus) rig.AddComponent<OVRCameraRig>();
+        var camera = Child(rig, "PlayerCamera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.AddComponent<SelectableManager>();
+        Set(camera.AddComponent<CameraPointer>(), ("crosshair2D", Child(camera, "Crosshair2D")), ("crosshair3D", Child(camera, "Crosshair3D", typeof(SpriteRenderer))),
+            ("mask", (LayerMask)(Physics.DefaultRaycastLayers & ~LayerMask.GetMask("Bezel", "CablePlug"))), ("triggerMask", (LayerMask)0));
+        Set(camera.AddComponent<ObjectGrabber>(), ("hand", Child(camera, "Hand").transform));
+        Set(player.GetComponent<PlayerVRSetup>(), ("heightContainer", eyes.transform),
+            (mode == PlayerVRSetup.VRSDK.None ? "desktopRig" : mode == PlayerVRSetup.VRSDK.Oculus ? "oculusRig" : "openVRRig", rig));
         Set(player.AddComponent<PlayerController>(), ("ghost", ghost), ("body", Child(player, "Body").transform));
-        var gun = Child(player, "Lightgun");
+        // The desktop light gun aims where the view looks.
+        var gun = Child(camera, "Lightgun");
         Set(gun.AddComponent<LightgunController>(), ("gunMesh", Child(gun, "GunMesh").transform), ("triggerMesh", Child(gun, "Trigger").transform), ("handMeshes", new Transform[0]),
             ("spinHinge", Child(gun, "SpinHinge", typeof(Rigidbody), typeof(HingeJoint)).GetComponent<HingeJoint>()),
             ("spinFixedJoint", Child(gun, "SpinFixed", typeof(Rigidbody)).GetComponent<Rigidbody>()));
         gun.transform.Find("GunMesh").gameObject.SetActive(false); // shown while a light gun game is controlled
+        if (mode != PlayerVRSetup.VRSDK.None)
+        {
+            // The VR hands, under a container that takes the player's scale: each a kinematic body
+            // with its grab volume (ignored by the pointers' rays), grip point and model with the fist
+            // that pushes things, and its grabber, controller and pointer.
+            var hands = Root("Hands");
+            foreach (HandType side in new[] { HandType.Left, HandType.Right })
+            {
+                var hand = Child(hands, side + "Hand", typeof(Rigidbody));
+                hand.layer = LayerMask.NameToLayer("Ignore Raycast");
+                hand.GetComponent<Rigidbody>().isKinematic = true;
+                var volume = hand.AddComponent<SphereCollider>();
+                volume.isTrigger = true;
+                volume.radius = 0.1f;
+                var model = Child(hand, "Model", typeof(Animator));
+                Child(model, "Fist", typeof(SphereCollider)).GetComponent<SphereCollider>().radius = 0.04f;
+                Set(hand.AddComponent<HandGrabber>(), ("handType", side), ("gripTransform", Child(hand, "Grip").transform), ("meshContainer", model),
+                    ("colliderLayerMask", (LayerMask)~0), ("grabVolumes", new Collider[] { volume }));
+                Set(hand.AddComponent<HandController>(), ("handType", side));
+                Set(hand.AddComponent<HandPointer>(), ("handType", side));
+            }
+        }
         Root("XInput", typeof(XInput));
         var probe = Root("ReflectionProbe", typeof(ReflectionProbe));
         Set(probe.AddComponent<ReflectionProbeManager>(), ("reflectionProbe", probe.GetComponent<ReflectionProbe>()));

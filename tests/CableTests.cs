@@ -11,21 +11,22 @@ public class CableTests : GameTest
     public void ChooseAPlugConnectItToTheTvAndDisconnectIt()
     {
         Start();
-        GameObject console = CableScene.Console(new Vector3(-0.4f, 0.8f, 1f));
-        GameObject tv = CableScene.Tv(new Vector3(0.4f, 0.8f, 1f));
+        GameObject console = CableScene.Console(new Vector3(-0.4f, 0.15f, 1f));
+        GameObject tv = CableScene.Tv(new Vector3(0.4f, 0.15f, 1f));
         Engine.Frame();
         CableSocket consoleSocket = console.GetComponentInChildren<CableSocket>();
         CablePlug consolePlug = consoleSocket.plug;
         CablePlug tvPlug = tv.GetComponentInChildren<CableSocket>().plug;
+        Vector3 onConsole = console.transform.position + Vector3.up * 0.1f, onTv = tv.transform.position + Vector3.up * 0.1f;
 
-        // Pointing at the console points at its AV plug; C chooses it.
-        CableScene.PointAt(consolePlug, null);
+        // Looking at the console points at its AV plug; C chooses it.
+        LookAt(onConsole);
         Hold(0.05f, KeyCode.C);
         Assert.Same(consolePlug, CablePlug.ManualSelectedPlug);
 
-        // Pointed at the TV, the TV's plug matches and the guide line is drawn to it; C joins them.
-        CableScene.PointAt(tvPlug, tvPlug);
-        Engine.Frame();
+        // Looking at the TV, the TV's plug matches and the guide line is drawn to it; C joins them.
+        LookAt(onTv);
+        Assert.Same(tvPlug, CablePlug.ManualMatchingPlug);
         LineRenderer guide = consolePlug.GetComponent<LineRenderer>();
         Assert.True(guide.enabled);
         Assert.Equal(32, guide.positionCount);
@@ -45,7 +46,7 @@ public class CableTests : GameTest
         Assert.True(consoleSocket.plugObject.activeSelf);
 
         // Chosen again and C pressed on it, the plug lets go: the cable goes and the TV is unlinked.
-        CableScene.PointAt(consolePlug, null);
+        LookAt(onConsole);
         Hold(0.05f, KeyCode.C);
         Assert.Same(consolePlug, CablePlug.ManualSelectedPlug);
         Hold(0.05f, KeyCode.C);
@@ -62,21 +63,22 @@ public class CableTests : GameTest
     [Fact]
     public void VrPullThePlugOutAndPlugItIntoTheTv()
     {
-        Program.Setup(() => Engine.VRDevice = "Oculus");
-        HandGrabber hand = ObjectScene.Hands()[1];
-        Engine.RunFor(0.5f);
-        GameObject console = CableScene.Console(new Vector3(-0.4f, 0.8f, 1f));
-        GameObject tv = CableScene.Tv(new Vector3(0.4f, 0.8f, 1f));
-        ObjectScene.Pose("R", new Vector3(0.2f, 0f, 0.4f));
-        ObjectScene.Pose("L", new Vector3(-0.2f, 0f, 0.4f));
+        VRScene.Start("Oculus");
+        HandGrabber hand = HandGrabber.HandGrabbers[(int)HandType.Right];
+        GameObject console = CableScene.Console(new Vector3(-0.4f, 0.15f, 1f));
+        GameObject tv = CableScene.Tv(new Vector3(0.4f, 0.15f, 1f));
         Engine.Frame();
         CableSocket consoleSocket = console.GetComponentInChildren<CableSocket>();
         CableSocket tvSocket = tv.GetComponentInChildren<CableSocket>();
         CablePlug plug = consoleSocket.plug;
+        // The hand closes on a plug a little way out of its socket.
+        Vector3 Tip(CablePlug p) => p.transform.position + p.transform.forward * 0.02f;
+        Vector3 tvPlugAt = Tip(tvSocket.plug);
 
-        // The hand closes on the console's plug and pulls it out: a fresh plug takes its place in
-        // the socket, a cable joins the two, and the other players are shown it.
-        hand.SendMessage("OnTriggerEnter", plug.GetComponent<Collider>());
+        // The hand reaches the console's plug and closes on it, pulling it out: a fresh plug takes
+        // its place in the socket, a cable joins the two, and the other players are shown it.
+        VRScene.Reach("L", new Vector3(-0.4f, 0.5f, 0.5f));
+        VRScene.Reach("R", Tip(plug));
         Engine.Frame();
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.Frame();
@@ -88,13 +90,11 @@ public class CableTests : GameTest
         NetworkCable networkCable = Object.FindObjectOfType<NetworkCable>();
         Assert.NotNull(networkCable);
 
-        // Carried with the hand to the TV, it meets the TV's plug and is let go there: it takes that
-        // plug's place and links the console to the TV.
-        Vector3 before = plug.transform.position;
-        ObjectScene.Pose("R", new Vector3(0.3f, 0.1f, 0.5f));
+        // Carried with the hand to the TV's plug and let go there, it takes that plug's place and
+        // links the console to the TV.
+        VRScene.Reach("R", tvPlugAt);
         Engine.RunFor(0.1f);
-        Assert.NotEqual(before, plug.transform.position);
-        plug.SendMessage("OnTriggerEnter", tvSocket.plug.GetComponent<Collider>());
+        Assert.True(Vector3.Distance(tvPlugAt, Tip(plug)) < 0.01f);
         Engine.VRControls["RHandTrigger"] = 0f;
         Engine.Frame();
         Assert.Null(hand.GrabbedObject);
@@ -107,12 +107,15 @@ public class CableTests : GameTest
         Engine.Frame();
         Assert.False(networkCable);
 
-        // Pulled out of the TV and dropped, the plug is gone with its cable, and the TV is unlinked.
-        hand.SendMessage("OnTriggerEnter", plug.GetComponent<Collider>());
-        Engine.Frame();
+        // Pulled out of the TV again and let go in the air, the plug is gone with its cable, and the
+        // TV is unlinked.
+        Engine.RunFor(0.1f);
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.Frame();
+        Assert.Same(plug.GetComponent<HandGrabbable>(), hand.GrabbedObject);
         Assert.Null(console.GetComponent<GameSystem>().Screen);
+        VRScene.Reach("R", tvPlugAt + Vector3.up * 0.5f);
+        Engine.RunFor(0.1f);
         Engine.VRControls["RHandTrigger"] = 0f;
         Engine.RunFor(0.1f);
         Assert.False(plug);
@@ -124,15 +127,6 @@ public class CableTests : GameTest
 // The room's things with cable sockets, built as the room holds them.
 static class CableScene
 {
-    // What the camera's pointer sets when it rests on a plug's owner: the pointed plug, and, while a
-    // plug is chosen, the plug it would join.
-    public static void PointAt(CablePlug pointed, CablePlug matching)
-    {
-        CablePlug.currentPointedPlug = pointed;
-        CablePlug.manualPointedPlug = CablePlug.ManualSelectedPlug == null ? pointed : null;
-        CablePlug.ManualMatchingPlug = matching;
-    }
-
     // A console with its AV out: the socket holds a plug, and the lead shown while a cable is in.
     public static GameObject Console(Vector3 position)
     {

@@ -9,9 +9,8 @@ public class GamepadTests : GameTest
     [Fact]
     public void PadTurnsAndTouchControllersPlayAsAVirtualPad()
     {
-        HandGrabber[] hands = null;
-        VRScene.Start("Oculus", pad: new Dictionary<string, float>(), scene: () => hands = VRScene.BuildHands());
-        GameObject rightHandModel = hands[(int)HandType.Right].transform.Find("Model").gameObject;
+        VRScene.Start("Oculus", pad: new Dictionary<string, float>());
+        GameObject rightHandModel = HandGrabber.HandGrabbers[(int)HandType.Right].transform.Find("Model").gameObject;
         Assert.True(XInput.IsConnected);
         Assert.True(rightHandModel.activeSelf);
 
@@ -57,7 +56,7 @@ public class GamepadTests : GameTest
     [Fact]
     public void WandDpadDirectionIsLetGoWithTheGrip()
     {
-        VRScene.Start("OpenVR", "vive_controller", scene: () => VRScene.BuildHands());
+        VRScene.Start("OpenVR", "vive_controller");
         Engine.VRControls["LHandTrigger"] = 1f;
         Engine.Frame();
         VirtualPad.Forwarded();

@@ -5,15 +5,20 @@ using Xunit;
 
 public class HudTests : GameTest
 {
+    // H hides the HUD, the view's crosshairs with it, and brings them back.
     [Fact]
     public void HTogglesTheHud()
     {
         Start();
+        GameObject crosshair = PlayerVRSetup.PlayerCamera.transform.Find("Crosshair2D").gameObject;
+        Assert.True(crosshair.activeSelf);
 
         Hold(0.05f, KeyCode.H);
         Assert.True(Settings.HideHUD);
+        Assert.False(crosshair.activeSelf);
         Hold(0.05f, KeyCode.H);
         Assert.False(Settings.HideHUD);
+        Assert.True(crosshair.activeSelf);
     }
 
     // The network manager's panel (job 13): Host opens the port, Stop Host closes it; the name field

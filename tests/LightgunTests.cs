@@ -46,16 +46,15 @@ public class LightgunTests : GameTest
     }
 
     // The desktop gun: with a light gun game running on the controlled TV, the trigger (Space or the
-    // left mouse button) shoots – a shot that hits nothing goes off-screen – and the right mouse
-    // button reloads.
+    // left mouse button) shoots where the view looks – at the screen, its point there – and the
+    // right mouse button reloads (off-screen).
     [Fact]
     public void TheDesktopGunShootsAndReloadsOnTheControlledScreen()
     {
         PlaceEmulator();
         Start();
-        new GameObject("SelectableManager", typeof(SelectableManager));
-        GameObject tv = Tv(new Vector3(0f, 1f, 1.5f));
-        GameSystem console = Console(new Vector3(0.5f, 0.5f, 1.5f));
+        GameObject tv = Tv(new Vector3(0f, 0.5f, 1.5f));
+        GameSystem console = Console(new Vector3(1f, 0.5f, 1.5f));
         Engine.Frame();
         console.Screen = tv;
         console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
@@ -64,8 +63,8 @@ public class LightgunTests : GameTest
         Engine.Frame();
         Assert.False(gunMesh.gameObject.activeSelf);
 
-        // Power on with F, then a short F takes control of the game.
-        SelectableManager.SelectedObject = console.gameObject;
+        // Looking at the console, F powers it on, then a short F takes control of the game.
+        LookAt(console.transform.position);
         Hold(0.05f, KeyCode.F);
         Engine.RunFor(0.3f);
         Assert.True(console.retroarchIsRunning);
@@ -75,10 +74,17 @@ public class LightgunTests : GameTest
         Assert.True(gunMesh.gameObject.activeSelf);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 
+        // Aimed at the screen's point a quarter of its width right of the middle and a sixth of its
+        // height up (the screen is 0.4 by 0.3 m, 0.2 m before the TV's middle).
+        LookAt(tv.transform.position + new Vector3(0.1f, 0.05f, -0.2f));
         Hold(0.1f, KeyCode.Space);
         Hold(0.1f, KeyCode.Mouse1);
         // Taking control counts the trigger as held, so a trigger that is up is let go first.
-        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, GunCommands(5));
+        string[] commands = GunCommands(5);
+        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, commands.Where((c, i) => i != 1));
+        float[] shot = commands[1].Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.InRange(shot[0], 0.73f, 0.79f);
+        Assert.InRange(shot[1], 0.3f, 0.36f);
 
         // Escape lets go of the game: the gun is put away, the cursor freed.
         Hold(0.05f, KeyCode.Escape);

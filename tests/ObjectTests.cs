@@ -4,28 +4,36 @@ using UnityEngine;
 using Xunit;
 using static GameTest;
 
-// Jobs 4 and 10: carry, rotate, throw and trash objects on the desktop, point at and select them, and
+// Jobs 4 and 10: point at and select objects; carry, rotate, throw and trash them on the desktop;
 // float or drop them with the zero-gravity chord.
 public class ObjectTests : GameTest
 {
     static readonly KeyCode[] GravityChord = { KeyCode.LeftShift, KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.RightControl };
 
+    // A floor lamp standing 1.2 m in front of the player.
+    static GameObject Lamp() => ObjectScene.Item("Lamp", new Vector3(0f, 0.85f, 1.2f), new Vector3(0.3f, 1.7f, 0.3f));
+
     [Fact]
-    public void DesktopCarryRotateThrowAndTrash()
+    public void PointCarryRotateThrowAndTrashOnTheDesktop()
     {
         Start();
-        ObjectScene.DesktopPlayer();
-        Transform camera = PlayerVRSetup.PlayerCamera.transform;
-        GameObject console = ObjectScene.Item("Console", camera.position + camera.forward);
-        Rigidbody body = console.GetComponent<Rigidbody>();
+        Transform view = PlayerVRSetup.PlayerCamera.transform;
+        GameObject lamp = Lamp(), radio = ObjectScene.Item("Radio", new Vector3(0.8f, 0.1f, 0.8f), new Vector3(0.3f, 0.2f, 0.2f));
+        Rigidbody body = lamp.GetComponent<Rigidbody>();
 
-        // Pointing at the console selects it; a short click picks it up.
-        SelectableManager.SelectedObject = console;
+        // Looking at the lamp selects it; turned to the radio, the radio.
+        Engine.Frame();
+        Assert.Same(lamp, SelectableManager.SelectedObject);
+        LookAt(radio.transform.position);
+        Assert.Same(radio, SelectableManager.SelectedObject);
+
+        // Back on the lamp, a short click picks it up, and within a second it is in the hand.
+        LookAt(lamp.transform.position + Vector3.up * 0.5f);
         Hold(0.1f, KeyCode.Mouse0);
-        Assert.Same(console, ObjectGrabber.carriedObject);
+        Assert.Same(lamp, ObjectGrabber.carriedObject);
         Assert.False(body.useGravity);
-        Engine.RunFor(0.1f);
-        Assert.True(body.velocity.z < 0f, "pulled toward the hand nearer the camera");
+        Engine.RunFor(1f);
+        Assert.True(Vector3.Distance(view.Find("Hand").position, lamp.transform.position) < 0.05f);
 
         // Left Ctrl with the mouse turns it.
         Vector3 spin = body.angularVelocity;
@@ -34,24 +42,25 @@ public class ObjectTests : GameTest
         Engine.SetAxis("Mouse X", 0f);
         Assert.True(Mathf.Abs(body.angularVelocity.y - spin.y) > 0.1f);
 
-        // The middle button throws it forward and gravity is back.
+        // The middle button throws it forward: it lands on the floor further away.
         Hold(0.05f, KeyCode.Mouse2);
         Assert.Null(ObjectGrabber.carriedObject);
         Assert.True(body.useGravity);
-        Assert.InRange(body.velocity.z, 4f, 7f);
+        Engine.RunFor(1f);
+        Assert.True(lamp.transform.position.z > 2.5f);
+        Assert.InRange(lamp.GetComponent<Collider>().bounds.min.y, -0.01f, 0.01f);
 
-        // Carried over the bin and let go, it is trashed.
-        Engine.RunFor(0.3f);
-        SelectableManager.SelectedObject = console;
+        // The radio carried over the trash bin and let go is trashed.
+        LookAt(radio.transform.position);
         Hold(0.1f, KeyCode.Mouse0);
-        Assert.Same(console, ObjectGrabber.carriedObject);
-        TrashItemButton bin = ObjectScene.TrashBin();
-        bin.SendMessage("OnTriggerEnter", console.GetComponent<Collider>());
-        Assert.Same(console, TrashItemButton.TrashingObject);
+        Assert.Same(radio, ObjectGrabber.carriedObject);
+        ObjectScene.TrashBin(view.position + view.forward * 0.5f);
+        Engine.RunFor(0.5f);
+        Assert.Same(radio, TrashItemButton.TrashingObject);
         Hold(0.1f, KeyCode.Mouse0);
         Assert.Null(ObjectGrabber.carriedObject);
         Engine.RunFor(0.5f);
-        Assert.False(console);
+        Assert.False(radio);
         Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
     }
 
@@ -59,14 +68,12 @@ public class ObjectTests : GameTest
     public void ZeroGravityChordFloatsAndDropsTheCarriedObject()
     {
         Start();
-        ObjectScene.DesktopPlayer();
-        Transform camera = PlayerVRSetup.PlayerCamera.transform;
-        GameObject box = ObjectScene.Item("Box", camera.position + camera.forward);
-        Rigidbody body = box.GetComponent<Rigidbody>();
-        Selectable selectable = box.GetComponent<Selectable>();
+        GameObject lamp = Lamp();
+        Rigidbody body = lamp.GetComponent<Rigidbody>();
+        Selectable selectable = lamp.GetComponent<Selectable>();
 
-        // Held long, the chord switches once: the box floats where it is let go.
-        SelectableManager.SelectedObject = box;
+        // Held long, the chord switches once: the lamp floats where it is let go.
+        Engine.Frame();
         Hold(0.1f, KeyCode.Mouse0);
         Hold(0.5f, GravityChord);
         Assert.False(selectable.zeroGravity);
@@ -75,31 +82,33 @@ public class ObjectTests : GameTest
         Hold(0.1f, KeyCode.Mouse0);
         Assert.Null(ObjectGrabber.carriedObject);
         Assert.False(body.useGravity);
+        Engine.RunFor(0.5f);
+        Assert.True(lamp.GetComponent<Collider>().bounds.min.y > 0.5f);
 
-        // Picked up again, the chord gives it its weight back.
-        Engine.RunFor(0.3f);
-        SelectableManager.SelectedObject = box;
+        // Picked up again, the chord gives it its weight back: let go, it drops to the floor.
         Hold(0.1f, KeyCode.Mouse0);
+        Assert.Same(lamp, ObjectGrabber.carriedObject);
         Hold(1.2f, GravityChord);
         Assert.False(selectable.zeroGravity);
         Hold(0.1f, KeyCode.Mouse0);
         Assert.True(body.useGravity);
+        Engine.RunFor(1f);
+        Assert.InRange(lamp.GetComponent<Collider>().bounds.min.y, -0.01f, 0.01f);
         Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
     }
 
     [Fact]
     public void VrZeroGravityChordFloatsTheObjectInTheHand()
     {
-        Program.Setup(() => Engine.VRDevice = "Oculus");
-        HandGrabber hand = ObjectScene.Hands()[1];
-        Engine.RunFor(0.5f);
-        ObjectScene.Pose("R", new Vector3(0.2f, 0f, 0.4f));
-        ObjectScene.Pose("L", new Vector3(-0.2f, 0f, 0.4f));
-        GameObject box = ObjectScene.Item("Box", hand.transform.position + Vector3.forward * 0.05f);
-        Rigidbody body = box.GetComponent<Rigidbody>();
+        VRScene.Start("Oculus");
+        HandGrabber hand = HandGrabber.HandGrabbers[(int)HandType.Right];
+        VRScene.Pose("R", new Vector3(0.2f, 0.1f, 0.4f), new Vector3(20f, 0f, 0f));
+        VRScene.Pose("L", new Vector3(-0.2f, 0.1f, 0.4f), new Vector3(20f, 0f, 0f));
         Engine.Frame();
-
-        hand.SendMessage("OnTriggerEnter", box.GetComponent<Collider>());
+        // A box on the floor within the hand's reach is held by the grip.
+        Vector3 at = hand.transform.position;
+        GameObject box = ObjectScene.Item("Box", new Vector3(at.x, 0.05f, at.z + 0.03f), Vector3.one * 0.1f);
+        Rigidbody body = box.GetComponent<Rigidbody>();
         Engine.Frame();
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.Frame();
@@ -113,9 +122,8 @@ public class ObjectTests : GameTest
         Assert.False(body.useGravity);
 
         // Let go, it stays afloat.
-        Engine.VRControls.Clear();
-        ObjectScene.Pose("R", new Vector3(0.2f, 0f, 0.4f));
-        ObjectScene.Pose("L", new Vector3(-0.2f, 0f, 0.4f));
+        foreach (string control in new[] { "LIndexTrigger", "RIndexTrigger", "LHandTrigger", "RHandTrigger", "LThumbstick", "RThumbstick" })
+            Engine.VRControls[control] = 0f;
         Engine.RunFor(0.1f);
         Assert.Null(hand.GrabbedObject);
         Assert.False(body.useGravity);
@@ -126,76 +134,31 @@ public class ObjectTests : GameTest
 // The scene objects the jobs need, built as the UI and room scenes hold them.
 static class ObjectScene
 {
-    // The desktop player's parts that the start leaves to the scene: the grabber with its hand in
-    // front of the camera, and the selection outline.
-    public static ObjectGrabber DesktopPlayer()
-    {
-        GameObject camera = PlayerVRSetup.PlayerCamera;
-        var hand = Child(camera, "Hand");
-        var grabber = camera.AddComponent<ObjectGrabber>();
-        Set(grabber, "hand", hand.transform);
-
-        new GameObject("SelectableManager", typeof(SelectableManager));
-        Engine.Frame();
-        return grabber;
-    }
-
-    // A room item as the room holds it: a networked, grabbable box.
-    public static GameObject Item(string name, Vector3 position)
+    // A room item as the room holds it: a networked, grabbable box of the given size, drawn as one.
+    public static GameObject Item(string name, Vector3 position, Vector3 size)
     {
         var item = GameObject.CreatePrimitive(PrimitiveType.Cube);
         item.SetActive(false);
+        var corners = new Vector3[8];
+        for (int i = 0; i < 8; i++) corners[i] = new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f);
+        item.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = corners };
         item.name = name;
         item.transform.position = position;
-        item.transform.localScale = Vector3.one * 0.3f;
+        item.transform.localScale = size;
         item.AddComponent<Rigidbody>();
         item.AddComponent<NetworkIdentity>();
         item.AddComponent<Selectable>();
         return Spawn(item);
     }
 
-    // The VR hands under the headset's rig, as the rig holds them: each with its grip point, its
-    // animated mesh, the trigger volume that finds what is within reach, and the controller that
-    // poses it. Left first, then right.
-    public static HandGrabber[] Hands()
+    // The inventory menu's trash button, with the trigger that finds what is held over it.
+    public static TrashItemButton TrashBin(Vector3 position)
     {
-        Transform rig = PlayerVRSetup.PlayerRig;
-        if (rig.GetComponent<OVRCameraRig>() == null) rig.gameObject.AddComponent<OVRCameraRig>();
-        var hands = new HandGrabber[2];
-        foreach (HandType side in new[] { HandType.Left, HandType.Right })
-        {
-            var hand = new GameObject(side + "Hand", typeof(Rigidbody));
-            hand.SetActive(false);
-            hand.transform.SetParent(rig, false);
-            hand.GetComponent<Rigidbody>().isKinematic = true;
-            var grip = Child(hand, "Grip");
-            var mesh = Child(hand, "Mesh", typeof(Animator));
-            var volume = hand.AddComponent<SphereCollider>();
-            volume.isTrigger = true;
-            volume.radius = 0.05f;
-            Set(hand.AddComponent<HandController>(), "handType", side);
-            hands[(int)side] = Set(hand.AddComponent<HandGrabber>(), ("gripTransform", grip.transform), ("meshContainer", mesh),
-                ("colliderLayerMask", (LayerMask)(-1)), ("grabVolumes", new Collider[] { volume }), ("handType", side));
-            hand.SetActive(true);
-        }
-        return hands;
-    }
-
-    // Where the player holds a Touch controller ("L" or "R"), in the rig's tracking space, turned a
-    // little as a hand is.
-    public static void Pose(string hand, Vector3 position)
-    {
-        Engine.VRControls[hand + "PositionX"] = position.x;
-        Engine.VRControls[hand + "PositionY"] = position.y;
-        Engine.VRControls[hand + "PositionZ"] = position.z;
-        Engine.VRControls[hand + "RotationX"] = 20f;
-    }
-
-    // The inventory menu's trash button.
-    public static TrashItemButton TrashBin()
-    {
-        var go = new GameObject("TrashButton");
+        var go = new GameObject("TrashButton", typeof(BoxCollider));
         go.SetActive(false);
+        go.transform.position = position;
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        go.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
         var normal = Child(go, "Normal", typeof(RectTransform));
         var hover = Child(go, "Hover", typeof(RectTransform));
         hover.SetActive(false);

@@ -1,3 +1,4 @@
+using Obi;
 using System;
 using Mirror;
 using StandIn;
@@ -24,10 +25,13 @@ public class RoomThingsTests : GameTest
         return renderer;
     }
 
-    // A selectable part that is not picked up (a switch, a clock).
-    static void Fixed(GameObject go) => go.AddComponent<Selectable>().isGrabbable = false;
-
-    static GameObject SelectionManager() => Make("SelectableManager", null, typeof(SelectableManager));
+    // A selectable part on the wall that is not picked up (a switch, a clock).
+    static void Fixed(GameObject go, Vector3 position)
+    {
+        go.AddComponent<Selectable>().isGrabbable = false;
+        go.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        go.transform.position = position;
+    }
 
     class Fan
     {
@@ -63,7 +67,7 @@ public class RoomThingsTests : GameTest
         fan.SetActive(false);
 
         GameObject wall = Make("LightSwitch", null, typeof(AudioSource));
-        Fixed(wall);
+        Fixed(wall, new Vector3(0f, 1.5f, 1f));
         f.lightSwitch = wall.AddComponent<LightSwitch>();
         f.lightSwitch.fanController = f.controller;
         f.lightSwitch.audioSource = wall.GetComponent<AudioSource>();
@@ -75,7 +79,8 @@ public class RoomThingsTests : GameTest
         return f;
     }
 
-    static void Select(Component thing) => SelectableManager.SelectedObject = thing.gameObject;
+    void Select(Component thing) => LookAt(thing.transform.position);
+    void LookAway() => LookAt(new Vector3(-5f, 1.5f, 0f));
 
     // ---- Light switch and the fan's light ----
 
@@ -83,7 +88,6 @@ public class RoomThingsTests : GameTest
     public void TheLightSwitchTurnsTheFanLightOnAndOff()
     {
         Start();
-        SelectionManager().SetActive(true);
         Fan fan = BuildFan();
         Engine.Frame();
         Assert.False(fan.controller.LightEnabled);
@@ -104,7 +108,7 @@ public class RoomThingsTests : GameTest
         Assert.False(fan.up.enabled);
         Assert.Equal(0.02f, fan.point.intensity, 3);
         Assert.True(Quaternion.Angle(Quaternion.Euler(10f, 0f, 0f), fan.button.localRotation) < 0.1f);
-        SelectableManager.SelectedObject = null;
+        LookAway();
         Hold(0.05f, KeyCode.LeftShift, KeyCode.Alpha1);
         Assert.True(fan.controller.LightEnabled);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
@@ -166,7 +170,7 @@ public class RoomThingsTests : GameTest
     static Clock BuildClock(SkyManager sky, FanController fan)
     {
         GameObject go = Make("Clock", null);
-        Fixed(go);
+        Fixed(go, new Vector3(0.6f, 1.8f, 1.5f));
         var clock = go.AddComponent<Clock>();
         clock.face = MeshChild(go.transform, "Face").gameObject;
         clock.pointerSeconds = MeshChild(go.transform, "Seconds").gameObject;
@@ -193,7 +197,6 @@ public class RoomThingsTests : GameTest
     public void TheClockTurnsTheTimeOfDayAndTheSkyFollows()
     {
         Start();
-        SelectionManager().SetActive(true);
         Fan fan = BuildFan();
         SkyManager sky = BuildSky();
         Clock clock = BuildClock(sky, fan.controller);
@@ -231,8 +234,7 @@ public class RoomThingsTests : GameTest
         Hold(0.05f, KeyCode.F);
         Assert.InRange(HoursAhead(), 0.45, 0.55);
 
-        SelectableManager.SelectedObject = null;
-        Engine.Frame();
+        LookAway();
         Assert.False(clock.left.activeSelf);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
@@ -509,6 +511,105 @@ public class RoomThingsTests : GameTest
         Assert.All(Pixels((RenderTexture)receiver.GetComponent<Renderer>().sharedMaterial.GetTexture("_EmissionMap")), c => Assert.Equal(Color.red, c));
         Assert.Equal(Color.red, screen.LightColor);
         Assert.All(tv.GetComponentsInChildren<Light>(), light => Assert.Equal(Color.red, light.color));
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // ---- Phone and skateboard ----
+
+    // A desk phone as the room holds it: the base with its cradle (a trigger over the rest), the
+    // grabbable handset lying in it on the socket layer, and the cord between them.
+    static Phone BuildPhone(Vector3 position)
+    {
+        GameObject root = Make("Phone", null, typeof(NetworkIdentity), typeof(AudioSource));
+        root.transform.position = position;
+        GameObject phoneBase = Make("Base", root.transform, typeof(Rigidbody));
+        phoneBase.transform.localPosition = new Vector3(0f, 0.03f, 0f);
+        phoneBase.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.06f, 0.2f);
+        var cradle = Make("Cradle", phoneBase.transform).AddComponent<BoxCollider>();
+        cradle.isTrigger = true;
+        cradle.center = new Vector3(0f, 0.06f, 0f);
+        cradle.size = new Vector3(0.2f, 0.06f, 0.1f);
+        GameObject rest = Make("Rest", phoneBase.transform);
+        rest.transform.localPosition = new Vector3(0f, 0.055f, 0f);
+        GameObject handset = Make("Handset", root.transform, typeof(Rigidbody), typeof(AudioSource), typeof(Selectable));
+        handset.layer = LayerDatabase.Instance.SocketMale;
+        handset.AddComponent<BoxCollider>().size = new Vector3(0.18f, 0.05f, 0.05f);
+        handset.transform.position = rest.transform.position;
+        GameObject cord = Make("Rope", Make("Cord", root.transform).transform, typeof(ObiRope));
+        cord.SetActive(false);
+        var phone = root.AddComponent<Phone>();
+        phone.phone = phoneBase;
+        phone.handset = handset;
+        phone.socketHint = rest;
+        phone.socket = cradle;
+        phone.cable = cord.GetComponent<ObiRope>();
+        phone.audioSource = root.GetComponent<AudioSource>();
+        phone.handsetAudioSource = handset.GetComponent<AudioSource>();
+        phone.dialTone = AudioClip.Create("DialTone", 44100, 1, 44100, false);
+        phone.offHookTone = AudioClip.Create("OffHook", 44100, 1, 44100, false);
+        Spawn(root);
+        return phone;
+    }
+
+    static bool OnHook(Phone phone) => (bool)typeof(Phone).GetField("onHook", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(phone);
+
+    // Set down with its handset in the cradle, a phone is on the hook; the handset lifted out with a
+    // hand is off it, and put back and let go there hangs up.
+    [Fact]
+    public void ThePhoneHangsUpWhenItsHandsetIsPutBack()
+    {
+        VRScene.Start("Oculus");
+        Phone phone = BuildPhone(new Vector3(0f, 0f, 0.5f));
+        Engine.Frame();
+        Assert.True(OnHook(phone));
+
+        Vector3 rest = phone.handset.transform.position;
+        VRScene.Reach("L", rest + Vector3.left * 0.5f);
+        VRScene.Reach("R", rest);
+        Engine.Frame();
+        Engine.VRControls["RHandTrigger"] = 1f;
+        Engine.Frame();
+        VRScene.Reach("R", rest + Vector3.up * 0.3f);
+        Engine.RunFor(0.2f);
+        Assert.False(OnHook(phone));
+
+        VRScene.Reach("R", rest);
+        Engine.RunFor(0.2f);
+        Engine.VRControls["RHandTrigger"] = 0f;
+        Engine.Frame();
+        Assert.True(OnHook(phone));
+        Assert.Equal(phone.socketHint.transform.position, phone.handset.transform.position);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // A skateboard on the floor keeps its wheels still; rolling forward, it turns them.
+    [Fact]
+    public void ARollingSkateboardTurnsItsWheels()
+    {
+        Start();
+        GameObject board = Make("Skateboard", null, typeof(Rigidbody));
+        board.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.1f, 0.8f);
+        board.transform.position = new Vector3(0f, 0.05f, 1f);
+        var wheels = new Transform[4];
+        for (int i = 0; i < 4; i++)
+        {
+            wheels[i] = Make("Wheel", board.transform).transform;
+            wheels[i].localPosition = new Vector3(i % 2 == 0 ? -0.08f : 0.08f, -0.04f, i < 2 ? 0.3f : -0.3f);
+        }
+        var skateboard = board.AddComponent<Skateboard>();
+        skateboard.rigidbody = board.GetComponent<Rigidbody>();
+        skateboard.wheels = wheels;
+        board.SetActive(true);
+        Engine.RunFor(0.2f);
+        Quaternion still = wheels[0].localRotation;
+        Engine.RunFor(0.2f);
+        Assert.Equal(still, wheels[0].localRotation);
+
+        skateboard.rigidbody.velocity = Vector3.forward;
+        Engine.RunFor(0.1f);
+        Assert.InRange(Quaternion.Angle(still, wheels[0].localRotation), 60f, 120f);
+        Assert.InRange(board.transform.position.z, 1.05f, 1.15f);
+        Assert.Equal(0.05f, board.transform.position.y, 3);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 }

@@ -15,9 +15,8 @@ public class VRHandTests : GameTest
     [Fact]
     public void PointGrabMoveAndThrowWithTheRightHand()
     {
-        HandGrabber[] hands = null;
-        VRScene.Start("Oculus", scene: () => hands = VRScene.BuildHands());
-        HandGrabber right = hands[(int)HandType.Right];
+        VRScene.Start("Oculus");
+        HandGrabber right = HandGrabber.HandGrabbers[(int)HandType.Right];
         Animator animator = right.GetComponent<HandController>().Animator;
         FlexNetworkAnimator networkHand = VRScene.NetworkHandAnimator(HandType.Right);
         VRScene.Pose("L", new Vector3(-0.2f, 1f, 0.3f), Turned);
@@ -32,11 +31,10 @@ public class VRHandTests : GameTest
         Assert.True(networkHand.enabled);
         Engine.VRControls["RIndexTrigger"] = 0f;
 
-        // An object in the hand's grab volume (the physics stand-in reports it) is held by the grip.
+        // An object within the hand's reach is held by the grip.
         GameObject cartridge = VRScene.Grabbable("Cartridge", right.transform.position + new Vector3(0f, 0f, 0.05f));
         Rigidbody body = cartridge.GetComponent<Rigidbody>();
         Engine.Frame();
-        right.SendMessage("OnTriggerEnter", cartridge.GetComponent<Collider>());
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.RunFor(0.1f);
         Assert.Same(cartridge, right.GrabbedObject.gameObject);
@@ -52,9 +50,10 @@ public class VRHandTests : GameTest
         Assert.True(Vector3.Distance(right.transform.position, handBefore) > 0.2f);
         Assert.True(Vector3.Distance(right.transform.position - handBefore, cartridge.transform.position - heldBefore) < 1e-4f);
 
-        // Opened while swinging, it flies off at 1.5 times the controller's speed, in the rig's scale.
+        // Opened while swinging, it flies off at 1.5 times the controller's speed, in the rig's scale,
+        // and falls to the floor.
         Engine.VRControls["RHandTrigger"] = 0f;
-        Engine.RunFor(0.1f);
+        Engine.Frame();
         Assert.Null(right.GrabbedObject);
         Assert.False(body.isKinematic);
         Assert.True(body.useGravity);
@@ -62,31 +61,33 @@ public class VRHandTests : GameTest
         Assert.True(Vector3.Distance(new Vector3(thrown.x, 0f, thrown.z), new Vector3(body.velocity.x, 0f, body.velocity.z)) < 1e-4f);
         Assert.Equal(0f, animator.GetFloat("Flex"));
         Assert.True(networkHand.enabled);
+        Engine.RunFor(1f);
+        Assert.InRange(cartridge.GetComponent<Collider>().bounds.min.y, -0.01f, 0.01f);
         Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
     }
 
-    // Only the hand that last pointed pulls the selected object in with its grip; the pull ends with the
-    // object in the hand, where it then stays.
+    // Pointed at with a hand, a cartridge on the floor 2 m away is selected; only the hand that last
+    // pointed pulls it in with its grip, and the pull ends with it in the hand, where it then stays.
     [Fact]
-    public void DistanceGrabPullsTheSelectedObjectIntoTheLastPointingHand()
+    public void DistanceGrabPullsThePointedObjectIntoTheLastPointingHand()
     {
-        HandGrabber[] hands = null;
-        VRScene.Start("Oculus", scene: () => hands = VRScene.BuildHands());
-        HandGrabber left = hands[(int)HandType.Left], right = hands[(int)HandType.Right];
+        VRScene.Start("Oculus");
+        HandGrabber left = HandGrabber.HandGrabbers[(int)HandType.Left], right = HandGrabber.HandGrabbers[(int)HandType.Right];
         VRScene.Pose("L", new Vector3(-0.2f, 1f, 0.3f), Turned);
         VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), Turned);
-        GameObject cartridge = VRScene.Grabbable("Cartridge", new Vector3(0f, 0.01f, 3f));
+        Engine.Frame();
+        Vector3 hand = right.transform.position, onFloor = new Vector3(hand.x, 0.01f, hand.z + 1.75f);
+        GameObject cartridge = VRScene.Grabbable("Cartridge", onFloor);
+        Vector3 toIt = onFloor - hand;
+        VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), new Vector3(Mathf.Atan2(-toIt.y, toIt.z) * 180f / Mathf.PI, 0f, 0f));
         Engine.VRControls["RIndexTrigger"] = 0.3f;
         Engine.RunFor(0.1f);
-        Engine.VRControls["RIndexTrigger"] = 0f;
-        Engine.Frame();
-        // The pointer's ray found it (raycasts are the test's to make).
-        SelectableManager.SelectedObject = cartridge;
+        Assert.Same(cartridge, SelectableManager.SelectedObject);
 
         Engine.VRControls["LHandTrigger"] = 1f;
         Engine.RunFor(0.1f);
         Assert.Null(left.GrabbedObject);
-        Assert.Equal(new Vector3(0f, 0.01f, 3f), cartridge.transform.position);
+        Assert.Equal(onFloor, cartridge.transform.position);
 
         Engine.VRControls["RHandTrigger"] = 1f;
         Engine.Frame();
@@ -110,34 +111,8 @@ static class VRScene
         Engine.RunFor(0.5f);
     }
 
-    // The two hands of the VR rig (on Oculus an OVRCameraRig): each a kinematic body with its grab volume, a
-    // grip point, the hand model with its animator and fist collider, its grabber, controller and
-    // pointer; under a container that takes the player's scale.
-    public static HandGrabber[] BuildHands()
-    {
-        if (PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus)
-            PlayerVRSetup.PlayerRig.gameObject.AddComponent<OVRCameraRig>();
-        var container = new GameObject("Hands");
-        var grabbers = new HandGrabber[2];
-        foreach (HandType side in new[] { HandType.Left, HandType.Right })
-        {
-            var hand = new GameObject(side + "Hand");
-            hand.SetActive(false);
-            hand.transform.SetParent(container.transform, false);
-            hand.AddComponent<Rigidbody>().isKinematic = true;
-            var volume = hand.AddComponent<SphereCollider>();
-            volume.isTrigger = true;
-            volume.radius = 0.1f;
-            var model = Child(hand, "Model", typeof(Animator));
-            Child(model, "Fist", typeof(SphereCollider));
-            grabbers[(int)side] = Set(hand.AddComponent<HandGrabber>(), ("handType", side), ("gripTransform", Child(hand, "Grip").transform),
-                ("meshContainer", model), ("colliderLayerMask", (LayerMask)(-1)), ("grabVolumes", new Collider[] { volume }));
-            Set(hand.AddComponent<HandController>(), ("handType", side));
-            Set(hand.AddComponent<HandPointer>(), ("handType", side));
-            hand.SetActive(true);
-        }
-        return grabbers;
-    }
+    // The VR rig's hands, left and right, as the start builds them.
+    public static HandGrabber[] BuildHands() => HandGrabber.HandGrabbers;
 
     // The animator that the local player's network hand syncs for the given hand.
     public static FlexNetworkAnimator NetworkHandAnimator(HandType side)
@@ -165,6 +140,9 @@ static class VRScene
         go.AddComponent<NetworkIdentity>();
         return Spawn(go);
     }
+
+    // Holds a controller where its hand reaches the given point of the room.
+    public static void Reach(string hand, Vector3 point) => Pose(hand, PlayerVRSetup.PlayerRig.InverseTransformPoint(point), new Vector3(20f, 0f, 0f));
 
     // Where a controller is in tracking space, how it is turned and how fast it moves.
     public static void Pose(string hand, Vector3 position, Vector3 euler, Vector3 velocity = default)

@@ -137,8 +137,9 @@ namespace StandIn
         }
 
         // Unity's rule: a pair of overlapping colliders, one a trigger, with a rigidbody on at least
-        // one side, gets OnTriggerEnter when the overlap starts and OnTriggerExit when it ends or
-        // either side leaves the scene, sent to the objects of both colliders and of their bodies.
+        // one side, gets OnTriggerEnter when the overlap starts and OnTriggerExit when the two move
+        // apart (not when either is disabled, deactivated or destroyed), sent to the objects of both
+        // colliders and of their bodies.
         static void SendContacts(List<Collider> colliders)
         {
             var now = new HashSet<(Collider, Collider)>();
@@ -152,7 +153,7 @@ namespace StandIn
                     if (Near(a.bounds, b.bounds) && Physics.Overlap(a.Support, b.Support))
                         now.Add(touching.Contains((b, a)) ? (b, a) : (a, b));
                 }
-            var ended = touching.Where(p => !now.Contains(p)).ToArray();
+            var ended = touching.Where(p => !now.Contains(p) && p.Item1.Live && p.Item2.Live).ToArray();
             var started = now.Where(p => !touching.Contains(p)).ToArray();
             touching = now;
             foreach (var (a, b) in ended) { Send(a, b, "OnTriggerExit"); Send(b, a, "OnTriggerExit"); }
@@ -161,7 +162,6 @@ namespace StandIn
 
         static void Send(Collider to, Collider other, string message)
         {
-            if (!to) return;
             var targets = new List<GameObject> { to.gameObject };
             Rigidbody body = to.attachedRigidbody;
             if (body && body.gameObject != to.gameObject) targets.Add(body.gameObject);
