@@ -13,16 +13,21 @@ namespace StandIn
         const float Skin = 0.001f;
         // The collider pairs (one a trigger) that overlapped after the last step.
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        // Each live collider's body this step.
+        static readonly Dictionary<Collider, Rigidbody> bodyOf = new Dictionary<Collider, Rigidbody>();
 
         static partial void ResetPhysics()
         {
             touching.Clear();
+            bodyOf.Clear();
             Physics.ignoredPairs.Clear();
         }
 
         static partial void StepPhysics()
         {
             List<Collider> colliders = Physics.LiveColliders();
+            bodyOf.Clear();
+            foreach (Collider c in colliders) bodyOf[c] = c.attachedRigidbody;
             foreach (GameObject go in SceneObjects().Where(g => g.activeInHierarchy).ToArray())
                 foreach (Rigidbody body in go.components.OfType<Rigidbody>().ToArray())
                     if (!body.isKinematic) Move(body, colliders, Time.fixedDeltaTime);
@@ -55,13 +60,13 @@ namespace StandIn
             var obstacles = new List<Obstacle>();
             if (body.detectCollisions)
             {
-                foreach (Collider own in colliders.Where(c => !c.isTrigger && c.attachedRigidbody == body))
+                foreach (Collider own in colliders.Where(c => !c.isTrigger && bodyOf[c] == body))
                 {
                     Bounds sweep = own.bounds;
                     sweep.Expand(2f * (v.magnitude * dt + w.magnitude * dt * sweep.extents.magnitude + 2f * Skin));
                     foreach (Collider other in colliders)
                     {
-                        Rigidbody otherBody = other.attachedRigidbody;
+                        Rigidbody otherBody = bodyOf[other];
                         if (other.isTrigger || otherBody == body || otherBody && !otherBody.detectCollisions || Physics.ignoredPairs.Contains((own, other)) || !Near(sweep, other.bounds))
                             continue;
                         // A collider within a skin of the body stops it only from going in; one that
@@ -148,7 +153,7 @@ namespace StandIn
                 {
                     Collider a = colliders[i], b = colliders[j];
                     if (!a.isTrigger && !b.isTrigger || !a.Live || !b.Live) continue;
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    Rigidbody ra = bodyOf[a], rb = bodyOf[b];
                     if (ra == rb || ra && !ra.detectCollisions || rb && !rb.detectCollisions || Physics.ignoredPairs.Contains((a, b))) continue;
                     if (Near(a.bounds, b.bounds) && Physics.Overlap(a.Support, b.Support))
                         now.Add(touching.Contains((b, a)) ? (b, a) : (a, b));
