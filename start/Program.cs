@@ -186,6 +186,11 @@ public static class Program
                     ("colliderLayerMask", (LayerMask)~0), ("grabVolumes", new Collider[] { volume }));
                 Set(hand.AddComponent<HandController>(), ("handType", side));
                 Set(hand.AddComponent<HandPointer>(), ("handType", side));
+                // Its stick's teleporter, and the gestures of its pointing index finger's tip.
+                Set(hand.AddComponent<HandTeleporter>(), ("handType", side));
+                var tip = Child(model, "IndexTip");
+                tip.transform.localPosition = new Vector3(0f, 0f, 0.1f);
+                Set(hand.AddComponent<FingerGestureSender>(), ("handType", side), ("fingertip", tip.transform));
             }
         }
         Root("XInput", typeof(XInput));

@@ -58,15 +58,53 @@ public class MoveTests : GameTest
         Assert.Equal(0.75f, Height, 3);
         Hold(0.05f, KeyCode.R);
         Assert.Equal(1.5f, Height, 3);
-
-        // A teleport moves the player so that the head stands over the target; the height stays.
-        PlayerController.TeleportTarget = new Vector3(3f, 0f, 4f);
-        Engine.RunFor(0.1f);
-        Vector3 head = PlayerVRSetup.PlayerCamera.transform.position;
-        Assert.Equal(3f, head.x, 2);
-        Assert.Equal(4f, head.z, 2);
-        Assert.Equal(1.5f, head.y, 2);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
+
+    // In VR a stick held forward aims its hand at the floor; let go, the player's head stands over the
+    // point aimed at (the height stays), and what the other hand holds comes along. Held back, it aims
+    // behind.
+    [Fact]
+    public void InVrAStickHeldForwardAtTheFloorTeleportsThereWithWhatTheHandsHold()
+    {
+        VRScene.Start("Oculus");
+        HandGrabber left = HandGrabber.HandGrabbers[(int)HandType.Left], right = HandGrabber.HandGrabbers[(int)HandType.Right];
+        VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), Vector3.zero);
+        Engine.Frame();
+        GameObject cartridge = VRScene.Grabbable("Cartridge", right.transform.position + new Vector3(0f, 0f, 0.05f));
+        Engine.VRControls["RHandTrigger"] = 1f;
+        Engine.RunFor(0.1f);
+        Assert.Same(cartridge, right.GrabbedObject.gameObject);
+
+        Vector3 Aim(Vector3 direction)
+        {
+            Transform hand = left.transform;
+            return hand.position + direction * (hand.position.y / -direction.y);
+        }
+        void Teleport(string stick, float value, Vector3 expected)
+        {
+            float height = PlayerVRSetup.PlayerCamera.transform.position.y;
+            Vector3 held = cartridge.transform.position - right.transform.position;
+            Engine.VRControls[stick] = value;
+            Engine.RunFor(0.1f);
+            Engine.VRControls[stick] = 0f;
+            Engine.RunFor(0.1f);
+            Vector3 head = PlayerVRSetup.PlayerCamera.transform.position;
+            Assert.Equal(new Vector3(expected.x, height, expected.z), head, new Near());
+            Assert.Same(cartridge, right.GrabbedObject.gameObject);
+            Assert.Equal(held, cartridge.transform.position - right.transform.position, new Near());
+        }
+        VRScene.Pose("L", new Vector3(-0.2f, 1f, 0.3f), new Vector3(45f, 0f, 0f));
+        Engine.RunFor(0.05f);
+        Teleport("LThumbstickY", 1f, Aim(left.transform.forward));
+        Vector3 forward = left.transform.forward;
+        Teleport("LThumbstickY", -1f, Aim(new Vector3(-forward.x, forward.y, -forward.z)));
+    }
+
+    sealed class Near : System.Collections.Generic.IEqualityComparer<Vector3>
+    {
+        public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;
+        public int GetHashCode(Vector3 v) => 0;
     }
 
     // The start's standard input moves the mouse: once ` locks the cursor, the view turns with it.

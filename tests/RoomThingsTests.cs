@@ -33,7 +33,7 @@ public class RoomThingsTests : GameTest
         go.transform.position = position;
     }
 
-    class Fan
+    internal class Fan
     {
         public FanController controller;
         public LightSwitch lightSwitch;
@@ -43,7 +43,7 @@ public class RoomThingsTests : GameTest
         public Renderer lamp;
     }
 
-    static Fan BuildFan()
+    internal static Fan BuildFan()
     {
         var f = new Fan();
         GameObject fan = Make("CeilingFan", null, typeof(NetworkIdentity));

@@ -95,6 +95,34 @@ public class VRHandTests : GameTest
         Engine.RunFor(0.4f);
         Assert.True(Vector3.Distance(right.transform.position, cartridge.transform.position) < 1e-4f);
     }
+
+    // The right index finger's tip, while the hand points, flicks a light switch up (on) and pushes a
+    // console's button (reset).
+    [Fact]
+    public void AFingerFlickTurnsALightSwitchOnAndAPushResetsAConsole()
+    {
+        VRScene.Start("Oculus");
+        RoomThingsTests.Fan fan = RoomThingsTests.BuildFan();
+        GameObject console = CableScene.Console(new Vector3(0.5f, 1f, 1f));
+        Engine.VRControls["RIndexTrigger"] = 0.3f;
+        Transform hand = HandGrabber.HandGrabbers[(int)HandType.Right].transform, tip = hand.Find("Model/IndexTip");
+        VRScene.Reach("R", new Vector3(0f, 1f, 0.3f));
+        Engine.RunFor(0.05f);
+        Vector3 reach = tip.position - hand.position;
+        void Touch(Vector3 point, Vector3 then)
+        {
+            VRScene.Reach("R", point - reach);
+            Engine.RunFor(0.05f);
+            VRScene.Reach("R", point + then - reach);
+            Engine.RunFor(0.05f);
+        }
+
+        Touch(fan.lightSwitch.transform.position + new Vector3(0f, -0.03f, 0f), new Vector3(0f, 0.06f, 0f));
+        Assert.True(fan.controller.LightEnabled);
+
+        Touch(console.transform.position + new Vector3(0f, 0f, -0.1f), new Vector3(0f, 0f, 0.1f));
+        Assert.Contains(console.GetComponent<Animator>().parameters, p => p.name == "Reset" && p.type == AnimatorControllerParameterType.Trigger);
+    }
 }
 
 // Test-only scene building for the VR jobs: the game in VR, and the parts of the VR rig that the
