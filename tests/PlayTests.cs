@@ -119,17 +119,27 @@ public class PlayTests : GameTest
 
     static string[] Input() => Logged("input");
 
-    // Selects the console, presses F to power it on, and waits for the emulator to read its input
-    // (or refuse to start); returns the emulator's arguments.
-    static string[] PowerOn(GameObject console)
+    // Looks at the console (in VR: points the right hand at it), presses engage to power it on, and
+    // waits for the emulator to read its input (or refuse to start); returns the emulator's arguments.
+    string[] PowerOn(GameObject console)
     {
-        SelectableManager.SelectedObject = console;
-        Engine.PressKeys(new[] { KeyCode.F });
-        Engine.Frame();
-        Engine.PressKeys(new KeyCode[0]);
+        if (PlayerVRSetup.VREnabled) VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), console.transform.position);
+        else LookAt(console.transform.position);
+        Assert.Same(console, SelectableManager.SelectedObject);
+        Engage();
         // A program's start can take seconds on a busy machine.
         Assert.True(RunUntil(() => Input().Length > 0 || Logged("error").Length > 0, 20));
         return Logged("argument");
+    }
+
+    // A short press of engage: F, or A on a VR controller.
+    static void Engage()
+    {
+        if (PlayerVRSetup.VREnabled) Engine.VRControls["A"] = 1f; else Engine.PressKeys(new[] { KeyCode.F });
+        Engine.Frame();
+        Engine.VRControls["A"] = 0f;
+        Engine.PressKeys(new KeyCode[0]);
+        Engine.Frame();
     }
 
     [Fact]
@@ -278,7 +288,7 @@ public class PlayTests : GameTest
 
         PowerOn(console);
         Assert.True(RunUntil(() => Pans().Length > 0));
-        SelectableManager.SelectedObject = tv;
+        LookAt(tv.transform.position);
         Hold(0.5f, KeyCode.Minus);
         float volume = tv.GetComponent<ScreenController>().volume;
         float v3 = volume * volume * volume;
@@ -355,14 +365,13 @@ public class PlayTests : GameTest
     {
         PlaceEmulator("snes9x_libretro");
         WriteGame("SNES", "Game.sfc", "SNES", "snes9x_libretro");
-        Program.Setup(() => Engine.VRDevice = "Oculus");
-        Engine.RunFor(0.5f);
+        VRScene.Start("Oculus");
         RegisterMedium("SNES");
         var tv = BuildTv();
         var console = BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
         Spawn(tv, console);
         PowerOn(console);
-        Hold(0.05f, KeyCode.F);
+        Engage();
 
         foreach (string control in new[] { "B", "LThumbstickX" })
         {
@@ -374,7 +383,8 @@ public class PlayTests : GameTest
         Hold(0.05f, KeyCode.Escape);
 
         Assert.True(RunUntil(() => Input().Contains("VRCMD SETINPUT 0")));
-        Assert.Equal(new[] { "VRCMD BINPUT DOWN 1", "VRCMD BINPUT UP 1", "VRCMD AINPUT 1 32767", "VRCMD AINPUT 1 0" },
+        // A, which took control, reaches the game with its release.
+        Assert.Equal(new[] { "VRCMD BINPUT UP 0", "VRCMD BINPUT DOWN 1", "VRCMD BINPUT UP 1", "VRCMD AINPUT 1 32767", "VRCMD AINPUT 1 0" },
             Input().Where(l => l.StartsWith("VRCMD BINPUT") || l.StartsWith("VRCMD AINPUT")));
     }
 

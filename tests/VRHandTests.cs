@@ -111,8 +111,21 @@ static class VRScene
         Engine.RunFor(0.5f);
     }
 
-    // The VR rig's hands, left and right, as the start builds them.
-    public static HandGrabber[] BuildHands() => HandGrabber.HandGrabbers;
+    // Holds a controller at a place in tracking space, turned so that its hand points at a point of
+    // the room, the index finger off the trigger as a pointing hand is.
+    public static void PointAt(string hand, Vector3 position, Vector3 target)
+    {
+        Vector3 start = new Vector3(0f, 10f, 0f); // any rotation but none, which the hand reads as no pose
+        Pose(hand, position, start);
+        Engine.Frame();
+        // The controller turns on by the rotation that takes the hand's forward (with its grip's
+        // offset) to the point, seen in the rig.
+        Transform grabber = HandGrabber.HandGrabbers[hand == "L" ? 0 : 1].transform;
+        Quaternion rig = PlayerVRSetup.PlayerRig.rotation, turn = Quaternion.FromToRotation(grabber.forward, target - grabber.position);
+        Pose(hand, position, (Quaternion.Inverse(rig) * turn * rig * Quaternion.Euler(start)).eulerAngles);
+        Engine.VRControls[hand + "IndexTrigger"] = 0.3f;
+        Engine.RunFor(0.1f);
+    }
 
     // The animator that the local player's network hand syncs for the given hand.
     public static FlexNetworkAnimator NetworkHandAnimator(HandType side)

@@ -14,11 +14,7 @@ public class VirtualKeyboardTests : GameTest
     public void TypesIntoTheFocusedFieldAndClosesAfterIt()
     {
         KeyboardScene scene = null;
-        VRScene.Start("Oculus", scene: () =>
-        {
-            VRScene.BuildHands();
-            scene = KeyboardScene.Build("h", "i", "1", "Shift", "Backspace", "Clear", null);
-        });
+        VRScene.Start("Oculus", scene: () => scene = KeyboardScene.Build("h", "i", "1", "Shift", "Backspace", "Clear", null));
         Assert.False(scene.Container.activeSelf);
 
         // Pressing the field focuses it, and the keyboard opens.
