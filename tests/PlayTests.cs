@@ -179,12 +179,9 @@ public class PlayTests : GameTest
         Hold(0.05f, KeyCode.F);
         Assert.Same(system, GameSystem.ControlledSystem);
         Hold(0.05f, KeyCode.X);
-        // The reset gesture of a VR hand, as the hand sends it.
-        console.SendMessage("OnGestureMessage", new FingerGestureMessage(GestureActionType.Reset, true));
         Hold(0.05f, KeyCode.Escape);
         Assert.Null(GameSystem.ControlledSystem);
-        Assert.True(RunUntil(() => console.GetComponent<Retroarch>().videoTime > 0 && Log.Contains("Log: [Retroarch] reset Game.sfc")));
-        Assert.Contains("Log: [Retroarch] snes9x_libretro.dll loaded Game.sfc", Log);
+        Assert.True(RunUntil(() => console.GetComponent<Retroarch>().videoTime > 0 && Log.Contains("Log: [Retroarch] snes9x_libretro.dll loaded Game.sfc")));
 
         Hold(1.1f, KeyCode.F);
 
@@ -194,8 +191,8 @@ public class PlayTests : GameTest
         Assert.Equal(-1, system.portIndex);
         string[] input = Input();
         Assert.Equal(new[] { " ", "VRCMD TTL", "VRCMD SETINPUT 1" }, input.Take(3));
-        Assert.Equal(new[] { "VRCMD KEYINPUT DOWN 120", "VRCMD KEYINPUT UP 120", "RESET", "VRCMD SETINPUT 0" },
-            input.Where(l => l.Contains(" 120") || l == "RESET" || l == "VRCMD SETINPUT 0"));
+        Assert.Equal(new[] { "VRCMD KEYINPUT DOWN 120", "VRCMD KEYINPUT UP 120", "VRCMD SETINPUT 0" },
+            input.Where(l => l.Contains(" 120") || l == "VRCMD SETINPUT 0"));
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
@@ -386,6 +383,10 @@ public class PlayTests : GameTest
         // A, which took control, reaches the game with its release.
         Assert.Equal(new[] { "VRCMD BINPUT UP 0", "VRCMD BINPUT DOWN 1", "VRCMD BINPUT UP 1", "VRCMD AINPUT 1 32767", "VRCMD AINPUT 1 0" },
             Input().Where(l => l.StartsWith("VRCMD BINPUT") || l.StartsWith("VRCMD AINPUT")));
+
+        // A push of the fingertip at the console's front resets its game.
+        VRScene.Touch("R", console.transform.position + new Vector3(0f, 0f, -0.45f), new Vector3(0f, 0f, 0.1f));
+        Assert.True(RunUntil(() => Input().Contains("RESET") && Log.Contains("Log: [Retroarch] reset Game.sfc")));
     }
 
     sealed class Near : System.Collections.Generic.IEqualityComparer<float>

@@ -96,32 +96,16 @@ public class VRHandTests : GameTest
         Assert.True(Vector3.Distance(right.transform.position, cartridge.transform.position) < 1e-4f);
     }
 
-    // The right index finger's tip, while the hand points, flicks a light switch up (on) and pushes a
-    // console's button (reset).
+    // The right index finger's tip, while the hand points, flicks a light switch up (on); a push that
+    // resets a console is in PlayTests.
     [Fact]
-    public void AFingerFlickTurnsALightSwitchOnAndAPushResetsAConsole()
+    public void AFingerFlickTurnsALightSwitchOn()
     {
         VRScene.Start("Oculus");
         RoomThingsTests.Fan fan = RoomThingsTests.BuildFan();
-        GameObject console = CableScene.Console(new Vector3(0.5f, 1f, 1f));
-        Engine.VRControls["RIndexTrigger"] = 0.3f;
-        Transform hand = HandGrabber.HandGrabbers[(int)HandType.Right].transform, tip = hand.Find("Model/IndexTip");
-        VRScene.Reach("R", new Vector3(0f, 1f, 0.3f));
-        Engine.RunFor(0.05f);
-        Vector3 reach = tip.position - hand.position;
-        void Touch(Vector3 point, Vector3 then)
-        {
-            VRScene.Reach("R", point - reach);
-            Engine.RunFor(0.05f);
-            VRScene.Reach("R", point + then - reach);
-            Engine.RunFor(0.05f);
-        }
 
-        Touch(fan.lightSwitch.transform.position + new Vector3(0f, -0.03f, 0f), new Vector3(0f, 0.06f, 0f));
+        VRScene.Touch("R", fan.lightSwitch.transform.position + new Vector3(0f, -0.03f, 0f), new Vector3(0f, 0.06f, 0f));
         Assert.True(fan.controller.LightEnabled);
-
-        Touch(console.transform.position + new Vector3(0f, 0f, -0.1f), new Vector3(0f, 0f, 0.1f));
-        Assert.Contains(console.GetComponent<Animator>().parameters, p => p.name == "Reset" && p.type == AnimatorControllerParameterType.Trigger);
     }
 }
 
@@ -137,6 +121,20 @@ static class VRScene
         GameTest.RegisterRoom();
         scene?.Invoke();
         Engine.RunFor(0.5f);
+    }
+
+    // Touches a point of the room with the pointing hand's fingertip, then moves the tip on by `then`.
+    public static void Touch(string hand, Vector3 point, Vector3 then)
+    {
+        Engine.VRControls[hand + "IndexTrigger"] = 0.3f;
+        Transform grabber = HandGrabber.HandGrabbers[hand == "L" ? 0 : 1].transform, tip = grabber.Find("Model/IndexTip");
+        Reach(hand, PlayerVRSetup.PlayerRig.TransformPoint(new Vector3(0f, 1f, 0.3f)));
+        Engine.RunFor(0.05f);
+        Vector3 reach = tip.position - grabber.position;
+        Reach(hand, point - reach);
+        Engine.RunFor(0.05f);
+        Reach(hand, point + then - reach);
+        Engine.RunFor(0.05f);
     }
 
     // Holds a controller at a place in tracking space, turned so that its hand points at a point of
