@@ -86,12 +86,12 @@ public class NetplayTests : GameTest
     // A working folder as the game is installed (the emulator's temp_cache, where the netplay log
     // goes) with the CRC whitelist of shared cores on this machine's file server, then the game as
     // the start builds it, its netplay menu, and the transport on a free port of this machine.
-    Menu StartWithMenu(out ushort port)
+    Menu StartWithMenu(out ushort port, Action room = null)
     {
         port = FreePort();
         Directory.CreateDirectory("Retroarch/temp_cache");
         WriteText("Saved Data/settings.ini", $"crc_whitelist_url = \"http://127.0.0.1:{port}/Saved%20Data/Cache/corecrc.txt\"\r\nname = \"Ann\"");
-        Start();
+        Start(room: room);
         Menu m = BuildMenu();
         LiteNetLib4MirrorTransport.Singleton.port = port;
         LiteNetLib4MirrorTransport.Singleton.serverIPv4BindAddress = "127.0.0.1";
@@ -111,13 +111,13 @@ public class NetplayTests : GameTest
     }
 
     // Another game on this machine: the start in its own folder under this test's, with the player's
-    // name and the transport on the given port, driven through its standard input.
-    Process OtherGame(string name, ushort port, params string[] lines)
+    // name and the transport on the given port (and the start's room), driven through its standard input.
+    Process OtherGame(string name, ushort port, bool room, params string[] lines)
     {
         string folder = Path.Combine(Folder, name);
         WriteText(Path.Combine(folder, "Saved Data/settings.ini"), $"name = \"{name}\"");
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--port", port.ToString() }) info.ArgumentList.Add(arg);
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--port", port.ToString() }.Concat(room ? new[] { "--room" } : new string[0])) info.ArgumentList.Add(arg);
         Process game = Process.Start(info);
         game.OutputDataReceived += (_, _) => { };
         game.ErrorDataReceived += (_, _) => { };
@@ -139,6 +139,13 @@ public class NetplayTests : GameTest
     {
         using var http = new HttpClient();
         return http.GetAsync("http://127.0.0.1:" + port + path).Result;
+    }
+
+    // The other game's file server answers once it hosts.
+    static bool Hosting(ushort port)
+    {
+        try { return (int)Get(port, "/handshake").StatusCode == 264; }
+        catch (AggregateException) { return false; }
     }
 
     [Fact]
@@ -188,10 +195,10 @@ public class NetplayTests : GameTest
     public void TheHostLetsInTheRightPasswordRunsTheGuestsCommandAndKicks()
     {
         Menu m = StartWithMenu(out ushort port);
-        Process host = OtherGame("Dan", port, "\"Password:\"=secret", "\"Host\"");
+        Process host = OtherGame("Dan", port, false, "\"Password:\"=secret", "\"Host\"");
         try
         {
-            Assert.True(RunUntil(() => { try { return (int)Get(port, "/handshake").StatusCode == 264; } catch (AggregateException) { return false; } }, 20));
+            Assert.True(RunUntil(() => Hosting(port), 20));
             m.connectAddress.text = NetplayMenu.IpToCode("127.0.0.1");
             m.connectPassword.text = "secrets";
             m.connect.onClick.Invoke();
@@ -213,6 +220,53 @@ public class NetplayTests : GameTest
             Assert.True(RunUntil(() => m.log.text.Contains("You left the server.") && NetworkPlayer.Instance != null && NetworkServer.active));
             Assert.Equal("Offline", m.status.text);
             Assert.True(m.host.interactable);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            Quit(host);
+        }
+    }
+
+    // This game as the guest of another (the start) that hosts the start's room, both with the room's game
+    // and the emulator: the room comes to the guest at the host's places, the lamp the host throws moves
+    // on the guest, and the guest powering the console on starts the emulator in both games.
+    [Fact]
+    public void TheHostsRoomComesToTheGuestWhosePowerOnReachesBoth()
+    {
+        foreach (string folder in new[] { ".", "Dan" })
+        {
+            WriteText(Path.Combine(folder, "Games/SNES/media.txt"), "media = \"SNES\"\r\ncore = \"snes9x_libretro\"");
+            File.WriteAllText(Path.Combine(folder, "Games/SNES/Game.sfc"), "game");
+            WriteText(Path.Combine(folder, "Retroarch/cores/snes9x_libretro.dll"), "core");
+            Directory.CreateDirectory(Path.Combine(folder, "Retroarch/temp_cache"));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Emulator")))
+                File.Copy(file, Path.Combine(folder, "Retroarch", Path.GetFileName(file)));
+        }
+        // The arguments of the emulator that a game started.
+        string[] Launched(string folder) => Directory.GetFiles(Path.Combine(folder, "Retroarch/temp_cache"), "*_libretro.log")
+            .SelectMany(File.ReadAllLines).Where(l => l.StartsWith("argument: ")).Select(l => l.Substring(10)).ToArray();
+        Menu m = StartWithMenu(out ushort port, Program.RegisterRoom);
+        Process host = OtherGame("Dan", port, true, "\"Host\"");
+        try
+        {
+            Assert.True(RunUntil(() => Hosting(port), 20));
+            m.connectAddress.text = NetplayMenu.IpToCode("127.0.0.1");
+            m.connect.onClick.Invoke();
+            string[] things = { "Lamp", "TV", "Console" };
+            Assert.True(RunUntil(() => m.status.text == "Connected to Dan" && things.All(n => GameObject.Find(n)?.GetComponent<NetworkIdentity>().netId > 0), 20));
+            GameObject lamp = GameObject.Find("Lamp"), console = GameObject.Find("Console");
+            Assert.Equal(new[] { new Vector3(0f, 0.85f, 1.2f), new Vector3(-1.5f, 0.5f, 2f), new Vector3(1.5f, 0.25f, 2f) }, things.Select(n => GameObject.Find(n).transform.position));
+            Assert.True(RunUntil(() => console.GetComponent<GameSystem>().GameMedium != null));
+
+            foreach (string line in new[] { "Mouse0 0.1", "1", "Mouse2 0.05" }) host.StandardInput.WriteLine(line);
+            Assert.True(RunUntil(() => lamp.transform.position.z > 2.5f, 20));
+
+            LookAt(console.transform.position);
+            Assert.Same(console, SelectableManager.SelectedObject);
+            Hold(0.05f, KeyCode.F);
+            Assert.True(RunUntil(() => Launched(".").Contains("--connect") && Launched("Dan").Contains("--host"), 30));
+            Assert.True(console.GetComponent<Animator>().GetBool("On"));
             Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
         }
         finally
@@ -259,7 +313,7 @@ public class NetplayTests : GameTest
         Menu m = StartWithMenu(out ushort port);
         m.showPlayerNames.value = 2;
         m.host.onClick.Invoke();
-        Process guest = OtherGame("Bob", port, "\"Client\"=127.0.0.1", "\"Client\"");
+        Process guest = OtherGame("Bob", port, false, "\"Client\"=127.0.0.1", "\"Client\"");
         try
         {
             Assert.True(RunUntil(() => m.log.text.Contains("Bob has joined the room.") && m.Rows.Any(r => r.playerName.text == "Bob"), 20));
