@@ -202,63 +202,6 @@ public static class Program
         foreach (GameObject root in roots) root.SetActive(true);
     }
 
-    // The room scene (`--room`): the floor, a floor lamp where the view rests at the start, a TV, and a
-    // console with its game (Games\SNES\Game.sfc, on a cartridge of the medium type SNES) cabled to the
-    // TV. Each is a networked scene object, built inactive until the server spawns it.
-    public static void RegisterRoom()
-    {
-        GameObject cartridge = Engine.BuildAsset(() =>
-        {
-            var go = new GameObject("Medium", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(GameMedium), typeof(Selectable));
-            Child(go, "plug", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<Socket>().socketType = Socket.SocketType.Media;
-            return go;
-        });
-        MediumDatabase.Instance.media.Add(new MediumData { id = "SNES", Prefab = cartridge });
-        Engine.RegisterScene("backyard5", () =>
-        {
-            var floor = new GameObject("Floor", typeof(BoxCollider)).GetComponent<BoxCollider>();
-            floor.center = new Vector3(0f, -0.5f, 0f);
-            floor.size = new Vector3(40f, 1f, 40f);
-            GameObject Thing(string name, Vector3 position, Vector3 size)
-            {
-                var thing = new GameObject(name, typeof(BoxCollider), typeof(Rigidbody), typeof(NetworkIdentity));
-                thing.SetActive(false);
-                thing.transform.position = position;
-                thing.transform.localScale = size;
-                thing.AddComponent<Selectable>();
-                return thing;
-            }
-            Thing("Lamp", new Vector3(0f, 0.85f, 1.2f), new Vector3(0.3f, 1.7f, 0.3f));
-            // The TV's screen faces the player, a speaker at each side.
-            var tv = Thing("TV", new Vector3(-1.5f, 0.5f, 2f), Vector3.one);
-            var screen = Mesh(tv, "screen_mesh", "Screen");
-            screen.GetComponent<MeshFilter>().sharedMesh = new Mesh
-            {
-                vertices = new[] { new Vector3(-0.3f, 0.2f, 0f), new Vector3(0.3f, 0.2f, 0f), new Vector3(-0.3f, -0.2f, 0f), new Vector3(0.3f, -0.2f, 0f) },
-                normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
-                uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
-                triangles = new[] { 0, 1, 2, 2, 1, 3 },
-            };
-            Child(screen.gameObject, "left_speaker").transform.localPosition = new Vector3(-0.4f, 0f, 0f);
-            Child(screen.gameObject, "right_speaker").transform.localPosition = new Vector3(0.4f, 0f, 0f);
-            var avIn = Child(tv, "av_in").AddComponent<CableSocket>();
-            avIn.isSystem = false;
-            avIn.socketType = CableSocket.SocketType.AV;
-            tv.AddComponent<ScreenController>();
-            var console = Thing("Console", new Vector3(1.5f, 0.25f, 2f), new Vector3(0.5f, 0.5f, 0.5f));
-            var slot = Child(console, "media_slot", typeof(Rigidbody)).AddComponent<Socket>();
-            slot.socketType = Socket.SocketType.Media;
-            slot.isFemale = true;
-            slot.typeData = "SNES";
-            Child(console, "av_out").AddComponent<CableSocket>().socketType = CableSocket.SocketType.AV;
-            console.AddComponent<GameSystemState>();
-            var system = console.AddComponent<GameSystem>();
-            system.systemName = "SNES";
-            slot.gameSystem = system; // the slot hands its medium to the console, as the prefab sets it
-            Set(system, ("gamePath", "Games\\SNES\\Game.sfc"), ("_screen", tv));
-        });
-    }
-
     static GameObject Child(GameObject parent, string name, params Type[] components)
     {
         var go = new GameObject(name, components);
@@ -284,13 +227,17 @@ public static class Program
         }
     }
 
-    public static int Main(string[] args)
+    public static int Main(string[] args) => Run(args, null);
+
+    // Runs the game until it quits; scene: registers the scenes that a build holds besides the main one
+    // (none here), once the game is set up.
+    public static int Run(string[] args, Action scene)
     {
         Setup();
-        // A port other than the prefab's (a second game hosting on this machine): --port N; the room scene: --room
+        scene?.Invoke();
+        // A port other than the prefab's (a second game hosting on this machine): --port N
         int port = Array.IndexOf(args, "--port");
         if (port >= 0) LiteNetLib4MirrorTransport.Singleton.port = ushort.Parse(args[port + 1]);
-        if (args.Contains("--room")) RegisterRoom();
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {

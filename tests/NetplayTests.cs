@@ -111,13 +111,14 @@ public class NetplayTests : GameTest
     }
 
     // Another game on this machine: the start in its own folder under this test's, with the player's
-    // name and the transport on the given port (and the start's room), driven through its standard input.
+    // name and the transport on the given port (and the tests' room: OtherGameProgram), driven through
+    // its standard input.
     Process OtherGame(string name, ushort port, bool room, params string[] lines)
     {
         string folder = Path.Combine(Folder, name);
         WriteText(Path.Combine(folder, "Saved Data/settings.ini"), $"name = \"{name}\"");
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--port", port.ToString() }.Concat(room ? new[] { "--room" } : new string[0])) info.ArgumentList.Add(arg);
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, room ? "Tests.dll" : "Start.dll"), "--port", port.ToString() }) info.ArgumentList.Add(arg);
         Process game = Process.Start(info);
         game.OutputDataReceived += (_, _) => { };
         game.ErrorDataReceived += (_, _) => { };
@@ -246,7 +247,7 @@ public class NetplayTests : GameTest
         // The arguments of the emulator that a game started.
         string[] Launched(string folder) => Directory.GetFiles(Path.Combine(folder, "Retroarch/temp_cache"), "*_libretro.log")
             .SelectMany(File.ReadAllLines).Where(l => l.StartsWith("argument: ")).Select(l => l.Substring(10)).ToArray();
-        Menu m = StartWithMenu(out ushort port, Program.RegisterRoom);
+        Menu m = StartWithMenu(out ushort port, OtherGameProgram.RegisterRoom);
         Process host = OtherGame("Dan", port, true, "\"Host\"");
         try
         {
@@ -438,5 +439,28 @@ public class NetplayTests : GameTest
         Assert.Equal("1.2.3.4", NetplayMenu.CodeToIp("1.2.3.4"));
         Assert.Equal("12345678", NetplayMenu.CodeToIp("12345678"));
         Assert.Equal("myhost12", NetplayMenu.CodeToIp("myhost12"));
+    }
+}
+
+// The netplay tests' other game with a room: the start, run from this assembly (`dotnet Tests.dll`)
+// with the room scene that the tests build, as both games' builds hold the same scene.
+static class OtherGameProgram
+{
+    static int Main(string[] args) => Program.Run(args, RegisterRoom);
+
+    // The room: a floor lamp where the view rests at the start, a TV, and a console with its game
+    // (Games\SNES\Game.sfc on a cartridge of the medium type SNES) cabled to it.
+    internal static void RegisterRoom()
+    {
+        PlayTests.RegisterMedium("SNES");
+        GameTest.RegisterRoom(() =>
+        {
+            GameTest.Thing("Lamp", new Vector3(0f, 0.85f, 1.2f)).transform.localScale = new Vector3(0.3f, 1.7f, 0.3f);
+            GameObject tv = PlayTests.BuildTv();
+            tv.transform.position = new Vector3(-1.5f, 0.5f, 2f);
+            GameObject console = PlayTests.BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
+            console.transform.position = new Vector3(1.5f, 0.25f, 2f);
+            console.transform.localScale = Vector3.one * 0.5f;
+        });
     }
 }

@@ -42,7 +42,7 @@ public class PlayTests : GameTest
     static void WriteSettings(string text) => WriteText("Saved Data/settings.ini", text);
 
     // A medium type's prefab as the medium database holds it: the medium with its plug.
-    static void RegisterMedium(string media)
+    internal static void RegisterMedium(string media)
     {
         GameObject prefab = Engine.BuildAsset(() =>
         {
@@ -57,7 +57,7 @@ public class PlayTests : GameTest
 
     // A TV as the room holds it: a screen mesh (a quad facing the player) with a speaker at each
     // side, and its AV input.
-    static GameObject BuildTv()
+    internal static GameObject BuildTv()
     {
         var tv = new GameObject("TV", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
         tv.SetActive(false);
@@ -74,7 +74,7 @@ public class PlayTests : GameTest
     }
 
     // A console set in the room with a game in its media slot, its AV cable run to a screen.
-    static GameObject BuildConsole(string systemName, string gamePath, GameObject screen)
+    internal static GameObject BuildConsole(string systemName, string gamePath, GameObject screen)
     {
         var console = new GameObject("Console", typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider));
         console.SetActive(false);
