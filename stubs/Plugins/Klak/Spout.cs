@@ -51,13 +51,22 @@ namespace Klak.Spout
         internal static void Update(IntPtr ptr)
         {
             if (!receivers.TryGetValue(ptr, out string name) || !UnityEngine.Texture2D.external.TryGetValue(ptr, out UnityEngine.Texture2D texture)) return;
-            UnityEngine.Color[] pixels = Engine.SpoutSenders.TryGetValue(name, out UnityEngine.Texture2D shared) ? shared.GetPixels(0) : FilePixels(name);
+            UnityEngine.Color[] pixels = Engine.SpoutSenders.TryGetValue(name, out UnityEngine.Texture2D shared) ? shared.GetPixels(0) : FilePixels(name, ptr);
             if (pixels != null && pixels.Length >= texture.width * texture.height) texture.SetPixels(pixels, 0);
         }
-        static UnityEngine.Color[] FilePixels(string name)
+        // When each receiver's sender file was written, as last copied: a picture is read again only once it changes.
+        internal static readonly Dictionary<IntPtr, DateTime> copied = new Dictionary<IntPtr, DateTime>();
+        static UnityEngine.Color[] FilePixels(string name, IntPtr ptr)
         {
+            string file = Path.Combine(senders, name.ToLowerInvariant());
             byte[] data;
-            try { data = File.ReadAllBytes(Path.Combine(senders, name.ToLowerInvariant())); }
+            try
+            {
+                DateTime written = File.GetLastWriteTimeUtc(file);
+                if (copied.TryGetValue(ptr, out DateTime last) && last == written) return null;
+                data = File.ReadAllBytes(file);
+                copied[ptr] = written;
+            }
             catch (IOException) { return null; }
             int start = Array.IndexOf(data, (byte)'\n') + 1;
             var pixels = new UnityEngine.Color[(data.Length - start) / 4];
@@ -71,7 +80,7 @@ namespace Klak.Spout
         public static void IssuePluginEvent(PluginEntry.Event pluginEvent, IntPtr ptr)
         {
             if (pluginEvent == PluginEntry.Event.Update) PluginEntry.Update(ptr);
-            else if (PluginEntry.receivers.Remove(ptr)) UnityEngine.Texture2D.external.Remove(ptr);
+            else if (PluginEntry.receivers.Remove(ptr)) { UnityEngine.Texture2D.external.Remove(ptr); PluginEntry.copied.Remove(ptr); }
         }
     }
 }
