@@ -49,8 +49,13 @@ public static class Program
                 flex.TargetTransform = model.transform;
                 var gunFlex = go.AddComponent<FlexNetworkTransform>();
                 gunFlex.TargetTransform = gun.transform;
-                Set(go.AddComponent<NetworkHandController>(), ("handType", side), ("hand", hand.transform),
-                    ("collidersRigidbody", Child(go, side + "HandColliders", typeof(Rigidbody), typeof(SphereCollider)).GetComponent<Rigidbody>()),
+                // The hand's colliders, moved to it on the server: off until the hand collides, a hand's size.
+                var colliders = Child(go, side + "HandColliders", typeof(Rigidbody), typeof(SphereCollider));
+                colliders.GetComponent<Rigidbody>().isKinematic = true;
+                var sphere = colliders.GetComponent<SphereCollider>();
+                sphere.radius = 0.05f;
+                sphere.enabled = false;
+                Set(go.AddComponent<NetworkHandController>(), ("handType", side), ("hand", hand.transform), ("collidersRigidbody", colliders.GetComponent<Rigidbody>()),
                     ("networkAnimator", animator), ("flex", flex), ("lightGunFlex", gunFlex));
             }
             go.AddComponent<FlexNetworkTransform>().TargetTransform = head;
@@ -113,13 +118,16 @@ public static class Program
         // and its helper (the editor's marker) goes at start.
         Engine.RegisterPrefab("Prefabs/screen_light", go => go.AddComponent<Light>());
         Engine.RegisterPrefab("Prefabs/bezel_light", go => Set(go.AddComponent<BezelLight>(), ("light", go.AddComponent<Light>()), ("helper", Child(go, "Helper"))));
-        // Draws a TV's volume overlay: a camera on the hidden container with the volume digits and bar.
+        // Draws a TV's volume overlay: a camera on the hidden container with the volume digits and bar,
+        // disabled, as it renders only when asked.
         Engine.RegisterPrefab("Prefabs/ScreenOverlayRenderer", go =>
         {
             var container = Child(go, "Container");
             container.SetActive(false);
             UnityEngine.UI.Text Text(string name) => Child(container, name, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
-            Set(go.AddComponent<ScreenOverlayRenderer>(), ("camera", Child(go, "Camera", typeof(Camera)).GetComponent<Camera>()), ("container", container),
+            var camera = Child(go, "Camera", typeof(Camera)).GetComponent<Camera>();
+            camera.enabled = false;
+            Set(go.AddComponent<ScreenOverlayRenderer>(), ("camera", camera), ("container", container),
                 ("volumeTextLeft", Text("VolumeLeft")), ("volumeTextRight", Text("VolumeRight")), ("volumeBarLeft", Text("VolumeBar")));
         });
     }
@@ -161,11 +169,7 @@ public static class Program
             (mode == PlayerVRSetup.VRSDK.None ? "desktopRig" : mode == PlayerVRSetup.VRSDK.Oculus ? "oculusRig" : "openVRRig", rig));
         Set(player.AddComponent<PlayerController>(), ("ghost", ghost), ("body", Child(player, "Body").transform));
         // The desktop light gun aims where the view looks.
-        var gun = Child(camera, "Lightgun");
-        Set(gun.AddComponent<LightgunController>(), ("gunMesh", Child(gun, "GunMesh").transform), ("triggerMesh", Child(gun, "Trigger").transform), ("handMeshes", new Transform[0]),
-            ("spinHinge", Child(gun, "SpinHinge", typeof(Rigidbody), typeof(HingeJoint)).GetComponent<HingeJoint>()),
-            ("spinFixedJoint", Child(gun, "SpinFixed", typeof(Rigidbody)).GetComponent<Rigidbody>()));
-        gun.transform.Find("GunMesh").gameObject.SetActive(false); // shown while a light gun game is controlled
+        Lightgun(camera, null, new Transform[0]);
         if (mode != PlayerVRSetup.VRSDK.None)
         {
             // The VR hands, under a container that takes the player's scale: each a kinematic body
@@ -184,7 +188,8 @@ public static class Program
                 Child(model, "Fist", typeof(SphereCollider)).GetComponent<SphereCollider>().radius = 0.04f;
                 Set(hand.AddComponent<HandGrabber>(), ("handType", side), ("gripTransform", Child(hand, "Grip").transform), ("meshContainer", model),
                     ("colliderLayerMask", (LayerMask)~0), ("grabVolumes", new Collider[] { volume }));
-                Set(hand.AddComponent<HandController>(), ("handType", side));
+                // Its light gun, which hides the hand's mesh while it is shown.
+                Lightgun(hand, Set(hand.AddComponent<HandController>(), ("handType", side)), new[] { Mesh(model, "HandMesh", "Hand").transform });
                 Set(hand.AddComponent<HandPointer>(), ("handType", side));
                 // Its stick's teleporter, and the gestures of its pointing index finger's tip.
                 Set(hand.AddComponent<HandTeleporter>(), ("handType", side));
@@ -200,6 +205,31 @@ public static class Program
         Root("GamesManager", typeof(GamesManager));
         Root("GameManager", typeof(GameManager));
         foreach (GameObject root in roots) root.SetActive(true);
+    }
+
+    // A light gun, shown while a light gun game is controlled: its mesh and trigger under the recoil
+    // and spin pivots, and the spin's hinge (solid once it leaves the hand) on its kinematic fixed
+    // body, both at the pivot that the gun spins about.
+    static void Lightgun(GameObject parent, HandController hand, Transform[] handMeshes)
+    {
+        var gun = Child(parent, "Lightgun");
+        var spin = Child(Child(gun, "Recoil"), "Spin");
+        var mesh = Child(spin, "GunMesh");
+        mesh.SetActive(false);
+        var pivot = Child(spin, "SpinPivot").transform;
+        pivot.localPosition = new Vector3(0f, -0.03f, 0f);
+        var fixedBody = Child(gun, "SpinFixed", typeof(Rigidbody)).GetComponent<Rigidbody>();
+        fixedBody.isKinematic = true;
+        var hinge = Child(gun, "SpinHinge", typeof(Rigidbody), typeof(HingeJoint), typeof(SphereCollider)).GetComponent<HingeJoint>();
+        hinge.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
+        var collider = hinge.GetComponent<SphereCollider>();
+        collider.isTrigger = true;
+        collider.radius = 0.02f;
+        fixedBody.transform.localPosition = hinge.transform.localPosition = pivot.localPosition;
+        hinge.useLimits = true;
+        hinge.connectedBody = fixedBody;
+        Set(gun.AddComponent<LightgunController>(), ("handController", hand), ("gunMesh", mesh.transform), ("triggerMesh", Child(mesh, "Trigger").transform), ("handMeshes", handMeshes),
+            ("spinPivot", pivot), ("spinHinge", hinge), ("spinFixedJoint", fixedBody));
     }
 
     static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -218,13 +248,14 @@ public static class Program
     }
 
     // Sets serialized fields as the editor's inspector does.
-    static void Set(object target, params (string field, object value)[] values)
+    static T Set<T>(T target, params (string field, object value)[] values)
     {
         foreach (var (field, value) in values)
         {
             var info = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             info.SetValue(target, value);
         }
+        return target;
     }
 
     public static int Main(string[] args) => Run(args, null);

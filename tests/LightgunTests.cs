@@ -94,4 +94,46 @@ public class LightgunTests : GameTest
         console.Power(false);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
+
+    // In VR each hand holds its gun: with a light gun game controlled, the gun shows in place of the
+    // hand's mesh, and the index trigger shoots where that hand points.
+    [Fact]
+    public void InVrTheHandsGunShootsWhereItPoints()
+    {
+        PlaceEmulator();
+        VRScene.Start("Oculus");
+        GameObject tv = Tv(new Vector3(0f, 0.5f, 1.5f));
+        GameSystem console = Console(new Vector3(1f, 0.5f, 1.5f));
+        Engine.Frame();
+        console.Screen = tv;
+        console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
+
+        // Pointed at the console, A powers it on, then takes control of the game.
+        VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), console.transform.position);
+        foreach (float wait in new[] { 0.3f, 0.1f })
+        {
+            Engine.VRControls["A"] = 1f;
+            Engine.Frame();
+            Engine.VRControls["A"] = 0f;
+            Engine.RunFor(wait);
+        }
+        Assert.Same(console, GameSystem.ControlledSystem);
+        Transform hand = HandGrabber.HandGrabbers[(int)HandType.Right].transform;
+        Assert.True(hand.GetComponentInChildren<LightgunController>().GunMesh.gameObject.activeSelf);
+        Assert.False(hand.Find("Model/HandMesh").gameObject.activeSelf);
+
+        VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), tv.transform.position + new Vector3(0.1f, 0.05f, -0.2f));
+        Engine.VRControls["RIndexTrigger"] = 1f;
+        Engine.RunFor(0.1f);
+        Engine.VRControls["RIndexTrigger"] = 0f;
+        Engine.RunFor(0.1f);
+        // Each gun (the hands' and the view's) lets go of the trigger taken as held; the right one shoots.
+        string[] commands = GunCommands(5);
+        Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP" }, commands.Where((c, i) => i != 3));
+        float[] shot = commands[3].Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.InRange(shot[0], 0.73f, 0.79f);
+        Assert.InRange(shot[1], 0.3f, 0.36f);
+        console.Power(false);
+        Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+    }
 }

@@ -97,6 +97,36 @@ public class ObjectTests : GameTest
         Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
     }
 
+    // A radio carried (or held in the right hand) and let go just in front of the player's feet falls
+    // to the floor: nothing of the player's stands in its way.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AThingLetGoAtThePlayersFeetFallsToTheFloor(bool vr)
+    {
+        if (vr) VRScene.Start("Oculus"); else Start();
+        GameObject radio = ObjectScene.Item("Radio", new Vector3(0.2f, 0.6f, 0.3f), new Vector3(0.3f, 0.2f, 0.2f));
+        radio.GetComponent<Rigidbody>().useGravity = false;
+        if (vr)
+        {
+            VRScene.Reach("R", radio.transform.position);
+            Engine.Frame();
+            Engine.VRControls["RHandTrigger"] = 1f;
+            Engine.Frame();
+            Engine.VRControls["RHandTrigger"] = 0f;
+        }
+        else
+        {
+            LookAt(radio.transform.position);
+            Hold(0.1f, KeyCode.Mouse0);
+            Assert.Same(radio, ObjectGrabber.carriedObject);
+            Hold(0.1f, KeyCode.Mouse0);
+        }
+        Engine.RunFor(1f);
+        Assert.True(radio.GetComponent<Rigidbody>().useGravity);
+        Assert.InRange(radio.GetComponent<Collider>().bounds.min.y, -0.01f, 0.01f);
+    }
+
     [Fact]
     public void VrZeroGravityChordFloatsTheObjectInTheHand()
     {

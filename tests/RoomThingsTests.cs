@@ -460,11 +460,12 @@ public class RoomThingsTests : GameTest
     // ---- Window culling and screen lights ----
 
     // A window 2 m in front of the player: in view, the garden behind it is on and its backdrop off;
-    // turning away culls the garden again.
+    // turning away culls the garden again, and so it stays once a TV's volume overlay is drawn.
     [Fact]
     public void AWindowInViewShowsTheGardenAndTurningAwayCullsIt()
     {
         Start();
+        GameObject tv = CableScene.Tv(new Vector3(1f, 0.2f, 0f));
         GameObject window = Make("Window", null), garden = Make("Garden", null), backdrop = Make("Backdrop", null);
         window.transform.position = new Vector3(0f, 1.5f, 2f);
         ScreenMesh(window, 0.5f, 0.5f, 0f, Vector3.back).AddComponent<WindowVisibility>();
@@ -484,6 +485,13 @@ public class RoomThingsTests : GameTest
         Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0f, PlayerVRSetup.PlayerCamera.transform.eulerAngles.y)), 60f, 180f);
         Assert.False(garden.activeSelf);
         Assert.True(backdrop.activeSelf);
+
+        LookAt(tv.transform.position);
+        Hold(0.05f, KeyCode.T);
+        Engine.RunFor(1f);
+        Hold(0.2f, KeyCode.Minus);
+        Assert.True(tv.GetComponent<ScreenController>().volume < 1f);
+        Assert.False(garden.activeSelf);
     }
 
     // A TV that is on shows the picture it receives, and its lights take the picture's colour.
