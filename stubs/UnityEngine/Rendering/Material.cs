@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Shader, Material and MaterialPropertyBlock (Unity engine, not available here): shaders are blank and named; materials keep the properties set on them.
+// Stand-in for UnityEngine.Shader, Material and MaterialPropertyBlock (Unity engine, not available here): shaders are blank and named; materials keep the properties and keywords set on them, property blocks the values set in them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,6 +49,7 @@ namespace UnityEngine
         [SerializeField] List<object> m_PropertyValues = new List<object>();
         [SerializeField] int m_RenderQueue = -1;
         [SerializeField] bool m_EnableInstancing;
+        [SerializeField] List<string> m_ShaderKeywords = new List<string>();
 
         // Blank placeholder (Resources.Load of art): a material of a blank "Standard" shader.
         Material() : this(Shader.Find("Standard")) { }
@@ -92,8 +93,9 @@ namespace UnityEngine
         // Texture scale and offset live in the "<name>_ST" vector (scale xy, offset zw), as in Unity.
         public void SetTextureOffset(string name, Vector2 value) { Vector4 st = GetVector(name + "_ST"); SetVector(name + "_ST", new Vector4(st.x, st.y, value.x, value.y)); }
 
-        public void EnableKeyword(string keyword) { }
-        public void DisableKeyword(string keyword) { }
+        public void EnableKeyword(string keyword) { if (!m_ShaderKeywords.Contains(keyword)) m_ShaderKeywords.Add(keyword); }
+        public void DisableKeyword(string keyword) => m_ShaderKeywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_ShaderKeywords.Contains(keyword);
         public void SetOverrideTag(string tag, string val) { }
 
         public void CopyPropertiesFromMaterial(Material mat)
@@ -102,13 +104,19 @@ namespace UnityEngine
             m_PropertyValues = mat.m_PropertyValues.Select(v => v is Array a ? a.Clone() : v).ToList();
             m_RenderQueue = mat.m_RenderQueue;
             m_EnableInstancing = mat.m_EnableInstancing;
+            m_ShaderKeywords = new List<string>(mat.m_ShaderKeywords);
         }
     }
 
+    // Per-renderer values, by name; colours are kept as vectors, as a material keeps them.
     public sealed partial class MaterialPropertyBlock
     {
-        public void SetFloat(string name, float value) { }
-        public void SetColor(string name, Color value) { }
-        public void SetVector(string name, Vector4 value) { }
+        internal Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public void SetFloat(string name, float value) => values[name] = value;
+        public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
+        public void SetColor(string name, Color value) => values[name] = (Vector4)value;
+        public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Vector4 c ? c : default(Color);
+        public void SetVector(string name, Vector4 value) => values[name] = value;
     }
 }

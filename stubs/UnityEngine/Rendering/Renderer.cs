@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's renderers, MeshFilter, Mesh, Sprite and Gradient (Unity engine, not available here): they keep their materials, meshes and settings and draw nothing.
+// Stand-in for UnityEngine's renderers, MeshFilter, Mesh, Sprite and Gradient (Unity engine, not available here): they keep their materials, property blocks, meshes and settings and draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,8 +43,10 @@ namespace UnityEngine
             set { sharedMaterials = value; foreach (Material m in m_Materials) if (m) owned.Add(m); }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { }
+        // A copy of the property block last set (not copied by Instantiate, as in Unity); getting it replaces what dest held.
+        Dictionary<string, object> block = new Dictionary<string, object>();
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = new Dictionary<string, object>(properties.values);
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.values = new Dictionary<string, object>(block);
 
         // World-space box: the local mesh box carried through the transform, or a point at the position.
         internal virtual Bounds? LocalBounds() => null;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's textures (Unity engine, not available here): Texture2D and RenderTexture keep real pixels (mip 0 only), LoadImage/EncodeToPNG go through StbImageSharp/StbImageWriteSharp; arrays and cubemaps hold only their settings.
+// Stand-in for UnityEngine's textures (Unity engine, not available here): Texture2D and RenderTexture keep real pixels (mip 0 only), LoadImage/EncodeToPNG go through StbImageSharp/StbImageWriteSharp; arrays hold their slices' pixels (mip 0); cubemaps hold only their settings.
 using System;
 using System.IO;
 
@@ -35,6 +35,8 @@ namespace UnityEngine
 
         // The pixels of mip 0 by rows from the bottom, the array itself; null where none are held (read as clear).
         internal virtual Color[] Pixels => null;
+        // The pixels of one element (an array's slice) as Pixels holds them; a plain texture is its one element.
+        internal virtual Color[] Element(int element) => Pixels;
 
         internal static int MipCount(int w, int h)
         {
@@ -167,6 +169,8 @@ namespace UnityEngine
     public partial class Texture2DArray : Texture
     {
         [SerializeField] int m_Depth;
+        // The slices' pixels by rows from the bottom, each made when it is first written; null reads as clear.
+        [SerializeField] Color[][] m_Slices;
 
         Texture2DArray() : this(1, 1, 1, TextureFormat.RGBA32, false) { }
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain) : this(width, height, depth, textureFormat, mipChain, false) { }
@@ -174,9 +178,14 @@ namespace UnityEngine
         {
             m_Width = width; m_Height = height; m_Depth = depth;
             m_MipCount = mipChain ? MipCount(width, height) : 1;
+            m_Slices = new Color[depth][];
         }
 
         public int depth => m_Depth;
+        internal override Color[] Element(int element) => m_Slices[element];
+        internal void SetElement(int element, Color[] pixels) => m_Slices[element] = (Color[])pixels?.Clone();
+
+        public Color[] GetPixels(int arrayElement) => (Color[])m_Slices[arrayElement]?.Clone() ?? new Color[m_Width * m_Height];
     }
 
     public partial class Cubemap : Texture
