@@ -113,4 +113,31 @@ public class LibraryTests : GameTest
         // The host shares the label image with its guests.
         Assert.True(File.Exists("Saved Data/Cache/Games/SNES/Labels/Star Fox.png"));
     }
+
+    // Each medium shows its own label image: its renderer's _TextureIndex names a slice of the array
+    // on its material that holds the image's pixels, also when the labels have grown the array past
+    // its first depth (32 slices, the first for the loading icon).
+    [Fact]
+    public void EachMediumShowsItsOwnLabelImageAlsoPastTheArraysDepth()
+    {
+        Color32 Colour(int i) => new Color32((byte)(i * 7), 0, (byte)(255 - i * 7), 255);
+        for (int i = 0; i < 33; i++)
+        {
+            WriteText($"Games/SNES/{i}.sfc", "rom " + i);
+            WritePng($"Games/SNES/Labels/{i}.png", Colour(i));
+        }
+        Start();
+        AddMedium("SNES");
+        Renderer[] labels = Enumerable.Range(0, 33).Select(i => Spawn($"Games/SNES/{i}.sfc").transform.Find("media_label").GetComponent<Renderer>()).ToArray();
+        var block = new MaterialPropertyBlock();
+        int Slice(Renderer r) { r.GetPropertyBlock(block); return (int)block.GetFloat("_TextureIndex"); }
+        Assert.True(RunUntil(() => labels.All(r => Slice(r) > 0)));
+
+        for (int i = 0; i < labels.Length; i++)
+        {
+            var array = (Texture2DArray)labels[i].sharedMaterial.GetTexture("_TextureArray");
+            Assert.Equal(64, array.depth);
+            Assert.Equal(new[] { Colour(i) }, array.GetPixels(Slice(labels[i])).Select(p => (Color32)p).Distinct());
+        }
+    }
 }
