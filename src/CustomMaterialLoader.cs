@@ -57,6 +57,12 @@ public class CustomMaterialLoader : MonoBehaviour
 		}
 	}
 
+	// Loads once the loader is in the room, after the Awakes, so loaders of one scene share copies.
+	void Start()
+	{
+		StartCoroutine(Load());
+	}
+
 	public IEnumerator Load()
 	{
 		string[] paths = new string[] { "", "_glossiness", "_roughness", "_emissive", "_normal" };

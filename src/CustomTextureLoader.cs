@@ -16,6 +16,12 @@ public class CustomTextureLoader : MonoBehaviour
 
 	readonly Vector4 defaultUV = new Vector4(1, 1, 0, 0);
 
+	// Loads once the loader is in the room, after the Awakes.
+	void Start()
+	{
+		StartCoroutine(Load());
+	}
+
 	public IEnumerator Load()
 	{
 		// The original name is kept because `path` is replaced below by the cached or found file,

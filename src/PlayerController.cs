@@ -141,20 +141,14 @@ public partial class PlayerController : MonoBehaviour
 		else if (Settings.TeleportMode && !HandPointer.LeftIsPointing && InputManager.GetButtonDown(Button.LRight) && !InputManager.GetButton(Button.TeleportForwardLeft) && !InputManager.GetButton(Button.TeleportBackLeft)
 		|| !HandPointer.RightIsPointing && InputManager.GetButtonDown(Button.RRight) && !InputManager.GetButton(Button.TeleportForwardRight) && !InputManager.GetButton(Button.TeleportBackRight))
 			snapTurnHand = 1;
-		else
-			snapTurnHand = 0;
 		if (XInput.GetDown(XInput.Button.LShoulder))
 			snapTurnButton = -1;
 		else if (XInput.GetDown(XInput.Button.RShoulder))
 			snapTurnButton = 1;
-		else
-			snapTurnButton = 0;
 		if (Input.GetKeyDown(KeyCode.Q))
 			snapTurnKey = -1;
 		else if (Input.GetKeyDown(KeyCode.E))
 			snapTurnKey = 1;
-		else
-			snapTurnKey = 0;
 
 		// Get raw mouse input for camera rotation
 		mouseRotation = InputManager.GetAnalog(Analog.RotateCameraMouse);

@@ -15,44 +15,56 @@ public class CustomTextureTests : GameTest
         return go.AddComponent<T>();
     }
 
-    [Fact]
-    public void ImageFilesBecomeTexturesAndMaterials()
+    // The room's poster and floor with loaders for their images under Games/Custom.
+    internal static void Surfaces()
     {
-        WritePng("Custom/poster.png", Color.green);
-        WriteText("Custom/poster.txt", "tiling_x = \"2\"\noffset_y = \"0.5\"\n");
-        WritePng("Custom/wood.jpg", Color.yellow);
-        WritePng("Custom/wood_normal.png", Color.blue);
-        Start();
-
         var poster = Surface<CustomTextureLoader>("Poster");
-        poster.path = "Custom/poster";
+        poster.path = "Games/Custom/poster";
         poster.uvMultiplier = new Vector2(1, 3);
-        poster.StartCoroutine(poster.Load());
-        var template = new Material(Shader.Find("Custom/Surface")) { name = "Floor" };
-        var floor = Surface<CustomMaterialLoader>("Floor", visible: true);
-        floor.path = "Custom/wood";
-        floor.material = template;
-        floor.StartCoroutine(floor.Load());
-        Renderer posterRenderer = poster.GetComponent<Renderer>(), floorRenderer = floor.GetComponent<Renderer>();
-        RunUntil(() => posterRenderer.enabled && floorRenderer.sharedMaterial.GetTexture("_NormalTex") != null);
+        var wood = Surface<CustomMaterialLoader>("Wood", visible: true);
+        wood.path = "Games/Custom/wood";
+        wood.material = new Material(Shader.Find("Custom/Surface")) { name = "Wood" };
+    }
+
+    // The poster's image with its tiling, and the wood's image with its normal and roughness maps.
+    internal static void WriteImages(string folder)
+    {
+        WritePng(Path.Combine(folder, "Games/Custom/poster.png"), Color.green);
+        WriteText(Path.Combine(folder, "Games/Custom/poster.txt"), "tiling_x = \"2\"\noffset_y = \"0.5\"\n");
+        WritePng(Path.Combine(folder, "Games/Custom/wood.jpg"), Color.yellow);
+        WritePng(Path.Combine(folder, "Games/Custom/wood_normal.png"), Color.blue);
+        WritePng(Path.Combine(folder, "Games/Custom/wood_roughness.png"), Color.gray);
+    }
+
+    // The poster's image, once it is shown.
+    internal static RenderTexture PosterImage()
+    {
+        Renderer poster = GameObject.Find("Poster").GetComponent<Renderer>();
+        return poster.enabled ? poster.sharedMaterial.mainTexture as RenderTexture : null;
+    }
+
+    [Fact]
+    public void TheRoomsSurfacesShowTheirImageFiles()
+    {
+        WriteImages(".");
+        Start(room: () => RegisterRoom(Surfaces));
+        Renderer posterRenderer = GameObject.Find("Poster").GetComponent<Renderer>(), woodRenderer = GameObject.Find("Wood").GetComponent<Renderer>();
+        RunUntil(() => PosterImage() != null && woodRenderer.sharedMaterial.GetTexture("_RoughnessMap") != null);
 
         // The image, with the tiling of its .txt file times the multiplier, is the surface's texture.
-        Assert.True(posterRenderer.enabled);
-        Assert.IsType<RenderTexture>(posterRenderer.sharedMaterial.mainTexture);
-        Assert.Equal(1024, posterRenderer.sharedMaterial.mainTexture.width);
-        Assert.All(Pixels((RenderTexture)posterRenderer.sharedMaterial.mainTexture), c => Assert.Equal(Color.green, c));
+        Assert.Equal(1024, PosterImage().width);
+        Assert.All(Pixels(PosterImage()), c => Assert.Equal(Color.green, c));
         Assert.Equal(new Vector4(2, 3, 0, 0.5f), posterRenderer.sharedMaterial.GetVector("_MainTex_ST"));
         // The material is a copy of the template with the base image and the maps that exist.
-        Material floorMaterial = floorRenderer.sharedMaterial;
-        Assert.NotSame(template, floorMaterial);
-        Assert.Same(template.shader, floorMaterial.shader);
-        Assert.IsType<RenderTexture>(floorMaterial.GetTexture("_MainTex"));
-        Assert.Equal(Color.yellow, Pixels((RenderTexture)floorMaterial.GetTexture("_MainTex"))[0]);
-        Assert.Equal(Color.blue, Pixels((RenderTexture)floorMaterial.GetTexture("_NormalTex"))[0]);
-        Assert.Null(floorMaterial.GetTexture("_GlossinessMap"));
-        Assert.Null(template.GetTexture("_MainTex"));
+        Material wood = woodRenderer.sharedMaterial;
+        Assert.Equal("Wood(Clone)", wood.name);
+        Assert.Equal(Color.yellow, Pixels((RenderTexture)wood.GetTexture("_MainTex"))[0]);
+        Assert.Equal(Color.blue, Pixels((RenderTexture)wood.GetTexture("_NormalTex"))[0]);
+        Assert.True(wood.IsKeywordEnabled("_ROUGHNESS"));
+        Assert.False(wood.IsKeywordEnabled("_EMISSIVE"));
+        Assert.Null(wood.GetTexture("_GlossinessMap"));
         // The host shares the images with its guests.
-        Assert.True(File.Exists("Saved Data/Cache/Custom/poster.png"));
-        Assert.True(File.Exists("Saved Data/Cache/Custom/poster.txt"));
+        Assert.True(File.Exists("Saved Data/Cache/Games/Custom/poster.png"));
+        Assert.True(File.Exists("Saved Data/Cache/Games/Custom/poster.txt"));
     }
 }

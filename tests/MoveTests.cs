@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -99,6 +100,36 @@ public class MoveTests : GameTest
         Teleport("LThumbstickY", 1f, Aim(left.transform.forward));
         Vector3 forward = left.transform.forward;
         Teleport("LThumbstickY", -1f, Aim(new Vector3(-forward.x, forward.y, -forward.z)));
+    }
+
+    // In VR every press counts, also one in a frame that no physics step follows (at 60 frames and 50
+    // steps a second, one in six): each of six presses of E turns the player by the snap angle, of Q
+    // and of the right stick flicked left back by it, and of Space+E raises the view by 0.1.
+    [Fact]
+    public void InVrEverySnapTurnAndHeightPressCounts()
+    {
+        VRScene.Start("Oculus");
+        // The change that each of six presses, a frame long and seven frames apart, makes to an angle
+        // (or a height, as an angle: it changes by less than 180).
+        void Presses(float change, Func<float> measure, Action<bool> press)
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                float before = measure();
+                press(true);
+                Engine.Frame();
+                press(false);
+                Engine.RunFor(0.1f);
+                Assert.Equal(change, Mathf.DeltaAngle(before, measure()), 3);
+            }
+        }
+        // A key's presses, with other keys held all along.
+        Action<bool> Keys(KeyCode key, params KeyCode[] held) => down => Engine.PressKeys(down ? held.Append(key) : held);
+        float snap = Settings.SnapRotationValue;
+        Presses(snap, () => Yaw, Keys(KeyCode.E));
+        Presses(-snap, () => Yaw, Keys(KeyCode.Q));
+        Presses(-snap, () => Yaw, down => Engine.VRControls["RThumbstickX"] = down ? -1f : 0f);
+        Presses(0.1f, () => Height, Keys(KeyCode.E, KeyCode.Space));
     }
 
     sealed class Near : System.Collections.Generic.IEqualityComparer<Vector3>

@@ -247,6 +247,7 @@ public class NetplayTests : GameTest
         // The arguments of the emulator that a game started.
         string[] Launched(string folder) => Directory.GetFiles(Path.Combine(folder, "Retroarch/temp_cache"), "*_libretro.log")
             .SelectMany(File.ReadAllLines).Where(l => l.StartsWith("argument: ")).Select(l => l.Substring(10)).ToArray();
+        CustomTextureTests.WriteImages("Dan");
         Menu m = StartWithMenu(out ushort port, OtherGameProgram.RegisterRoom);
         Process host = OtherGame("Dan", port, true, "\"Host\"");
         try
@@ -259,6 +260,9 @@ public class NetplayTests : GameTest
             GameObject lamp = GameObject.Find("Lamp"), console = GameObject.Find("Console");
             Assert.Equal(new[] { new Vector3(0f, 0.85f, 1.2f), new Vector3(-1.5f, 0.5f, 2f), new Vector3(1.5f, 0.25f, 2f) }, things.Select(n => GameObject.Find(n).transform.position));
             Assert.True(RunUntil(() => console.GetComponent<GameSystem>().GameMedium != null));
+            // The poster shows the host's image, fetched from it.
+            Assert.True(RunUntil(() => CustomTextureTests.PosterImage() != null));
+            Assert.Equal(Color.green, Pixels(CustomTextureTests.PosterImage())[0]);
 
             foreach (string line in new[] { "Mouse0 0.1", "1", "Mouse2 0.05" }) host.StandardInput.WriteLine(line);
             Assert.True(RunUntil(() => lamp.transform.position.z > 2.5f, 20));
@@ -449,7 +453,8 @@ static class OtherGameProgram
     static int Main(string[] args) => Program.Run(args, RegisterRoom);
 
     // The room: a floor lamp where the view rests at the start, a TV, and a console with its game
-    // (Games\SNES\Game.sfc on a cartridge of the medium type SNES) cabled to it.
+    // (Games\SNES\Game.sfc on a cartridge of the medium type SNES) cabled to it; a poster and a floor
+    // with custom images.
     internal static void RegisterRoom()
     {
         PlayTests.RegisterMedium("SNES");
@@ -461,6 +466,7 @@ static class OtherGameProgram
             GameObject console = PlayTests.BuildConsole("SNES", "Games\\SNES\\Game.sfc", tv);
             console.transform.position = new Vector3(1.5f, 0.25f, 2f);
             console.transform.localScale = Vector3.one * 0.5f;
+            CustomTextureTests.Surfaces();
         });
     }
 }
