@@ -98,7 +98,7 @@ public class LightgunTests : GameTest
     // In VR each hand holds its gun: with a light gun game controlled, the gun shows in place of the
     // hand's mesh, and the index trigger shoots where that hand points.
     [Fact]
-    public void InVrTheHandsGunShootsWhereItPoints()
+    public void InVrTheHandsGunShootsWhereItPointsAndSpinsWithAFlick()
     {
         PlaceEmulator();
         VRScene.Start("Oculus");
@@ -133,6 +133,26 @@ public class LightgunTests : GameTest
         float[] shot = commands[3].Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         Assert.InRange(shot[0], 0.73f, 0.79f);
         Assert.InRange(shot[1], 0.3f, 0.36f);
+
+        // Gripped, a flick of the wrist (up, 120 degrees in a tenth of a second) spins the gun about
+        // its hinge the same way; let go, the gun is back in the hand as it was.
+        Transform gun = hand.GetComponentInChildren<LightgunController>().GunMesh;
+        VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), Vector3.zero);
+        Engine.RunFor(0.1f);
+        Quaternion held = Quaternion.Inverse(hand.rotation) * gun.rotation;
+        Engine.VRControls["RHandTrigger"] = 1f;
+        for (int i = 1; i <= 6; i++)
+        {
+            VRScene.Pose("R", new Vector3(0.2f, 1f, 0.3f), new Vector3(-20f * i, 0f, 0f));
+            Engine.Frame();
+        }
+        Engine.RunFor(0.2f);
+        Assert.NotNull(gun.parent.GetComponent<HingeJoint>());
+        Assert.True(Vector3.Dot(gun.parent.GetComponent<Rigidbody>().angularVelocity, hand.right) < -10f);
+        Assert.True(Quaternion.Angle(held, Quaternion.Inverse(hand.rotation) * gun.rotation) > 1f);
+        Engine.VRControls["RHandTrigger"] = 0f;
+        Engine.RunFor(0.1f);
+        Assert.True(Quaternion.Angle(held, Quaternion.Inverse(hand.rotation) * gun.rotation) < 0.1f);
         console.Power(false);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }

@@ -1,5 +1,6 @@
 // The stand-in engine's driver (not a Unity name): the fixed physics step – bodies move by their
-// velocities and stop against colliders, with no bounce or friction – and the trigger contacts after it.
+// velocities and stop against colliders, with no bounce or friction, kinematic bodies take the velocities
+// of their moves, hinges follow their connected bodies – and the trigger contacts after it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +29,58 @@ namespace StandIn
             List<Collider> colliders = Physics.LiveColliders();
             bodyOf.Clear();
             foreach (Collider c in colliders) bodyOf[c] = c.attachedRigidbody;
-            foreach (GameObject go in SceneObjects().Where(g => g.activeInHierarchy).ToArray())
-                foreach (Rigidbody body in go.components.OfType<Rigidbody>().ToArray())
-                    if (!body.isKinematic) Move(body, colliders, Time.fixedDeltaTime);
+            float dt = Time.fixedDeltaTime;
+            Rigidbody[] bodies = SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToArray();
+            // Kinematic bodies first, so that the hinges joined to them follow where they went.
+            foreach (Rigidbody body in bodies.Where(b => b.isKinematic)) TakeMoves(body, dt);
+            foreach (Rigidbody body in bodies.Where(b => !b.isKinematic))
+            {
+                HingeJoint hinge = body.GetComponent<HingeJoint>();
+                if (hinge) Follow(body, hinge, dt); else Move(body, colliders, dt);
+                body.movedFrom = null;
+                body.turnedFrom = null;
+            }
             SendContacts(colliders);
+        }
+
+        // A kinematic body moved in this step has the velocities that took it there; one that stopped
+        // moving has none.
+        static void TakeMoves(Rigidbody body, float dt)
+        {
+            bool moved = body.movedFrom != null || body.turnedFrom != null;
+            if (moved || body.moved)
+            {
+                body.velocity = (body.position - (body.movedFrom ?? body.position)) / dt;
+                (body.rotation * Quaternion.Inverse(body.turnedFrom ?? body.rotation)).ToAngleAxis(out float angle, out Vector3 axis);
+                body.angularVelocity = axis * (Mathf.DeltaAngle(0f, angle) * Mathf.Deg2Rad / dt);
+            }
+            body.moved = moved;
+            body.movedFrom = null;
+            body.turnedFrom = null;
+        }
+
+        // A hinge's body keeps its pose in its connected body's frame (the world's without one) but for
+        // its turn about the hinge's axis, which its own spin there drives (within the limits while they
+        // are on); its anchor stays on the connected anchor. It has the velocity of that motion, and the
+        // connected body's spin with its own.
+        static void Follow(Rigidbody body, HingeJoint hinge, float dt)
+        {
+            if (!hinge.anchored) hinge.AnchorHere();
+            Transform t = body.transform;
+            Rigidbody joined = hinge.connectedBody;
+            float spin = Vector3.Dot(body.angularVelocity - hinge.carried, t.TransformDirection(hinge.axis).normalized) * Mathf.Clamp01(1f - body.angularDrag * dt);
+            hinge.turned += spin * dt * (180f / Mathf.PI);
+            if (hinge.useLimits && (hinge.turned < hinge.limits.min || hinge.turned > hinge.limits.max))
+            {
+                hinge.turned = Mathf.Clamp(hinge.turned, hinge.limits.min, hinge.limits.max);
+                spin = 0f;
+            }
+            Vector3 before = t.position;
+            t.rotation = (joined ? joined.rotation : Quaternion.identity) * hinge.restRotation * Quaternion.AngleAxis(hinge.turned, hinge.axis);
+            t.position += hinge.ConnectedAnchorInWorld - t.TransformPoint(hinge.anchor);
+            hinge.carried = joined ? joined.angularVelocity : Vector3.zero;
+            body.velocity = (t.position - before) / dt;
+            body.angularVelocity = Vector3.ClampMagnitude(hinge.carried + t.TransformDirection(hinge.axis).normalized * spin, body.maxAngularVelocity);
         }
 
         // Gravity, drag and the constraints change the velocities; then the body moves along each
@@ -48,14 +97,6 @@ namespace StandIn
                 if (((int)body.constraints & ((int)RigidbodyConstraints.FreezeRotationX << i)) != 0) w[i] = 0f;
             }
             Transform t = body.transform;
-            HingeJoint hinge = body.GetComponent<HingeJoint>();
-            if (hinge)
-            {
-                if (!hinge.anchored) hinge.AnchorHere();
-                Vector3 axis = t.TransformDirection(hinge.axis).normalized;
-                w = axis * Vector3.Dot(w, axis);
-                v = Vector3.zero;
-            }
 
             var obstacles = new List<Obstacle>();
             if (body.detectCollisions)
@@ -102,7 +143,6 @@ namespace StandIn
                 t.rotation = Quaternion.AngleAxis(w.magnitude * dt * (180f / Mathf.PI), w) * before;
                 if (Blocked(obstacles, -1)) { t.rotation = before; w = Vector3.zero; }
             }
-            if (hinge) t.position += hinge.ConnectedAnchorInWorld - t.TransformPoint(hinge.anchor);
             body.velocity = v;
             body.angularVelocity = w;
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Joint, HingeJoint, FixedJoint and the joint structs (Unity physics, not available here): values kept; the driver's fixed step (StandIn/Physics.cs) holds a hinge's body on its anchor, turning only about its axis.
+// Stand-in for UnityEngine's Joint, HingeJoint, FixedJoint and the joint structs (Unity physics, not available here): values kept; the driver's fixed step (StandIn/Physics.cs) has a hinge's body follow its connected body, turning about its axis only (within its limits while they are on).
 namespace UnityEngine
 {
     public partial struct JointSpring
@@ -33,11 +33,18 @@ namespace UnityEngine
         // Joining a body sets the connected anchor where the anchor is now (in that body's space, or
         // in the world without one), as Unity's automatic setting does.
         public Rigidbody connectedBody { get => m_ConnectedBody; set { m_ConnectedBody = value; AnchorHere(); } }
+        // Also the body's rotation in the connected body's (or the world's) frame then, and how far it
+        // has turned about the axis since, with the connected body's spin that it last took on.
         internal bool anchored;
+        internal Quaternion restRotation;
+        internal float turned;
+        internal Vector3 carried;
         internal void AnchorHere()
         {
             Vector3 world = transform.TransformPoint(m_Anchor);
             if (m_AutoConfigureConnectedAnchor) m_ConnectedAnchor = m_ConnectedBody ? m_ConnectedBody.transform.InverseTransformPoint(world) : world;
+            restRotation = Quaternion.Inverse(m_ConnectedBody ? m_ConnectedBody.rotation : Quaternion.identity) * transform.rotation;
+            turned = 0f;
             anchored = true;
         }
         internal Vector3 ConnectedAnchorInWorld => m_ConnectedBody ? m_ConnectedBody.transform.TransformPoint(m_ConnectedAnchor) : m_ConnectedAnchor;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody and its enums (Unity physics, not available here): values kept, moves set the transform, forces change the velocities at once; the driver's fixed step (StandIn/Physics.cs) moves the body.
+// Stand-in for UnityEngine.Rigidbody and its enums (Unity physics, not available here): values kept, moves set the transform (a kinematic body gets the velocities of its moves in the step), forces change the velocities at once; the driver's fixed step (StandIn/Physics.cs) moves the body.
 using System;
 
 namespace UnityEngine
@@ -53,8 +53,13 @@ namespace UnityEngine
         public Quaternion inertiaTensorRotation { get => inertiaTensorRotationValue; set => inertiaTensorRotationValue = value; }
         public void ResetInertiaTensor() { inertiaTensorValue = Vector3.one; inertiaTensorRotationValue = Quaternion.identity; }
 
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
+        // Moves set the transform; where a step's moves started from gives a kinematic body the
+        // velocities that take it there in that step (the driver's fixed step), and none in a step without.
+        internal Vector3? movedFrom;
+        internal Quaternion? turnedFrom;
+        internal bool moved;
+        public void MovePosition(Vector3 position) { movedFrom ??= transform.position; transform.position = position; }
+        public void MoveRotation(Quaternion rot) { turnedFrom ??= transform.rotation; transform.rotation = rot; }
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
         // At rest: neither moving nor turning (the fixed step stops a body that lies on something).
