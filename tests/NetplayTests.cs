@@ -252,7 +252,8 @@ public class NetplayTests : GameTest
         Process host = OtherGame("Dan", port, true, "\"Host\"");
         try
         {
-            Assert.True(RunUntil(() => Hosting(port), 20));
+            // Hosting, with its room's images shared.
+            Assert.True(RunUntil(() => Hosting(port) && File.Exists("Dan/Saved Data/Cache/Games/Custom/poster.png"), 20));
             m.connectAddress.text = NetplayMenu.IpToCode("127.0.0.1");
             m.connect.onClick.Invoke();
             string[] things = { "Lamp", "TV", "Console" };
