@@ -33,6 +33,27 @@ public class LightgunTests : GameTest
         return system;
     }
 
+    // The TV and the console with the light gun game, joined.
+    static GameSystem JoinedConsole(out GameObject tv)
+    {
+        tv = Tv(new Vector3(0f, 0.5f, 1.5f));
+        GameSystem console = Console(new Vector3(1f, 0.5f, 1.5f));
+        Engine.Frame();
+        console.Screen = tv;
+        console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
+        return console;
+    }
+
+    // The screen's point a quarter of its width right of the middle and a sixth of its height up (the
+    // screen is 0.4 by 0.3 m, 0.2 m before the TV's middle), and a shot there.
+    static Vector3 AimPoint(GameObject tv) => tv.transform.position + new Vector3(0.1f, 0.05f, -0.2f);
+    static void AssertShotAtTheAimedPoint(string command)
+    {
+        float[] shot = command.Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.InRange(shot[0], 0.73f, 0.79f);
+        Assert.InRange(shot[1], 0.3f, 0.36f);
+    }
+
     // The GUN commands the emulator has got, waiting (a little) for it to log them.
     static string[] GunCommands(int expected)
     {
@@ -53,11 +74,7 @@ public class LightgunTests : GameTest
     {
         PlaceEmulator();
         Start();
-        GameObject tv = Tv(new Vector3(0f, 0.5f, 1.5f));
-        GameSystem console = Console(new Vector3(1f, 0.5f, 1.5f));
-        Engine.Frame();
-        console.Screen = tv;
-        console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
+        GameSystem console = JoinedConsole(out GameObject tv);
         LightgunController gun = UnityEngine.Object.FindObjectOfType<LightgunController>();
         Transform gunMesh = gun.GunMesh;
         Engine.Frame();
@@ -74,17 +91,13 @@ public class LightgunTests : GameTest
         Assert.True(gunMesh.gameObject.activeSelf);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 
-        // Aimed at the screen's point a quarter of its width right of the middle and a sixth of its
-        // height up (the screen is 0.4 by 0.3 m, 0.2 m before the TV's middle).
-        LookAt(tv.transform.position + new Vector3(0.1f, 0.05f, -0.2f));
+        LookAt(AimPoint(tv));
         Hold(0.1f, KeyCode.Space);
         Hold(0.1f, KeyCode.Mouse1);
         // Taking control counts the trigger as held, so a trigger that is up is let go first.
         string[] commands = GunCommands(5);
         Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, commands.Where((c, i) => i != 1));
-        float[] shot = commands[1].Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        Assert.InRange(shot[0], 0.73f, 0.79f);
-        Assert.InRange(shot[1], 0.3f, 0.36f);
+        AssertShotAtTheAimedPoint(commands[1]);
 
         // Escape lets go of the game: the gun is put away, the cursor freed.
         Hold(0.05f, KeyCode.Escape);
@@ -102,11 +115,7 @@ public class LightgunTests : GameTest
     {
         PlaceEmulator();
         VRScene.Start("Oculus");
-        GameObject tv = Tv(new Vector3(0f, 0.5f, 1.5f));
-        GameSystem console = Console(new Vector3(1f, 0.5f, 1.5f));
-        Engine.Frame();
-        console.Screen = tv;
-        console.Game = new Game { name = "Duck", path = "Games\\NES\\Duck.nes", core = "fceumm_libretro", corePath = "cores\\fceumm_libretro.dll", lightgun = true };
+        GameSystem console = JoinedConsole(out GameObject tv);
 
         // Pointed at the console, A powers it on, then takes control of the game.
         VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), console.transform.position);
@@ -122,7 +131,7 @@ public class LightgunTests : GameTest
         Assert.True(hand.GetComponentInChildren<LightgunController>().GunMesh.gameObject.activeSelf);
         Assert.False(hand.Find("Model/HandMesh").gameObject.activeSelf);
 
-        VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), tv.transform.position + new Vector3(0.1f, 0.05f, -0.2f));
+        VRScene.PointAt("R", new Vector3(0.2f, 1f, 0.3f), AimPoint(tv));
         Engine.VRControls["RIndexTrigger"] = 1f;
         Engine.RunFor(0.1f);
         Engine.VRControls["RIndexTrigger"] = 0f;
@@ -130,9 +139,7 @@ public class LightgunTests : GameTest
         // Each gun (the hands' and the view's) lets go of the trigger taken as held; the right one shoots.
         string[] commands = GunCommands(5);
         Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP" }, commands.Where((c, i) => i != 3));
-        float[] shot = commands[3].Split(' ').Skip(2).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        Assert.InRange(shot[0], 0.73f, 0.79f);
-        Assert.InRange(shot[1], 0.3f, 0.36f);
+        AssertShotAtTheAimedPoint(commands[3]);
 
         // Gripped, a flick of the wrist (up, 120 degrees in a tenth of a second) spins the gun about
         // its hinge the same way; let go, the gun is back in the hand as it was.
