@@ -165,6 +165,10 @@ public static class Program
         Set(camera.AddComponent<CameraPointer>(), ("crosshair2D", Child(camera, "Crosshair2D")), ("crosshair3D", Child(camera, "Crosshair3D", typeof(SpriteRenderer))),
             ("mask", (LayerMask)(Physics.DefaultRaycastLayers & ~LayerMask.GetMask("Bezel", "CablePlug"))), ("triggerMask", (LayerMask)0));
         Set(camera.AddComponent<ObjectGrabber>(), ("hand", Child(camera, "Hand").transform));
+        // The view's fade: a quad just in front of the camera.
+        var fade = Mesh(camera, "Fade", "Fade");
+        fade.transform.localPosition = new Vector3(0f, 0f, 0.05f);
+        Set(camera.AddComponent<ScreenFader>(), ("fadeRenderer", fade));
         Set(player.GetComponent<PlayerVRSetup>(), ("heightContainer", eyes.transform),
             (mode == PlayerVRSetup.VRSDK.None ? "desktopRig" : mode == PlayerVRSetup.VRSDK.Oculus ? "oculusRig" : "openVRRig", rig));
         Set(player.AddComponent<PlayerController>(), ("ghost", ghost), ("body", Child(player, "Body").transform));
@@ -199,6 +203,7 @@ public static class Program
             }
         }
         Root("XInput", typeof(XInput));
+        Root("SteamTouchTester", typeof(SteamTouchTester));
         var probe = Root("ReflectionProbe", typeof(ReflectionProbe));
         Set(probe.AddComponent<ReflectionProbeManager>(), ("reflectionProbe", probe.GetComponent<ReflectionProbe>()));
         Root("LevelSerializer", typeof(LevelSerializer));

@@ -70,6 +70,34 @@ public class GamepadTests : GameTest
         Assert.Contains("BINPUT UP 12", VirtualPad.Forwarded());
         Assert.False(VirtualGamepadInput.GetButton(12));
     }
+
+    // Job 20: with SteamVR running, Shift+P shows the controllers' live input and Shift+P again hides
+    // it; P alone does nothing.
+    [Fact]
+    public void ShiftPTogglesTheSteamVrControllerOverlay()
+    {
+        VRScene.Start("OpenVR", "knuckles");
+        string Overlay() => Engine.DrawnGUI.Find(t => t.StartsWith("LAnalog"));
+        foreach (var (control, value) in new[] { ("LThumbstickX", 0.5f), ("RThumbstickY", -0.25f), ("LIndexTrigger", 0.75f), ("RHandTrigger", 1f), ("A", 1f) })
+            Engine.VRControls[control] = value;
+        Hold(0.05f, KeyCode.P);
+        Assert.Null(Overlay());
+
+        Hold(0.05f, KeyCode.LeftShift, KeyCode.P);
+        string overlay = Overlay();
+        Assert.StartsWith("LAnalog: 0.50 | 0.00     RAnalog: 0.00 | -0.25", overlay);
+        Assert.Contains("Triggers: 0.75 | 0.00", overlay);
+        Assert.Contains("Grips: 0.00 | 1.00", overlay);
+        Assert.Contains("[Pressing]", overlay);
+        Assert.Contains("A: [||]", overlay.Substring(overlay.IndexOf("[Pressing]")));
+        Assert.Contains("RGrip: [||]", overlay);
+        Assert.DoesNotContain("B: [||]", overlay);
+        Assert.Contains("ControllerType: knuckles", overlay);
+
+        Hold(0.05f, KeyCode.RightShift, KeyCode.P);
+        Assert.Null(Overlay());
+        Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
+    }
 }
 
 // Test-only: what Retroarch sends the emulator for the virtual pad in a frame (its input loop, read

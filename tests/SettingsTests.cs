@@ -58,6 +58,31 @@ public class SettingsTests : GameTest
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
+    // In VR a new player scale, let go on the slider, turns the view black at once; it clears over
+    // the fader's seconds.
+    [Fact]
+    public void ANewPlayerScaleFadesTheView()
+    {
+        VRScene.Start("Oculus");
+        SettingsMenu menu = SettingsScene.BuildMenu();
+        Engine.Frame();
+        ScreenFader fader = PlayerVRSetup.PlayerCamera.GetComponent<ScreenFader>();
+        Assert.False(fader.fadeRenderer.enabled);
+
+        menu.playerScale.value = 1.2f;
+        SettingsScene.Release(menu.playerScale.gameObject);
+        Engine.RunFor(0.05f);
+        Assert.Equal(0.96f, PlayerVRSetup.PlayerRig.lossyScale.x, 3);
+        Assert.True(fader.fadeRenderer.enabled);
+        Color black = fader.fadeRenderer.material.color;
+        Assert.Equal((0f, 0f, 0f), (black.r, black.g, black.b));
+        Assert.InRange(black.a, 0.85f, 1f);
+        Engine.RunFor(fader.fadeSeconds - 0.1f);
+        Assert.True(fader.fadeRenderer.enabled);
+        Engine.RunFor(0.1f);
+        Assert.False(fader.fadeRenderer.enabled);
+    }
+
     [Fact]
     public void TheClockChoiceIsKeptOverARestart()
     {

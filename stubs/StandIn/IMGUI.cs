@@ -1,4 +1,5 @@
-// The stand-in engine's IMGUI pass (not a Unity name): OnGUI once a frame, and the driver's presses and typing.
+// The stand-in engine's IMGUI pass (not a Unity name): OnGUI once a frame, the texts it draws, and the driver's presses and typing.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace StandIn
@@ -10,6 +11,8 @@ namespace StandIn
         static (string before, string text)? waitingTyping, typing;
         static int pressesSeen;
         static bool typingArmed;
+        // The texts of the labels and buttons that the last pass drew, in order.
+        public static readonly List<string> DrawnGUI = new List<string>();
 
         // PressGUI: during the next frame's OnGUI pass, the occurrence-th (0-based) button drawn
         // (GUILayout.Button; a Toggle flips) whose text, trimmed, equals text trimmed returns true
@@ -26,16 +29,17 @@ namespace StandIn
         {
             press = waitingPress; typing = waitingTyping;
             waitingPress = null; waitingTyping = null;
-            pressesSeen = 0; typingArmed = false;
+            pressesSeen = 0; typingArmed = false; DrawnGUI.Clear();
             foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnGUI", null);
             press = null; typing = null;
         }
 
-        static void ResetGUI() { waitingPress = press = null; waitingTyping = typing = null; }
+        static void ResetGUI() { waitingPress = press = null; waitingTyping = typing = null; DrawnGUI.Clear(); }
 
         // A label or button's text as drawn: it arms the typing that waits for it.
         internal static void GUIText(string text)
         {
+            DrawnGUI.Add(text);
             if (typing != null && (text ?? "").Trim().StartsWith(typing.Value.before)) typingArmed = true;
         }
 
