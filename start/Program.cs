@@ -65,13 +65,17 @@ public static class Program
             lightGun.SetActive(false);
             Set(go.AddComponent<NetworkPlayer>(), ("head", head), ("remoteMenu", menu.transform), ("nameTag", Mesh(go, "NameTag", "NameTag")), ("lightGun", lightGun.transform));
         });
-        // A cable being plugged as the other players see it: a curve between its two ends.
+        // A cable being plugged as the other players see it: a curve between its two ends, whose poses
+        // the owner syncs.
         Engine.RegisterPrefab("Prefabs/NetworkCable", go =>
         {
             go.AddComponent<NetworkIdentity>();
             var line = go.AddComponent<LineRenderer>();
             line.positionCount = 32;
-            Set(go.AddComponent<NetworkCable>(), ("lineRenderer", line), ("start", Child(go, "Start").transform), ("end", Child(go, "End").transform));
+            Transform start = Child(go, "Start").transform, end = Child(go, "End").transform;
+            go.AddComponent<FlexNetworkTransform>().TargetTransform = start;
+            go.AddComponent<FlexNetworkTransform>().TargetTransform = end;
+            Set(go.AddComponent<NetworkCable>(), ("lineRenderer", line), ("start", start), ("end", end));
         });
         // A cable: the rope along its path, with the cursor that sets its length and its drawn mesh;
         // the container is the solver that holds every cable.
@@ -204,6 +208,12 @@ public static class Program
         }
         Root("XInput", typeof(XInput));
         Root("SteamTouchTester", typeof(SteamTouchTester));
+        // The spawner that clients ask to spawn and destroy networked objects: a networked scene
+        // object, woken when Mirror spawns it.
+        var spawner = new GameObject("NetworkSpawner");
+        spawner.SetActive(false);
+        spawner.AddComponent<NetworkIdentity>();
+        spawner.AddComponent<NetworkSpawner>();
         var probe = Root("ReflectionProbe", typeof(ReflectionProbe));
         Set(probe.AddComponent<ReflectionProbeManager>(), ("reflectionProbe", probe.GetComponent<ReflectionProbe>()));
         Root("LevelSerializer", typeof(LevelSerializer));

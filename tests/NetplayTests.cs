@@ -110,6 +110,9 @@ public class NetplayTests : GameTest
         }
     }
 
+    // What the other games printed, line by line.
+    readonly System.Collections.Concurrent.ConcurrentQueue<string> otherOutput = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
     // Another game on this machine: the start in its own folder under this test's, with the player's
     // name and the transport on the given port (and the tests' room: OtherGameProgram), driven through
     // its standard input.
@@ -120,7 +123,7 @@ public class NetplayTests : GameTest
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, room ? "Tests.dll" : "Start.dll"), "--port", port.ToString() }) info.ArgumentList.Add(arg);
         Process game = Process.Start(info);
-        game.OutputDataReceived += (_, _) => { };
+        game.OutputDataReceived += (_, e) => { if (e.Data != null) otherOutput.Enqueue(e.Data); };
         game.ErrorDataReceived += (_, _) => { };
         game.BeginOutputReadLine();
         game.BeginErrorReadLine();
@@ -273,6 +276,61 @@ public class NetplayTests : GameTest
             Hold(0.05f, KeyCode.F);
             Assert.True(RunUntil(() => Launched(".").Contains("--connect") && Launched("Dan").Contains("--host"), 30));
             Assert.True(console.GetComponent<Animator>().GetBool("On"));
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            Quit(host);
+        }
+    }
+
+    // This game in VR as the guest of another (the start) that hosts the start's room: the plug that the
+    // guest's hand carries out of the console's socket is drawn on the host by the cable's curve from
+    // that plug, and the lamp that the guest trashes is gone on the host too (the host prints what it
+    // shows: OtherGameProgram.Report).
+    [Fact]
+    public void AGuestsCableBeingPluggedAndTrashReachTheHost()
+    {
+        ushort port = FreePort();
+        Process host = OtherGame("Dan", port, true, "\"Host\"");
+        try
+        {
+            VRScene.Start("Oculus", scene: OtherGameProgram.RegisterRoom);
+            LiteNetLib4MirrorTransport.Singleton.port = port;
+            Assert.True(RunUntil(() => Hosting(port), 20));
+            Engine.TypeGUI("Client", "127.0.0.1");
+            Engine.Frame();
+            Engine.PressGUI("Client");
+            Assert.True(RunUntil(() => !NetworkServer.active && new[] { "Lamp", "Console" }.All(n => GameObject.Find(n)?.GetComponent<NetworkIdentity>().netId > 0), 20));
+            GameObject lamp = GameObject.Find("Lamp");
+            CablePlug plug = GameObject.Find("Console").GetComponentInChildren<CableSocket>().plug;
+            HandGrabber hand = HandGrabber.HandGrabbers[(int)HandType.Right];
+
+            // The right hand closes on the plug and carries it up out of its socket.
+            VRScene.Reach("R", plug.transform.position + plug.transform.forward * 0.02f);
+            Engine.RunFor(0.05f);
+            Engine.VRControls["RHandTrigger"] = 1f;
+            Engine.Frame();
+            Assert.Same(plug.GetComponent<HandGrabbable>(), hand.GrabbedObject);
+            VRScene.Reach("R", plug.transform.position + new Vector3(0f, 0.4f, -0.3f));
+            // The curve starts 5 cm behind the plug.
+            Vector3 DrawnFrom() => otherOutput.LastOrDefault(l => l.StartsWith("curve "))?.Split(' ').Skip(1).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray() is float[] p ? new Vector3(p[0], p[1], p[2]) : Vector3.zero;
+            Assert.True(RunUntil(() => Vector3.Distance(DrawnFrom(), plug.transform.position - plug.transform.forward * 0.05f) < 0.001f, 10), "drawn from " + DrawnFrom());
+
+            // Let go in the air, the plug goes; the hand takes the lamp over the trash bin and lets go.
+            Engine.VRControls["RHandTrigger"] = 0f;
+            Engine.RunFor(0.1f);
+            TrashItemButton bin = ObjectScene.TrashBin(new Vector3(0.8f, 1.2f, 0.5f));
+            VRScene.Reach("R", lamp.transform.position + Vector3.up * 0.3f);
+            Engine.RunFor(0.05f);
+            Engine.VRControls["RHandTrigger"] = 1f;
+            Engine.Frame();
+            Assert.Same(lamp.GetComponent<HandGrabbable>(), hand.GrabbedObject);
+            VRScene.Reach("R", bin.transform.position);
+            Engine.RunFor(0.2f);
+            Assert.Same(lamp, TrashItemButton.TrashingObject);
+            Engine.VRControls["RHandTrigger"] = 0f;
+            Assert.True(RunUntil(() => otherOutput.Contains("lamp gone"), 10));
             Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
         }
         finally
@@ -451,7 +509,20 @@ public class NetplayTests : GameTest
 // with the room scene that the tests build, as both games' builds hold the same scene.
 static class OtherGameProgram
 {
-    static int Main(string[] args) => Program.Run(args, RegisterRoom);
+    static int Main(string[] args) => Program.Run(args, () => { RegisterRoom(); Engine.FrameEnded += Report; });
+
+    // Prints what this game shows of its guests' doings when it changes: the first point of the curve
+    // drawn for a cable being plugged, and that the lamp is gone.
+    static string shown;
+    static GameObject lamp;
+    static void Report()
+    {
+        if (lamp is null) lamp = GameObject.Find("Lamp");
+        NetworkCable cable = UnityEngine.Object.FindObjectOfType<NetworkCable>();
+        Vector3 from = cable != null && cable.GetComponent<LineRenderer>().enabled ? cable.hintControlPoints[0] : Vector3.zero;
+        string now = !(lamp is null) && lamp == null ? "lamp gone" : FormattableString.Invariant($"curve {from.x} {from.y} {from.z}");
+        if (now != shown) Console.WriteLine(shown = now);
+    }
 
     // The room: a floor lamp where the view rests at the start, a TV, and a console with its game
     // (Games\SNES\Game.sfc on a cartridge of the medium type SNES) cabled to it; a poster and a floor

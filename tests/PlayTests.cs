@@ -83,7 +83,10 @@ public class PlayTests : GameTest
         slot.socketType = Socket.SocketType.Media;
         slot.isFemale = true;
         slot.typeData = systemName;
-        Child(console, "av_out").AddComponent<CableSocket>().socketType = CableSocket.SocketType.AV;
+        var avOut = Child(console, "av_out"); // on its back, facing out
+        avOut.transform.localPosition = new Vector3(0f, 0f, -0.5f);
+        avOut.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+        avOut.AddComponent<CableSocket>().socketType = CableSocket.SocketType.AV;
         console.AddComponent<Selectable>();
         console.AddComponent<GameSystemState>();
         var system = console.AddComponent<GameSystem>();
