@@ -148,14 +148,14 @@ public partial class Cable : MonoBehaviour {
             int secondEndParticle = batch.springIndices[(batch.ConstraintCount - 1) * 2 + 1];
 
             // add particle handles to both ends of the rope:
-            startHandle = startPoint.GetComponent<ObiParticleHandle>() ?? startPoint.gameObject.AddComponent<ObiParticleHandle>();
+            startHandle = startPoint.GetComponent(out ObiParticleHandle startFound) ? startFound : startPoint.gameObject.AddComponent<ObiParticleHandle>();
             startHandle.Actor = rope;
             // Pinning two particles per end, the second 0.015 along the plug's forward axis, makes
             // the cable leave the plug along that axis.
             startHandle.AddParticle(0, startPoint.position, Quaternion.identity, rope.invMasses[0], 0); //add the first particle of the rope as a handle.
             startHandle.AddParticle(1, startPoint.position + startPoint.forward * 0.015f, Quaternion.identity, rope.invMasses[0], 0); //add the second particle of the rope as a handle.
             
-            endHandle = endPoint.GetComponent<ObiParticleHandle>() ?? endPoint.gameObject.AddComponent<ObiParticleHandle>();
+            endHandle = endPoint.GetComponent(out ObiParticleHandle endFound) ? endFound : endPoint.gameObject.AddComponent<ObiParticleHandle>();
             endHandle.Actor = rope;
             endHandle.AddParticle(secondEndParticle, endPoint.position, Quaternion.identity, rope.invMasses[0], 0); //add the last particle of the rope as a handle.
             endHandle.AddParticle(secondEndParticle - 1, endPoint.position + endPoint.forward * 0.015f, Quaternion.identity, rope.invMasses[0], 0); //add the second to last particle of the rope as a handle.

@@ -286,7 +286,7 @@ public class GameSystem : NetworkBehaviour
 
         // A GameSystemState is added if the prefab lacks one, so SystemState is never null after
         // Awake.
-        SystemState = GetComponent<GameSystemState>() ?? gameObject.AddComponent<GameSystemState>();
+        SystemState = gameObject.GetComponent(out GameSystemState state) ? state : gameObject.AddComponent<GameSystemState>();
         SystemState.gameSystem = this;
     }
 

@@ -154,9 +154,9 @@ public partial class HandGrabber : MonoBehaviour
 
         if (GameSystem.ControlledSystem == null)
         {
-            // A distance grab needs no hover, and only the hand that last pointed may use its own
-            // button.
-            if (!IsHoveringObject && SelectableManager.SelectedObject != null && SelectableManager.SelectedIsGrabbable)
+            // A distance grab needs no hover and an empty hand, and only the hand that last
+            // pointed may use its own button.
+            if (!IsHoveringObject && grabbedObject == null && SelectableManager.SelectedObject != null && SelectableManager.SelectedIsGrabbable)
             {
                 if ((handType == HandType.Left && HandPointer.LastPointingHand.handType == HandType.Left && EmuVR.InputManager.InputManager.GetButtonDown(EmuVR.InputManager.Button.DistantGrabLeft)) ||
                     (handType == HandType.Right && HandPointer.LastPointingHand.handType == HandType.Right && EmuVR.InputManager.InputManager.GetButtonDown(EmuVR.InputManager.Button.DistantGrabRight)))

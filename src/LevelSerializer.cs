@@ -391,11 +391,12 @@ public partial class LevelSerializer : NetworkBehaviour
         yield return null;
         try
         {
-            // Overwrites the slot file. A failed write ends the coroutine without a message.
+            // Overwrites the slot file. A failed write is reported and ends the coroutine.
             File.WriteAllText(GetSlotPath(index), JsonUtility.ToJson(json, true));
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogException(e);
             yield break;
         }
     }

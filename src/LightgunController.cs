@@ -158,11 +158,11 @@ public partial class LightgunController : MonoBehaviour {
 					// Update virtual buttons
 					for (int i = 0; i < virtualButtons.Length; i++) {
 						if (virtualButtons[i].button != Button.Null) {
-							// While this hand is not active, all flags are cleared without raising
-							// an isUp edge.
+							// While this hand is not active, all flags are cleared; a button still
+							// held raises an isUp edge, so its release is sent.
 							if (!IsHandActive) {
 								virtualButtons[i].isDown = false;
-								virtualButtons[i].isUp = false;
+								virtualButtons[i].isUp = virtualButtons[i].isPressed;
 								virtualButtons[i].isPressed = false;
 							} else {
 								bool newVirtualPressed;
@@ -370,7 +370,8 @@ public partial class LightgunController : MonoBehaviour {
 							newButtonDown = Button.Select;
 						} else if (OVRInput.GetDown(IsLeftHand ? OVRInput.RawButton.LThumbstickRight : OVRInput.RawButton.RThumbstickRight, OVRInput.Controller.Touch)) {
 							newButtonDown = Button.Start;
-						} else if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch)) {
+						}
+						if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch)) {
 							newButtonUp = Button.AuxA;
 						} else if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.Y : OVRInput.RawButton.B, OVRInput.Controller.Touch)) {
 							newButtonUp = Button.AuxB;
@@ -393,7 +394,8 @@ public partial class LightgunController : MonoBehaviour {
 								newButtonDown = Button.DpadUp;
 							} else if (OVRInput.GetDown(IsLeftHand ? OVRInput.RawButton.LThumbstickDown : OVRInput.RawButton.RThumbstickDown, OVRInput.Controller.Touch)) {
 								newButtonDown = Button.DpadDown;
-							} else if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch)) {
+							}
+							if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch)) {
 								newButtonUp = Button.DpadLeft;
 							} else if (OVRInput.GetUp(IsLeftHand ? OVRInput.RawButton.LThumbstickRight : OVRInput.RawButton.RThumbstickRight, OVRInput.Controller.Touch)) {
 								newButtonUp = Button.DpadRight;
@@ -436,7 +438,8 @@ public partial class LightgunController : MonoBehaviour {
 								newButtonDown = Button.DpadUp;
 							} else if (SteamVRInput.GetDown(IsLeftHand ? SteamVRInput.TouchButton.LThumbstickDown : SteamVRInput.TouchButton.RThumbstickDown)) {
 								newButtonDown = Button.DpadDown;
-							} else if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.TouchButton.LMenu : SteamVRInput.TouchButton.RMenu)) {
+							}
+							if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.TouchButton.LMenu : SteamVRInput.TouchButton.RMenu)) {
 								newButtonUp = Button.DpadLeft;
 							} else if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.TouchButton.LSystem : SteamVRInput.TouchButton.RSystem)) {
 								newButtonUp = Button.DpadRight;
@@ -479,7 +482,8 @@ public partial class LightgunController : MonoBehaviour {
 								newButtonDown = Button.DpadUp;
 							} else if (SteamVRInput.GetDown(IsLeftHand ? SteamVRInput.Button.X : SteamVRInput.Button.A)) {
 								newButtonDown = Button.DpadDown;
-							} else if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.Button.LMenu : SteamVRInput.Button.RMenu)) {
+							}
+							if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.Button.LMenu : SteamVRInput.Button.RMenu)) {
 								newButtonUp = Button.DpadLeft;
 							} else if (SteamVRInput.GetUp(IsLeftHand ? SteamVRInput.Button.LSystem : SteamVRInput.Button.RSystem)) {
 								newButtonUp = Button.DpadRight;

@@ -34,12 +34,13 @@ public class ObiCompoundCollider : MonoBehaviour
 		{
 			return;
 		}
-		ObiCollider obiCollider = collider.GetComponent<ObiCollider>();
-		// A collider is added when none exists or the first one found wraps a different collider.
-		if (obiCollider == null || obiCollider.SourceCollider != collider)
+		ObiCollider obiCollider = System.Array.Find(collider.GetComponents<ObiCollider>(), wrapper => wrapper.SourceCollider == collider);
+		// A collider is added when none of the object's wrappers wraps this collider.
+		if (obiCollider == null)
 		{
 			// On an inactive object the new component stays disabled until reactivation, after all
-			// its fields are set.
+			// its fields are set; the object is then put back in the state it had.
+			bool active = collider.gameObject.activeSelf;
 			collider.gameObject.SetActive(value: false);
 			obiCollider = collider.gameObject.AddComponent<ObiCollider>();
 			obiCollider.SetSourceCollider(collider);
@@ -47,7 +48,7 @@ public class ObiCompoundCollider : MonoBehaviour
 			obiCollider.Phase = phase;
 			obiCollider.Thickness = thickness;
 			obiCollider.UseDistanceFields = useDistanceFields;
-			collider.gameObject.SetActive(value: true);
+			collider.gameObject.SetActive(active);
 		}
 	}
 }

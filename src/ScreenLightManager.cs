@@ -172,9 +172,9 @@ public class ScreenLightManager : MonoBehaviour {
 			int counted = 0;
 			int[] avg = new int[3];
 
-			// Each screen owns its height in full atlas rows, read in the same reverse order as
-			// below. Columns beyond a narrower texture's width are counted too.
-			int totalPxCount = heights[heights.Length - 1 - i] * w;
+			// Each screen owns heights[i] full atlas rows. Columns beyond a narrower texture's
+			// width are counted too.
+			int totalPxCount = heights[i] * w;
 			for (int j = 0; j < totalPxCount; j++) {
 				// skip for when array is too small for some strange reason, do not throw error
 				if (pxIndex >= totalPixels) {
@@ -203,9 +203,9 @@ public class ScreenLightManager : MonoBehaviour {
 			avg[2] /= rgb;
 
 			Color32 courseC = new Color32((byte)avg[0], (byte)avg[1], (byte)avg[2], 0xFF);
-			// Pixels are consumed in reverse stacking order, so the first rows read belong to the
-			// last controller.
-			screenControllers[heights.Length - 1 - i].LightColor = courseC;
+			// Pixels are consumed from the bottom row up, the order the bands were stacked in, so
+			// the first rows read belong to the first controller.
+			screenControllers[i].LightColor = courseC;
 		}
 	}
 

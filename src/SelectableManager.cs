@@ -98,12 +98,12 @@ public class SelectableManager : MonoBehaviour
             return _selectedObject;
         }
         // With no new object while something is carried, the previous selection's Selectable is
-        // kept, so Update still sends it actions.
+        // kept (or, with none left, the one already kept), so Update still sends it actions.
         set {
             if (value) {
                 currentSelectable = value.GetComponent<Selectable>();
             } else if (ObjectGrabber.carriedObject) {
-                currentSelectable = _selectedObject.GetComponent<Selectable>();
+                currentSelectable = _selectedObject ? _selectedObject.GetComponent<Selectable>() : currentSelectable;
             } else {
                 currentSelectable = null;
             }

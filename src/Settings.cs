@@ -183,7 +183,7 @@ public class Settings : MonoBehaviour {
 
 	static void WriteDefaults() {
 		// create file if necessary
-		Directory.CreateDirectory(Application.dataPath + "\\..\\Saved Data");
+		Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
 		try {
 			// Append mode creates the file if it is missing and leaves any existing contents
 			// untouched.

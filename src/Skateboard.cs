@@ -34,8 +34,9 @@ public class Skateboard : MonoBehaviour
 
                 var worldVelocity = rigidbody.GetPointVelocity(wheels[i].position);
                 var localVelocity = transform.InverseTransformDirection(worldVelocity);
-                // Cancels 10% of the sideways velocity at the wheel each frame.
-                var localStoppingForce = new Vector3(-localVelocity.x * 0.1f, 0, 0);
+                // Cancels 10% of the sideways velocity at the wheel each physics step, shared out
+                // over the frames in that step by their length.
+                var localStoppingForce = new Vector3(-localVelocity.x * 0.1f * Time.deltaTime / Time.fixedDeltaTime, 0, 0);
                 var stopForce = transform.TransformDirection(localStoppingForce);
                 // The spin in degrees per frame is forward speed times 15. For example, 0.5 gives
                 // 7.5°.

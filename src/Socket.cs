@@ -418,9 +418,10 @@ public class Socket : MonoBehaviour
         // ManualAttach passed false.
         AttachedSocket = readySocket;
 
-        // Hand the attached medium to the game system
+        // Hand the attached medium to the game system, if the socket belongs to one
 
-        gameSystem.GameMedium = AttachedSocket.gameMedium;
+        if (gameSystem != null)
+            gameSystem.GameMedium = AttachedSocket.gameMedium;
         
         HandGrabbable handGrabbable = GetComponentInParent<HandGrabbable>();
         if (handGrabbable != null)
@@ -476,10 +477,13 @@ public class Socket : MonoBehaviour
 
         // Remove the game system if the male plug was removed.
 
-        gameSystem.SystemState.CancelSpindle();
-        gameSystem.SystemState.Remove();
+        if (gameSystem != null)
+        {
+            gameSystem.SystemState.CancelSpindle();
+            gameSystem.SystemState.Remove();
 
-        gameSystem.GameMedium = null;
+            gameSystem.GameMedium = null;
+        }
     }
 
     private void SetGhost()

@@ -78,6 +78,7 @@ public class ThumbnailCamera : MonoBehaviour
         File.WriteAllBytes(path, screenshot.EncodeToPNG());
 
         RenderTexture.active = lastRenderTexture;
+        RenderTexture.ReleaseTemporary(dstRenderTexture);
         return screenshot;
     }
 }

@@ -54,14 +54,14 @@ public class LightgunTests : GameTest
         Assert.InRange(shot[1], 0.3f, 0.36f);
     }
 
-    // The GUN commands the emulator has got, waiting (a little) for it to log them.
-    static string[] GunCommands(int expected)
+    // The commands of a kind (GUN, BINPUT) the emulator has got, waiting (a little) for it to log them.
+    static string[] Commands(string kind, int expected)
     {
         string[] found = new string[0];
         for (int i = 0; i < 500 && found.Length < expected; i++)
         {
             System.Threading.Thread.Sleep(20);
-            found = PlayTests.Logged("input").Where(l => l.StartsWith("VRCMD GUN")).ToArray();
+            found = PlayTests.Logged("input").Where(l => l.StartsWith("VRCMD " + kind)).ToArray();
         }
         return found;
     }
@@ -95,7 +95,7 @@ public class LightgunTests : GameTest
         Hold(0.1f, KeyCode.Space);
         Hold(0.1f, KeyCode.Mouse1);
         // Taking control counts the trigger as held, so a trigger that is up is let go first.
-        string[] commands = GunCommands(5);
+        string[] commands = Commands("GUN", 5);
         Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN -2 -2", "VRCMD GUN UP" }, commands.Where((c, i) => i != 1));
         AssertShotAtTheAimedPoint(commands[1]);
 
@@ -114,6 +114,7 @@ public class LightgunTests : GameTest
     public void InVrTheHandsGunShootsWhereItPointsAndSpinsWithAFlick()
     {
         PlaceEmulator();
+        WriteText("Saved Data/settings.ini", "gun_point_up = \"1\"\r\n");
         VRScene.Start("Oculus");
         GameSystem console = JoinedConsole(out GameObject tv);
 
@@ -137,9 +138,29 @@ public class LightgunTests : GameTest
         Engine.VRControls["RIndexTrigger"] = 0f;
         Engine.RunFor(0.1f);
         // Each gun (the hands' and the view's) lets go of the trigger taken as held; the right one shoots.
-        string[] commands = GunCommands(5);
+        string[] commands = Commands("GUN", 5);
         Assert.Equal(new[] { "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP", "VRCMD GUN UP" }, commands.Where((c, i) => i != 3));
         AssertShotAtTheAimedPoint(commands[3]);
+
+        // The left hand's Y (the game's B) held, then its X (the game's A) pressed in the frame that
+        // lets Y go: the press and the release both reach the game.
+        void Press(params (string control, float value)[] controls)
+        {
+            foreach (var (control, value) in controls) Engine.VRControls[control] = value;
+            Engine.RunFor(0.05f);
+        }
+        Press(("Y", 1f));
+        Press(("X", 1f), ("Y", 0f));
+        Press(("X", 0f));
+        // One-handed (as set by default), the left gun fired takes over, and pointed up it holds the
+        // game's A (the point-up setting); the right gun fired then takes over, letting that A go.
+        Press(("LIndexTrigger", 1f));
+        Press(("LIndexTrigger", 0f));
+        VRScene.Pose("L", new Vector3(-0.2f, 1f, 0.3f), new Vector3(-60f, 0f, 0f));
+        Press();
+        Press(("RIndexTrigger", 1f));
+        Press(("RIndexTrigger", 0f));
+        Assert.Equal(new[] { "DOWN 1", "DOWN 2", "UP 1", "UP 2", "DOWN 2", "UP 2" }.Select(c => "VRCMD BINPUT " + c), Commands("BINPUT", 6));
 
         // Gripped, a flick of the wrist (up, 120 degrees in a tenth of a second) spins the gun about
         // its hinge the same way; let go, the gun is back in the hand as it was.

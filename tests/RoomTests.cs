@@ -52,6 +52,12 @@ public class RoomTests : GameTest
         Assert.False(File.Exists("Saved Data/Rooms\\Slot1.png"));
         Assert.Equal(0, Settings.AutoLoadLevel);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+
+        // A slot file that can't be written (a folder holds its name) is reported, not dropped.
+        Directory.CreateDirectory("Saved Data/Rooms\\Slot2.json");
+        ui.Slot(2).Save();
+        Engine.RunFor(0.2f);
+        Assert.Contains(Log, l => l.StartsWith("Exception") && l.Contains("Slot2.json"));
     }
 
     // A slot set to auto-load is loaded as the game starts: a file of an old version has its ids

@@ -502,22 +502,32 @@ public class RoomThingsTests : GameTest
         var lights = Make("ScreenLightManager", null).AddComponent<ScreenLightManager>();
         lights.blitShader = Shader.Find("Hidden/ScreenLightAtlas");
         lights.gameObject.SetActive(true);
+        // The emulator shares a picture of that colour with the TV, which is turned on.
+        ScreenController Showing(GameObject tv, string emulator, Color color, int width, int height)
+        {
+            var screen = tv.GetComponent<ScreenController>();
+            Engine.Frame();
+            screen.SharingName = emulator;
+            var pixels = new Color[width * height];
+            Array.Fill(pixels, color);
+            Engine.SpoutSenders[emulator] = new Texture2D(width, height);
+            Engine.SpoutSenders[emulator].SetPixels(pixels, 0);
+            screen.TVToggle(true);
+            Engine.RunFor(0.2f);
+            return screen;
+        }
         GameObject tv = CableScene.Tv(new Vector3(0f, 1.5f, 2f));
-        var screen = tv.GetComponent<ScreenController>();
-        Engine.Frame();
-        screen.SharingName = "Emulator";
-        // The emulator shares a red picture.
-        var red = new Color[64 * 48];
-        Array.Fill(red, Color.red);
-        Engine.SpoutSenders["Emulator"] = new Texture2D(64, 48);
-        Engine.SpoutSenders["Emulator"].SetPixels(red, 0);
-        screen.TVToggle(true);
-        Engine.RunFor(0.2f);
+        ScreenController screen = Showing(tv, "Emulator", Color.red, 64, 48);
         var receiver = tv.GetComponentInChildren<ScreenReceiver>();
 
         Assert.All(Pixels((RenderTexture)receiver.GetComponent<Renderer>().sharedMaterial.GetTexture("_EmissionMap")), c => Assert.Equal(Color.red, c));
         Assert.Equal(Color.red, screen.LightColor);
         Assert.All(tv.GetComponentsInChildren<Light>(), light => Assert.Equal(Color.red, light.color));
+
+        // A second TV, with a smaller blue picture, lights blue; the first stays red.
+        ScreenController second = Showing(CableScene.Tv(new Vector3(1f, 1.5f, 2f)), "Emulator 2", Color.blue, 48, 32);
+        Assert.Equal(Color.blue, second.LightColor);
+        Assert.Equal(Color.red, screen.LightColor);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 
@@ -617,6 +627,19 @@ public class RoomThingsTests : GameTest
         Assert.InRange(Quaternion.Angle(still, wheels[0].localRotation), 60f, 120f);
         Assert.InRange(board.transform.position.z, 1.05f, 1.15f);
         Assert.Equal(0.05f, board.transform.position.y, 3);
+
+        // Pushed sideways, its wheels' grip takes the same share of the slide at 600 frames a
+        // second as at 60.
+        float Slide(float frame)
+        {
+            skateboard.rigidbody.velocity = Vector3.right;
+            skateboard.rigidbody.angularVelocity = Vector3.zero;
+            Engine.RunFor(0.1f, frame);
+            return skateboard.rigidbody.velocity.x;
+        }
+        float slow = Slide(1f / 60f), fast = Slide(1f / 600f);
+        Assert.InRange(slow, 0.05f, 0.5f);
+        Assert.InRange(fast, slow * 0.8f, slow * 1.2f);
         Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
     }
 }

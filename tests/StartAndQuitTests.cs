@@ -17,6 +17,8 @@ public class StartAndQuitTests : GameTest
         Start();
 
         Assert.True(File.Exists("Saved Data/settings.ini"));
+        // The settings' folder is made where their file goes, and no other folder.
+        Assert.Equal(new[] { "Retroarch", "Saved Data" }, Directory.GetDirectories(".").Select(Path.GetFileName).OrderBy(n => n));
         Assert.True(NetworkServer.active);
         Assert.Single(NetworkPlayer.Players);
         Assert.True(NetworkPlayer.Instance.isLocalPlayer);
