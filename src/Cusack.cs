@@ -33,7 +33,7 @@ public partial class Cusack : NetworkBehaviour
         if (triggered || target == null || !enabled || isClientOnly || Settings.RandomEvents < 1)
             return;
 
-        if (other.attachedRigidbody.name.StartsWith("Radio"))
+        if (other.attachedRigidbody && other.attachedRigidbody.name.StartsWith("Radio"))
             triggered = true;
     }
 

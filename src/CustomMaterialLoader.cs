@@ -179,6 +179,7 @@ public class CustomMaterialLoader : MonoBehaviour
 		}
 		if (textureLoader.isError || textureLoader.texture == null)
 		{
+			textureLoader.Dispose();
 			yield break;
 		}
 

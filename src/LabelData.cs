@@ -59,6 +59,11 @@ public class LabelData
     {
         for (int i = 0; i < resolutions.Length; i++)
         {
+            // The arrays and the cloned materials are destroyed with the references to them.
+            Object.Destroy(TextureArrays[i]);
+            if (materialMapping[i] != null)
+                foreach (Material material in materialMapping[i].Values)
+                    Object.Destroy(material);
             TextureArrays[i] = null;
             Labels[i] = null;
             lastIndex[i] = 0;
@@ -278,6 +283,7 @@ public class LabelData
         renderTexture.GenerateMips();
 
         Graphics.CopyTexture(renderTexture, 0, TextureArrays[resIndex], 0);
+        Object.Destroy(renderTexture);
         Labels[resIndex].Add("loading", 0);
     }
 }

@@ -51,11 +51,12 @@ public class NewNetworkManagerHUD : MonoBehaviour
     {
         if (!showIP)
             yield break;
-        // The public address is looked up once at start. On a network error it stays "?.?.?.?".
+        // The public address is looked up once at start. On a network or HTTP error it stays
+        // "?.?.?.?".
         using (UnityWebRequest www = UnityWebRequest.Get("https://api.ipify.org/"))
         {
             yield return www.SendWebRequest();
-            if (!www.isNetworkError)
+            if (!www.isNetworkError && !www.isHttpError)
             {
                 yourIP = www.downloadHandler.text;
             }

@@ -38,21 +38,21 @@ public class ParentScroll : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
 
     public void OnBeginDrag(PointerEventData eventData)
     {
-        scroll.OnBeginDrag(eventData);
+        scroll?.OnBeginDrag(eventData);
     }
 
     public void OnDrag(PointerEventData eventData)
     {
-        scroll.OnDrag(eventData);
+        scroll?.OnDrag(eventData);
     }
 
     public void OnEndDrag(PointerEventData eventData)
     {
-        scroll.OnEndDrag(eventData);
+        scroll?.OnEndDrag(eventData);
     }
 
     public void OnScroll(PointerEventData data)
     {
-        scroll.OnScroll(data);
+        scroll?.OnScroll(data);
     }
 }

@@ -290,6 +290,7 @@ public class Retroarch : MonoBehaviour
         startInfo.FileName = retroarchFolder + "retroarch.exe";
         startInfo.Arguments = arguments;
 
+        process?.Dispose();
         process = new Process();
         process.StartInfo = startInfo;
         // Exited is raised only when this is true.

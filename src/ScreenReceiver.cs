@@ -86,7 +86,11 @@ public class ScreenReceiver : MonoBehaviour {
 	void Update() {
 		// Check if the receiver is still available.
 		if (receiver != IntPtr.Zero && !PluginEntry.CheckValid(receiver)) {
-			// The dead receiver is kept so it is disposed only after a new texture arrives.
+			// The dead receiver is kept so it is disposed only after a new texture arrives; one
+			// kept from before is disposed now.
+			if (previousReceiver != IntPtr.Zero) {
+				Util.IssuePluginEvent(PluginEntry.Event.Dispose, previousReceiver);
+			}
 			previousReceiver = receiver;
 			receiver = IntPtr.Zero;
 			receiving = false;
@@ -169,7 +173,7 @@ public class ScreenReceiver : MonoBehaviour {
 			Texture = null;
 		}
 		if (renderTexture != null) {
-			Destroy(renderTexture);
+			RenderTexture.ReleaseTemporary(renderTexture);
 			renderTexture = null;
 		}
 	}

@@ -157,9 +157,9 @@ public class SettingsMenu : MonoBehaviour
         viveTouchMode.value = (int)Settings.ViveTouchMode;
         startMouseLocked.isOn = Settings.StartMouseLocked;
         gunAlignmentDirection.value = Settings.GunAlignment >= 0 ? 0 : 1;
-        // The maximum is raised to fit a saved positive alignment above it. The sign lives in the
-        // direction dropdown and the slider holds only the magnitude.
-        gunAlignment.maxValue = Mathf.Max(gunAlignment.maxValue, Settings.GunAlignment);
+        // The maximum is raised to fit a saved alignment's magnitude above it. The sign lives in
+        // the direction dropdown and the slider holds only the magnitude.
+        gunAlignment.maxValue = Mathf.Max(gunAlignment.maxValue, Mathf.Abs(Settings.GunAlignment));
         gunAlignment.value = Mathf.Abs(Settings.GunAlignment);
         gunAlignmentText.text = Mathf.Abs(Settings.GunAlignment).ToString("f1");
         gunGripTrigger.value = Settings.GunGripTrigger;

@@ -98,7 +98,7 @@ public class WebServer
                 using (BinaryWriter writer = new BinaryWriter(request.stream))
                 {
                     // Disable keep-alive HTTP connections.
-                    request.headers.Set("Connection", "Close");
+                    response.headers.Set("Connection", "Close");
                     request.headers.Set("Content-Length", response.stream.Length.ToString());
 
                     // The status line and headers are written by hand as ASCII, and the file bytes

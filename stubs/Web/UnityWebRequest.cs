@@ -50,6 +50,7 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone => done;
         public bool isNetworkError => result == Result.ConnectionError;
+        public bool isHttpError => result == Result.ProtocolError;
         public float downloadProgress => done ? 1f : !started ? -1f : contentLength > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / contentLength) : 0f;
 
         public UnityWebRequest() { }
