@@ -31,12 +31,12 @@ public class DoorAudio : MonoBehaviour
         if (!Instance)
             return;
 
-        var volumePriority = open ? 0 : 1;
+        var soundIndex = open ? 0 : 1;
 
         // Open and close sounds each play at most once per 0.3 s, tracked separately at index 0
         // and 1.
-        if (Time.realtimeSinceStartup - lastPlayedTime[volumePriority] > 0.3f) {
-            lastPlayedTime[volumePriority] = Time.realtimeSinceStartup;
+        if (Time.realtimeSinceStartup - lastPlayedTime[soundIndex] > 0.3f) {
+            lastPlayedTime[soundIndex] = Time.realtimeSinceStartup;
             Instance.audioSource.PlayOneShot(open ? Instance.doorOpen : Instance.doorClose);
         }
     }
