@@ -31,7 +31,7 @@ public partial class HandGrabber : MonoBehaviour
     [SerializeField]
     protected GameObject meshContainer = null;
     [SerializeField]
-    protected LayerMask colliderLayerMask = (LayerMask)0;
+    protected LayerMask colliderLayerMask = 0;
     [SerializeField]
     protected Collider[] grabVolumes = null;
     [SerializeField]
@@ -117,7 +117,7 @@ public partial class HandGrabber : MonoBehaviour
 
 		anchorOffsetRotation = transform.localRotation;
 
-		ovrController = handType == global::HandType.Right ? OVRInput.Controller.RTouch : OVRInput.Controller.LTouch;
+		ovrController = handType == HandType.Right ? OVRInput.Controller.RTouch : OVRInput.Controller.LTouch;
         handRigidbody = GetComponent<Rigidbody>();
         handController = GetComponent<HandController>();
         if (PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus && PlayerVRSetup.PlayerRig != null)
