@@ -77,7 +77,7 @@ public class SteamTouchTester : MonoBehaviour
 		uint controller = OpenVR.System.GetTrackedDeviceIndexForControllerRole(ETrackedControllerRole.LeftHand);
 		// Device index 0 is the headset in OpenVR. Any "TrackedProp_UnknownProperty" text in a
 		// result is shortened to "__".
-		sb.Append("TrackingSystemName 1: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_TrackingSystemName_String, 0).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("TrackingSystemName 1: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_TrackingSystemName_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
 		// Device properties are only appended, never ended with a line break, so they run as one
 		// line split by "|".
 		sb.Append("\t|\tTrackingSystemName 2: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_TrackingSystemName_String, controller).Replace("TrackedProp_UnknownProperty", "__"));
@@ -86,17 +86,17 @@ public class SteamTouchTester : MonoBehaviour
 		sb.Append("\t|\tAttachedDeviceId: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_AttachedDeviceId_String, controller).Replace("TrackedProp_UnknownProperty", "__"));
 		sb.Append("\t|\tModeLabel: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ModeLabel_String, controller).Replace("TrackedProp_UnknownProperty", "__"));
 		sb.Append("\t|\tControllerType: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ControllerType_String, controller).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tManufacturerName: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ManufacturerName_String, 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tDriverVersion: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_DriverVersion_String, 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tResourceRoot: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ResourceRoot_String, 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tInputProfilePath: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_InputProfilePath_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tDriverProvidedChaperonePath: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_DriverProvidedChaperonePath_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tNamedIconPathControllerLeftDeviceOff: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_NamedIconPathControllerLeftDeviceOff_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tNamedIconPathControllerRightDeviceOff: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_NamedIconPathControllerRightDeviceOff_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tNamedIconPathTrackingReferenceDeviceOff: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_NamedIconPathTrackingReferenceDeviceOff_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tIconPathName: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_IconPathName_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tUserConfigPath: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_UserConfigPath_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
-		sb.Append("\t|\tInstallPath: " + SteamVR.instance.GetStringProperty((ETrackedDeviceProperty.Prop_InstallPath_String), 0).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tManufacturerName: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ManufacturerName_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tDriverVersion: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_DriverVersion_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tResourceRoot: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_ResourceRoot_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tInputProfilePath: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_InputProfilePath_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tDriverProvidedChaperonePath: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_DriverProvidedChaperonePath_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tNamedIconPathControllerLeftDeviceOff: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_NamedIconPathControllerLeftDeviceOff_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tNamedIconPathControllerRightDeviceOff: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_NamedIconPathControllerRightDeviceOff_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tNamedIconPathTrackingReferenceDeviceOff: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_NamedIconPathTrackingReferenceDeviceOff_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tIconPathName: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_IconPathName_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tUserConfigPath: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_UserConfigPath_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
+		sb.Append("\t|\tInstallPath: " + SteamVR.instance.GetStringProperty(ETrackedDeviceProperty.Prop_InstallPath_String, OpenVR.k_unTrackedDeviceIndex_Hmd).Replace("TrackedProp_UnknownProperty", "__"));
 		
 		// Starts 10 px in from the top-left corner and reaches the right and bottom edges. OnGUI
 		// can run more than once per frame, and the text is rebuilt on every call.
