@@ -70,7 +70,7 @@ public class Analytics
                 }
                 else
                 {
-                    bool tracked = false;
+                    bool trackerMissing = false;
                     float sumX = 0, sumZ = 0;
                     // Looks at up to four trackers. The first one that is absent, has no valid
                     // pose or has a zero horizontal field of view ends the loop and selects
@@ -79,7 +79,7 @@ public class Analytics
                     {
                         if (!OVRManager.tracker.GetPresent(i) || !OVRManager.tracker.GetPoseValid(i) || OVRManager.tracker.GetFrustum(i).fov.x == 0)
                         {
-                            tracked = true;
+                            trackerMissing = true;
                             break;
                         }
                         sumX += Mathf.Abs(OVRManager.tracker.GetPose(i).position.x);
@@ -87,7 +87,7 @@ public class Analytics
                     }
                     // Exact float comparison: the summed absolute x offsets and z offsets must
                     // each equal 4.
-                    if(!tracked && sumX == 4 && sumZ == 4)
+                    if(!trackerMissing && sumX == 4 && sumZ == 4)
                     {
                         device = "Oculus Quest 2";
                     }
@@ -114,45 +114,45 @@ public class Analytics
             device = SteamVR.instance.hmd_ModelNumber;
         }
 
-        Dictionary<string, object> eventData1 = new Dictionary<string, object>();
+        Dictionary<string, object> statsData = new Dictionary<string, object>();
         // Everything from the first 'a' onward is dropped. For example, "1.4.2a3" is reported as
         // "1.4.2".
-        eventData1.Add("version", GameManager.EMUVR_VERSION.Split('a')[0]);
-        eventData1.Add("gpu_name", SystemInfo.graphicsDeviceName);
-        eventData1.Add("gpu_vendor", SystemInfo.graphicsDeviceVendor);
-        eventData1.Add("mode", mode);
+        statsData.Add("version", GameManager.EMUVR_VERSION.Split('a')[0]);
+        statsData.Add("gpu_name", SystemInfo.graphicsDeviceName);
+        statsData.Add("gpu_vendor", SystemInfo.graphicsDeviceVendor);
+        statsData.Add("mode", mode);
         // Device and controllers are sent only in VR. Oculus always reports Touch, and other
         // runtimes report handControllers, which is "None" unless set.
         if (PlayerVRSetup.VREnabled)
         {
-            eventData1.Add("device", device);
-            eventData1.Add("controllers", PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus ? "Oculus Touch" : handControllers);
+            statsData.Add("device", device);
+            statsData.Add("controllers", PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus ? "Oculus Touch" : handControllers);
         }
-        eventData1.Add("xinput", xinput);
-        eventData1.Add("games", gamesCount);
-        eventData1.Add("system", mediaCount);
+        statsData.Add("xinput", xinput);
+        statsData.Add("games", gamesCount);
+        statsData.Add("system", mediaCount);
 
-        if (zapperCheater) eventData1["random_events"] = "zapper_cheater";
-        if (discoBall) eventData1["random_events"] = "disco_ball";
-        if (blackout) eventData1["random_events"] = "blackout";
+        if (zapperCheater) statsData["random_events"] = "zapper_cheater";
+        if (discoBall) statsData["random_events"] = "disco_ball";
+        if (blackout) statsData["random_events"] = "blackout";
 
-        Dictionary<string, object> eventData3 = new Dictionary<string, object>();
-        eventData3.Add("spooky", spooky);
-        eventData3.Add("movement", Settings.TeleportMode ? "Teleport" : "Smooth");
-        eventData3.Add("rotation", Settings.SmoothRotation ? "Smooth" : "Snap");
-        eventData3.Add("hand_phys", Settings.AltHandPhysics);
-        eventData3.Add("light_gun", lightGun);
+        Dictionary<string, object> settingsData = new Dictionary<string, object>();
+        settingsData.Add("spooky", spooky);
+        settingsData.Add("movement", Settings.TeleportMode ? "Teleport" : "Smooth");
+        settingsData.Add("rotation", Settings.SmoothRotation ? "Smooth" : "Snap");
+        settingsData.Add("hand_phys", Settings.AltHandPhysics);
+        settingsData.Add("light_gun", lightGun);
 
-        Dictionary <string, object> eventData4 = new Dictionary<string, object>();
+        Dictionary<string, object> netplayData = new Dictionary<string, object>();
         // Netplay counts as used only when more than one player took part, and the player counts
         // are sent only then.
-        eventData4.Add("netplay", maxHostNetplayPlayers > 1 || maxClientNetplayPlayers > 1);
-        if (maxHostNetplayPlayers > 1) eventData4.Add("net_players", maxHostNetplayPlayers);
-        if (maxClientNetplayPlayers > 1) eventData4.Add("net_players_client", maxClientNetplayPlayers);
+        netplayData.Add("netplay", maxHostNetplayPlayers > 1 || maxClientNetplayPlayers > 1);
+        if (maxHostNetplayPlayers > 1) netplayData.Add("net_players", maxHostNetplayPlayers);
+        if (maxClientNetplayPlayers > 1) netplayData.Add("net_players_client", maxClientNetplayPlayers);
 
-        AnalyticsEvent.Custom("Stats", eventData1);
-        AnalyticsEvent.Custom("Settings", eventData3);
-        AnalyticsEvent.Custom("Netplay", eventData4);
+        AnalyticsEvent.Custom("Stats", statsData);
+        AnalyticsEvent.Custom("Settings", settingsData);
+        AnalyticsEvent.Custom("Netplay", netplayData);
         Debug.Log("\n--------------------\n" + "Mode: " + mode + (mode == "Desktop" ? "" : ("\nDevice: " + device)) + "\nShutdown Complete.");
     }
     public static void SendSystem(string system)
