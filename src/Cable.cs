@@ -45,10 +45,10 @@ public partial class Cable : MonoBehaviour {
             solver = FindObjectOfType<ObiSolver>() ?? Instantiate(Resources.Load<GameObject>("CableContainer")).GetComponent<ObiSolver>();
         }
 
-        GameObject obj = Instantiate(cablePrefab, solver.transform);
+        GameObject cableObject = Instantiate(cablePrefab, solver.transform);
         // Hidden until the rope is built and pinned. ResetCable enables it on both exit paths.
-        obj.GetComponent<Renderer>().enabled = false;
-        Cable cable = obj.GetComponent<Cable>();
+        cableObject.GetComponent<Renderer>().enabled = false;
+        Cable cable = cableObject.GetComponent<Cable>();
         cable.startPoint = startPoint;
         cable.endPoint = endPoint;
         cable.manual = manual;
@@ -284,7 +284,7 @@ public partial class Cable : MonoBehaviour {
         }
         Vector3 curr;
 
-        float deltaTime = Time.realtimeSinceStartup;
+        float sliceStart = Time.realtimeSinceStartup;
 
         int c = 0;
         //Actual pathfinder
@@ -305,8 +305,8 @@ public partial class Cable : MonoBehaviour {
                     for (int k = 0; k < movements[i][j].Length; k++) {
                         // Gives up the frame after about 9 ms of real time, so the search spreads
                         // over several frames.
-                        if(Time.realtimeSinceStartup - deltaTime > 0.009f) {
-                            deltaTime = Time.realtimeSinceStartup;
+                        if(Time.realtimeSinceStartup - sliceStart > 0.009f) {
+                            sliceStart = Time.realtimeSinceStartup;
                             yield return null;
                         }
 
