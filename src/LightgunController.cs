@@ -568,8 +568,7 @@ public partial class LightgunController : MonoBehaviour {
 				// For 3 s after ForceShowHandsTime is set, and while the main menu is visible, the
 				// gun stays shown with no lightgun system. After that the time is reset to -1 and
 				// the gun is hidden.
-				bool forceShowResult = ForceShowHandsTime > 0f && Time.realtimeSinceStartup - ForceShowHandsTime <= 3f && MainMenu.Instance.GetVisible();
-				if (forceShowResult) {
+				if (ForceShowHandsTime > 0f && Time.realtimeSinceStartup - ForceShowHandsTime <= 3f && MainMenu.Instance.GetVisible()) {
 					ShowGun(ActiveInputManager.IsHandActive);
 					RefreshRotationOffset();
 				} else {
