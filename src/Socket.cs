@@ -494,7 +494,7 @@ public class Socket : MonoBehaviour
 
         // Copy the properties and transform of the child to the ghost object
 
-        Transform ghostObject = ghost.parent;
+        Transform ghostParent = ghost.parent;
 
         Transform anchor = new GameObject("anchor_child").transform;
         anchor.position = readySocket.transform.position;
@@ -513,7 +513,7 @@ public class Socket : MonoBehaviour
 
         // Reparenting keeps the world pose, so the ghost stays at the snapped pose under the
         // rigidbody object.
-        ghost.parent = ghostObject;
+        ghost.parent = ghostParent;
 
         Destroy(anchor.gameObject);
         
