@@ -153,19 +153,19 @@ public class CablePlug : MonoBehaviour
 		handGrabbable.OnReleased += OnReleased;
 		lineRenderer = GetComponent<LineRenderer>();
 		lineRenderer.enabled = false;
-		originalLayer = base.gameObject.layer;
+		originalLayer = gameObject.layer;
 		// Index 0 is the male hint and index 1 is the female hint, turned 180°. Update recolours
 		// only index 0, so the female colour is set here once.
-		hintPlugs[0] = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlugHintMale")).GetComponent<Renderer>();
-		hintPlugs[0].transform.parent = base.transform;
+		hintPlugs[0] = Instantiate(Resources.Load<GameObject>("PlugHintMale")).GetComponent<Renderer>();
+		hintPlugs[0].transform.parent = transform;
 		hintPlugs[0].transform.localPosition = Vector3.zero;
 		hintPlugs[0].transform.localRotation = Quaternion.identity;
-		hintPlugs[0].gameObject.SetActive(value: false);
-		hintPlugs[1] = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlugHintFemale")).GetComponent<Renderer>();
-		hintPlugs[1].transform.parent = base.transform;
+		hintPlugs[0].gameObject.SetActive(false);
+		hintPlugs[1] = Instantiate(Resources.Load<GameObject>("PlugHintFemale")).GetComponent<Renderer>();
+		hintPlugs[1].transform.parent = transform;
 		hintPlugs[1].transform.localPosition = Vector3.zero;
 		hintPlugs[1].transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
-		hintPlugs[1].gameObject.SetActive(value: false);
+		hintPlugs[1].gameObject.SetActive(false);
 		SetHintColor(hintPlugs[1], femaleColor);
 	}
 
@@ -173,7 +173,7 @@ public class CablePlug : MonoBehaviour
 	{
 		if (shouldDestroy)
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			Destroy(gameObject);
 			return;
 		}
 		if (InputManager.GetButtonDown(Button.ChangeCable) && !InputManager.GetButton(Button.UberModifier) && lastManualConnectFrame + 2 < Time.frameCount)
@@ -228,22 +228,22 @@ public class CablePlug : MonoBehaviour
 				isLoadingMaterialSet = true;
 				lineRenderer.material.EnableKeyword("LOADING_MODE");
 			}
-			CablePlug obj = (isLoadingManual ? connectedPlug : ManualMatchingPlug);
-			Transform transform = base.transform;
-			Transform transform2 = obj.transform;
+			CablePlug targetPlug = isLoadingManual ? connectedPlug : ManualMatchingPlug;
+			Transform from = transform;
+			Transform to = targetPlug.transform;
 			// An unconnected end starts 0.05 behind its plug. The inner points 0.15 ahead make the
 			// curve leave each plug along its forward axis.
-			hintControlPoints[0] = transform.position - transform.forward * ((connectedPlug != null) ? 0f : 0.05f);
-			hintControlPoints[3] = transform2.position - transform2.forward * ((obj.connectedPlug != null) ? 0f : 0.05f);
-			hintControlPoints[1] = transform.position + transform.forward * 0.15f;
-			hintControlPoints[2] = transform2.position + transform2.forward * 0.15f;
+			hintControlPoints[0] = from.position - from.forward * ((connectedPlug != null) ? 0f : 0.05f);
+			hintControlPoints[3] = to.position - to.forward * ((targetPlug.connectedPlug != null) ? 0f : 0.05f);
+			hintControlPoints[1] = from.position + from.forward * 0.15f;
+			hintControlPoints[2] = to.position + to.forward * 0.15f;
 			if (previousHintControlPoints[0] != hintControlPoints[0] || previousHintControlPoints[1] != hintControlPoints[3])
 			{
 				previousHintControlPoints[0] = hintControlPoints[0];
 				previousHintControlPoints[1] = hintControlPoints[3];
 				for (int i = 0; i < lineRenderer.positionCount; i++)
 				{
-					lineRenderer.SetPosition(i, GetPathPoint((float)i / (float)lineRenderer.positionCount));
+					lineRenderer.SetPosition(i, GetPathPoint((float)i / lineRenderer.positionCount));
 				}
 			}
 		}
@@ -278,14 +278,14 @@ public class CablePlug : MonoBehaviour
 				hintStates[0] = HintState.Enabled;
 			}
 		}
-		CablePlug cablePlug = connectedPlug ?? originPlug;
+		CablePlug otherPlug = connectedPlug ?? originPlug;
 		// Layer 1 is used while this plug sits in a socket and its partner is held out. The
 		// trigger handlers ignore other layers, so a held plug can never match its own origin
 		// plug.
-		int num = ((isPlugged && cablePlug != null && !cablePlug.isPlugged) ? 1 : originalLayer);
-		if (base.gameObject.layer != num)
+		int layer = (isPlugged && otherPlug != null && !otherPlug.isPlugged) ? 1 : originalLayer;
+		if (gameObject.layer != layer)
 		{
-			base.gameObject.layer = num;
+			gameObject.layer = layer;
 		}
 		for (int j = 0; j < 2; j++)
 		{
@@ -297,11 +297,11 @@ public class CablePlug : MonoBehaviour
 			}
 			if (lastHintStates[j] == HintState.Disabled)
 			{
-				hintPlugs[j].gameObject.SetActive(value: true);
+				hintPlugs[j].gameObject.SetActive(true);
 			}
 			else if (hintStates[j] == HintState.Disabled)
 			{
-				hintPlugs[j].gameObject.SetActive(value: false);
+				hintPlugs[j].gameObject.SetActive(false);
 			}
 			if (j == 0)
 			{
@@ -331,43 +331,43 @@ public class CablePlug : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		if (isPlugged || other.gameObject.layer != base.gameObject.layer)
+		if (isPlugged || other.gameObject.layer != gameObject.layer)
 		{
 			return;
 		}
-		CablePlug component = other.GetComponent<CablePlug>();
+		CablePlug otherPlug = other.GetComponent<CablePlug>();
 		// The other plug must be plugged, have no partner, and share the socket type. A plug with
 		// no partner must reach the opposite side (system vs. non-system). A plug whose far end is
 		// still connected must reach the same side it left.
-		if (!component.isPlugged || component.connectedPlug != null || component.socketType != socketType || ((!(connectedPlug == null) || socket.isSystem == component.socket.isSystem) && (!(connectedPlug != null) || socket.isSystem != component.socket.isSystem)))
+		if (!otherPlug.isPlugged || otherPlug.connectedPlug != null || otherPlug.socketType != socketType || ((connectedPlug != null || socket.isSystem == otherPlug.socket.isSystem) && (connectedPlug == null || socket.isSystem != otherPlug.socket.isSystem)))
 		{
 			return;
 		}
 		// AV and Power match any system. Controller and Peripheral also need a shared system name.
 		if (socketType != CableSocket.SocketType.Controller && socketType != CableSocket.SocketType.Peripheral)
 		{
-			matchingPlug = component;
-			component.matchingPlug = this;
+			matchingPlug = otherPlug;
+			otherPlug.matchingPlug = this;
 			// Assumes the plug is currently held, since GrabbedBy is read.
 			VibrationManager.Vibrate(handGrabbable.GrabbedBy.HandType, 0.3f, 19);
 		}
-		else if (CompareNames(systemNames, component.systemNames))
+		else if (CompareNames(systemNames, otherPlug.systemNames))
 		{
-			matchingPlug = component;
-			component.matchingPlug = this;
+			matchingPlug = otherPlug;
+			otherPlug.matchingPlug = this;
 			VibrationManager.Vibrate(handGrabbable.GrabbedBy.HandType, 0.3f, 19);
 		}
 	}
 
 	private void OnTriggerExit(Collider other)
 	{
-		if (other.gameObject.layer == base.gameObject.layer)
+		if (other.gameObject.layer == gameObject.layer)
 		{
-			CablePlug component = other.GetComponent<CablePlug>();
-			if (matchingPlug == component)
+			CablePlug otherPlug = other.GetComponent<CablePlug>();
+			if (matchingPlug == otherPlug)
 			{
 				matchingPlug = null;
-				component.matchingPlug = null;
+				otherPlug.matchingPlug = null;
 			}
 		}
 	}
@@ -384,7 +384,7 @@ public class CablePlug : MonoBehaviour
 			{
 				return;
 			}
-			base.transform.parent = null;
+			transform.parent = null;
 			rigidbody.isKinematic = false;
 			isPlugged = false;
 			// The fresh plug replaces this one as socket.plug. If this plug was connected, its
@@ -392,7 +392,7 @@ public class CablePlug : MonoBehaviour
 			originPlug = socket.CreateNewPlug();
 			if (connectedPlug == null)
 			{
-				cable = Cable.CreateCable(base.transform, originPlug.transform, manual: false);
+				cable = Cable.CreateCable(transform, originPlug.transform, manual: false);
 				originPlug.cable = cable;
 				originPlug.originPlug = this;
 			}
@@ -469,7 +469,7 @@ public class CablePlug : MonoBehaviour
 		connectedPlug = otherPlug;
 		connectedPlug.isPlugged = true;
 		connectedPlug.connectedPlug = this;
-		cable = Cable.CreateCable(base.transform, connectedPlug.transform, manual: true);
+		cable = Cable.CreateCable(transform, connectedPlug.transform, manual: true);
 		connectedPlug.cable = cable;
 		UpdateConnection();
 	}
@@ -554,11 +554,11 @@ public class CablePlug : MonoBehaviour
 	/// </summary>
 	public Vector3 GetPathPoint(float t)
 	{
-		float num = 1f - t;
-		float num2 = num * num * num;
-		float num3 = 3f * t * num * num;
-		float num4 = 3f * t * t * num;
-		float num5 = t * t * t;
-		return hintControlPoints[0] * num2 + hintControlPoints[1] * num3 + hintControlPoints[2] * num4 + hintControlPoints[3] * num5;
+		float u = 1f - t;
+		float weight0 = u * u * u;
+		float weight1 = 3f * t * u * u;
+		float weight2 = 3f * t * t * u;
+		float weight3 = t * t * t;
+		return hintControlPoints[0] * weight0 + hintControlPoints[1] * weight1 + hintControlPoints[2] * weight2 + hintControlPoints[3] * weight3;
 	}
 }
