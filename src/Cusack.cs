@@ -30,7 +30,7 @@ public partial class Cusack : NetworkBehaviour
     void OnTriggerEnter(Collider other)
     {
         // Only the server or host sets the flag; clients follow through the hook.
-        if (triggered || target == null || !enabled || isClientOnly || Settings.RandomEvents < 1)
+        if (triggered || target == null || !enabled || isClientOnly || Settings.RandomEvents < Settings.RandomEventsOption.Low)
             return;
 
         if (other.attachedRigidbody && other.attachedRigidbody.name.StartsWith("Radio"))

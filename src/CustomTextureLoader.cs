@@ -66,7 +66,7 @@ public class CustomTextureLoader : MonoBehaviour
 		}
 		else
 		{
-			Vector4 uv = new Vector4(1, 1, 0, 0);
+			Vector4 uv = defaultUV;
 			if (!NetworkServer.active)
 			{
 				RemoteTextureManager.LoadRemoteUV(configPath, ref uv);
