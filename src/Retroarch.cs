@@ -444,7 +444,7 @@ public class Retroarch : MonoBehaviour
             {
                 // In Unity's KeyCode, values from 330 up are joystick buttons. Keyboard and mouse
                 // codes are below 330.
-                if ((int)code < 330)
+                if (code < KeyCode.JoystickButton0)
                 {
                     if (Input.GetKeyDown(code))
                     {
@@ -484,7 +484,7 @@ public class Retroarch : MonoBehaviour
 
             if (NetworkManager.Listening || NetworkPlayer.IsClientOnly)
             {
-                bool pressed = (PlayerVRSetup.VREnabled && VirtualGamepadInput.GetButton(7) && VirtualGamepadInput.GetAxis(9, false) >= VirtualGamepadInput.AXIS_MAX_VALUE) ||
+                bool pressed = (PlayerVRSetup.VREnabled && VirtualGamepadInput.GetButton((int)VirtualGamepadInput.Button.Back) && VirtualGamepadInput.GetAxis((int)VirtualGamepadInput.Axis.RTrigger, false) >= VirtualGamepadInput.AXIS_MAX_VALUE) ||
                     (PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && !SteamVRInput.TouchMode && SteamVRInput.Get(SteamVRInput.Button.RPadDown) && SteamVRInput.Get(SteamVRInput.Button.LTrigger)) ||
                     Input.GetKey(KeyCode.F9) || (XInput.Get(XInput.Button.Back) && XInput.Get(XInput.Button.RIndexTrigger));
 
