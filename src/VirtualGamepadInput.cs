@@ -812,7 +812,7 @@ public class VirtualGamepadInput
             return corner;
         }
         // Lerp clamps the weight to 1, so magnitudes above 1 still return the square point.
-        float length = Mathf.Pow(point.magnitude, innerRoundness);
-        return Vector2.Lerp(point, corner, length);
+        float weight = Mathf.Pow(point.magnitude, innerRoundness);
+        return Vector2.Lerp(point, corner, weight);
     }
 }
