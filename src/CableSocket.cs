@@ -87,7 +87,7 @@ public class CableSocket : MonoBehaviour
 
 	private void ResetPlug()
 	{
-		plug.transform.parent = base.transform;
+		plug.transform.parent = transform;
 		plug.transform.localPosition = Vector3.zero;
 		plug.transform.localRotation = Quaternion.identity;
 		plug.socket = this;

@@ -51,25 +51,25 @@ public class Clock : MonoBehaviour, ISelectableMessage
 
 	private void Update()
 	{
-		float num = 0f;
+		float direction = 0f;
 		// Left wins when both directions are held.
-		if (SelectableManager.SelectedObject == base.gameObject && (XInput.Get(XInput.Button.DpadLeft) || Input.GetKey(KeyCode.LeftArrow) || (InputManager.GetButton(Button.HandPointerLeft) && InputManager.GetButton(Button.LLeft)) || (InputManager.GetButton(Button.HandPointerRight) && InputManager.GetButton(Button.RLeft))))
+		if (SelectableManager.SelectedObject == gameObject && (XInput.Get(XInput.Button.DpadLeft) || Input.GetKey(KeyCode.LeftArrow) || (InputManager.GetButton(Button.HandPointerLeft) && InputManager.GetButton(Button.LLeft)) || (InputManager.GetButton(Button.HandPointerRight) && InputManager.GetButton(Button.RLeft))))
 		{
-			num = -1f;
+			direction = -1f;
 		}
-		else if (SelectableManager.SelectedObject == base.gameObject && (XInput.Get(XInput.Button.DpadRight) || Input.GetKey(KeyCode.RightArrow) || (InputManager.GetButton(Button.HandPointerLeft) && InputManager.GetButton(Button.LRight)) || (InputManager.GetButton(Button.HandPointerRight) && InputManager.GetButton(Button.RRight))))
+		else if (SelectableManager.SelectedObject == gameObject && (XInput.Get(XInput.Button.DpadRight) || Input.GetKey(KeyCode.RightArrow) || (InputManager.GetButton(Button.HandPointerLeft) && InputManager.GetButton(Button.LRight)) || (InputManager.GetButton(Button.HandPointerRight) && InputManager.GetButton(Button.RRight))))
 		{
-			num = 1f;
+			direction = 1f;
 		}
-		if (num != 0f)
+		if (direction != 0f)
 		{
-			TimeManager.FlowTime(num);
+			TimeManager.FlowTime(direction);
 		}
 		else if (turning)
 		{
 			TimeManager.Store();
 		}
-		turning = num != 0f;
+		turning = direction != 0f;
 		// The seconds hand follows the real clock. Minutes and hours follow TimeManager's shifted
 		// time.
 		second = DateTime.Now.Second;
@@ -77,33 +77,33 @@ public class Clock : MonoBehaviour, ISelectableMessage
 		hour = TimeManager.TimeSpan.Hours;
 		// 6° per unit, so 60 units make a full turn. For example, 3:30 puts the hour hand at 90 +
 		// 180/12 = 105°.
-		float z = 6f * second;
-		float z2 = 6f * minute;
-		float z3 = 30f * hour + z2 / 12f;
-		pointerSeconds.transform.localEulerAngles = new Vector3(0f, 0f, z);
-		pointerMinutes.transform.localEulerAngles = new Vector3(0f, 0f, z2);
-		pointerHours.transform.localEulerAngles = new Vector3(0f, 0f, z3);
-		if (SelectableManager.SelectedObject == base.gameObject)
+		float secondAngle = 6f * second;
+		float minuteAngle = 6f * minute;
+		float hourAngle = 30f * hour + minuteAngle / 12f;
+		pointerSeconds.transform.localEulerAngles = new Vector3(0f, 0f, secondAngle);
+		pointerMinutes.transform.localEulerAngles = new Vector3(0f, 0f, minuteAngle);
+		pointerHours.transform.localEulerAngles = new Vector3(0f, 0f, hourAngle);
+		if (SelectableManager.SelectedObject == gameObject)
 		{
 			if (!left.activeSelf)
 			{
-				left.SetActive(value: true);
-				right.SetActive(value: true);
+				left.SetActive(true);
+				right.SetActive(true);
 				SelectableManager.UpdateHighlightCommandBuffer();
 			}
-			if (num == 0f)
+			if (direction == 0f)
 			{
 				// The arrows bob between 0 and 0.025 at 8 rad/s, a period of about 0.79 s.
 				float x = (Mathf.Sin(Time.realtimeSinceStartup * 8f) * 0.5f + 0.5f) * 0.025f;
 				left.transform.localPosition = new Vector3(x, 0f, 0f);
-				right.transform.localPosition = new Vector3(0f - x, 0f, 0f);
+				right.transform.localPosition = new Vector3(-x, 0f, 0f);
 			}
-			else if (num == -1f)
+			else if (direction == -1f)
 			{
 				left.transform.localPosition = new Vector3(0.04f, 0f, 0f);
 				right.transform.localPosition = Vector3.zero;
 			}
-			else if (num == 1f)
+			else if (direction == 1f)
 			{
 				left.transform.localPosition = Vector3.zero;
 				right.transform.localPosition = new Vector3(-0.04f, 0f, 0f);
@@ -111,8 +111,8 @@ public class Clock : MonoBehaviour, ISelectableMessage
 		}
 		else if (left.activeSelf)
 		{
-			left.SetActive(value: false);
-			right.SetActive(value: false);
+			left.SetActive(false);
+			right.SetActive(false);
 		}
 		UpdateGlow();
 	}
@@ -121,14 +121,14 @@ public class Clock : MonoBehaviour, ISelectableMessage
 	{
 		// The glow rises as the sky darkens and drops to 30% while the fan light is on. Values are
 		// written only when they change. The global float passes the same level to other shaders.
-		float num = 1f - skyManager.luminosity.Evaluate(skyManager.time);
+		float glow = 1f - skyManager.luminosity.Evaluate(skyManager.time);
 		if (fanController.LightEnabled)
 		{
-			num *= 0.3f;
+			glow *= 0.3f;
 		}
-		if (num != emissionIntensity)
+		if (glow != emissionIntensity)
 		{
-			emissionIntensity = num;
+			emissionIntensity = glow;
 			faceMaterial.SetColor("_EmissionColor", Color.white * emissionIntensity);
 			pointersMaterial.SetColor("_EmissionColor", Color.white * emissionIntensity);
 			Shader.SetGlobalFloat("_GlobalEmission", emissionIntensity);
