@@ -147,9 +147,9 @@ public class LabelTextRendererManager : MonoBehaviour
         }
 
         LabelTextRenderer layout = labelType == LabelTextRenderer.LabelType.GenericSystem ? Instance.genericSystemLabel : Instance.genericCartLabel;
-        RenderTexture text = (RenderTexture)RenderText(title, resolution, layout, null);
-        RenderTexture label = LabelData.Blit(text, resolution);
-        RenderTexture.ReleaseTemporary(text);
+        RenderTexture textTexture = (RenderTexture)RenderText(title, resolution, layout, null);
+        RenderTexture label = LabelData.Blit(textTexture, resolution);
+        RenderTexture.ReleaseTemporary(textTexture);
         LabelData.AddLabel(id, label, renderer, false);
     }
 

@@ -48,10 +48,10 @@ public class LobbyPlayer : MonoBehaviour
         if (ping != null)
         {
             // The host has no ping of its own.
-            string text = networkPlayer == NetworkPlayer.HostPlayer ? string.Empty : Mathf.RoundToInt(networkPlayer.ping * 1000f) + " ms";
-            if (ping.text != text)
+            string pingText = networkPlayer == NetworkPlayer.HostPlayer ? string.Empty : Mathf.RoundToInt(networkPlayer.ping * 1000f) + " ms";
+            if (ping.text != pingText)
             {
-                ping.text = text;
+                ping.text = pingText;
             }
         }
 
