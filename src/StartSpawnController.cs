@@ -17,11 +17,11 @@ public class StartSpawnController : NetworkBehaviour
 		// setting for this mode turns starting spawns off.
 		if (LevelSerializer.WillLoadLevel() || ((this.mode == StartSpawnController.Mode.TV && Settings.StartSpawn < 1) || (this.mode == StartSpawnController.Mode.Objects && !Settings.StartSpawnObjects)))
 		{
-			base.GetComponentsInChildren<NetworkIdentity>(true, StartSpawnController.children);
+			GetComponentsInChildren<NetworkIdentity>(true, StartSpawnController.children);
 			foreach (NetworkIdentity current in StartSpawnController.children)
 			{
 				// The search includes this object's own identity, which must stay.
-				if (current.gameObject != base.gameObject)
+				if (current.gameObject != gameObject)
 				{
 					UnityEngine.Object.Destroy(current.gameObject);
 				}
