@@ -24,7 +24,7 @@ public class NetworkManager : global::Mirror.NetworkManager
 		// A second persistent manager destroys itself, leaving Instance on the first.
 		if (dontDestroyOnLoad && NetworkManager.singleton != null)
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			UnityEngine.Object.Destroy(gameObject);
 		}
 		else
 		{
@@ -130,11 +130,11 @@ public class NetworkManager : global::Mirror.NetworkManager
 		// The messages get a frame before guests are disconnected, and the transport stops two
 		// frames after that.
 		yield return null;
-		foreach (NetworkPlayer value in NetworkPlayer.Players.Values)
+		foreach (NetworkPlayer player in NetworkPlayer.Players.Values)
 		{
-			if (value != NetworkPlayer.HostPlayer)
+			if (player != NetworkPlayer.HostPlayer)
 			{
-				value.connectionToClient.Disconnect();
+				player.connectionToClient.Disconnect();
 			}
 		}
 		yield return null;
@@ -147,9 +147,9 @@ public class NetworkManager : global::Mirror.NetworkManager
 	public override void OnServerDisconnect(NetworkConnection conn)
 	{
 		// Reports only remote players leaving while this side hosts with a local client.
-		if (NetworkManager.Listening && NetworkClient.active && conn.identity != null && !conn.identity.isLocalPlayer && conn.identity.GetComponent<NetworkPlayer>(out var result))
+		if (NetworkManager.Listening && NetworkClient.active && conn.identity != null && !conn.identity.isLocalPlayer && conn.identity.GetComponent<NetworkPlayer>(out var player))
 		{
-			NetworkPlayer.NetworkLog(result.playerName + " left.", NetworkPlayer.LogMode.Clients);
+			NetworkPlayer.NetworkLog(player.playerName + " left.", NetworkPlayer.LogMode.Clients);
 		}
 		base.OnServerDisconnect(conn);
 	}
@@ -185,33 +185,33 @@ public class NetworkManager : global::Mirror.NetworkManager
 		// and this runs again on each reconnect.
 		compoundPrefabs.Clear();
 		customPrefabs.Clear();
-		foreach (GameObject @object in InventoryDatabase.Instance.Objects)
+		foreach (GameObject prefab in InventoryDatabase.Instance.Objects)
 		{
-			if ((bool)@object.GetComponent<CompoundObject>())
+			if (prefab.GetComponent<CompoundObject>())
 			{
-				compoundPrefabs.Add(@object.GetComponent<NetworkIdentity>().assetId, @object);
-				ClientScene.RegisterPrefab(@object, SpawnCompound, UnSpawnCustom);
+				compoundPrefabs.Add(prefab.GetComponent<NetworkIdentity>().assetId, prefab);
+				ClientScene.RegisterPrefab(prefab, SpawnCompound, UnSpawnCustom);
 			}
 			else
 			{
-				ClientScene.RegisterPrefab(@object);
+				ClientScene.RegisterPrefab(prefab);
 			}
 		}
-		foreach (MediumData item in MediumDatabase.MediumDataList)
+		foreach (MediumData mediumData in MediumDatabase.MediumDataList)
 		{
-			GameObject prefab = item.Prefab;
+			GameObject prefab = mediumData.Prefab;
 			customPrefabs.Add(prefab.GetComponent<NetworkIdentity>().assetId, prefab);
 			ClientScene.RegisterPrefab(prefab, SpawnCustom, UnSpawnCustom);
 		}
 		foreach (SystemData systemData in SystemDatabase.SystemDataList)
 		{
-			GameObject prefab2 = systemData.Prefab;
+			GameObject prefab = systemData.Prefab;
 			// A system prefab may already be registered as a medium prefab, so it is skipped to
 			// avoid a duplicate key.
-			if (!customPrefabs.ContainsValue(prefab2))
+			if (!customPrefabs.ContainsValue(prefab))
 			{
-				customPrefabs.Add(prefab2.GetComponent<NetworkIdentity>().assetId, prefab2);
-				ClientScene.RegisterPrefab(prefab2, SpawnCustom, UnSpawnCustom);
+				customPrefabs.Add(prefab.GetComponent<NetworkIdentity>().assetId, prefab);
+				ClientScene.RegisterPrefab(prefab, SpawnCustom, UnSpawnCustom);
 			}
 		}
 		foreach (GameObject screen in InventoryDatabase.Instance.Screens)
@@ -240,9 +240,9 @@ public class NetworkManager : global::Mirror.NetworkManager
 		return UnityEngine.Object.Instantiate(customPrefabs[assetId], position, Quaternion.identity);
 	}
 
-	public void UnSpawnCustom(GameObject obj)
+	public void UnSpawnCustom(GameObject spawned)
 	{
-		UnityEngine.Object.Destroy(obj);
+		UnityEngine.Object.Destroy(spawned);
 	}
 
 	public static bool GetCompoundPrefab(Guid assetId, out GameObject prefab)
