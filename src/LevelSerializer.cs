@@ -278,23 +278,23 @@ public partial class LevelSerializer : NetworkBehaviour
         connectionsSave.Clear();
         // Systems are collected first, so connectionsSave is complete before the props pass looks
         // up each prop with IndexOf.
-        foreach (GameSystem screen in FindObjectsOfType<GameSystem>())
+        foreach (GameSystem system in FindObjectsOfType<GameSystem>())
         {
             // Systems without a name are not saved.
-            if(!string.IsNullOrEmpty(screen.systemName))
+            if(!string.IsNullOrEmpty(system.systemName))
             {
                 int connection = -1;
-                if(screen.Screen)
+                if(system.Screen)
                 {
-                    connectionsSave.Add(screen.Screen);
+                    connectionsSave.Add(system.Screen);
                     connection = connectionsSave.Count-1;
                 }
 
                 json.systems.Add(new JsonSystem
                     {
-                        id = screen.systemName,
-                        path = screen.GamePath,
-                        Transform = screen.transform,
+                        id = system.systemName,
+                        path = system.GamePath,
+                        Transform = system.transform,
                         connection = connection,
                     });
             }
@@ -523,35 +523,35 @@ public partial class LevelSerializer : NetworkBehaviour
         }
         foreach (JsonSystem jsonObject in json.systems)
         {
-            int connections = 0;
+            int gameCount = 0;
             // An id can list several media separated by '|'. The system is recreated only when at
             // least one of them has games.
             foreach (string systemId in jsonObject.id.Split('|'))
             {
-                connections += GamesManager.FindGamesOfMedium(systemId).Count;
+                gameCount += GamesManager.FindGamesOfMedium(systemId).Count;
             }
 
-            if (connections > 0)
+            if (gameCount > 0)
             {
                 // Systems are instantiated at the scene root, not under the container.
-                GameSystem screen = Instantiate(SystemDatabase.FindSystem(jsonObject.id).Prefab).GetComponent<GameSystem>();
-                screen.systemName = jsonObject.id;
-                screen.transform.position = jsonObject.position;
-                screen.transform.rotation = jsonObject.rotation;
-                screen.transform.localScale = jsonObject.scale;
+                GameSystem system = Instantiate(SystemDatabase.FindSystem(jsonObject.id).Prefab).GetComponent<GameSystem>();
+                system.systemName = jsonObject.id;
+                system.transform.position = jsonObject.position;
+                system.transform.rotation = jsonObject.rotation;
+                system.transform.localScale = jsonObject.scale;
                 if(!string.IsNullOrEmpty(jsonObject.path))
                 {
-                    screen.SetStartingGame(jsonObject.path);
+                    system.SetStartingGame(jsonObject.path);
                 }
                 GameObject connection = null;
                 // Resolves to the object loaded with the same connection number. If none was
                 // loaded, Screen stays unset.
                 if(jsonObject.connection >= 0 && connectionsLoad.TryGetValue(jsonObject.connection, out connection))
                 {
-                    screen.Screen = connection;
+                    system.Screen = connection;
                 }
 
-                NetworkServer.Spawn(screen.gameObject);
+                NetworkServer.Spawn(system.gameObject);
             }
         }
         foreach (JsonGame jsonObject in json.games)
