@@ -343,8 +343,8 @@ public class NetworkPlayer : NetworkBehaviour
 					if (i == 0) // Main hand grab uses rigidbody.velocity
 					{
 						// Position delta
-						Vector3 targetPosition = grabData[i].clientPosition - carriedRigidbody.worldCenterOfMass;
-						carriedRigidbody.velocity = targetPosition / Time.fixedDeltaTime * 0.2f;
+						Vector3 positionDelta = grabData[i].clientPosition - carriedRigidbody.worldCenterOfMass;
+						carriedRigidbody.velocity = positionDelta / Time.fixedDeltaTime * 0.2f;
 
 						// Rotation delta
 						if (grabData[i].clientRotation.w == -999)
