@@ -5,22 +5,22 @@ public class RopeIniter : MonoBehaviour
 {
 	private void Awake()
 	{
-		Rigidbody component = GetComponent<Rigidbody>();
+		Rigidbody body = GetComponent<Rigidbody>();
 		// Objects with no Rigidbody are destroyed. Otherwise only the Rigidbody is removed.
-		if ((bool)component)
+		if (body)
 		{
-			Object.Destroy(component);
+			Object.Destroy(body);
 		}
 		else
 		{
-			Object.Destroy(base.gameObject);
+			Object.Destroy(gameObject);
 			return;
 		}
-		ObiRope component2 = GetComponent<ObiRope>();
-		if ((bool)component2)
+		ObiRope rope = GetComponent<ObiRope>();
+		if (rope)
 		{
 			// Reuses the first solver in the scene, or spawns one from CableContainer.
-			component2.Solver = Object.FindObjectOfType<ObiSolver>() ?? Object.Instantiate(Resources.Load<GameObject>("CableContainer")).GetComponent<ObiSolver>();
+			rope.Solver = Object.FindObjectOfType<ObiSolver>() ?? Object.Instantiate(Resources.Load<GameObject>("CableContainer")).GetComponent<ObiSolver>();
 		}
 	}
 }
