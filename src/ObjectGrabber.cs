@@ -111,12 +111,12 @@ public partial class ObjectGrabber : MonoBehaviour {
     }
 
     if (carriedObject) {
-      float releaseMode = InputManager.GetAnalog(Analog.ApproximateObject).y;
+      float approachInput = InputManager.GetAnalog(Analog.ApproximateObject).y;
       // Distance only changes while the mouse is inside the window. It moves 0.75 units per frame
       // at full input, not scaled by frame time.
-      if (releaseMode != 0 && Input.mousePosition.x >= 0 && Input.mousePosition.x <= Screen.width && Input.mousePosition.y >= 0 &&
+      if (approachInput != 0 && Input.mousePosition.x >= 0 && Input.mousePosition.x <= Screen.width && Input.mousePosition.y >= 0 &&
           Input.mousePosition.y <= Screen.height) {
-        HandDistance += releaseMode * .75f;
+        HandDistance += approachInput * .75f;
       }
 
       UpdateBounds();
@@ -125,7 +125,7 @@ public partial class ObjectGrabber : MonoBehaviour {
 
   public void Grab(bool keepRotation = false,
                    bool forceDisableColliders = false,
-                   GameObject obj = null) {
+                   GameObject target = null) {
     // A 0.2 s debounce on unscaled time, so it still holds when the time scale is 0. The stamp is
     // set before the null check, so an empty grab attempt also starts it.
     if (Time.unscaledTime < lastGrabTime + .2f) {
@@ -134,14 +134,14 @@ public partial class ObjectGrabber : MonoBehaviour {
 
     lastGrabTime = Time.unscaledTime;
 
-    // An explicit obj wins over the hovered selection and becomes the selection.
-    carriedObject = obj ?? SelectableManager.SelectedObject;
+    // An explicit target wins over the hovered selection and becomes the selection.
+    carriedObject = target ?? SelectableManager.SelectedObject;
     if (carriedObject == null) {
       return;
     }
 
-    if (obj) {
-      SelectableManager.SelectedObject = obj;
+    if (target) {
+      SelectableManager.SelectedObject = target;
     }
 
     carriedRigidbody = carriedObject.GetComponent<Rigidbody>();
@@ -166,11 +166,11 @@ public partial class ObjectGrabber : MonoBehaviour {
     } else {
       ResetRotation();
       UpdateBounds(true);
-      float fov = .8f; // Hand size
+      float handSize = .8f; // Hand size
       // Distance at which a 1-unit-tall object fills 80% of the view height. At 60° FOV, 0.5 / tan
       // 30° = 0.866, and / 0.8 = 1.08. Width is divided by aspect so both axes compare against the
       // same limit.
-      float distToCover = .5f / Mathf.Tan(Camera.main.fieldOfView * .5f * Mathf.Deg2Rad) / fov;
+      float distToCover = .5f / Mathf.Tan(Camera.main.fieldOfView * .5f * Mathf.Deg2Rad) / handSize;
       Vector2 objectSizeWhileBeingHeld;
       objectSizeWhileBeingHeld.y = grabBounds.height * distToCover;
       objectSizeWhileBeingHeld.x = grabBounds.width / Camera.main.aspect * distToCover;
@@ -184,14 +184,14 @@ public partial class ObjectGrabber : MonoBehaviour {
 
     Bounds carriedBounds = Utils.GetColliderBounds(carriedRigidbody);
     float carriedRadius = carriedBounds.extents.magnitude;
-    Vector3 v = hand.position - carriedRigidbody.worldCenterOfMass;
+    Vector3 toHand = hand.position - carriedRigidbody.worldCenterOfMass;
     // Hand offset along the object-to-camera axis. Above 0.1 the object is about to be pulled
     // toward the player.
-    float d = (Quaternion.Inverse(faceCameraRotation) * v).z;
+    float handTowardCamera = (Quaternion.Inverse(faceCameraRotation) * toHand).z;
 
     // Nearby collisions are disabled within 4 times the radius only for small objects (radius
     // under 0.2) pulled in that way, or on a forced call.
-    if (forceDisableColliders || (((keepRotation == false && d > .1f) && carriedRadius < .2f))) {
+    if (forceDisableColliders || (((keepRotation == false && handTowardCamera > .1f) && carriedRadius < .2f))) {
       NetworkPlayer.DisableCloseCollision(carriedObject, carriedBounds.center, carriedRadius * 4);
     }
 
@@ -409,10 +409,10 @@ public partial class ObjectGrabber : MonoBehaviour {
       carriedRigidbody.MovePosition(carriedRigidbody.position + (oldCenter - carriedRigidbody.worldCenterOfMass));
       LimitHandDistance();
 
-      Vector3 vector = hand.position - carriedRigidbody.worldCenterOfMass;
+      Vector3 toHand = hand.position - carriedRigidbody.worldCenterOfMass;
       // Velocity covers 20% of the gap to the hand per step (15% on a client), e.g. a 0.5 m gap at
       // 0.02 s gives 5 m/s. The host adds the player's velocity so the object keeps pace.
-      carriedRigidbody.velocity = vector / Time.fixedDeltaTime * (NetworkPlayer.IsClientOnly ? .15f : .2f);
+      carriedRigidbody.velocity = toHand / Time.fixedDeltaTime * (NetworkPlayer.IsClientOnly ? .15f : .2f);
 
       if (!NetworkPlayer.IsClientOnly) {
         carriedRigidbody.velocity += PlayerController.Rigidbody.velocity;
@@ -420,7 +420,7 @@ public partial class ObjectGrabber : MonoBehaviour {
 
       // A gap over 1.3 m for more than 0.3 s in a row drops the object with zero velocity. Any
       // step back within range restarts the count.
-      if (vector.magnitude > 1.3f) {
+      if (toHand.magnitude > 1.3f) {
         stuckTimer += Time.fixedDeltaTime;
         if (stuckTimer > .3f) {
           stuckTimer = 0f;
