@@ -67,9 +67,9 @@ public class SaveMenu : MonoBehaviour
         if (delay) { yield return new WaitForSeconds(0.3f); }
 
         int objects = 0;
-        foreach (Selectable go in FindObjectsOfType<Selectable>())
+        foreach (Selectable selectable in FindObjectsOfType<Selectable>())
         {
-            string name = go.gameObject.name;
+            string name = selectable.gameObject.name;
             // Instantiate appends "(Clone)". It is stripped so the name matches the prefab name.
             if (name.EndsWith("(Clone)"))
             {
@@ -101,10 +101,10 @@ public class SaveMenu : MonoBehaviour
         yield return null;
 
         int systems = 0;
-        foreach (GameSystem e in FindObjectsOfType<GameSystem>())
+        foreach (GameSystem system in FindObjectsOfType<GameSystem>())
         {
             // Systems with a ScreenController are left out of the count.
-            if (e.GetComponent<ScreenController>() == null)
+            if (system.GetComponent<ScreenController>() == null)
             {
                 systems++;
             }
