@@ -103,7 +103,7 @@ public class SeasonManager : NetworkBehaviour
 		{
 			return;
 		}
-		SeasonManager.Season season2 = SeasonManager.Season.Summer;
+		SeasonManager.Season resolvedSeason = SeasonManager.Season.Summer;
 		switch (season)
 		{
 		case 0:
@@ -113,39 +113,39 @@ public class SeasonManager : NetworkBehaviour
 			int dayOfYear = DateTime.Now.DayOfYear;
 			if (dayOfYear >= 339 || dayOfYear <= 5)
 			{
-				season2 = SeasonManager.Season.Winter_Christmas;
+				resolvedSeason = SeasonManager.Season.Winter_Christmas;
 			}
 			else if (dayOfYear >= 334 || dayOfYear <= 59)
 			{
-				season2 = SeasonManager.Season.Winter;
+				resolvedSeason = SeasonManager.Season.Winter;
 			}
 			else if (dayOfYear >= 274 && dayOfYear <= 309)
 			{
-				season2 = SeasonManager.Season.Fall_Halloween;
+				resolvedSeason = SeasonManager.Season.Fall_Halloween;
 			}
 			else if (dayOfYear >= 244 && dayOfYear <= 334)
 			{
-				season2 = SeasonManager.Season.Fall;
+				resolvedSeason = SeasonManager.Season.Fall;
 			}
 			break;
 		}
 		case 1:
-			season2 = SeasonManager.Season.Summer;
+			resolvedSeason = SeasonManager.Season.Summer;
 			break;
 		case 2:
-			season2 = SeasonManager.Season.Fall;
+			resolvedSeason = SeasonManager.Season.Fall;
 			break;
 		case 3:
-			season2 = SeasonManager.Season.Fall_Halloween;
+			resolvedSeason = SeasonManager.Season.Fall_Halloween;
 			break;
 		case 4:
-			season2 = SeasonManager.Season.Winter;
+			resolvedSeason = SeasonManager.Season.Winter;
 			break;
 		case 5:
-			season2 = SeasonManager.Season.Winter_Christmas;
+			resolvedSeason = SeasonManager.Season.Winter_Christmas;
 			break;
 		}
-		SeasonManager.CurrentSeason = season2;
+		SeasonManager.CurrentSeason = resolvedSeason;
 		// This keeps the raw index, including 0 for "by date", not the resolved season.
 		SeasonManager.SavedSeason = season;
 		if (!LevelSerializer.WillLoadLevel() && Settings.Season != season)
