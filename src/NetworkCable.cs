@@ -128,13 +128,13 @@ public class NetworkCable : NetworkBehaviour
 	{
 		// Bernstein weights always sum to 1: t=0 gives point 0, t=1 gives point 3, and t=0.5
 		// weights the points 0.125, 0.375, 0.375 and 0.125.
-		var num = 1.0f - t;
-		var num2 = num * num * num;
-		var num3 = 3.0f * t * (num * num);
-		var num4 = 3.0f * (t * t) * num;
-		var num5 = t * t * t;
+		var oneMinusT = 1.0f - t;
+		var weight0 = oneMinusT * oneMinusT * oneMinusT;
+		var weight1 = 3.0f * t * (oneMinusT * oneMinusT);
+		var weight2 = 3.0f * (t * t) * oneMinusT;
+		var weight3 = t * t * t;
 
-		return hintControlPoints[0] * num2 + hintControlPoints[1] * num3 + hintControlPoints[2] * num4 + hintControlPoints[3] * num5;
+		return hintControlPoints[0] * weight0 + hintControlPoints[1] * weight1 + hintControlPoints[2] * weight2 + hintControlPoints[3] * weight3;
 	}
 
 	private void OnHueChanged(float _, float hue) {
