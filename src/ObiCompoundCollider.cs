@@ -13,8 +13,7 @@ public class ObiCompoundCollider : MonoBehaviour
 
 	private void Awake()
 	{
-		Collider[] componentsInChildren = GetComponentsInChildren<Collider>();
-		foreach (Collider collider in componentsInChildren)
+		foreach (Collider collider in GetComponentsInChildren<Collider>())
 		{
 			AddCollider(collider, this);
 		}
@@ -41,7 +40,7 @@ public class ObiCompoundCollider : MonoBehaviour
 			// On an inactive object the new component stays disabled until reactivation, after all
 			// its fields are set; the object is then put back in the state it had.
 			bool active = collider.gameObject.activeSelf;
-			collider.gameObject.SetActive(value: false);
+			collider.gameObject.SetActive(false);
 			obiCollider = collider.gameObject.AddComponent<ObiCollider>();
 			obiCollider.SetSourceCollider(collider);
 			obiCollider.CollisionMaterial = material;
