@@ -42,9 +42,9 @@ public class SeasonLoader : MonoBehaviour, ISeason
 
     public void Load()
     {
-        foreach (GameObject obj in hiddenObjects)
+        foreach (GameObject hiddenObject in hiddenObjects)
         {
-            obj.SetActive(false);
+            hiddenObject.SetActive(false);
         }
         // This replaces the list rather than adding to it. It stops window culling from turning
         // the hidden objects back on.
@@ -54,9 +54,9 @@ public class SeasonLoader : MonoBehaviour, ISeason
     }
     public void Unload()
     {
-        foreach (GameObject obj in hiddenObjects)
+        foreach (GameObject hiddenObject in hiddenObjects)
         {
-            obj.SetActive(true);
+            hiddenObject.SetActive(true);
         }
         // Called after the objects are shown again, so that ones behind unseen windows return to
         // their culled state.
