@@ -45,7 +45,6 @@ public class NewNetworkManagerHUD : MonoBehaviour
         hue = Settings.PlayerHue;
         playerName = Settings.PlayerName;
         showIP = true;
-        showIP = true;
     }
     IEnumerator Start()
     {
