@@ -21,7 +21,7 @@ public class ScreenController : NetworkBehaviour {
     [NonSerialized] public Retroarch retroarch;
     [NonSerialized] public LightgunTarget lightgunTarget;
     [NonSerialized] public static bool lightSaved;
-    private Color savedEmissionIntensity;
+    private Color savedEmissionColor;
     private float savedLightIntensity = -1f;
 
     private Renderer screenRenderer;
@@ -481,9 +481,9 @@ public class ScreenController : NetworkBehaviour {
     public static float GetMaxLightsIntensity() {
         float lightIntensity = 0;
         foreach (var screenController in screenControllers) {
-            var sum = screenController.LightColor.grayscale * screenController.LightIntensity;
-            if (lightIntensity < sum)
-                lightIntensity = sum;
+            var brightness = screenController.LightColor.grayscale * screenController.LightIntensity;
+            if (lightIntensity < brightness)
+                lightIntensity = brightness;
         }
         return lightIntensity;
     }
@@ -510,7 +510,7 @@ public class ScreenController : NetworkBehaviour {
 
     void SaveAndDisableScreen() {
         if (!screen) return;
-        savedEmissionIntensity = screenMaterial.GetColor("_EmissionColor");
+        savedEmissionColor = screenMaterial.GetColor("_EmissionColor");
         savedLightIntensity = LightIntensity;
         screenMaterial.SetColor("_EmissionColor", Color.black);
         LightIntensity = 0f;
@@ -519,7 +519,7 @@ public class ScreenController : NetworkBehaviour {
     void RestoreScreen() {
         // A negative saved intensity means nothing was ever saved, so there is nothing to restore.
         if (!screen || savedLightIntensity < 0f) return;
-        screenMaterial.SetColor("_EmissionColor", savedEmissionIntensity);
+        screenMaterial.SetColor("_EmissionColor", savedEmissionColor);
         LightIntensity = savedLightIntensity;
     }
 
