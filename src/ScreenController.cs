@@ -401,7 +401,7 @@ public class ScreenController : NetworkBehaviour {
         // A null aspect makes this comparison false and falls to the else branch. Aspect 0 means
         // use the texture's own shape.
         if (connectedGameSystem?.Game?.aspect >= 0f) { 
-            float gameAspect = (float)connectedGameSystem.Game.aspect;
+            float gameAspect = connectedGameSystem.Game.aspect;
             if (gameAspect == 0) {
                 // A 256x224 texture has aspect 1.143, giving a multiplier of 0.857. Below 1, the x
                 // scale becomes 1/0.857 ≈ 1.167 and y stays 1.
