@@ -554,10 +554,10 @@ public class CablePlug : MonoBehaviour
 	/// </summary>
 	public Vector3 GetPathPoint(float t)
 	{
-		float u = 1f - t;
-		float weight0 = u * u * u;
-		float weight1 = 3f * t * u * u;
-		float weight2 = 3f * t * t * u;
+		float oneMinusT = 1f - t;
+		float weight0 = oneMinusT * oneMinusT * oneMinusT;
+		float weight1 = 3f * t * oneMinusT * oneMinusT;
+		float weight2 = 3f * t * t * oneMinusT;
 		float weight3 = t * t * t;
 		return hintControlPoints[0] * weight0 + hintControlPoints[1] * weight1 + hintControlPoints[2] * weight2 + hintControlPoints[3] * weight3;
 	}
