@@ -10,7 +10,7 @@ using UnityEngine;
 
 /// <summary>
 /// Static store for user preferences, kept as lines of the form key = "value" in settings.ini.
-/// Properties backed by a field are loaded once in WriteDefaults and written on set. The others
+/// Properties backed by a field are loaded once in Load and written on set. The others
 /// read the file again on every get.
 /// </summary>
 public class Settings : MonoBehaviour {
@@ -177,11 +177,11 @@ public class Settings : MonoBehaviour {
 		if(inited) return;
 		inited = true;
 
-		// Despite the name, this creates the file if needed and loads the cached fields.
-		WriteDefaults();
+		// Creates the file if needed and loads the cached fields.
+		Load();
 	}
 
-	static void WriteDefaults() {
+	static void Load() {
 		// create file if necessary
 		Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
 		try {
